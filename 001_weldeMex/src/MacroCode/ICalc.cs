@@ -1,0 +1,11 @@
+namespace weldeMex.MacroCode
+{
+	public interface ICalc
+	{
+		#region Methods
+
+		object calc(object param);
+
+		#endregion
+	}
+}

@@ -2,7 +2,6 @@ using System;
 using System.Windows.Forms;
 using System.Net.Sockets;
 using weldeMex.ProjectControl;
-using weldeMex.ProjectData;
 using weldeMex.KS;
 
 namespace weldeMex

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Windows.Forms;
 using System.IO;
 using weldeMex.KS;
-using weldeMex.UI;
 
 namespace weldeMex.GraphicsViewer
 {

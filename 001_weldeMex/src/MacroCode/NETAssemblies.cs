@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Reflection; // подключаем сборку
 using System.IO;// подключаем пространство имён
-using LuaInterface;
 
 namespace weldeMex.MacroCode
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Reflection; // подключаем сборку
 using System.IO;// подключаем пространство имён
-using LuaInterface;
 
 namespace weldeMex.MacroCode
 {

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Threading;
-using OpcRcw.Comn;
+using weldeMex.Opc;
 using weldeMex.KS;
 using System.Windows.Forms;
 using System.IO;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
-using OpcRcw.Da;
-using OpcRcw.Comn;
+using weldeMex.Opc;
 using System.Runtime.InteropServices;
 using System.Collections;
 using weldeMex.KS;

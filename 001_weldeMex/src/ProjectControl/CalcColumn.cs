@@ -3,7 +3,6 @@ using System.Drawing;
 using System.Windows.Forms;
 using weldeMex.KS;
 using weldeMex.ProjectControl;
-using weldeMex.ProjectData;
 
 namespace weldeMex.ProjectControl
 {

@@ -4,7 +4,6 @@ using System.IO;
 using System.Windows.Forms;
 using weldeMex.KS;
 using weldeMex.ProjectStorage;
-using weldeMex.Tags;
 
 namespace weldeMex.ProjectControl
 {

@@ -3,14 +3,11 @@ using System.Drawing;
 using System.Collections.Generic;
 using System.Windows.Forms;
 using weldeMex.KS;
-using weldeMexDesigner.Archivator;
 using System.IO;
 using System.Globalization;
-using weldeMex.Designer;
 using weldeMex.Archivator;
 using weldeMex.ProjectStorage;
 using weldeMex.MnemoStorage;
-using weldeMex.MnemoEditor;
 using System.Data.SqlClient;
 
 namespace weldeMex.ProjectControl

@@ -154,7 +154,7 @@ namespace weldeMex.drasaVo
         public bool ContainsStringsOnly()
         {
             foreach (var item in this)
-                if (item.Type != EntityType.string_) return false;
+                if (item.Type != Entity.ENTITY_STRING) return false;
             return true;
         }
 

@@ -458,7 +458,7 @@ namespace weldeMex.drasaVo
                         // Rewind so the caller sees the next entity's code 0.
                         i -= 2;
                         // закрасить заливку
-                        if (e.Type == (int)EntityType.Polygon)
+                        if (e.Type == (int)Entity.ENTITY_POLYGON)
                             e.Background = new SolidBackground(foreground.Color);
                         MirrorEntity(e);
                         return e;
@@ -471,18 +471,18 @@ namespace weldeMex.drasaVo
                     default:
                         switch (e.Type)
                         {
-                            case (int)EntityType.Line:
+                            case (int)Entity.ENTITY_LINE:
                                 if (type == "11" || type == "21")
                                     ReadLineProperty((Line)e, type, value);
                                 break;
-                            case (int)EntityType.Circle:
+                            case (int)Entity.ENTITY_CIRCLE:
                                 if (type == "40")
                                     ((Circle)e).Radius = float.Parse(value, NumberFormat);
                                 break;
-                            case (int)EntityType.Polygon:
+                            case (int)Entity.ENTITY_POLYGON:
                                 ReadPolygonProperty((Polygon)e, type, value);
                                 break;
-                            case (int)EntityType.Arc:
+                            case (int)Entity.ENTITY_ARC:
                                 ReadArcProperty((Arc)e, type, value);
                                 break;
                         }

@@ -4,8 +4,6 @@ using System.Drawing;
 using System.Drawing.Drawing2D;
 using System.Threading;
 using System.Windows.Forms;
-using weldeMex.drasaVo.Entities;
-using weldeMex.drasaVo.Forms;
 
 namespace weldeMex.drasaVo {
 	public class DraftView : IDisposable {

@@ -9,7 +9,7 @@ namespace weldeMex.drasaVo
 		#region Creation
 
 		public Ellipse()
-			: base((int)EntityType.Ellipse)
+			: base((int)Entity.ENTITY_ELLIPSE)
 		{
 		}
 
@@ -53,11 +53,11 @@ namespace weldeMex.drasaVo
 		{
 			return new[]
 				{
-					(Int32)EntityPropertyType.X,
-					(Int32)EntityPropertyType.Y,
-					(Int32)EntityPropertyType.Width,
-					(Int32)EntityPropertyType.Height,
-					(Int32)EntityPropertyType.HasAngle
+					(Int32)Property.ID_LOCATION_X,
+					(Int32)Property.ID_LOCATION_Y,
+					(Int32)Property.ID_WIDTH,
+					(Int32)Property.ID_HEIGHT,
+					(Int32)Property.ID_ANGLE
 				};
 		}
         

@@ -443,7 +443,7 @@ namespace weldeMex.drasaVo {
 			// with the middle ids chosen by the insert mode.
 			list.Add(2);
 			// свойства в зависимости от способа вставки
-            if (((ParameterizedBlockSpecification)Specification).InsertAs == Block.BlockInsertType.AsIsBlockInsert) {
+            if (((ParameterizedBlockSpecification)Specification).InsertAs == InsertAs.block) {
 				// With as-is insertion, only id 26 is offered, in place of the 11 and 12 pair.
 				list.Add(26);
 			}

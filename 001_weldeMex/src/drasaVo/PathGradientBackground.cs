@@ -13,7 +13,7 @@ namespace weldeMex.drasaVo
     {
         protected internal override int ID
         {
-            get { return (int)BackgroundID.PathGradient; }
+            get { return (int)Background.BACKGROUND_PATH_GRADIENT; }
         }
 
         /// <summary>
@@ -145,10 +145,10 @@ namespace weldeMex.drasaVo
         public override Int32[] GetProperties()
         {
             return new Int32[4] { 
-                (int)PropertyID.point,
-                (int)PropertyID.color,
-                (int)PropertyID.surroundColor,
-                (int)PropertyID.multiColor
+                (int)Property.ID_BACKGROUND_PATH_GRADIENT_CENTER,
+                (int)Property.ID_BACKGROUND_PATH_GRADIENT_CENTRAL_COLOR,
+                (int)Property.ID_BACKGROUND_PATH_GRADIENT_COLOR,
+                (int)Property.ID_BACKGROUND_PATH_GRADIENT_COLOR_COUNT
             };
         }
 

@@ -11,7 +11,7 @@ namespace weldeMex.drasaVo
     public class PropertyArray : Property
     {
         public PropertyArray()
-            : base(PropertyType.ARRAY)
+            : base(Property.TYPE_ARRAY)
         {
         }
 

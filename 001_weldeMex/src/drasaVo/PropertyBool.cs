@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using weldeMex.Modbus;
 
 namespace weldeMex.drasaVo
 {
@@ -11,7 +10,7 @@ namespace weldeMex.drasaVo
     {
         public bool Value { get; set; }
 
-        public PropertyBool() : base(PropertyType.Bool) 
+        public PropertyBool() : base(Property.TYPE_BOOL) 
         { }
 
         public override void Write(BinaryWriter writer)

@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using weldeMex.Modbus;
 
 namespace weldeMex.drasaVo
 {
@@ -13,7 +12,7 @@ namespace weldeMex.drasaVo
         public DateTime Value { get; set; }
         public DateTime Min { get; set; }
         public DateTime Max { get; set; }
-        public PropertyDateTime() : base(PropertyType.DateTime) 
+        public PropertyDateTime() : base(Property.TYPE_DATETIME) 
         {
             Min = DateTime.MinValue;
             Max = DateTime.MaxValue;

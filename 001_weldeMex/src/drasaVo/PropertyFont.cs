@@ -10,7 +10,7 @@ namespace weldeMex.drasaVo
 	{
 		public System.Drawing.Font Value {get; set;}
 
-		public PropertyFont() : base(PropertyID.Font)
+		public PropertyFont() : base(Property.TYPE_FONT)
 		{
 			SetDefaultFont();
 		}

@@ -12,7 +12,7 @@ namespace weldeMex.drasaVo
 		public String Value {get; set;}
 		public String[] PossibleValues {get; set;}
 
-		public PropertyFormat() : base(PropertyID.Format)
+		public PropertyFormat() : base(Property.TYPE_FORMAT)
 		{
 			Value = ".00";
 			PossibleValues = new String[] {".000", ".00", ".0", "", "0", "00", "000"};

@@ -11,7 +11,7 @@ namespace weldeMex.drasaVo
     /// </summary>
     public class PropertyInt32 : Property
     {
-        public PropertyInt32() : base(PropertyType.INT32)
+        public PropertyInt32() : base(Property.TYPE_INT32)
         {
             Min = Int32.MinValue;
             Max = Int32.MaxValue;

@@ -14,7 +14,7 @@ namespace weldeMex.drasaVo
 
         public float Max { get; set; }
 
-        public PropertySingle() : base(ParameterType.Single)
+        public PropertySingle() : base(Property.TYPE_SINGLE)
         {
             Min = float.MinValue;
             Max = float.MaxValue;

@@ -9,7 +9,7 @@ namespace weldeMex.drasaVo
     {
         public string Value { get; set; }
 
-        public PropertyString() : base(ParameterType.String)
+        public PropertyString() : base(Property.TYPE_STRING)
         {
             Value = "";
         }

@@ -13,7 +13,7 @@ namespace weldeMex.drasaVo
 		public UInt16 Min {get; set;}
 		public UInt16 Max {get; set;}
 
-		public PropertyUInt16() : base(PropertyID.UInt16)
+		public PropertyUInt16() : base(Property.TYPE_UINT16)
 		{
 			Min = UInt16.MinValue;
 			Max = UInt16.MaxValue;

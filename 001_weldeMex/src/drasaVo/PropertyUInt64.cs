@@ -12,7 +12,7 @@ namespace weldeMex.drasaVo
         public ulong Max { get; set; }
 
         public PropertyUInt64()
-            : base(PropertyCode.UInt64)
+            : base(Property.TYPE_UINT64)
         {
             Min = ulong.MinValue;
             Max = ulong.MaxValue;

@@ -17,7 +17,7 @@ namespace weldeMex.drasaVoEditor
         private SizeF size;
 
         public ArrayCommand(DraftEdit draftEdit)
-            : base(draftEdit, (int)CommandType.ArrayCommand)
+            : base(draftEdit, (int)Command.ID_ARRAY)
         {
 
         }

@@ -30,7 +30,7 @@ namespace weldeMex.drasaVoEditor
 
         #region Constructors
 
-        public ConnectCommand(DraftEdit draftEdit) : base(draftEdit, CommandType.ConnectEntities) { }
+        public ConnectCommand(DraftEdit draftEdit) : base(draftEdit, Command.ID_CONNECT) { }
 
         #endregion Constructors
 
@@ -81,8 +81,8 @@ namespace weldeMex.drasaVoEditor
             Entity entity = DraftEdit.GetEntityOutlineAt(point);
             if (entity != null)
             {
-                if (entity.Type != EntityType.Line && entity.Type != EntityType.Arc
-                    && entity.Type != EntityType.Pline) return;
+                if (entity.Type != Entity.ENTITY_LINE && entity.Type != Entity.ENTITY_ARC
+                    && entity.Type != Entity.ENTITY_PLINE) return;
 
                 if (Inputs.CurrentIndex == 0)
                 {
@@ -92,8 +92,8 @@ namespace weldeMex.drasaVoEditor
                 else
                 {
                     //Arc cannot be connected to line and vice versa
-                    if (entity.Type == EntityType.Arc) e.OK = _entity1.Type == EntityType.Arc;
-                    else e.OK = _entity1.Type != EntityType.Arc;
+                    if (entity.Type == Entity.ENTITY_ARC) e.OK = _entity1.Type == Entity.ENTITY_ARC;
+                    else e.OK = _entity1.Type != Entity.ENTITY_ARC;
 
                     if (e.OK) _entity2 = entity;
                 }
@@ -149,7 +149,7 @@ namespace weldeMex.drasaVoEditor
 
         #region Arc and Line
 
-            if (_entity1.Type == EntityType.Arc || _entity1.Type == EntityType.Line)
+            if (_entity1.Type == Entity.ENTITY_ARC || _entity1.Type == Entity.ENTITY_LINE)
             {
                 Line line1 = _entity1 as Line;
                 Line line2 = _entity2 as Line;
@@ -166,7 +166,7 @@ namespace weldeMex.drasaVoEditor
             #endregion
         #region Pline
 
-            else if (_entity1.Type == EntityType.Pline)
+            else if (_entity1.Type == Entity.ENTITY_PLINE)
             {
                 Pline pline1 = _entity1 as Pline;
                 Pline pline2 = _entity2 as Pline;
@@ -268,7 +268,7 @@ namespace weldeMex.drasaVoEditor
         private void SwapIfNecessary()
         {
             //swap ents if necessary
-            if (_entity1.Type != _entity2.Type && _entity2.Type == EntityType.Pline)
+            if (_entity1.Type != _entity2.Type && _entity2.Type == Entity.ENTITY_PLINE)
             {
                 Entity ent = _entity1;
                 int pointIndex = _pointIndex1;

@@ -37,7 +37,7 @@ namespace weldeMex.drasaVoEditor
 		/// </summary>
 		/// <param name="draftEdit">Редактор чертежей, в котором будет выполняться команда</param>
 		public DivideCommand(DraftEdit draftEdit)
-			: base(draftEdit, (int)CommandID.Divide) { }
+			: base(draftEdit, (int)Command.ID_DIVIDE) { }
 
 		public override Command Clone()
 		{
@@ -99,9 +99,9 @@ namespace weldeMex.drasaVoEditor
 				{
 					// Only lines, polylines and meshes are split, at the first node under the
 					// point.
-					case (Int32)EntityType.Line:
-					case (Int32)EntityType.Pline:
-					case (Int32)EntityType.Mesh:
+					case (Int32)Entity.ENTITY_LINE:
+					case (Int32)Entity.ENTITY_PLINE:
+					case (Int32)Entity.ENTITY_CURVE:
 						line = entity as Line;
 						if (IsOverPoint(line, point, ref index))
 						{

@@ -21,7 +21,7 @@ namespace weldeMex.drasaVoEditor
 		}
 
 		public ExplodeBlockCommand(DraftEdit draftEdit)
-			: base(draftEdit, InputKeyword.EXPLODE)
+			: base(draftEdit, Command.ID_EXPLODE)
 		{
 		}
 

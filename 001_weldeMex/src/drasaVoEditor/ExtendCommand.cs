@@ -12,7 +12,7 @@ namespace weldeMex.drasaVoEditor
 	/// </summary>
 	public class ExtendCommand : EditCommand
 	{
-		public ExtendCommand(DraftEdit draftEdit) : base(draftEdit, KeywordList.Extend)
+		public ExtendCommand(DraftEdit draftEdit) : base(draftEdit, Command.ID_EXTEND)
 		{
 		}
 
@@ -416,15 +416,15 @@ namespace weldeMex.drasaVoEditor
 		{
 			switch (entity.Type)
 			{
-				case KeywordList.Pline:
-				case KeywordList.Polyline:
-				case KeywordList.Draw:
+				case Entity.ENTITY_PLINE:
+				case Entity.ENTITY_POLYGON:
+				case Entity.ENTITY_LINE:
 					PointsEntity pe = entity as PointsEntity;
 					int index = GetPointIndex(segmentIndex, whichEnd, entity);
 					RememberStep(entity, index, pe[index]);
 					pe[index] = point;
 					break;
-				case KeywordList.Rectangle:
+				case Entity.ENTITY_RECTANGLE:
 					ksRectangle rect = entity as ksRectangle;
 					Entity cpRect = rect.Clone();
 					// Works in the rectangle's unrotated frame, so the edges are axis-aligned
@@ -620,14 +620,14 @@ namespace weldeMex.drasaVoEditor
 		{
 			switch (entity.Type)
 			{
-				case KeywordList.Line:
-				case KeywordList.Polyline:
-				case KeywordList.Rectangle:
-				case KeywordList.Draw:
+				case Entity.ENTITY_NRECT:
+				case Entity.ENTITY_POLYGON:
+				case Entity.ENTITY_RECTANGLE:
+				case Entity.ENTITY_LINE:
 					{
 						return true;
 					}
-				case KeywordList.Pline:
+				case Entity.ENTITY_PLINE:
 					{
 						PlineSegment[] segments = ((Pline)entity).GetSegments();
 						// Only a pline segment with zero bulge is straight.
@@ -644,9 +644,9 @@ namespace weldeMex.drasaVoEditor
 		{
 			switch (entity.Type)
 			{
-				case KeywordList.Pline:
-				case KeywordList.Polyline:
-				case KeywordList.Draw:
+				case Entity.ENTITY_PLINE:
+				case Entity.ENTITY_POLYGON:
+				case Entity.ENTITY_LINE:
 					{
 						PointsEntity pe = entity as PointsEntity;
 							
@@ -659,7 +659,7 @@ namespace weldeMex.drasaVoEditor
 							return new RectangleF(pe[segmentIndex], new SizeF(pe[segmentIndex + 1].X, pe[segmentIndex + 1].Y));
 						}
 					}
-				case KeywordList.Rectangle:
+				case Entity.ENTITY_RECTANGLE:
 					{
 						return entity.GetLines()[segmentIndex];
 					}
@@ -675,12 +675,12 @@ namespace weldeMex.drasaVoEditor
 		{
 			switch (entity.Type)
 			{
-				case KeywordList.Arc:
-				case KeywordList.Circle:
+				case Entity.ENTITY_ARC:
+				case Entity.ENTITY_PIE:
 					{
 						return (Arc)entity;
 					}
-				case KeywordList.Pline:
+				case Entity.ENTITY_PLINE:
 					{
 						Pline pline = (Pline)entity;
 						PlineSegment[] segments = pline.GetSegments();

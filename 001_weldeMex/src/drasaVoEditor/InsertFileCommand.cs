@@ -23,7 +23,7 @@ namespace weldeMex.drasaVoEditor
         public Draft Draft {get; set;}
         public override bool IsChangingSelection {get {return true;}}
 
-        public InsertFileCommand(DraftEdit draftEdit) : base(draftEdit, Commands.InsertFile)
+        public InsertFileCommand(DraftEdit draftEdit) : base(draftEdit, Command.ID_INSERT_FILE)
         {
             // The layer is captured once, so undo and redo work on this layer even if the current
             // layer changes later.

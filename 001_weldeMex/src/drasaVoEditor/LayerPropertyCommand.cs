@@ -14,7 +14,7 @@ namespace weldeMex.drasaVoEditor
     private Entity[] _selected;
 
     public LayerPropertyCommand(Layer layer, DraftEdit draftEdit, Boolean visible)
-      : base(layer, draftEdit, Commands.clpVisible)
+      : base(layer, draftEdit, Command.ID_LAYER_PROPERTY)
     {
       VisibleProperty = visible;
     }

@@ -24,7 +24,7 @@ namespace weldeMex.drasaVoEditor
         #endregion
         #region Constructors
 
-        public LayerUpDownCommand(Layer layer, DraftEdit draftEdit, bool up) : base(layer, draftEdit, CommandType.MoveLayer)
+        public LayerUpDownCommand(Layer layer, DraftEdit draftEdit, bool up) : base(layer, draftEdit, Command.ID_LAYER_UP_DOWN)
         {
             MoveUp = up;
             _layers = DraftEdit.Draft.Layers;

@@ -13,7 +13,7 @@ namespace weldeMex.drasaVoEditor
     public class MirrorCommand : AddEntitiesCommand
     {
         public MirrorCommand(DraftEdit draftEdit)
-            : base(draftEdit, EditCommandCode.mirror)
+            : base(draftEdit, Command.ID_MIRROR)
         {
         }
 

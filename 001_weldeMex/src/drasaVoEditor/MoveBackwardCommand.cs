@@ -16,7 +16,7 @@ namespace weldeMex.drasaVoEditor
         }
 
         public MoveBackwardCommand(DraftEdit draftEdit)
-            : base(draftEdit, EditCommandCode.moveBackward)
+            : base(draftEdit, Command.ID_MOVE_BACKWARD)
         {
         }
 

@@ -18,7 +18,7 @@ namespace weldeMex.drasaVoEditor
         private bool _dontChange;
 
         public NewArcCommand(DraftEdit draftEdit)
-            : base(draftEdit, EditCommandCode.newArc)
+            : base(draftEdit, Command.ID_NEW_ARC)
         {
         }
 

@@ -7,7 +7,7 @@ namespace weldeMex.drasaVoEditor
     public class NewCircleCommand : NewEntityCommand
     {
         public NewCircleCommand(DraftEdit draftEdit)
-            : base(draftEdit, (int)CommandType.CircleCommand)
+            : base(draftEdit, (int)Command.ID_NEW_CIRCLE)
         {
 
         }

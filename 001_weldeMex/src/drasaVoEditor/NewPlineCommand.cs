@@ -36,7 +36,7 @@ namespace weldeMex.drasaVoEditor
 		private List<StepSettings> _stepSettings = new List<StepSettings>();
 
 		public NewPlineCommand(DraftEdit draftEdit)
-			: base(draftEdit, InputKeyword.PLINE)
+			: base(draftEdit, Command.ID_NEW_PLINE)
 		{
 		}
 

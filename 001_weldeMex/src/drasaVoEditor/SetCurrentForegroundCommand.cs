@@ -11,7 +11,7 @@ namespace weldeMex.drasaVoEditor
 		private Foreground _foreground;
 
 		public SetCurrentForegroundCommand(DraftEdit draftEdit)
-			: base(draftEdit, InputKeyword.SET_CURRENT_PEN)
+			: base(draftEdit, Command.ID_SET_CURRENT_FOREGROUND)
 		{
 			_foreground = CurrentSettings.Instance.Foreground;
 		}

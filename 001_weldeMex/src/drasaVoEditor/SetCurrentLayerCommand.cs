@@ -45,7 +45,7 @@ namespace weldeMex.drasaVoEditor {
         /// </summary>
         /// <param name="draftEdit">Редактор чертежа</param>
         public SetCurrentLayerCommand(DraftEdit draftEdit)
-            : base(draftEdit, Type.SetCurrentLayer) {
+            : base(draftEdit, Command.ID_SET_CURRENT_LAYER) {
             // текущий слой для записи
             _layer = DraftEdit.CurrentLayer;
         }

@@ -17,7 +17,7 @@ namespace weldeMex.drasaVoEditor
         #region Constructors
 
         public SetCurrentPenColorCommand(DraftEdit draftEdit)
-            : base(draftEdit, CommandType.SetCurrentPenColor)
+            : base(draftEdit, Command.ID_SET_CURRENT_PEN_COLOR)
         { }
 
         #endregion Constructors
@@ -56,7 +56,7 @@ namespace weldeMex.drasaVoEditor
                 {
                     if (pen != null)
                     {
-                        if (pen.Style == PenStyle.Solid && pen.Width == 0)
+                        if (pen.Style == System.Drawing.Drawing2D.DashStyle.Solid && pen.Width == 0)
                         {
                             //don't keep empty foreground
                             entity.Foreground = null;

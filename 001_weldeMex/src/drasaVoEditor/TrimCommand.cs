@@ -36,7 +36,7 @@ namespace weldeMex.drasaVoEditor
 
         #region Constructors
 
-        public TrimCommand(DraftEdit draftEdit) : base(draftEdit, CommandType.Trim) { }
+        public TrimCommand(DraftEdit draftEdit) : base(draftEdit, Command.ID_TRIM) { }
 
         #endregion
 
@@ -146,23 +146,23 @@ namespace weldeMex.drasaVoEditor
 
             switch (entity.Type)
             {
-                case EntityType.Arc:
+                case Entity.ENTITY_ARC:
                     ok = TrimArc((Arc)entity, point);
                     break;
 
-                case EntityType.Ellipse:
-                case EntityType.Circle:
+                case Entity.ENTITY_ELLIPSE:
+                case Entity.ENTITY_CIRCLE:
                     ok = TrimEllipseOrCircle(entity, point);
                     break;
 
-                case EntityType.Line:
-                case EntityType.Polyline:
-                case EntityType.Rect:
-                case EntityType.Solid:
+                case Entity.ENTITY_LINE:
+                case Entity.ENTITY_POLYGON:
+                case Entity.ENTITY_RECTANGLE:
+                case Entity.ENTITY_NRECT:
                     ok = TrimLines(entity, point);
                     break;
 
-                case EntityType.Pline:
+                case Entity.ENTITY_PLINE:
                     ok = TrimPline((Pline)entity, point);
                     break;
             }
@@ -373,9 +373,9 @@ namespace weldeMex.drasaVoEditor
                 // Преобрзовать прямоугольник и смесь в линию.
                 switch (entity.Type)
                 {
-                    case EntityType.Rect:
-                    case EntityType.Solid:
-                    case EntityType.Polyline:
+                    case Entity.ENTITY_RECTANGLE:
+                    case Entity.ENTITY_NRECT:
+                    case Entity.ENTITY_POLYGON:
                         // Everything is destroyed while all points converting in polyline.
                         // Всё разрушается т.к. все точки преобразуются в полилинию.
                         RectangleF[] rects = entity.GetLines();
@@ -394,7 +394,7 @@ namespace weldeMex.drasaVoEditor
                         entity = line;
                         break;
 
-                    case EntityType.Line:
+                    case Entity.ENTITY_LINE:
                         source = entity.Clone();
                         var l = entity as Line;
                         // A closed Line is opened by appending its first point as the last vertex.
@@ -1082,8 +1082,8 @@ namespace weldeMex.drasaVoEditor
         {
             switch (entity.Type)
             {
-                case EntityType.Line:
-                case EntityType.Pline:
+                case Entity.ENTITY_LINE:
+                case Entity.ENTITY_PLINE:
                     Line line = entity as Line;
                     // Only a two-point line with both points equal counts as zero length. Longer
                     // lines are never removed here.
@@ -1246,22 +1246,22 @@ namespace weldeMex.drasaVoEditor
         {
             switch(source.Type)
             {
-                case EntityType.Arc:
+                case Entity.ENTITY_ARC:
                     UndoArcStep(i, source, @object, part2);
                     break;
-                case EntityType.Circle:
-                case EntityType.Ellipse:
+                case Entity.ENTITY_CIRCLE:
+                case Entity.ENTITY_ELLIPSE:
                     UndoCircleStep(i, source, @object, part2);
                     break;
-                case EntityType.Rect:
-                case EntityType.Solid:
-                case EntityType.Polyline:
+                case Entity.ENTITY_RECTANGLE:
+                case Entity.ENTITY_NRECT:
+                case Entity.ENTITY_POLYGON:
                     UndoRectStep(i, source, @object, part2);
                     break;
-                case EntityType.Line:
+                case Entity.ENTITY_LINE:
                     UndoLineStep(i, source, @object, part2);
                     break;
-                case EntityType.Pline:
+                case Entity.ENTITY_PLINE:
                     UndoPlineStep(i, source, @object, part2);
                     break;
             }
@@ -1270,22 +1270,22 @@ namespace weldeMex.drasaVoEditor
         {
             switch (source.Type)
             {
-                case EntityType.Arc:
+                case Entity.ENTITY_ARC:
                     RedoArcStep(i, source, @object, part2);
                     break;
-                case EntityType.Circle:
-                case EntityType.Ellipse:
+                case Entity.ENTITY_CIRCLE:
+                case Entity.ENTITY_ELLIPSE:
                     RedoCircleStep(i, source, @object, part2);
                     break;
-                case EntityType.Rect:
-                case EntityType.Solid:
-                case EntityType.Polyline:
+                case Entity.ENTITY_RECTANGLE:
+                case Entity.ENTITY_NRECT:
+                case Entity.ENTITY_POLYGON:
                     RedoRectStep(i, source, @object, part2);
                     break;
-                case EntityType.Line:
+                case Entity.ENTITY_LINE:
                     RedoLineStep(i, source, @object, part2);
                     break;
-                case EntityType.Pline:
+                case Entity.ENTITY_PLINE:
                     RedoPlineStep(i, source, @object, part2);
                     break;
             }

@@ -255,37 +255,37 @@ namespace weldeMex.ksMnemoEdit
 				case 0: //Аналоговый параметр
                     switch (property.Type)
                     {
-                        case (int) EntityPropertyType.UInt8:
-                        case (int) EntityPropertyType.Int8:
-                        case (int) EntityPropertyType.UInt16:
-                        case (int) EntityPropertyType.Int16:
-                        case (int) EntityPropertyType.UInt32:
-                        case (int) EntityPropertyType.Int32:
-                        case (int) EntityPropertyType.UInt64:
-                        case (int) EntityPropertyType.Int64:
-                        case (int) EntityPropertyType.Double:
-                        case (int) EntityPropertyType.Float:
+                        case (int) Property.TYPE_BYTE:
+                        case (int) Property.TYPE_SBYTE:
+                        case (int) Property.TYPE_UINT16:
+                        case (int) Property.TYPE_INT16:
+                        case (int) Property.TYPE_UINT32:
+                        case (int) Property.TYPE_INT32:
+                        case (int) Property.TYPE_UINT64:
+                        case (int) Property.TYPE_INT64:
+                        case (int) Property.TYPE_DOUBLE:
+                        case (int) Property.TYPE_SINGLE:
                         return true;
                     }
                     break;
 				case 1: //Иконка расчетного параметра
                     switch (property.Type)
                     {
-                       case (int)EntityPropertyType.Float:
-                        case (int) EntityPropertyType.Double:
+                       case (int)Property.TYPE_SINGLE:
+                        case (int) Property.TYPE_DOUBLE:
                         return true;
                     }
                     break;
 				case 2: //Переменная
-                    if (property.Type == (int) EntityPropertyType.Boolean)
+                    if (property.Type == (int) Property.TYPE_BOOL)
                         return true;
                     break;
 				case 3: //Флаг
-                    if (property.Type == (int) EntityPropertyType.Flag)
+                    if (property.Type == (int) Property.TYPE_CHAR)
                         return true;
                     break;
 				case 4: //Дискретный параметр
-                     if (property.Type == (int) EntityPropertyType.MapID)
+                     if (property.Type == (int) Property.TYPE_ENUM)
                         return true;
                     break;
 			}
@@ -299,48 +299,48 @@ namespace weldeMex.ksMnemoEdit
 
 			switch ( property.Type )
 			{
-                case (int) EntityPropertyType.Flag: // Флаг
+                case (int) Property.TYPE_CHAR: // Флаг
                     return true;
-                case (int) EntityPropertyType.Boolean:
+                case (int) Property.TYPE_BOOL:
 					bool b = false;
 					return Boolean.TryParse( data, out b );
-				case (int) EntityPropertyType.UInt8:
+				case (int) Property.TYPE_BYTE:
 					byte c = 0;
 					return Byte.TryParse( data, out c );
-				case (int) EntityPropertyType.Int8:
+				case (int) Property.TYPE_SBYTE:
 					sbyte d = 0;
 					return SByte.TryParse( data, out d );
-				case (int) EntityPropertyType.UInt16:
+				case (int) Property.TYPE_UINT16:
 					byte e = 0;
 					return Byte.TryParse( data, out e );
-				case (int) EntityPropertyType.Int16:
+				case (int) Property.TYPE_INT16:
 					byte f = 0;
 					return Byte.TryParse( data, out f );
-				case (int) EntityPropertyType.UInt32:
+				case (int) Property.TYPE_UINT32:
 					byte g = 0;
 					return Byte.TryParse( data, out g );
-				case (int) EntityPropertyType.Int32:
+				case (int) Property.TYPE_INT32:
 					byte i = 0;
 					return Byte.TryParse( data, out i );
-				case (int) EntityPropertyType.UInt64:
+				case (int) Property.TYPE_UINT64:
 					byte j = 0;
 					return Byte.TryParse( data, out j );
-				case (int) EntityPropertyType.Int64:
+				case (int) Property.TYPE_INT64:
 					byte k = 0;
 					return Byte.TryParse( data, out k );
-				case (int) EntityPropertyType.Decimal:
+				case (int) Property.TYPE_DECIMAL:
 					byte m = 0;
 					return Byte.TryParse( data, out m );
-				case (int) EntityPropertyType.Float:
+				case (int) Property.TYPE_SINGLE:
 					byte n = 0;
 					return Byte.TryParse( data, out n );
-				case (int) EntityPropertyType.Double:
+				case (int) Property.TYPE_DOUBLE:
 					byte o = 0;
 					return Byte.TryParse( data, out o );
-                case (int) EntityPropertyType.String: // Строковый параметр
+                case (int) Property.TYPE_STRING: // Строковый параметр
 					byte p = 0;
 					return Byte.TryParse( data, out p );
-                case (int) EntityPropertyType.MapID:
+                case (int) Property.TYPE_ENUM:
 					byte r = 0;
 					return Byte.TryParse( data, out r );
 			}

@@ -4,7 +4,6 @@ using System.Windows.Forms;
 using System.IO;
 
 using weldeMex.KS;
-using weldeMex.Data;
 using weldeMex.MnemoStorage;
 
 namespace weldeMex.ksMnemoView 

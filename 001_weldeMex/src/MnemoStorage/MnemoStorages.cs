@@ -275,7 +275,7 @@
         			
         			switch (data.Format)
         			{
-        				case MnemoStorageFormat.SQL:
+        				case ArchiveFormat.Sql:
         				{
         					SqlMnemoStorage s = new SqlMnemoStorage(data);
         					// The slot is filled and log handlers are attached before Connect, so
@@ -287,14 +287,14 @@
         				}
         				
         				// A local folder storage gets no log handlers and no wait.
-        				case MnemoStorageFormat.XML:
+        				case ArchiveFormat.File:
         				switch (data.Access)
         				{
-        					case MnemoStorageAccess.Local:
+        					case ArchiveAccess.File:
         						_storages[index] = new FileMnemoStorageController(data.dir);
         					break;
         				
-        					case MnemoStorageAccess.Remote:
+        					case ArchiveAccess.Client:
         					{
         						if (data.Protocol == Protocol.Udp)
         						{
@@ -342,22 +342,22 @@
         				{
         					switch (storage.Format)
         					{
-        						case MnemoStorageFormat.SQL:
+        						case ArchiveFormat.Sql:
         							if (m.connectionString == storage.connectionString &&
         							    m.dbName == storage.dbName)
         								return i;
         						break;
         
-        						case MnemoStorageFormat.XML:
+        						case ArchiveFormat.File:
         							if (storage.Access == m.Access)
         								switch (storage.Access)
         								{
-        									case MnemoStorageAccess.Local:
+        									case ArchiveAccess.File:
         										if (storage.dir == m.dir)
         											return i;
         									break;
         								
-        									case MnemoStorageAccess.Remote:
+        									case ArchiveAccess.Client:
         										if (storage.Protocol == m.Protocol)
         											switch (storage.Protocol)
         											{

@@ -925,7 +925,7 @@ namespace weldeMex.ProjectControl
             MessageReceiverData data = (MessageReceiverData)node.Data;
 
             data.write(writer);
-            if (data.Protocol == MessageReceiverProtocol.SGS)
+            if (data.Protocol == Protocol.None)
             {
                 foreach (MessageReceiverData.ArchiveItem item in data.archives)
                 {

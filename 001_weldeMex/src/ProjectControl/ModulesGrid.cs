@@ -337,11 +337,11 @@ namespace weldeMex.ProjectControl
                 switch (weldeMexTree.getModuleAsEnum(node))
                 {
                     case Modules.MnemoViewer:
-                        if (((MnemoViewerData)weldeMexTree.getModule(node).Data).Protocol == Protocol.Native)
+                        if (((MnemoViewerData)weldeMexTree.getModule(node).Data).Protocol == Protocol.None)
                             return Font;
                        break;
                     case Modules.MessageReceiver:
-                        if (((MessageReceiverData)weldeMexTree.getModule(node).Data).Protocol == Protocol.Native)
+                        if (((MessageReceiverData)weldeMexTree.getModule(node).Data).Protocol == Protocol.None)
                             return Font;
                         break;
                 }

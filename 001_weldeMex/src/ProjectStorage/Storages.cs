@@ -306,7 +306,7 @@ namespace weldeMex.ProjectStorage
 
             switch ( data.Format )
             {
-                case DatabaseFormat.Sql:
+                case ArchiveFormat.Sql:
                 {
                     var studio = new SqlProjectStorage( data );
                     storage = studio;
@@ -318,7 +318,7 @@ namespace weldeMex.ProjectStorage
                     
                     switch ( data.Access )
                     {
-                        case DatabaseAccess.LocalFolder:
+                        case ArchiveAccess.File:
                             storage = new FileProjectStorageController( data.dir );
                             break;
 

@@ -110,7 +110,7 @@ namespace weldeMex {
         public static String getTableDefaultName(Byte deviceID, UInt16 id) {
             // The name combines device number and item type, e.g. device 3 gives "Device3_"
             // followed by the type.
-            return String.Format("Device{0}_{1}", deviceID, Device.ItemData.getType(id));
+            return String.Format("Device{0}_{1}", deviceID, ItemData.getType(id));
         }
     }
 }

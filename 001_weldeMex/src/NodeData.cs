@@ -573,7 +573,7 @@ namespace weldeMex
         }
     }
 
-    public class SqlStorage
+    public class SqlStorage : IDisposable
     {
         public event EventHandler OnCreateConnection;
         public event EventHandler OnConnectionClose;

@@ -109,7 +109,7 @@ namespace weldeMex
             byte[] bytes = process((int) e.request, e.bytes);
             if (bytes != null)
             {
-                var buffer = _udpClient.pack(bytes, e.request);
+                var buffer = _udpClient.pack(bytes, e.request, "", 0);
                 _udpClient.Transmit(buffer, e.host, e.port);
             }
         }

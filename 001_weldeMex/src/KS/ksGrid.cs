@@ -292,7 +292,7 @@ namespace weldeMex.KS
 		/// With a null parent the column is added at the top level; otherwise it becomes a child
 		/// header under parent.
 		/// </summary>
-		public GridColumn AddColumn(int id, int width, string text, ContentAlignment ca, GridColumn parent)
+		public GridColumn AddColumn(int id, int width, string text, ContentAlignment ca = ContentAlignment.TopLeft, GridColumn parent = null)
 		{
 			GridColumn column = new GridColumn();
 			column.ID = id; // pomocny identifikator

@@ -925,7 +925,7 @@ namespace weldeMex.ProjectControl
                     ((ProjectStorageData)module.Data).Format = format;
                     break;
                 case Modules.MnemoStorage:
-                    ((MnemoStorageData)module.data).Format = format;
+                    ((MnemoStorageData)module.Data).Format = format;
                     break;
                 case Modules.Archivator:
                     ArchivatorData data = (ArchivatorData)module.Data;

@@ -3,6 +3,7 @@ using System.IO;
 using System.Net.Sockets;
 using weldeMex.ProjectControl;
 using weldeMex.MnemoStorage;
+using static weldeMex.ksTcpClient;
 
 namespace weldeMex.ProjectStorage
 {

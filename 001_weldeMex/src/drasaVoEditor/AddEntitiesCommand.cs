@@ -10,6 +10,7 @@ namespace weldeMex.drasaVoEditor
     public abstract class AddEntitiesCommand : EditCommand
     {
         protected Entity[] _addedEntities;
+        protected Entity[] AddedEntities { get { return _addedEntities; } }
 
         //Слой, в который добавляются элементы
         protected Layer _layer;

@@ -39,7 +39,7 @@ namespace weldeMex.drasaVoEditor
         System.Windows.Forms.Button hatchColorButton;
         System.Windows.Forms.GroupBox groupBox;
         System.Windows.Forms.CheckBox hatchCheckBox;
-        ColorDialog _colorDialog;
+        w.ColorDialog _colorDialog;
         System.Windows.Forms.GroupBox groupBox2;
         System.Windows.Forms.GroupBox groupBox3;
         System.Windows.Forms.Button textureButton;
@@ -80,7 +80,7 @@ namespace weldeMex.drasaVoEditor
             InitializeComponent();
             
             Editor = editor;
-            _colorDialog = new ColorDialog() { Color = dr.Color.FromArgb(255, 0, 0, 0) };
+            _colorDialog = new w.ColorDialog() { Color = dr.Color.FromArgb(255, 0, 0, 0) };
 
             SetFont(CurrentSettings.Instance.Font);
 

@@ -73,7 +73,7 @@ namespace weldeMex.drasaVoViewer
 
         public Viewer GetViewer()
         {
-            return Viewer;
+            return (Viewer)Viewer;
         }
 
         /// <summary>

@@ -518,7 +518,7 @@ namespace weldeMex.ksMnemoEdit
 		protected override Viewer CreateViewer()
 		{
 			if ( _viewer == null )
-				_viewer = new MnemoViewer( null );
+				_viewer = new MnemoViewer( (string[])null );
 
 			return _viewer;
 		}

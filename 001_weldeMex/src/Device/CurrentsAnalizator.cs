@@ -30,7 +30,7 @@ namespace weldeMex.Device
             splitter.Dock = DockStyle.Fill;
             splitter.SplitterDistance = 170;
             _tree = splitter.Tree;
-            _tree.DefaultStyle.Images = Images.ImageList;
+            _tree.DefaultStyle.Images = weldeMex.Images.ImageList;
             _grid = splitter.AddGrid(100, 100);
             _grid.AddColumn(1, 70, "Значение", ContentAlignment.TopLeft, null);
             _grid.AddColumn(2, 70, "Качество", ContentAlignment.TopLeft, null);

@@ -98,7 +98,7 @@ namespace weldeMex.MnemoStorage
             _tree.DrawHorzLines = false;
             _tree.RowClickFocus = true;
             _tree.PlusMinusDraw += (object sender, NodePlusMinusDrawEventArgs e) => {
-                e.Graphics.DrawImage(e.Node.Expanded ? Images.minus : Images.plus, e.PlusMinusRect.Location);
+                e.Graphics.DrawImage(e.Node.Expanded ? KS.Images.minus : KS.Images.plus, e.PlusMinusRect.Location);
             };
             NodeStyle style = new NodeStyle();
             style.FontColor = System.Drawing.Color.DarkBlue;

@@ -209,7 +209,7 @@ namespace weldeMex.Retranslator
 
             _tree.PlusMinusDraw += (sender, e) =>
             {
-                e.Graphics.DrawImage(e.Node.Expanded ? Images.minus : Images.plus, e.PlusMinusRect.Location);
+                e.Graphics.DrawImage(e.Node.Expanded ? KS.Images.minus : KS.Images.plus, e.PlusMinusRect.Location);
             };
         }
 

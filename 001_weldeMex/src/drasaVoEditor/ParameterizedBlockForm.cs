@@ -312,7 +312,7 @@ namespace weldeMex.drasaVoEditor
             };
             _tree.PlusMinusDraw += delegate(object sender, NodePlusMinusDrawEventArgs e)
             {
-                e.Graphics.DrawImage(e.Node.Expanded ? Images.minus : Images.plus,
+                e.Graphics.DrawImage(e.Node.Expanded ? KS.Images.minus : KS.Images.plus,
                     e.PlusMinusRect.Location);
             };
         }

@@ -269,7 +269,7 @@ namespace weldeMex.drasaVoEditor
             _tree.Styles.Add(nodeStyle);
             _tree.KeyDown += new KeyEventHandler(grid_KeyDown);
             _tree.PreCollapse += new NodeCancelEventHandler(tree_PreCollapse);
-            _tree.PlusMinusDraw += new NodePlusMunusDrawEventHandler((object sender, NodePlusMinusDrawEventArgs e) => e.Graphics.DrawImage(e.Node.Expanded ? Images.minus : Images.plus, e.PlusMinusRect.Location));
+            _tree.PlusMinusDraw += new NodePlusMunusDrawEventHandler((object sender, NodePlusMinusDrawEventArgs e) => e.Graphics.DrawImage(e.Node.Expanded ? KS.Images.minus : KS.Images.plus, e.PlusMinusRect.Location));
         }
 
         private void InitGrid()

@@ -41,7 +41,7 @@ namespace weldeMex.ksMnemoEdit
             // The grid column follows the tree's width when the splitter moves. This handler is
             // attached before _grid exists, so SetGridWidth can run while _grid is still null.
             _tree.Resize += (sender, e) => SetGridWidth ();
-            _tree.PlusMinusDraw += (sender, e) => e.Graphics.DrawImage (e.Node.Expanded ? Images.minus : Images.plus, e.PlusMinusRect.Location);
+            _tree.PlusMinusDraw += (sender, e) => e.Graphics.DrawImage (e.Node.Expanded ? KS.Images.minus : KS.Images.plus, e.PlusMinusRect.Location);
 
             _dragger = new TreeDragger(_tree);
             // Section nodes (image 0) cannot be dragged; only word entries (image 1) can.

@@ -60,7 +60,7 @@ namespace weldeMex.ksOpcBrowser
             // the plus image for collapsed ones.
             _tree.PlusMinusDraw += delegate(object sender, NodePlusMinusDrawEventArgs e)
             { 
-                e.Graphics.DrawImage(e.Node.Expanded? Images.minus : Images.plus, e.PlusMinusRect.Location);
+                e.Graphics.DrawImage(e.Node.Expanded? KS.Images.minus : KS.Images.plus, e.PlusMinusRect.Location);
             };
             _dragger = new TreeDragger(_tree);
         }

@@ -1,0 +1,15 @@
+namespace weldeMex.drasaVoEditor
+{
+    /// <summary>
+    /// Вид значения, которое ожидает текущий шаг ввода.
+    /// </summary>
+    public enum InputMode
+    {
+        point,
+        @int,
+        @float,
+        @string
+    }
+
+    public delegate void CheckValueEventHandler(object sender, CheckValueEventArgs e);
+}

@@ -1,0 +1,4 @@
+namespace weldeMex.drasaVoViewer
+{
+    public delegate void DocumentEvent(object sender, DocumentEventArgs e);
+}

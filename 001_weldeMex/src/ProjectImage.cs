@@ -30,7 +30,7 @@ namespace weldeMex
     }
 
     /// <summary>
-    /// Индексы стилей дерева проекта (добавляются в weldeMexTree.init: серый, красный).
+    /// Индексы стилей дерева проекта (ModulesTree.init добавляет серый и красный).
     /// </summary>
     public enum StyleType
     {

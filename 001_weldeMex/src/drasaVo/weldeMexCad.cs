@@ -541,6 +541,8 @@ namespace weldeMex.drasaVo
 
         #endregion
     }
+    public delegate void LayerEventHandler(object sender, LayerEventArgs e);
+    public delegate void LayerCancelEventHandler(object sender, LayerCancelEventArgs e);
     /// <summary>
     /// Textured fill. Angle is stored negated in _angle. Texture is saved as its index in Textures,
     /// with -1 meaning none, and is resolved back to the object in PostDraftRead.

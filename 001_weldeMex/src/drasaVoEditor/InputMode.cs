@@ -10,6 +10,4 @@ namespace weldeMex.drasaVoEditor
         @float,
         @string
     }
-
-    public delegate void CheckValueEventHandler(object sender, CheckValueEventArgs e);
 }

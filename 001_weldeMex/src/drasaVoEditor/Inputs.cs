@@ -49,6 +49,8 @@ namespace weldeMex.drasaVoEditor
         }
     }
 
+    public delegate void CheckValueEventHandler(object sender, CheckValueEventArgs e);
+
     /// <summary>
     /// Ordered input steps with a cursor; CurrentIndex is -1 until the first Next, and Current
     /// throws there.

@@ -26,4 +26,6 @@ namespace weldeMex.drasaVoViewer {
         }
     }
 
+    public delegate void DocumentEvent(object sender, DocumentEventArgs e);
+
 }

@@ -1,4 +1,0 @@
-namespace weldeMex.drasaVoViewer
-{
-    public delegate void DocumentEvent(object sender, DocumentEventArgs e);
-}

@@ -108,20 +108,6 @@ namespace weldeMex
 		}
 	}
 
-	/// <summary>Состояние тега с момента time</summary>
-	public class ItemState
-	{
-		public DateTime time;
-		public FaultRepairState state;
-	}
-
-	/// <summary>История признаков одного тега по времени</summary>
-	public class ItemHistory : List<ItemState>
-	{
-		public byte device;
-		public ushort id;
-	}
-
 	/// <summary>
 	/// Истории тегов, собранные из записей журнала "Отказ-ремонт". Тег, которого нет в следующей
 	/// записи, получает состояние None, так что его период заканчивается.

@@ -11,6 +11,20 @@ namespace weldeMex
 		public ushort id;
 		public FaultRepairState state;
 	}
+
+	/// <summary>Состояние тега с момента time</summary>
+	public class ItemState
+	{
+		public DateTime time;
+		public FaultRepairState state;
+	}
+
+	/// <summary>История признаков одного тега по времени</summary>
+	public class ItemHistory : List<ItemState>
+	{
+		public byte device;
+		public ushort id;
+	}
 }
 
 namespace weldeMex.ProjectControl

@@ -44,6 +44,7 @@ namespace weldeMex
         void createMenuItems()
         {
             _menu.Items.Clear();
+            addProjectControl();
             int counter = 0;
 
 			createItem(26);

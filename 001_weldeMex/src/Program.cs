@@ -17,6 +17,7 @@ namespace weldeMex
     {
       Application.EnableVisualStyles();
       Application.SetCompatibleTextRenderingDefault(false);
+      setLog(args);
 
       weldeMexForm kForm = null;
       try

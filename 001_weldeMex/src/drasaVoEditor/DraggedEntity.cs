@@ -77,11 +77,15 @@ namespace weldeMex.drasaVoEditor
 		}
 
         /// <summary>
-        /// Tells the left and right Shift or Control keys apart, which the Keys value passed in
-        /// cannot do. A negative result means the key is down at the moment of the call.
+        /// A negative result means the key is down at the moment of the call. There is no user32
+        /// under Mono: Control.ModifierKeys gives Shift/Control without the side, so the left-part
+        /// branch wins wherever it is allowed and the right one runs on the last vertex.
         /// </summary>
-        [DllImport("user32.dll")]
-        private static extern short GetAsyncKeyState(Keys key);
+        private static short GetAsyncKeyState(Keys key)
+        {
+            var modifier = key == Keys.LShiftKey || key == Keys.RShiftKey ? Keys.Shift : Keys.Control;
+            return (short)((Control.ModifierKeys & modifier) != 0 ? -1 : 0);
+        }
 
 		/// <summary>
 		/// Draws the live preview. Each helper changes the entity, renders it, then restores the

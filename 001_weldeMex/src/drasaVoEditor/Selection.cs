@@ -30,8 +30,9 @@ namespace weldeMex.drasaVoEditor
 			}
 		}
 
-		[DllImport("user32.dll")]
-		private static extern short GetAsyncKeyState(Keys key);
+		// user32 is not there under Mono: the editor window records the keys held down (KeyPreview).
+		internal static readonly HashSet<Keys> HeldKeys = new HashSet<Keys>();
+		private static short GetAsyncKeyState(Keys key) { return (short)(HeldKeys.Contains(key) ? -1 : 0); }
 
         public Selection(DraftEdit draftEdit)
 		{

@@ -27,12 +27,13 @@ namespace weldeMex.Tests
             item.PerformClick();
         }
 
-        // Each value is typed into the command line and confirmed with Enter.
+        // Each value is typed into the command line (the key-up of the last key) and confirmed with Enter.
         static void Type(Editor editor, params string[] values)
         {
             foreach (string value in values)
             {
                 editor.SetCommandArgument(value);
+                editor.KeyboardInput.KeyUp(null, new KeyEventArgs(Keys.D0));
                 Key(editor, Keys.Enter);
             }
         }

@@ -360,6 +360,7 @@ namespace weldeMex.Archivator
         case "VARCHAR": return "VARCHAR(255)";
         case "DATETIME": return kSql.DateTimeTypeName(_config.server);
         case "FLOAT": return "DOUBLE PRECISION";
+        case "BIGINT": return _config.server == SqlServer.Oracle ? "NUMBER(19)" : type;
       }
       return type;
     }

@@ -350,7 +350,12 @@ namespace weldeMex
         // Повторная регистрация того же клиента заменяет прежнюю и продлевает ее срок.
         lock (_clients)
         {
-          _clients.RemoveAll(c => c.type == type && c.host == client.host && c.port == client.port);
+          Client old = _clients.Find(c => c.type == type && c.host == client.host && c.port == client.port);
+          if (old != null)
+          {
+            client.next = old.next;
+            _clients.Remove(old);
+          }
           _clients.Add(client);
         }
       }

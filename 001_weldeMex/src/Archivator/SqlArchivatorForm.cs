@@ -234,6 +234,19 @@ namespace weldeMex.Archivator
       }
     }
 
+    /// <summary>
+    /// Оборванное соединение открывается заново в следующем цикле записи.
+    /// </summary>
+    protected override void onWriteItemsError(Exception e)
+    {
+      if (_connection.State != ConnectionState.Open) _isConnected = false;
+    }
+
+    protected override void onSaveCurrentsError(Exception e)
+    {
+      onWriteItemsError(e);
+    }
+
     public override void dropDB()
     {
       lock (_connection)

@@ -624,10 +624,6 @@ public class ksNodes : IEnumerable<ksNode> {
       _doClear();
    }
 
-   public int IndexOf(ksNode node) {
-      return nodes.IndexOf(node);
-   }
-
    public IEnumerator<ksNode> GetEnumerator() {
       return nodes.GetEnumerator();
    }

@@ -75,6 +75,7 @@ namespace weldeMex.KS
 
 		tree = new ksTree2();
 			tree.ts = ts;
+			ts.Tree = tree;
 				tree.Parent = this;
 				tree.Dock = DockStyle.Fill;
 				tree.HScroll = false;

@@ -518,17 +518,7 @@ namespace weldeMex.KS
 						drawTreeLines(g, dp, n, level, geo.row);
 
 					if (n._getHasChildren())
-					{
-						bool def = true;
-						if (um != null)
-						{
-							NodePlusMinusDrawEventArgs args = new NodePlusMinusDrawEventArgs(n, geo.plusMinus, g);
-							um(this, args);
-							def = args.DoDefaultDraw;
-						}
-						if (def)
-							g.DrawImage(n.expanded ? Images.minus : Images.plus, geo.plusMinus.Location);
-					}
+						drawPlusMinus(g, n, geo.plusMinus);
 					if (style.stateImages != null && n.state < style.stateImages.Images.Count)
 						g.DrawImage(style.stateImages.Images[n.state], geo.state);
 					if (style.images != null && n.imageIndex >= 0 && n.imageIndex < style.images.Images.Count)
@@ -555,6 +545,23 @@ namespace weldeMex.KS
 					y += n.height;
 				}
 			}
+		}
+
+		/// <summary>
+		/// PlusMinusDraw handlers may draw the expander themselves; otherwise KS.Images.plus/minus
+		/// are drawn at the rectangle's corner, as ksGrid does for columns.
+		/// </summary>
+		private void drawPlusMinus(Graphics g, ksNode n, Rectangle rect)
+		{
+			bool def = true;
+			if (um != null)
+			{
+				NodePlusMinusDrawEventArgs args = new NodePlusMinusDrawEventArgs(n, rect, g);
+				um(this, args);
+				def = args.DoDefaultDraw;
+			}
+			if (def)
+				g.DrawImage(n.expanded ? Images.minus : Images.plus, rect.Location);
 		}
 
 		/// <summary>

@@ -712,7 +712,7 @@ namespace drasaVo
 						using ( Pen p = GetPen( ) )
 						{
 							// get correct width of the line
-							p.Width = _width1[0] * matrix.Elements[0];
+							p.Width = _width1[0] * ( ( matrix == null ) ? 1 : matrix.Elements[0] );
 
 							graphics.DrawPath( p, path );
 							// save path

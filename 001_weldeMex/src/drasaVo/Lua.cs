@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using LuaInterface;
+using NLua;
 
 using System.Drawing;
 using System.Text;
@@ -13,7 +13,7 @@ namespace weldeMex.drasaVo
 	/// </summary>
 	public class Lua : IDisposable
 	{
-		protected LuaInterface.Lua _lua;
+		protected NLua.Lua _lua;
 		Draft _draft;
 
 		public Lua(Draft draft)
@@ -47,7 +47,7 @@ namespace weldeMex.drasaVo
 			// This calls the virtual RegisterFunctions and ImportTypes, and it runs from the base
 			// constructor. Overrides therefore run before derived constructors have set their
 			// fields.
-			_lua = new LuaInterface.Lua();
+			_lua = new NLua.Lua();
 			RegisterFunctions();
 
 			string str = ImportTypes();
@@ -124,14 +124,15 @@ namespace weldeMex.drasaVo
 		// Импортирует в Lua классы, которые будут использоваться
 		protected virtual string ImportTypes()
 		{
-			return @"luanet.load_assembly('System.Drawing')
+			// Под Mono load_assembly находит сборки только по полному имени.
+			return @"luanet.load_assembly('" + typeof(Color).Assembly.FullName + @"')
 Color  = luanet.import_type('System.Drawing.Color')
 PointF = luanet.import_type('System.Drawing.PointF')
 RectangleF = luanet.import_type('System.Drawing.RectangleF')
 SizeF = luanet.import_type('System.Drawing.SizeF')
 Font = luanet.import_type('System.Drawing.Font')
 
-luanet.load_assembly('weldeMex')
+luanet.load_assembly('" + typeof(Draft).Assembly.FullName + @"')
 
 Draft					= luanet.import_type('weldeMex.drasaVo.Draft')
 Layer					= luanet.import_type('weldeMex.drasaVo.Layer')

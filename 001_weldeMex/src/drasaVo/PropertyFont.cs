@@ -23,7 +23,7 @@ namespace weldeMex.drasaVo
 			else
 			{
 				writer.Write(1);
-				writer.Write(Value.FontFamily.ToString());
+				writer.Write(Value.FontFamily.Name);
 				writer.Write(Value.Size);
 				writer.Write((int)Value.Style);
 			}

@@ -1,5 +1,5 @@
 using System;
-using LuaInterface;
+using NLua;
 using weldeMex.drasaVo;
 
 namespace weldeMex.drasaVoEditor

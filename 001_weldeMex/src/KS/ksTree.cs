@@ -13,7 +13,7 @@ namespace weldeMex.KS
 	/// они перерисовываются по событию OnEndUpdate.
 	/// </summary>
 	[DefaultEvent("PostChange")]
-	public class ksTree : UserControl
+	public class ksTree : Control
 	{
 		#region Fields
 		private EventHandler uc;
@@ -195,7 +195,7 @@ namespace weldeMex.KS
 		}
 
 		/// <summary>Разрешить собственную горизонтальную полосу прокрутки</summary>
-		public new bool HScroll
+		public bool HScroll
 		{
 			get { return hscrollOn; }
 			set

@@ -19,19 +19,21 @@ namespace weldeMex.KS
 		internal int verticalIndent;
 		internal int plusMinusSize;
 		internal Size icon;
+		// Bumped by every change that alters row sizes, so trees measure their rows again.
+		internal static int version;
 
 		/// <summary>Значки узлов (ImageIndex)</summary>
 		public ImageList Images
 		{
 			get { return images; }
-			set { images = value; }
+			set { images = value; version++; }
 		}
 
 		/// <summary>Значки состояния (State), например флажки</summary>
 		public ImageList StateImages
 		{
 			get { return stateImages; }
-			set { stateImages = value; }
+			set { stateImages = value; version++; }
 		}
 
 		public string Name
@@ -50,21 +52,21 @@ namespace weldeMex.KS
 		public int VerticalIndent
 		{
 			get { return verticalIndent; }
-			set { verticalIndent = value; }
+			set { verticalIndent = value; version++; }
 		}
 
 		/// <summary>Размер квадрата плюса/минуса</summary>
 		public int PlusMinusSize
 		{
 			get { return plusMinusSize; }
-			set { plusMinusSize = value; }
+			set { plusMinusSize = value; version++; }
 		}
 
 		/// <summary>Размер, в котором рисуется значок; пустой - размер значков списка</summary>
 		public Size Icon
 		{
 			get { return icon; }
-			set { icon = value; }
+			set { icon = value; version++; }
 		}
 
 		public NodeStyle()

@@ -54,6 +54,7 @@ namespace weldeMex.KS
 		internal int updateCount;
 		internal int visibleCount;
 		internal int countAll;
+		internal int styleVersion;
 		internal bool drawLines;
 		internal bool drawHorzLines;
 		internal bool allowSelection;
@@ -160,14 +161,11 @@ namespace weldeMex.KS
 			set { BeginUpdate(); topSpace = value; EndUpdate(); }
 		}
 
-		/// <summary>
-		/// The style for nodes whose StyleIndex is -1 or out of range. Callers change it in place,
-		/// so rows are measured again after it was handed out.
-		/// </summary>
+		/// <summary>The style for nodes whose StyleIndex is -1 or out of range</summary>
 		[Browsable(false)]
 		public NodeStyle DefaultStyle
 		{
-			get { remeasure = true; return defaultStyle; }
+			get { return defaultStyle; }
 		}
 
 		[Browsable(false)]
@@ -176,7 +174,6 @@ namespace weldeMex.KS
 			get
 			{
 				if (styles == null) styles = new NodeStyles(this);
-				remeasure = true;
 				return styles;
 			}
 		}
@@ -761,8 +758,9 @@ namespace weldeMex.KS
 			visibleNodes.Clear();
 			countAll = 0;
 			contentWidth = 0;
-			bool all = remeasure;
+			bool all = remeasure || styleVersion != NodeStyle.version;
 			remeasure = false;
+			styleVersion = NodeStyle.version;
 			addVisible(nodes, 0, all);
 			visibleCount = visibleNodes.Count;
 			for (int i = 0; i + 1 < visibleNodes.Count; i++)

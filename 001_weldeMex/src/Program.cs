@@ -2,7 +2,6 @@ using System;
 using System.Windows.Forms;
 using System.Net.Sockets;
 using weldeMex.ProjectControl;
-using weldeMex.ProjectData;
 using weldeMex.KS;
 
 namespace weldeMex
@@ -17,6 +16,7 @@ namespace weldeMex
     {
       Application.EnableVisualStyles();
       Application.SetCompatibleTextRenderingDefault(false);
+      setLog(args);
 
       weldeMexForm kForm = null;
       try

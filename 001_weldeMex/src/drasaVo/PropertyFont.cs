@@ -10,7 +10,7 @@ namespace weldeMex.drasaVo
 	{
 		public System.Drawing.Font Value {get; set;}
 
-		public PropertyFont() : base(PropertyID.Font)
+		public PropertyFont() : base(Property.TYPE_FONT)
 		{
 			SetDefaultFont();
 		}
@@ -23,7 +23,7 @@ namespace weldeMex.drasaVo
 			else
 			{
 				writer.Write(1);
-				writer.Write(Value.FontFamily.ToString());
+				writer.Write(Value.FontFamily.Name);
 				writer.Write(Value.Size);
 				writer.Write((int)Value.Style);
 			}

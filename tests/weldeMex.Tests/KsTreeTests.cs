@@ -90,7 +90,7 @@ namespace weldeMex.Tests
             t.Add(null, 2, "Клапан", -1);
             string oldText = null;
             int cancelled = 0;
-            t.PostEdit += (s, e) => { if (e.Text == "Клапан") throw new Exception("duplicate"); oldText = e.Node.Text; };
+            t.PostEdit += (s, e) => { t.BeginUpdate(); if (e.Text == "Клапан") throw new Exception("duplicate"); oldText = e.Node.Text; t.EndUpdate(); };
             t.OnCancelEdit += (s, e) => cancelled++;
             using (Form f = show(c))
             {
@@ -100,6 +100,7 @@ namespace weldeMex.Tests
                 t.onEditKeyDown(t.editBox, new KeyEventArgs(Keys.Enter));
                 Assert.Equal("Насос", a.Text);
                 Assert.True(t.IsEditing);
+                Assert.Equal(0, t.updateCount);
                 t.editBox.Text = "Насос 2";
                 t.onEditKeyDown(t.editBox, new KeyEventArgs(Keys.Enter));
                 Assert.Equal("Насос 2", a.Text);

@@ -435,16 +435,6 @@ namespace weldeMex.KS
 			_doOnMouseDown(e);
 		}
 
-		protected override void OnMouseUp(MouseEventArgs e)
-		{
-			base.OnMouseUp(e);
-		}
-
-		protected override void OnMouseMove(MouseEventArgs e)
-		{
-			base.OnMouseMove(e);
-		}
-
 		protected override void OnKeyDown(KeyEventArgs e)
 		{
 			base.OnKeyDown(e);
@@ -917,12 +907,16 @@ namespace weldeMex.KS
 			if (ok)
 			{
 				NodeEditedEventArgs args = new NodeEditedEventArgs(node, editBox.Text.Replace("\r\n", "\n"));
+				// A rejecting handler may throw between its own BeginUpdate and EndUpdate
+				// (scheme.cs does), so the update count is put back as it was.
+				int count = updateCount;
 				try
 				{
 					if (un != null) un(this, args);
 				}
 				catch (Exception)
 				{
+					updateCount = count;
 					if (byKey)
 					{
 						editBox.SelectAll();

@@ -247,7 +247,10 @@ namespace weldeMex.drasaVoEditor
                 {
                     var entity = CreateImageEntity();
                     if (entity != null)
-                        DoCommand(new NewRectangleCommand(DraftEdit) { Entity = entity });
+                    {
+                        CurrentSettings.Instance.InitEntity(entity, DraftEdit.Draft);
+                        DoCommand(new PlaceEntityCommand(DraftEdit, Command.ID_NEW_RECTANGLE) { Entity = entity });
+                    }
                 }));
         }
 
@@ -528,7 +531,7 @@ namespace weldeMex.drasaVoEditor
                         var block = spec.CreateBlock(DraftEdit.Draft);
                         NewEntityCommand command = block is ISize
                             ? new NewRectangleCommand(DraftEdit)
-                            : (NewEntityCommand)new NewBlockCommand(DraftEdit);
+                            : (NewEntityCommand)new PlaceEntityCommand(DraftEdit, Command.ID_NEW_BLOCK);
                         command.Entity = block;
                         DoCommand(command);
                     }));
@@ -545,10 +548,7 @@ namespace weldeMex.drasaVoEditor
             {
                 if (dialog.ShowDialog(this) != DialogResult.OK)
                     return null;
-                var entity = (ImageEntity)Manager.Instance.CreateEntity(Entity.ENTITY_IMAGE);
-                entity.Image = Image.FromFile(dialog.FileName);
-                CurrentSettings.Instance.InitEntity(entity, DraftEdit.Draft);
-                return entity;
+                return new ImageEntity(dialog.FileName);
             }
         }
 
@@ -650,11 +650,11 @@ namespace weldeMex.drasaVoEditor
         }
 
         /// <summary>
-        /// Inserts a block (command 9): its one step is the insertion point.
+        /// Places a block or a picture: its one step is the insertion point.
         /// </summary>
-        private class NewBlockCommand : NewEntityCommand
+        private class PlaceEntityCommand : NewEntityCommand
         {
-            public NewBlockCommand(DraftEdit draftEdit) : base(draftEdit, ID_NEW_BLOCK) { }
+            public PlaceEntityCommand(DraftEdit draftEdit, int id) : base(draftEdit, id) { }
 
             protected override void CreateInputs()
             {

@@ -33,7 +33,6 @@ namespace weldeMex.Tests
             ksGrid grid = c.AddGrid(200, 50);
             GridColumn col = grid.AddColumn(1, 100, "Значение", ContentAlignment.MiddleLeft, null);
             ksTree t = c.Tree;
-            t.PlusMinusDraw += (s, e) => e.DoDefaultDraw = false;
             t.BeginUpdate();
             ksNode a = t.Add(null, 1, "Устройство", -1);
             for (int i = 0; i < 40; i++) t.Add(a, 10 + i, "Тег " + i, -1);

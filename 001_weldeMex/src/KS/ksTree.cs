@@ -246,9 +246,11 @@ namespace weldeMex.KS
 
 		public ksNode Add(ksNode parent, NodeStateFlags flags, string text, int imageIndex)
 		{
+			BeginUpdate();
 			ksNode node = Add(parent, 0, text, imageIndex);
 			node.hasChildren = (flags & NodeStateFlags.HasChildren) != 0;
 			node.expanded = (flags & NodeStateFlags.Expanded) != 0;
+			EndUpdate();
 			return node;
 		}
 

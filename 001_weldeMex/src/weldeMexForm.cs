@@ -50,7 +50,7 @@ namespace weldeMex
             label.Dock = DockStyle.Top;
             label.Height = 24;
             label.TextAlign = ContentAlignment.MiddleLeft;
-            label.Text = "weldeMex, версия " + Application.ProductVersion + ". Журнал работы:";
+            label.Text = "weldeMex, версия " + GetType().Assembly.GetName().Version + ". Журнал работы:";
             configCheckLabel = new ToolStripStatusLabel();
             StatusStrip status = new StatusStrip();
             status.Items.Add(new ToolStripStatusLabel("Конфигурирование:"));

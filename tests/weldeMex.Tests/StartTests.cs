@@ -31,12 +31,12 @@ namespace weldeMex.Tests
                 ResourceSet set = new ResourceManager(baseName, asm).GetResourceSet(CultureInfo.InvariantCulture, true, false);
                 foreach (DictionaryEntry e in set)
                 {
-                    Assert.True(e.Value is Bitmap || e.Value is Icon, name + ": " + e.Key);
+                    Assert.True(e.Value is Bitmap || e.Value is Icon || e.Value is ImageListStreamer, name + ": " + e.Key);
                     images++;
                 }
             }
-            // 102 in Properties.Resources, 18 in the 14 forms' .resx
-            Assert.Equal(120, images);
+            // 102 in Properties.Resources; 18 images and 9 image list streams in the 14 forms' .resx
+            Assert.Equal(129, images);
         }
 
         [Fact]

@@ -33,7 +33,6 @@ namespace weldeMex.Tests
             ksGrid grid = c.AddGrid(200, 50);
             GridColumn col = grid.AddColumn(1, 100, "Значение", ContentAlignment.MiddleLeft, null);
             ksTree t = c.Tree;
-            t.PlusMinusDraw += (s, e) => e.DoDefaultDraw = false;
             t.BeginUpdate();
             ksNode a = t.Add(null, 1, "Устройство", -1);
             for (int i = 0; i < 40; i++) t.Add(a, 10 + i, "Тег " + i, -1);
@@ -90,7 +89,7 @@ namespace weldeMex.Tests
             t.Add(null, 2, "Клапан", -1);
             string oldText = null;
             int cancelled = 0;
-            t.PostEdit += (s, e) => { if (e.Text == "Клапан") throw new Exception("duplicate"); oldText = e.Node.Text; };
+            t.PostEdit += (s, e) => { t.BeginUpdate(); if (e.Text == "Клапан") throw new Exception("duplicate"); oldText = e.Node.Text; t.EndUpdate(); };
             t.OnCancelEdit += (s, e) => cancelled++;
             using (Form f = show(c))
             {
@@ -100,6 +99,7 @@ namespace weldeMex.Tests
                 t.onEditKeyDown(t.editBox, new KeyEventArgs(Keys.Enter));
                 Assert.Equal("Насос", a.Text);
                 Assert.True(t.IsEditing);
+                Assert.Equal(0, t.updateCount);
                 t.editBox.Text = "Насос 2";
                 t.onEditKeyDown(t.editBox, new KeyEventArgs(Keys.Enter));
                 Assert.Equal("Насос 2", a.Text);

@@ -1,0 +1,58 @@
+using System;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using weldeMex;
+using weldeMex.MnemoStorage;
+using Xunit;
+
+namespace weldeMex.Tests
+{
+    public class NamesTests
+    {
+        static ushort freePort()
+        {
+            using (UdpClient c = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
+                return (ushort)((IPEndPoint)c.Client.LocalEndPoint).Port;
+        }
+
+        /// <summary>
+        /// A mnemo storage served over UDP (folder storage, access "client"): the client's request
+        /// codes reach the server's StorageRequest cases and the server's replies come back.
+        /// </summary>
+        [Fact]
+        public void MnemoStorageServerAnswersTheUdpClient()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "weldeMex-names-" + Guid.NewGuid().ToString("N"));
+            ushort port = freePort(), self = freePort();
+            MnemoStorageData config = new MnemoStorageData { Format = ArchiveFormat.File, Access = ArchiveAccess.Client, Protocol = Protocol.Udp, udpPort = port, dir = dir };
+            MemoryStream ms = new MemoryStream();
+            BinaryWriter w = new BinaryWriter(ms);
+            w.Write("1.0");
+            config.write(w);
+            MnemoStorageServer server = new MnemoStorageServer(new BinaryReader(new MemoryStream(ms.ToArray())));
+            MnemoStorageUdpClient client = new MnemoStorageUdpClient("m", "127.0.0.1", port, "127.0.0.1", self) { Timeout = 3 };
+            client.Run();
+            try
+            {
+                Assert.True(client.ping());
+                Assert.False(client.dbExists());
+                client.createDB();
+                Assert.True(client.dbExists());
+                MnemoStorageDraftData draft = new MnemoStorageDraftData { id = client.getFreeDraftID(), name = "Схема 1", time = new DateTime(2026, 3, 1, 10, 0, 0), bytes = new byte[] { 1, 2, 3 } };
+                client.save("оператор", "", new byte[] { 9 }, new[] { draft }, true);
+                MnemoStorageDraftData read = new MnemoStorageDraftData { id = draft.id };
+                client.getDraft(read);
+                Assert.Equal("Схема 1", read.name);
+                Assert.Equal(draft.bytes, read.bytes);
+                Assert.Equal(draft.id + 1, client.getFreeDraftID());
+            }
+            finally
+            {
+                client.Dispose();
+                server.Dispose();
+                if (Directory.Exists(dir)) Directory.Delete(dir, true);
+            }
+        }
+    }
+}

@@ -733,11 +733,11 @@ namespace weldeMex
 
                 if (_udpData != null)
                 {
-                    // In UDP mode the lamp flashes on outgoing data requests. In other modes it
-                    // flashes on received packets.
+                    // Reading archives, the lamp flashes on each poll of the archives. In other
+                    // modes it flashes on received packets.
                     switch (_config.Protocol)
                     {
-                        case Protocol.Udp:
+                        case Protocol.None:
                             _udpData.PostDataRequest += (Object sender, Device.PostRequestEventArgs e)=>
                                 {
                                     bullet = bulletRed;

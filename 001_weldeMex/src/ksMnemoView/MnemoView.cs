@@ -544,13 +544,13 @@ namespace weldeMex.ksMnemoView
         }
 
         /// <summary>
-        /// Indicator properties come in groups of six: protocol, then two source fields. Only the
+        /// Indicator properties come in groups of MnemoIndicator.INPUT_ITEMS_COUNT: protocol, then two source fields. Only the
         /// protocol and those two fields take "%N" substitution. The loop stops at the first group
         /// whose name is null or does not start with "INPUT".
         /// </summary>
         private void ReplaceArgs(ParameterizedBlock block, string[] args)
         {
-            const int INPUT_PARAM_COUNT = 6;
+            int INPUT_PARAM_COUNT = MnemoIndicator.INPUT_ITEMS_COUNT;
 
             for (int i = 0; i < block.Properties.Count; i += INPUT_PARAM_COUNT)
             {

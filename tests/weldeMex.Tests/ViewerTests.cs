@@ -51,7 +51,7 @@ namespace weldeMex.Tests
         }
 
         /// <summary>An .ocv file: a BoolRect (IndicatorsLibrary) bound to protocol/path/param, 40x20 at (10,10).</summary>
-        static string BoolRectFile(string protocol, string path, string param)
+        static ParameterizedBlockSpecification BoolRect(string protocol, string path, string param)
         {
             drasaVo.Properties p = new drasaVo.Properties();
             Input(p, protocol, path, param, new PropertyBool());
@@ -59,7 +59,7 @@ namespace weldeMex.Tests
             p.Add(new PropertySingle { Value = 20 });
             foreach (Color color in new[] { ON, OFF, BAD, FAULT, REPAIR })
                 p.Add(new PropertyColor { Value = color });
-            return Save(Spec("BoolRect", p, new ksRectangle()), null);
+            return Spec("BoolRect", p, new ksRectangle());
         }
 
         static ParameterizedBlockSpecification Spec(string className, drasaVo.Properties p, Entity entity)
@@ -70,16 +70,16 @@ namespace weldeMex.Tests
             return spec;
         }
 
-        static string Save(ParameterizedBlockSpecification spec, Action<Draft, Layer> more)
+        static string Save(ParameterizedBlockSpecification spec, Action<Draft, Layer> more, params ParameterizedBlockSpecification[] specs)
         {
             Draft draft = new Draft { Size = new SizeF(100, 60) };
             Layer layer = new Layer { Name = "0" };
             draft.Layers.Add(layer);
-            if (spec != null)
+            foreach (ParameterizedBlockSpecification s in new[] { spec }.Concat(specs).Where(s => s != null))
             {
-                draft.Blocks.Add(spec);
-                ParameterizedBlock block = (ParameterizedBlock)spec.CreateBlock(draft);
-                block.Location = new PointF(10, 10);
+                draft.Blocks.Add(s);
+                ParameterizedBlock block = (ParameterizedBlock)s.CreateBlock(draft);
+                block.Location = new PointF(10, 10 + 25 * layer.Count);
                 layer.Add(block);
             }
             if (more != null)
@@ -87,6 +87,27 @@ namespace weldeMex.Tests
             string file = Temp(".ocv");
             draft.Save(file);
             return file;
+        }
+
+        static ToolStripMenuItem Item(MultiDocViewer viewer, string field)
+        {
+            return (ToolStripMenuItem)typeof(MultiDocViewer).GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(viewer);
+        }
+
+        /// <summary>Runs action on every open form of type T while a modal dialog is shown.</summary>
+        static void WhenShown<T>(Action<T> action) where T : Form
+        {
+            System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer { Interval = 100 };
+            timer.Tick += (sender, e) =>
+            {
+                T form = Application.OpenForms.OfType<T>().FirstOrDefault(f => f.Visible);
+                if (form != null)
+                {
+                    timer.Dispose();
+                    action(form);
+                }
+            };
+            timer.Start();
         }
 
         /// <summary>The viewer built from its module config bytes (as Configurator.createForm(bytes, 19) does).</summary>
@@ -161,7 +182,7 @@ namespace weldeMex.Tests
         public void BoolRectFollowsUdpValuesQualityFaultRepairAndTheLampBlinks()
         {
             MnemoViewer viewer = Viewer(new MnemoViewerData { udpPort = 46111, broadcast = false });
-            string ocv = BoolRectFile("OpcUdp", "(3) Котёл", "(" + TAG + ") Насос");
+            string ocv = Save(BoolRect("OpcUdp", "(3) Котёл", "(" + TAG + ") Насос"), null);
             MnemoView view = Open(viewer, ocv);
             Assert.Equal(OFF.ToArgb(), Fill(view).ToArgb());
             Bitmap lamp = (Bitmap)typeof(MnemoViewer).GetField("bullet", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(viewer);
@@ -184,6 +205,204 @@ namespace weldeMex.Tests
             state.state = FaultRepairState.Repair;
             Assert.True(Until(() => Fill(view).ToArgb() == REPAIR.ToArgb()));
             FaultRepair.Instance._items = null;
+            viewer.Close();
+            File.Delete(ocv);
+        }
+    
+        [Fact]
+        public void RequestsToTheRetranslatorSyncAsyncSendAllAndCancel()
+        {
+            using (UdpClient server = new UdpClient(new IPEndPoint(IPAddress.Loopback, 46122)) { Client = { ReceiveTimeout = 5000 } })
+            {
+                MnemoViewer viewer = Viewer(new MnemoViewerData
+                {
+                    udpPort = 46121, broadcast = false, sync = true, async = true, request = true,
+                    asyncRepeat = 1, asyncInterval = 2, serverRequestsIP = "127.0.0.1", serverRequestsPort = 46122
+                });
+                Func<BinaryReader> next = () => { IPEndPoint from = null; return new BinaryReader(new MemoryStream(Zip.unzip(server.Receive(ref from)))); };
+                BinaryReader r = next();
+                Assert.Equal(new object[] { (byte)1, Dns.GetHostName(), (ushort)46121 }, new object[] { r.ReadByte(), r.ReadString(), r.ReadUInt16() });
+
+                string ocv = Save(BoolRect("OpcUdp", "(3)", "(" + TAG + ")"), null);
+                Open(viewer, ocv);
+                foreach (byte type in new byte[] { 2, 3, 3 })
+                {
+                    r = next();
+                    Assert.Equal(new object[] { type, Dns.GetHostName(), (ushort)46121, (ushort)(type == 2 ? 0 : 2), (byte)1, (byte)3, (ushort)1, TAG },
+                        new object[] { r.ReadByte(), r.ReadString(), r.ReadUInt16(), r.ReadUInt16(), r.ReadByte(), r.ReadByte(), r.ReadUInt16(), r.ReadUInt16() });
+                }
+                viewer.Dispose();
+                byte code;
+                do code = next().ReadByte(); while (code == 3);
+                Assert.Equal(0, code);
+                File.Delete(ocv);
+            }
+        }
+
+        [Fact]
+        public void TcpValuesAfterSendAllGreetingAndSyncRequestAndTheDiagnosticsWindows()
+        {
+            TcpListener listener = new TcpListener(IPAddress.Loopback, 46131);
+            listener.Start();
+            MnemoViewer viewer = Viewer(new MnemoViewerData { Protocol = Protocol.Tcp, tcpIP = "127.0.0.1", tcpPort = 46131, request = true, sync = true });
+            Assert.True(Until(() => listener.Pending()));
+            using (TcpClient client = listener.AcceptTcpClient())
+            {
+                NetworkStream stream = client.GetStream();
+                byte[] buffer = new byte[1000];
+                Func<byte[]> read = () => { int n = stream.Read(buffer, 0, buffer.Length); return Zip.unzip(buffer.Take(n).ToArray()); };
+                Assert.Equal(1, read()[0]);
+                Assert.True(Until(() => viewer._udpData._tcpClient != null && viewer._udpData._tcpClient.Connected));
+
+                string ocv = Save(BoolRect("OpcUdp", "(4)", "(" + TAG + ")"), null);
+                MnemoView view = Open(viewer, ocv);
+                Assert.Equal(2, read()[0]);
+                foreach (bool value in new[] { true, false })
+                {
+                    byte[] packet = Packet(4, value, 192);
+                    stream.Write(BitConverter.GetBytes(packet.Length), 0, 4);
+                    stream.Write(packet, 0, packet.Length);
+                    Assert.True(Until(() => Fill(view).ToArgb() == (value ? ON : OFF).ToArgb()));
+                }
+
+                ToolStripMenuItem diagnostics = (ToolStripMenuItem)viewer.MainMenuStrip.Items.Cast<ToolStripItem>().Last();
+                Assert.Equal("Диагностика", diagnostics.Text);
+                foreach (ToolStripItem item in diagnostics.DropDownItems)
+                    item.PerformClick();
+                Form[] windows = Application.OpenForms.Cast<Form>().Where(f => f is Device.PacketAnalizer || f is Device.CurrentsAnalizator).ToArray();
+                Assert.Equal(2, windows.Length);
+                foreach (Form window in windows)
+                    window.Close();
+                viewer.Close();
+                File.Delete(ocv);
+            }
+            listener.Stop();
+        }
+
+        [Fact]
+        public void ArchiveValuesAndDictionaryTextWhenReadingFromAnArchive()
+        {
+            string dir = Temp("");
+            Directory.CreateDirectory(dir);
+            File.WriteAllBytes(Path.Combine(dir, "Currents.dat"), Device.Item.toBytes(new[] { new Device.Item(5, TAG, true, 192, DateTime.Now) }));
+            string dictionary = Path.Combine(dir, "Насосы.txt");
+            File.WriteAllText(dictionary, "[Насос 1]\r\nсостояние=В работе\r\n", System.Text.Encoding.GetEncoding(1251));
+            ArchivatorData archive = new ArchivatorData { name = "Архив", Format = ArchiveFormat.File, dir = dir };
+            MnemoViewerData config = new MnemoViewerData { Protocol = Protocol.None };
+            config.arhives.Add(archive.name);
+
+            drasaVo.Properties p = new drasaVo.Properties();
+            Input(p, "DICTIONARY", "Насосы", "Насос 1/состояние", new PropertyString { Value = "нет данных" }); // пустой текст роняет libgdiplus (GdipAddPathPath)
+            p.Add(new PropertyFont { Value = new Font("DejaVu Sans", 10) });
+            p.Add(new PropertyEnum { PossibleValues = new[] { "слева", "по центру", "справа" }, CurrentIndex = 1 });
+            foreach (string text in new[] { "???", "авария", "ремонт" })
+                p.Add(new PropertyString { Value = text });
+            foreach (Color color in new[] { BAD, FAULT, REPAIR })
+                p.Add(new PropertyColor { Value = color });
+            string ocv = Save(BoolRect("OpcUdp", "(5)", "(" + TAG + ")"), null, Spec("StringIndicator", p, new StringEntity { Font = new Font("DejaVu Sans", 10) }));
+
+            MnemoViewer viewer = Viewer(config, archive);
+            viewer._dictionaries.Add(new Device.Dictionary(dictionary));
+            MnemoView view = Open(viewer, ocv);
+            Assert.True(Until(() => Fill(view).ToArgb() == ON.ToArgb()));
+            Assert.True(Until(() => ((StringEntity)view.Draft.GetParamBlocks()[1][0]).Text == "В работе"));
+            viewer.Close();
+            File.Delete(ocv);
+            Directory.Delete(dir, true);
+        }
+
+        [Fact]
+        public void TabsTilesCascadeCloseAndWheelZoom()
+        {
+            MnemoViewer viewer = Viewer(new MnemoViewerData { udpPort = 46141 });
+            string ocv = Save(BoolRect("OpcUdp", "(3)", "(" + TAG + ")"), null);
+            MnemoView[] views = new[] { Open(viewer, ocv), Open(viewer, ocv), Open(viewer, ocv) };
+            Item(viewer, "tabItem").PerformClick();
+            Assert.All(views, v => Assert.IsType<TabPage>(v.Parent));
+            foreach (string layout in new[] { "tileHorzItem", "cascadItem", "tileVerItem" })
+            {
+                Item(viewer, layout).PerformClick();
+                Assert.All(views, v => Assert.Same(viewer, ((Form)v.Parent).MdiParent));
+            }
+            ((Form)views[0].Parent).Activate();
+            Item(viewer, "closeMenuItem").PerformClick();
+            Assert.Equal(views.Skip(1), viewer.Documents);
+
+            MnemoView view = views[1];
+            float fit = view.DraftView.Scale;
+            MethodInfo wheel = typeof(Control).GetMethod("OnMouseWheel", BindingFlags.NonPublic | BindingFlags.Instance);
+            Point centre = new Point(view.Width / 2, view.Height / 2);
+            wheel.Invoke(view, new object[] { new MouseEventArgs(MouseButtons.None, 0, centre.X, centre.Y, 120) });
+            wheel.Invoke(view, new object[] { new MouseEventArgs(MouseButtons.None, 0, centre.X, centre.Y, 120) });
+            Assert.Equal(fit * 1.21f, view.DraftView.Scale, 3);
+            wheel.Invoke(view, new object[] { new MouseEventArgs(MouseButtons.None, 0, centre.X, centre.Y, -120) });
+            wheel.Invoke(view, new object[] { new MouseEventArgs(MouseButtons.None, 0, centre.X, centre.Y, -120) });
+            wheel.Invoke(view, new object[] { new MouseEventArgs(MouseButtons.None, 0, centre.X, centre.Y, -120) });
+            Assert.Equal(fit, view.DraftView.Scale, 3);
+
+            Item(viewer, "closeAllMenuItem").PerformClick();
+            Assert.Empty(viewer.Documents);
+            viewer.Close();
+            File.Delete(ocv);
+        }
+
+        [Fact]
+        public void PreviewMultiPagePreviewAndSaveAsPicture()
+        {
+            MnemoViewer viewer = Viewer(new MnemoViewerData { udpPort = 46151 });
+            string ocv = Save(BoolRect("OpcUdp", "(3)", "(" + TAG + ")"), null);
+            MnemoView view = Open(viewer, ocv);
+
+            int pages = 0;
+            WhenShown<PrintPreviewDialog>(d => { pages = 1; d.Close(); });
+            viewer.previewMenuItem.PerformClick();
+            Assert.Equal(1, pages);
+            WhenShown<SizeDialog>(d =>
+            {
+                d.Size = new Size(420, 297);
+                WhenShown<PrintPreviewDialog>(p => { pages = p.PrintPreviewControl.Columns * p.PrintPreviewControl.Rows; p.Close(); });
+                d.DialogResult = DialogResult.OK;
+            });
+            view.PreviewMultiPage();
+            Assert.Equal(2, pages);
+
+            string png = Temp(".png");
+            view.Save(png);
+            using (Bitmap bitmap = new Bitmap(png))
+            {
+                Assert.Equal(view.ClientSize, bitmap.Size);
+                Assert.Contains(Enumerable.Range(0, bitmap.Width * bitmap.Height), i => bitmap.GetPixel(i % bitmap.Width, i / bitmap.Width).ToArgb() == OFF.ToArgb());
+            }
+            viewer.Close();
+            File.Delete(png);
+            File.Delete(ocv);
+        }
+
+        const string TimerMacro = @"using weldeMex.drasaVo;
+namespace Test { public class Timer : IOnTimer { public void OnTimer(Draft draft) { ((Circle)draft.Layers[0][0]).Radius = 20; } } }";
+
+        [Fact]
+        public void DraftEventsRunLuaOnLoadCSharpOnTimerAndDotNetClassOnClick()
+        {
+            string ocv = Save(null, (draft, layer) =>
+            {
+                layer.Add(new Circle { ID = "lamp", Location = new PointF(50, 30), Radius = 5 });
+                draft.Events = new DraftEvents(draft) { TimerInterval = 200 };
+                draft.Events.OnLoad = new DraftEvent { Enabled = true, LuaCode = new LuaCode { Code = "lamp.Radius = 10" } };
+                draft.Events.OnTimer = new DraftEvent { Enabled = true, CSCode = new CSCode { Assemblies = new[] { "System.dll" }, NamespaceName = "Test", ClassName = "Timer", Code = TimerMacro } };
+                draft.Events.OnMouseClick = new DraftEvent { Enabled = true, NETAssemblyCode = new NETAssemblyCode { AssemblyName = "weldeMex.Tests.dll", NamespaceName = "weldeMex.Tests", ClassName = "ClickMacro" } };
+            });
+            MnemoViewer viewer = Viewer(new MnemoViewerData { udpPort = 46161 });
+            MnemoView view = Open(viewer, ocv);
+            Circle lamp = (Circle)view.Draft.Layers[0][0];
+            Assert.Equal(10f, lamp.Radius);
+            Assert.True(Until(() => lamp.Radius == 20));
+            view.Draft.Events.Deactivate(view.DraftView);
+            view.Draft.Events.SwitchEvents(view.DraftView, true);
+            typeof(Control).GetMethod("OnMouseClick", BindingFlags.NonPublic | BindingFlags.Instance)
+                .Invoke(view, new object[] { new MouseEventArgs(MouseButtons.Left, 1, 5, 5, 0) });
+            Assert.True(Until(() => ClickMacro.Clicks == 1));
+            Assert.Equal(30f, lamp.Radius);
             viewer.Close();
             File.Delete(ocv);
         }

@@ -710,10 +710,12 @@ namespace weldeMex
                     };
 
                 // One-shot 200 ms blink: each activity event relights the lamp and restarts the
-                // timer, and Elapsed returns it to black. Elapsed fires on a thread-pool thread.
+                // timer, and Elapsed returns it to black. The lamp is repainted on the GUI thread: the
+                // activity events come from worker threads, and Mono's controls are not thread-safe.
                 _blinkTimer = new System.Timers.Timer();
                 _blinkTimer.Enabled = false;
                 _blinkTimer.Interval = 200;
+                _blinkTimer.SynchronizingObject = statusStrip;
                 _blinkTimer.Elapsed += (Object sender, System.Timers.ElapsedEventArgs e) =>
                     {
                         _blinkTimer.Enabled = false;
@@ -758,7 +760,8 @@ namespace weldeMex
             private void blink()
             {
                 _blinkTimer.Enabled = true;
-                statusStrip.Invalidate();
+                if (statusStrip.IsHandleCreated)
+                    statusStrip.BeginInvoke(new MethodInvoker(statusStrip.Invalidate));
             }
 
             private void initDiagnostics()

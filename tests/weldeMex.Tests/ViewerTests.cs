@@ -100,6 +100,9 @@ namespace weldeMex.Tests
             System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer { Interval = 100 };
             timer.Tick += (sender, e) =>
             {
+                // Mono без принтера CUPS показывает поверх просмотра "No printers are installed."
+                foreach (Form box in Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name == "MessageBoxForm").ToArray())
+                    box.Close();
                 T form = Application.OpenForms.OfType<T>().FirstOrDefault(f => f.Visible);
                 if (form != null)
                 {
@@ -190,20 +193,20 @@ namespace weldeMex.Tests
             {
                 byte[] on = Packet(3, true, 192);
                 sender.Send(on, on.Length, "127.0.0.1", 46111);
-                Assert.True(Until(() => lamp != typeof(MnemoViewer).GetField("bullet", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(viewer)));
-                Assert.True(Until(() => Fill(view).ToArgb() == ON.ToArgb()));
+                Assert.True(Until(() => lamp != typeof(MnemoViewer).GetField("bullet", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(viewer)), "step 1");
+                Assert.True(Until(() => Fill(view).ToArgb() == ON.ToArgb()), "step 2");
                 byte[] off = Packet(3, false, 192);
                 sender.Send(off, off.Length, "127.0.0.1", 46111);
-                Assert.True(Until(() => Fill(view).ToArgb() == OFF.ToArgb()));
+                Assert.True(Until(() => Fill(view).ToArgb() == OFF.ToArgb()), "step 3");
                 byte[] bad = Packet(3, false, 0);
                 sender.Send(bad, bad.Length, "127.0.0.1", 46111);
-                Assert.True(Until(() => Fill(view).ToArgb() == BAD.ToArgb()));
+                Assert.True(Until(() => Fill(view).ToArgb() == BAD.ToArgb()), "step 4");
             }
             FaultRepairItemState state = new FaultRepairItemState { device = 3, id = TAG, state = FaultRepairState.Fault };
             FaultRepair.Instance._items = new FaultRepairItems { items = new[] { state } };
-            Assert.True(Until(() => Fill(view).ToArgb() == FAULT.ToArgb()));
+            Assert.True(Until(() => Fill(view).ToArgb() == FAULT.ToArgb()), "step 5");
             state.state = FaultRepairState.Repair;
-            Assert.True(Until(() => Fill(view).ToArgb() == REPAIR.ToArgb()));
+            Assert.True(Until(() => Fill(view).ToArgb() == REPAIR.ToArgb()), "step 6");
             FaultRepair.Instance._items = null;
             viewer.Close();
             File.Delete(ocv);
@@ -245,14 +248,14 @@ namespace weldeMex.Tests
             TcpListener listener = new TcpListener(IPAddress.Loopback, 46131);
             listener.Start();
             MnemoViewer viewer = Viewer(new MnemoViewerData { Protocol = Protocol.Tcp, tcpIP = "127.0.0.1", tcpPort = 46131, request = true, sync = true });
-            Assert.True(Until(() => listener.Pending()));
+            Assert.True(Until(() => listener.Pending()), "step 7");
             using (TcpClient client = listener.AcceptTcpClient())
             {
                 NetworkStream stream = client.GetStream();
                 byte[] buffer = new byte[1000];
                 Func<byte[]> read = () => { int n = stream.Read(buffer, 0, buffer.Length); return Zip.unzip(buffer.Take(n).ToArray()); };
                 Assert.Equal(1, read()[0]);
-                Assert.True(Until(() => viewer._udpData._tcpClient != null && viewer._udpData._tcpClient.Connected));
+                Assert.True(Until(() => viewer._udpData._tcpClient != null && viewer._udpData._tcpClient.Connected), "step 8");
 
                 string ocv = Save(BoolRect("OpcUdp", "(4)", "(" + TAG + ")"), null);
                 MnemoView view = Open(viewer, ocv);
@@ -262,7 +265,7 @@ namespace weldeMex.Tests
                     byte[] packet = Packet(4, value, 192);
                     stream.Write(BitConverter.GetBytes(packet.Length), 0, 4);
                     stream.Write(packet, 0, packet.Length);
-                    Assert.True(Until(() => Fill(view).ToArgb() == (value ? ON : OFF).ToArgb()));
+                    Assert.True(Until(() => Fill(view).ToArgb() == (value ? ON : OFF).ToArgb()), "step 9");
                 }
 
                 ToolStripMenuItem diagnostics = (ToolStripMenuItem)viewer.MainMenuStrip.Items.Cast<ToolStripItem>().Last();
@@ -304,8 +307,8 @@ namespace weldeMex.Tests
             MnemoViewer viewer = Viewer(config, archive);
             viewer._dictionaries.Add(new Device.Dictionary(dictionary));
             MnemoView view = Open(viewer, ocv);
-            Assert.True(Until(() => Fill(view).ToArgb() == ON.ToArgb()));
-            Assert.True(Until(() => ((StringEntity)view.Draft.GetParamBlocks()[1][0]).Text == "В работе"));
+            Assert.True(Until(() => Fill(view).ToArgb() == ON.ToArgb()), "step 10");
+            Assert.True(Until(() => ((StringEntity)view.Draft.GetParamBlocks()[1][0]).Text == "В работе"), "step 11");
             viewer.Close();
             File.Delete(ocv);
             Directory.Delete(dir, true);
@@ -396,12 +399,12 @@ namespace Test { public class Timer : IOnTimer { public void OnTimer(Draft draft
             MnemoView view = Open(viewer, ocv);
             Circle lamp = (Circle)view.Draft.Layers[0][0];
             Assert.Equal(10f, lamp.Radius);
-            Assert.True(Until(() => lamp.Radius == 20));
+            Assert.True(Until(() => lamp.Radius == 20), "step 12");
             view.Draft.Events.Deactivate(view.DraftView);
             view.Draft.Events.SwitchEvents(view.DraftView, true);
             typeof(Control).GetMethod("OnMouseClick", BindingFlags.NonPublic | BindingFlags.Instance)
                 .Invoke(view, new object[] { new MouseEventArgs(MouseButtons.Left, 1, 5, 5, 0) });
-            Assert.True(Until(() => ClickMacro.Clicks == 1));
+            Assert.True(Until(() => ClickMacro.Clicks == 1), "step 13");
             Assert.Equal(30f, lamp.Radius);
             viewer.Close();
             File.Delete(ocv);

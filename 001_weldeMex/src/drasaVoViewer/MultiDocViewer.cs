@@ -62,6 +62,8 @@ namespace weldeMex.drasaVoViewer
         {
             int i = _documents.IndexOf(doc);
             _documents.RemoveAt(i);
+            // Taken out of its tab page first: Mono's TabControl throws when the removed page holds the focus.
+            doc.Parent = null;
             _forms[i].Dispose();
             _forms.RemoveAt(i);
             tabControl1.TabPages[i].Dispose();

@@ -65,8 +65,10 @@ namespace weldeMex.Archivator
                 case 103: // getTable
                     ksTcpClient.writeBytes(stream, (byte[])obj);
                     return ksTcpClient.readBytes(stream);
+                case 104: // dbExists: the server answers one raw byte
+                    return new byte[] { (byte)stream.ReadByte() };
                 default:
-                    // Other codes, including dbExists, are left to the base client.
+                    // Other codes are left to the base client.
                     return base.process(request, obj, stream);
             }
         }

@@ -203,7 +203,8 @@ namespace weldeMex.Archivator
                 using (BinaryWriter bw = new BinaryWriter(ms))
                 {
                     foreach (ArchivatorItem item in items)
-                        item.item.write(bw);
+                        if (item.item.measure.value != null) // тег, ещё не полученный, не пишется
+                            item.item.write(bw);
                     // The whole file is rewritten each time, so it holds only the latest set of
                     // values.
                     File.WriteAllBytes(getCurrentsFileName(), Zip.zip(ms.ToArray()));
@@ -264,7 +265,7 @@ namespace weldeMex.Archivator
                 // обрабатываем в параллельном потоке
                 string dir = (string)obj;
                 // получить список файлов в директории
-                string[] files = Directory.GetFiles(dir, "*.DAT");
+                string[] files = Directory.GetFiles(dir, "*.dat");
                 // скомпрессировать - сжать
                 foreach (string file in files)
                 {

@@ -51,6 +51,10 @@ namespace weldeMex.Archivator {
             return _controller.dbExists();
         }
 
+        protected override void createDB() { // каталог архива при первом запуске
+            Directory.CreateDirectory(_config.dir);
+        }
+
         public override void dropDB() {
             Directory.Delete(_config.dir, true);
         }

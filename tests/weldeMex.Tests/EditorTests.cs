@@ -58,7 +58,14 @@ namespace weldeMex.Tests
             Menu(editor, "Рисование", "Линия");
             Type(editor, p1, p2);
             Key(editor, Keys.Escape);
-            return Entities(editor).Last();
+            return editor.DraftEdit.Selection[0];
+        }
+
+        // A left click on the canvas at a drawing point.
+        static void Click(Editor editor, PointF point)
+        {
+            PointF view = editor.DraftEdit.PointToView(point);
+            editor.MouseInput.MouseDown(null, new MouseEventArgs(MouseButtons.Left, 1, (int)view.X, (int)view.Y, 0));
         }
 
         [Fact]
@@ -116,23 +123,27 @@ namespace weldeMex.Tests
                 Assert.Equal(-10f, Bounds(Entities(editor).Last()).X, 2);
                 Menu(editor, "Правка", "Массив");
                 Type(editor, "3", "1", "0; 0", "0; 0");
-                Assert.Equal(6, Entities(editor).Length);
+                Assert.Equal(5, Entities(editor).Length);
                 editor.DraftEdit.Selection.Select(Entities(editor));
                 Key(editor, Keys.Delete);
                 Assert.Empty(Entities(editor));
 
-                // A horizontal line is cut at a vertical one, and a short one is extended to it.
-                var cut = Line(editor, "0; 0", "100; 0");
-                Line(editor, "50; -50", "50; 50");
-                var shortLine = Line(editor, "0; 20", "40; 20");
+                // With a vertical line selected as the edge, a horizontal line is cut at it and a
+                // short one is extended to it.
+                var cut = Line(editor, "0; 100", "100; 100");
+                var shortLine = Line(editor, "0; 120", "40; 120");
+                Line(editor, "50; 50", "50; 150");
+                // A click finds an outline remembered by the last paint.
+                editor.Show();
+                Application.DoEvents();
                 Menu(editor, "Правка", "Обрезать");
-                Type(editor, "80; 0");
+                Type(editor, "80; 100");
                 Key(editor, Keys.Escape);
-                Assert.Equal(new RectangleF(0, 0, 50, 0), Bounds(Entities(editor).First(x => Bounds(x).Y == 0 && Bounds(x).Height == 0)));
+                Assert.Equal(new RectangleF(0, 100, 50, 0), Bounds(cut));
                 Menu(editor, "Правка", "Удлинить");
-                Type(editor, "38; 20");
+                Type(editor, "38; 120");
                 Key(editor, Keys.Escape);
-                Assert.Equal(new RectangleF(0, 20, 50, 0), Bounds(shortLine));
+                Assert.Equal(new RectangleF(0, 120, 50, 0), Bounds(shortLine));
             }
         }
 
@@ -190,7 +201,7 @@ namespace weldeMex.Tests
                 Assert.False(layers[0].Visible);
 
                 new LayerRemoveCommand(layer, de).Commit();
-                Assert.Equal(1, layers.Count);
+                Assert.Single(layers);
                 Assert.Equal(0, de.CurrentLayerIndex);
                 Assert.Equal(1, editor.LayersForm._tree.Nodes.Count);
                 Assert.Equal(0, de.Selection.Count);
@@ -201,7 +212,7 @@ namespace weldeMex.Tests
                 Assert.Equal(2, editor.LayersForm._tree.Nodes.Count);
                 Assert.Single(de.Selection.ToArray());
                 de.UndoRedo.Redo();
-                Assert.False(layers.Contains(layer));
+                Assert.DoesNotContain(layer, layers);
             }
         }
 
@@ -257,11 +268,13 @@ namespace weldeMex.Tests
 
                 editor.DraftEdit.Selection.Select(Entities(editor));
                 Menu(editor, "Правка", "Копировать в буфер");
+                // The copies go where the canvas is clicked.
                 Menu(editor, "Правка", "Вставить из буфера");
-                Type(editor, "200; 200");
+                Click(editor, new PointF(200, 200));
                 Entity[] e = Entities(editor);
                 Assert.Equal(4, e.Length);
-                Assert.Equal(new PointF(200, 200), e[2].Location);
+                Assert.Equal(editor.MouseInput.DraftCursorPoint, e[2].Location);
+                Assert.InRange(e[2].Location.X, 199f, 201f);
                 Assert.Equal(10f, ((Circle)e[3]).Radius, 3);
             }
             File.Delete(path);

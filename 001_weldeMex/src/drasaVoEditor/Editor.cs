@@ -101,7 +101,6 @@ namespace weldeMex.drasaVoEditor
             DraftEdit = new DraftEdit(this, _panel);
             DraftEdit.Alignment = ContentAlignment.MiddleCenter;
             DraftEdit.AutoScroll = true;
-            DraftEdit.AreaInfoIsNecessary = false;
             MouseInput = new MouseInput(this, _commandBox, _positionLabel);
             KeyboardInput = new KeyboardInput(this, _commandBox);
             DraggedEntity = new DraggedEntity(this);

@@ -134,7 +134,7 @@ namespace weldeMex.drasaVoEditor
             commandPanel.Controls.Add(_hintLabel);
 
             _scaleLabel = new ToolStripStatusLabel();
-            _positionLabel = new ToolStripStatusLabel();
+            _positionLabel = new ToolStripStatusLabel { BorderSides = ToolStripStatusLabelBorderSides.Left };
             _statusStrip = new StatusStrip();
             _statusStrip.Items.AddRange(new ToolStripItem[] { _scaleLabel, _positionLabel });
 
@@ -335,11 +335,14 @@ namespace weldeMex.drasaVoEditor
             _commandBox.KeyDown += KeyboardInput.KeyDown;
             _commandBox.KeyUp += KeyboardInput.KeyUp;
             _commandBox.KeyPress += KeyboardInput.СommandBox_KeyPress;
+            // A resize fits the drawing into the canvas again, as in the viewer.
             _panel.Resize += (sender, e) =>
                 {
                     DraftEdit.Rectangle = _panel.ClientRectangle;
                     DraftEdit.Region = new Region(_panel.ClientRectangle);
+                    DraftEdit.Fit();
                     _panel.Invalidate();
+                    SetScaleText();
                 };
             // Held keys are tracked for Selection and DraggedEntity (see Selection.HeldKeys).
             KeyDown += (sender, e) => Selection.HeldKeys.Add(e.KeyCode);

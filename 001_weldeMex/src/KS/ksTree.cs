@@ -13,7 +13,7 @@ namespace weldeMex.KS
 	/// они перерисовываются по событию OnEndUpdate.
 	/// </summary>
 	[DefaultEvent("PostChange")]
-	public class ksTree : UserControl
+	public class ksTree : Control
 	{
 		#region Fields
 		private EventHandler uc;
@@ -54,6 +54,7 @@ namespace weldeMex.KS
 		internal int updateCount;
 		internal int visibleCount;
 		internal int countAll;
+		internal int styleVersion;
 		internal bool drawLines;
 		internal bool drawHorzLines;
 		internal bool allowSelection;
@@ -160,14 +161,11 @@ namespace weldeMex.KS
 			set { BeginUpdate(); topSpace = value; EndUpdate(); }
 		}
 
-		/// <summary>
-		/// The style for nodes whose StyleIndex is -1 or out of range. Callers change it in place,
-		/// so rows are measured again after it was handed out.
-		/// </summary>
+		/// <summary>The style for nodes whose StyleIndex is -1 or out of range</summary>
 		[Browsable(false)]
 		public NodeStyle DefaultStyle
 		{
-			get { remeasure = true; return defaultStyle; }
+			get { return defaultStyle; }
 		}
 
 		[Browsable(false)]
@@ -176,7 +174,6 @@ namespace weldeMex.KS
 			get
 			{
 				if (styles == null) styles = new NodeStyles(this);
-				remeasure = true;
 				return styles;
 			}
 		}
@@ -195,7 +192,7 @@ namespace weldeMex.KS
 		}
 
 		/// <summary>Разрешить собственную горизонтальную полосу прокрутки</summary>
-		public new bool HScroll
+		public bool HScroll
 		{
 			get { return hscrollOn; }
 			set
@@ -249,9 +246,11 @@ namespace weldeMex.KS
 
 		public ksNode Add(ksNode parent, NodeStateFlags flags, string text, int imageIndex)
 		{
+			BeginUpdate();
 			ksNode node = Add(parent, 0, text, imageIndex);
 			node.hasChildren = (flags & NodeStateFlags.HasChildren) != 0;
 			node.expanded = (flags & NodeStateFlags.Expanded) != 0;
+			EndUpdate();
 			return node;
 		}
 
@@ -436,16 +435,6 @@ namespace weldeMex.KS
 		{
 			base.OnMouseDown(e);
 			_doOnMouseDown(e);
-		}
-
-		protected override void OnMouseUp(MouseEventArgs e)
-		{
-			base.OnMouseUp(e);
-		}
-
-		protected override void OnMouseMove(MouseEventArgs e)
-		{
-			base.OnMouseMove(e);
 		}
 
 		protected override void OnKeyDown(KeyEventArgs e)
@@ -761,8 +750,9 @@ namespace weldeMex.KS
 			visibleNodes.Clear();
 			countAll = 0;
 			contentWidth = 0;
-			bool all = remeasure;
+			bool all = remeasure || styleVersion != NodeStyle.version;
 			remeasure = false;
+			styleVersion = NodeStyle.version;
 			addVisible(nodes, 0, all);
 			visibleCount = visibleNodes.Count;
 			for (int i = 0; i + 1 < visibleNodes.Count; i++)
@@ -919,12 +909,16 @@ namespace weldeMex.KS
 			if (ok)
 			{
 				NodeEditedEventArgs args = new NodeEditedEventArgs(node, editBox.Text.Replace("\r\n", "\n"));
+				// A rejecting handler may throw between its own BeginUpdate and EndUpdate
+				// (scheme.cs does), so the update count is put back as it was.
+				int count = updateCount;
 				try
 				{
 					if (un != null) un(this, args);
 				}
 				catch (Exception)
 				{
+					updateCount = count;
 					if (byKey)
 					{
 						editBox.SelectAll();

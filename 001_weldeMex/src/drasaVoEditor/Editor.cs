@@ -37,7 +37,7 @@ namespace weldeMex.drasaVoEditor
         private ToolStripMenuItem editMenuItem;
         private ToolStripMenuItem drawMenuItem;
         private ToolStripMenuItem blockMenuItem;
-        private ToolStripMenuItem _blocksSeparator;
+        private ToolStripMenuItem insertBlockMenuItem;
         private Label _hintLabel;
         private TextBox _commandBox;
         private StatusStrip _statusStrip;
@@ -258,8 +258,8 @@ namespace weldeMex.drasaVoEditor
             blockMenuItem = new ToolStripMenuItem("Блоки");
             blockMenuItem.DropDownItems.Add(EditItem("Создать блок", () => new CreateBlockCommand(DraftEdit)));
             blockMenuItem.DropDownItems.Add(EditItem("Создать параметризованный блок", () => new CreateParameterizedBlockCommand(DraftEdit)));
-            _blocksSeparator = new ToolStripMenuItem("Вставить блок");
-            blockMenuItem.DropDownItems.Add(_blocksSeparator);
+            insertBlockMenuItem = new ToolStripMenuItem("Вставить блок");
+            blockMenuItem.DropDownItems.Add(insertBlockMenuItem);
         }
 
         private void CreateViewMenu()
@@ -524,11 +524,11 @@ namespace weldeMex.drasaVoEditor
         /// </summary>
         public void CreateBlockMenuItems(Draft draft)
         {
-            _blocksSeparator.DropDownItems.Clear();
+            insertBlockMenuItem.DropDownItems.Clear();
             foreach (BlockSpecification specification in draft.Blocks)
             {
                 var spec = specification;
-                _blocksSeparator.DropDownItems.Add(MenuItem(spec.ID, Keys.None, (s, e) =>
+                insertBlockMenuItem.DropDownItems.Add(MenuItem(spec.ID, Keys.None, (s, e) =>
                     {
                         var block = spec.CreateBlock(DraftEdit.Draft);
                         NewEntityCommand command = block is ISize
@@ -538,7 +538,7 @@ namespace weldeMex.drasaVoEditor
                         DoCommand(command);
                     }));
             }
-            _blocksSeparator.Enabled = _blocksSeparator.DropDownItems.Count > 0;
+            insertBlockMenuItem.Enabled = insertBlockMenuItem.DropDownItems.Count > 0;
         }
 
         /// <summary>

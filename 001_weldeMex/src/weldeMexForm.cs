@@ -36,6 +36,7 @@ namespace weldeMex
         private List<string> _log = new List<string>();
         private int _shownLines;
         private bool _allowShow;
+        private bool _shownOnce;
 
         private weldeMexForm()
         {
@@ -162,7 +163,14 @@ namespace weldeMex
 
         protected override void SetVisibleCore(bool value)
         {
-            // Application.Run показывает главную форму; окно появляется только по ShowWindow
+            // Application.Run показывает главную форму; окно появляется только по ShowWindow.
+            // Mono запускает таймеры форм лишь после того, как главная форма была показана:
+            // первый показ проходит и сразу сменяется скрытием.
+            if (value && !_allowShow && !_shownOnce)
+            {
+                _shownOnce = true;
+                base.SetVisibleCore(true);
+            }
             base.SetVisibleCore(_allowShow && value);
         }
 

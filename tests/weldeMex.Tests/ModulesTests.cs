@@ -102,6 +102,23 @@ namespace weldeMex.Tests
                 InProtocol = Protocol.Udp, inUdpPort = freePort(), inTcpIP = "", dir = "", tcpIP = "",
                 isCurrentValuesServer = true, active = true
             };
+            // Test runs on the same machine share the servers' tables: one at a time.
+            using (FileStream sqlLock = lockFile(Path.Combine(Path.GetTempPath(), "weldemex-sql-tests.lock")))
+                archivateAndRead(config);
+        }
+
+        static FileStream lockFile(string path)
+        {
+            FileStream file = new FileStream(path, FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.ReadWrite);
+            for (int i = 0; ; i++)
+            {
+                try { file.Lock(0, 1); return file; }
+                catch (IOException) when (i < 1200) { Thread.Sleep(100); }
+            }
+        }
+
+        static void archivateAndRead(ArchivatorData config)
+        {
             DateTime yesterday = DateTime.Today.AddDays(-1).AddHours(12);
             prepare(config, yesterday);
 

@@ -16,8 +16,8 @@ namespace weldeMex.Tests
 {
     /// <summary>
     /// Retranslator, SQL archivator and the trend viewer's ArchiveUnit. The SQL test needs
-    /// PostgreSQL and MariaDB on 127.0.0.1 (connection strings from WELDEMEX_PG / WELDEMEX_MYSQL,
-    /// defaults below).
+    /// PostgreSQL and MariaDB on 127.0.0.1 as .ci/databases starts them (connection strings from
+    /// WELDEMEX_PG / WELDEMEX_MYSQL, defaults below); it keeps to schema / database modules_test.
     /// </summary>
     public class ModulesTests
     {
@@ -91,13 +91,13 @@ namespace weldeMex.Tests
         }
 
         [Theory]
-        [InlineData(SqlServer.PostgreSql, "WELDEMEX_PG", "Host=127.0.0.1;Port=5432;Username=weldemex;Password=weldemex;Database=weldemex_test")]
+        [InlineData(SqlServer.PostgreSql, "WELDEMEX_PG", "Host=127.0.0.1;Port=5432;Username=weldemex;Password=weldemex;Database=weldemex;Search Path=modules_test")]
         [InlineData(SqlServer.MySql, "WELDEMEX_MYSQL", "Server=127.0.0.1;Port=3306;Uid=weldemex;Pwd=weldemex;SslMode=None")]
         public void SqlArchivatorWritesChangedValuesThatSqlArchiveReadsBack(SqlServer server, string env, string defaultConnection)
         {
             ArchivatorData config = new ArchivatorData
             {
-                Format = ArchiveFormat.Sql, server = server, dbName = "weldemex_test",
+                Format = ArchiveFormat.Sql, server = server, dbName = "modules_test",
                 connectionString = Environment.GetEnvironmentVariable(env) ?? defaultConnection,
                 InProtocol = Protocol.Udp, inUdpPort = freePort(), inTcpIP = "", dir = "", tcpIP = "",
                 isCurrentValuesServer = true, active = true
@@ -175,15 +175,15 @@ namespace weldeMex.Tests
                 connection.Open();
                 DbCommand command = connection.CreateCommand();
                 string[] sql = config.server == SqlServer.MySql
-                    ? new[] { "DROP DATABASE IF EXISTS weldemex_test" }
-                    : new[] { "sessions", "currents_INT", "currents_BIGINT", "currents_FLOAT", "currents_VARCHAR", "currents_DATETIME", "archive_history", "mt_int", "mt_double" }
-                        .Select(t => "DROP TABLE IF EXISTS " + t).ToArray();
+                    ? new[] { "DROP DATABASE IF EXISTS modules_test" }
+                    : new[] { "CREATE SCHEMA IF NOT EXISTS modules_test" }.Concat(new[] { "sessions", "currents_INT", "currents_BIGINT", "currents_FLOAT", "currents_VARCHAR", "currents_DATETIME", "archive_history", "mt_int", "mt_double" }
+                        .Select(t => "DROP TABLE IF EXISTS " + t)).ToArray();
                 foreach (string s in sql) { command.CommandText = s; command.ExecuteNonQuery(); }
                 if (config.server == SqlServer.MySql)
                 {
-                    command.CommandText = "CREATE DATABASE weldemex_test";
+                    command.CommandText = "CREATE DATABASE modules_test";
                     command.ExecuteNonQuery();
-                    command.CommandText = "USE weldemex_test";
+                    command.CommandText = "USE modules_test";
                     command.ExecuteNonQuery();
                 }
                 command.CommandText = string.Format("CREATE TABLE mt_int (id INT, quality INT, ttime {0}, vvalue INT)", kSql.DateTimeTypeName(config.server));

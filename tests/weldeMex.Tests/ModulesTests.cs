@@ -230,26 +230,35 @@ namespace weldeMex.Tests
             DateTime t = DateTime.Today.AddSeconds(1);
             controller.saveItems(new[] { new ArchivatorItem { item = new Item(3, INT_ID, 42, 192, t) } }, "mt.dat");
 
-            ArchiveUnit unit = new ArchiveUnit(null)
+            // Trend viewer config: one folder archive, device 3 holding the tag archived in table "mt".
+            MemoryStream ms = new MemoryStream();
+            BinaryWriter w = new BinaryWriter(ms);
+            w.Write("1.0");
+            GraphicsViewerData viewer = new GraphicsViewerData();
+            viewer.Arhives.Add("Архив");
+            viewer.write(w);
+            new ArchivatorData { name = "Архив", Format = ArchiveFormat.File, Access = ArchiveAccess.File, dir = dir, inTcpIP = "", tcpIP = "" }.write(w);
+            w.Write(1);
+            w.Write("Прибор"); w.Write(8); w.Write((byte)3); w.Write(1);
+            w.Write("Тег"); w.Write(0);
+            new IntItemData { name = "Тег", id = INT_ID }.write(w);
+            new ArchiveInfo { table = "mt", doArhiv = true }.Write(w);
+
+            using (MainForm form = new MainForm(new BinaryReader(new MemoryStream(ms.ToArray()))))
             {
-                config = new ArchivatorData { Format = ArchiveFormat.File, Access = ArchiveAccess.File, dir = dir },
-                tree = new PointsTree()
-            };
-            ItemData data = new IntItemData { device = 3, id = INT_ID };
-            data.arhivInfo.Add(new ArchiveInfo { table = "mt" });
-            ksNode node = unit.tree.Add(null, INT_ID, "tag", 0);
-            node.Data = data;
+                ArchiveUnit unit = form._units[0];
+                ksNode node = unit.tree.Nodes.First.FirstChild;
+                unit.Activate();
+                Assert.True(unit.IsActivated);
+                unit.checkAndLoad(node, DateTime.Now.AddHours(-36), DateTime.Now);
+                ItemMeasures measures = unit.getMeasures(3, INT_ID);
+                Assert.Equal(42, Convert.ToInt32(measures.getDay(t)[0].value));
 
-            unit.Activate();
-            Assert.True(unit.IsActivated);
-            unit.checkAndLoad(node, DateTime.Now.AddHours(-36), DateTime.Now);
-            ItemMeasures measures = unit.getMeasures(3, INT_ID);
-            Assert.Equal(42, Convert.ToInt32(measures.getDay(t)[0].value));
-
-            controller.saveItems(new[] { new ArchivatorItem { item = new Item(3, INT_ID, 43, 192, t.AddMinutes(1)) } }, "mt.dat");
-            unit.checkAndLoad(node, DateTime.Now.AddHours(-1), DateTime.Now);
-            Assert.Equal(new[] { 42, 43 }, measures.getDay(t).ConvertAll(m => Convert.ToInt32(m.value)).ToArray());
-            unit.Dispose();
+                controller.saveItems(new[] { new ArchivatorItem { item = new Item(3, INT_ID, 43, 192, t.AddMinutes(1)) } }, "mt.dat");
+                unit.checkAndLoad(node, DateTime.Now.AddHours(-1), DateTime.Now);
+                Assert.Equal(new[] { 42, 43 }, measures.getDay(t).ConvertAll(m => Convert.ToInt32(m.value)).ToArray());
+                Assert.False(form.ActivePage._isLoading);
+            }
             Directory.Delete(dir, true);
         }
     }

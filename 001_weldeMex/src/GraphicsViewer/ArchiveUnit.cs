@@ -123,7 +123,24 @@ namespace weldeMex.GraphicsViewer
             ItemData item = (ItemData)node.Data;
             string table = getTable(node);
             DateTime today = DateTime.Today;
-            foreach (DateTime day in _tablesData.selectUnloaded(table, from.Date, to.Date))
+            DateTime[] days = _tablesData.selectUnloaded(table, from.Date, to.Date);
+            if (days.Length == 0) return;
+            // Пока идет загрузка, страница не рисуется и не переключается (MainForm.Begin/EndDataLoad);
+            // загрузка из WaitForm идет в другом потоке.
+            callMainForm(beginLoad);
+            try
+            {
+                load(item, table, days, today);
+            }
+            finally
+            {
+                callMainForm(endLoad);
+            }
+        }
+
+        private void load(ItemData item, string table, DateTime[] days, DateTime today)
+        {
+            foreach (DateTime day in days)
             {
                 if (day > today) break;
                 Item[] items = _archive.getTable(table, day);
@@ -143,6 +160,25 @@ namespace weldeMex.GraphicsViewer
                 if (day != today) _tablesData.check(table, day);
                 else if (last != DateTime.MinValue) _todayLoaded[table] = last;
             }
+        }
+
+        private void callMainForm(MethodInvoker method)
+        {
+            if (_mainForm.InvokeRequired) _mainForm.Invoke(method);
+            else method();
+        }
+
+        private void beginLoad()
+        {
+            _mainForm.ActivePage._isLoading = true;
+            _mainForm.BeginDataLoad();
+        }
+
+        private void endLoad()
+        {
+            // Картинки каналов, нарисованные до загрузки, устарели.
+            _mainForm.ActivePage.resetBitmaps();
+            _mainForm.EndDataLoad();
         }
 
         public ItemMeasures getMeasures(byte device, ushort id)

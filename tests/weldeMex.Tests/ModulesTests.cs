@@ -16,8 +16,8 @@ namespace weldeMex.Tests
 {
     /// <summary>
     /// Retranslator, SQL archivator and the trend viewer's ArchiveUnit. The SQL test needs
-    /// PostgreSQL and MariaDB on 127.0.0.1 (connection strings from WELDEMEX_PG / WELDEMEX_MYSQL,
-    /// defaults below).
+    /// PostgreSQL and MariaDB on 127.0.0.1 as .ci/databases starts them (connection strings from
+    /// WELDEMEX_PG / WELDEMEX_MYSQL, defaults below); it keeps to schema / database modules_test.
     /// </summary>
     public class ModulesTests
     {
@@ -91,17 +91,34 @@ namespace weldeMex.Tests
         }
 
         [Theory]
-        [InlineData(SqlServer.PostgreSql, "WELDEMEX_PG", "Host=127.0.0.1;Port=5432;Username=weldemex;Password=weldemex;Database=weldemex_test")]
+        [InlineData(SqlServer.PostgreSql, "WELDEMEX_PG", "Host=127.0.0.1;Port=5432;Username=weldemex;Password=weldemex;Database=weldemex;Search Path=modules_test")]
         [InlineData(SqlServer.MySql, "WELDEMEX_MYSQL", "Server=127.0.0.1;Port=3306;Uid=weldemex;Pwd=weldemex;SslMode=None")]
         public void SqlArchivatorWritesChangedValuesThatSqlArchiveReadsBack(SqlServer server, string env, string defaultConnection)
         {
             ArchivatorData config = new ArchivatorData
             {
-                Format = ArchiveFormat.Sql, server = server, dbName = "weldemex_test",
+                Format = ArchiveFormat.Sql, server = server, dbName = "modules_test",
                 connectionString = Environment.GetEnvironmentVariable(env) ?? defaultConnection,
                 InProtocol = Protocol.Udp, inUdpPort = freePort(), inTcpIP = "", dir = "", tcpIP = "",
                 isCurrentValuesServer = true, active = true
             };
+            // Test runs on the same machine share the servers' tables: one at a time.
+            using (FileStream sqlLock = lockFile(Path.Combine(Path.GetTempPath(), "weldemex-sql-tests.lock")))
+                archivateAndRead(config);
+        }
+
+        static FileStream lockFile(string path)
+        {
+            FileStream file = new FileStream(path, FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.ReadWrite);
+            for (int i = 0; ; i++)
+            {
+                try { file.Lock(0, 1); return file; }
+                catch (IOException) when (i < 1200) { Thread.Sleep(100); }
+            }
+        }
+
+        static void archivateAndRead(ArchivatorData config)
+        {
             DateTime yesterday = DateTime.Today.AddDays(-1).AddHours(12);
             prepare(config, yesterday);
 
@@ -158,15 +175,15 @@ namespace weldeMex.Tests
                 connection.Open();
                 DbCommand command = connection.CreateCommand();
                 string[] sql = config.server == SqlServer.MySql
-                    ? new[] { "DROP DATABASE IF EXISTS weldemex_test" }
-                    : new[] { "sessions", "currents_INT", "currents_BIGINT", "currents_FLOAT", "currents_VARCHAR", "currents_DATETIME", "archive_history", "mt_int", "mt_double" }
-                        .Select(t => "DROP TABLE IF EXISTS " + t).ToArray();
+                    ? new[] { "DROP DATABASE IF EXISTS modules_test" }
+                    : new[] { "CREATE SCHEMA IF NOT EXISTS modules_test" }.Concat(new[] { "sessions", "currents_INT", "currents_BIGINT", "currents_FLOAT", "currents_VARCHAR", "currents_DATETIME", "archive_history", "mt_int", "mt_double" }
+                        .Select(t => "DROP TABLE IF EXISTS " + t)).ToArray();
                 foreach (string s in sql) { command.CommandText = s; command.ExecuteNonQuery(); }
                 if (config.server == SqlServer.MySql)
                 {
-                    command.CommandText = "CREATE DATABASE weldemex_test";
+                    command.CommandText = "CREATE DATABASE modules_test";
                     command.ExecuteNonQuery();
-                    command.CommandText = "USE weldemex_test";
+                    command.CommandText = "USE modules_test";
                     command.ExecuteNonQuery();
                 }
                 command.CommandText = string.Format("CREATE TABLE mt_int (id INT, quality INT, ttime {0}, vvalue INT)", kSql.DateTimeTypeName(config.server));
@@ -213,26 +230,35 @@ namespace weldeMex.Tests
             DateTime t = DateTime.Today.AddSeconds(1);
             controller.saveItems(new[] { new ArchivatorItem { item = new Item(3, INT_ID, 42, 192, t) } }, "mt.dat");
 
-            ArchiveUnit unit = new ArchiveUnit(null)
+            // Trend viewer config: one folder archive, device 3 holding the tag archived in table "mt".
+            MemoryStream ms = new MemoryStream();
+            BinaryWriter w = new BinaryWriter(ms);
+            w.Write("1.0");
+            GraphicsViewerData viewer = new GraphicsViewerData();
+            viewer.Arhives.Add("Архив");
+            viewer.write(w);
+            new ArchivatorData { name = "Архив", Format = ArchiveFormat.File, Access = ArchiveAccess.File, dir = dir, inTcpIP = "", tcpIP = "" }.write(w);
+            w.Write(1);
+            w.Write("Прибор"); w.Write(8); w.Write((byte)3); w.Write(1);
+            w.Write("Тег"); w.Write(0);
+            new IntItemData { name = "Тег", id = INT_ID }.write(w);
+            new ArchiveInfo { table = "mt", doArhiv = true }.Write(w);
+
+            using (MainForm form = new MainForm(new BinaryReader(new MemoryStream(ms.ToArray()))))
             {
-                config = new ArchivatorData { Format = ArchiveFormat.File, Access = ArchiveAccess.File, dir = dir },
-                tree = new PointsTree()
-            };
-            ItemData data = new IntItemData { device = 3, id = INT_ID };
-            data.arhivInfo.Add(new ArchiveInfo { table = "mt" });
-            ksNode node = unit.tree.Add(null, INT_ID, "tag", 0);
-            node.Data = data;
+                ArchiveUnit unit = form._units[0];
+                ksNode node = unit.tree.Nodes.First.FirstChild;
+                unit.Activate();
+                Assert.True(unit.IsActivated);
+                unit.checkAndLoad(node, DateTime.Now.AddHours(-36), DateTime.Now);
+                ItemMeasures measures = unit.getMeasures(3, INT_ID);
+                Assert.Equal(42, Convert.ToInt32(measures.getDay(t)[0].value));
 
-            unit.Activate();
-            Assert.True(unit.IsActivated);
-            unit.checkAndLoad(node, DateTime.Now.AddHours(-36), DateTime.Now);
-            ItemMeasures measures = unit.getMeasures(3, INT_ID);
-            Assert.Equal(42, Convert.ToInt32(measures.getDay(t)[0].value));
-
-            controller.saveItems(new[] { new ArchivatorItem { item = new Item(3, INT_ID, 43, 192, t.AddMinutes(1)) } }, "mt.dat");
-            unit.checkAndLoad(node, DateTime.Now.AddHours(-1), DateTime.Now);
-            Assert.Equal(new[] { 42, 43 }, measures.getDay(t).ConvertAll(m => Convert.ToInt32(m.value)).ToArray());
-            unit.Dispose();
+                controller.saveItems(new[] { new ArchivatorItem { item = new Item(3, INT_ID, 43, 192, t.AddMinutes(1)) } }, "mt.dat");
+                unit.checkAndLoad(node, DateTime.Now.AddHours(-1), DateTime.Now);
+                Assert.Equal(new[] { 42, 43 }, measures.getDay(t).ConvertAll(m => Convert.ToInt32(m.value)).ToArray());
+                Assert.False(form.ActivePage._isLoading);
+            }
             Directory.Delete(dir, true);
         }
     }

@@ -307,11 +307,11 @@ namespace weldeMex
         using (MemoryStream ms = new MemoryStream())
         using (BinaryWriter writer = new BinaryWriter(ms))
         {
-          // Hang-up: code 0, host name and server port, sent to the same server address as the
-          // requests.
+          // Hang-up: code 0, host name and the receiver's UDP port (as in the requests), sent to
+          // the same server address as the requests.
           writer.Write((byte)0);
           writer.Write(_host);
-          writer.Write(_config.serverPort);
+          writer.Write(_config.udpPort);
           byte[] buf = Zip.zip(ms.ToArray());
           _udpClient.Send(buf, buf.Length, _config.serverIP, (int)_config.serverPort);
         }

@@ -35,7 +35,8 @@ namespace weldeMex
     private Thread _timerThread;          // Асинхронные ответы, расчет, сроки регистраций
     private TcpServer _tcpServer;
     private Calculator _calculator;
-    private Dictionary<int, DateTime> _calcSent = new Dictionary<int, DateTime>();
+    private Dictionary<int, DateTime> _calcSent = new Dictionary<int, DateTime>();   // Время значения последней посылки
+    private Dictionary<int, DateTime> _calcLast = new Dictionary<int, DateTime>();   // Время последней посылки
     private DateTime _calcTime = DateTime.MinValue;
     private List<Client> _clients = new List<Client>();
     private Statictics _statistics;
@@ -180,8 +181,9 @@ namespace weldeMex
       if (message != null)
       {
         foreach (RouteItem route in _config.messageGenerator.routes)
-          sendUdp(packet, route.ip, route.port, _statistics.sendMessages);
+          sendUdp(message, route.ip, route.port, _statistics.sendMessages);
         sendToClients(message, TEXT_MESSAGES, _statistics.sendMessages);
+        if (_tcpServer != null) sendTcp(message, _statistics.sendMessages, TEXT_MESSAGES);
       }
     }
 
@@ -227,20 +229,30 @@ namespace weldeMex
     {
       if (_config.OutProtocol == Protocol.Tcp)
       {
-        byte[] frame = getFrame(packet);
-        lock (_tcpServer._connections)
-        {
-          foreach (ConnectionInfo connection in _tcpServer._connections.ToArray())
-          {
-            _tcpServer.send(connection, frame);
-            addStatistics(statistics, packet.Length);
-          }
-        }
+        sendTcp(packet, statistics, clientType);
         return;
       }
       foreach (RouteItem route in _config.routes)
         sendUdp(packet, route.ip, route.port, statistics);
       sendToClients(packet, clientType, statistics);
+    }
+
+    /// <summary>
+    /// TCP-клиентам заданного типа: приветствие 4 (прием сообщений) - только текстовые сообщения,
+    /// остальные - все пакеты.
+    /// </summary>
+    private void sendTcp(byte[] packet, List<StatisticItem> statistics, byte clientType)
+    {
+      byte[] frame = getFrame(packet);
+      lock (_tcpServer._connections)
+      {
+        foreach (ConnectionInfo connection in _tcpServer._connections.ToArray())
+        {
+          if (!Equals(connection.Tag ?? SEND_ALL, clientType)) continue;
+          _tcpServer.send(connection, frame);
+          addStatistics(statistics, packet.Length);
+        }
+      }
     }
 
     private void sendToClients(byte[] packet, byte clientType, List<StatisticItem> statistics)
@@ -389,6 +401,8 @@ namespace weldeMex
         byte[] request = Zip.unzip(connection.Buffer);
         if (request.Length > 0 && request[0] == SYNC_REQUEST)
           processRequest(request, connection);
+        else if (request.Length > 0 && request[0] == TEXT_MESSAGES)
+          connection.Tag = TEXT_MESSAGES;
       }
       catch { }
     }
@@ -452,11 +466,13 @@ namespace weldeMex
         Item value = _udpData.GetValue(item.device, item.id);
         if (value == null || value.measure.value == null) continue;
         int key = (item.device << 16) | item.id;
-        DateTime sent;
+        DateTime sent, last;
         bool wasSent = _calcSent.TryGetValue(key, out sent);
+        _calcLast.TryGetValue(key, out last);
         int transmit = transmits[key];
-        if (wasSent && sent == value.measure.time && (transmit <= 0 || _calcTime.AddSeconds(-transmit) < sent)) continue;
+        if (wasSent && sent == value.measure.time && (transmit <= 0 || _calcTime.AddSeconds(-transmit) < last)) continue;
         _calcSent[key] = value.measure.time;
+        _calcLast[key] = _calcTime;
         if (!changed.ContainsKey(item.device)) changed[item.device] = new List<int>();
         changed[item.device].Add(item.id);
       }

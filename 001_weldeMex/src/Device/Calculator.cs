@@ -68,9 +68,9 @@ namespace weldeMex.Device
                             if (calcItem.AperturePersent)
                             {
                                 // Значение не изменилось либо изменение относительно старого значения меньше апертуры
-                                if ((diff == 0 && calcItem.Aperture > 0) || (oldValue != 0 && diff * 100 / oldValue < calcItem.Aperture)) { continue; }
+                                if ((diff == 0 && calcItem.Aperture > 0) || (oldValue != 0 && diff * 100 / Math.Abs(oldValue) < calcItem.Aperture)) { continue; }
                                 // Изменение относительно нового значения меньше апертуры
-                                if (newValue != 0 && diff * 100 / newValue < calcItem.Aperture) { continue; }
+                                if (newValue != 0 && diff * 100 / Math.Abs(newValue) < calcItem.Aperture) { continue; }
                             }
                             // Не в процентах, значение меняем если diff больше апертуры
                             else if (diff < calcItem.Aperture) { continue; }

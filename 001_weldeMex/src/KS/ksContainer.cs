@@ -27,7 +27,7 @@ namespace weldeMex.KS
 		{
 			get
 			{
-				return tree.Location.Y;
+				return topPanel.Height;
 			}
 			set
 			{
@@ -272,9 +272,10 @@ namespace weldeMex.KS
                 }
             }
             topPanel.Height = value;         //Установка высоты верхней панели
-            tree.Location = new System.Drawing.Point(0, value);
-            // The tree fills Panel1 under the caption, less 3 pixels of width and 5 of height.
-            tree.Size = new Size(Panel1.Width - 3, Panel1.Height - value - 5); 
+            // The tree fills Panel1 under the caption (docked: under Mono bounds set once the
+            // container is docked collapse the anchored tree to nothing).
+            tree.Dock = DockStyle.Fill;
+            tree.BringToFront();
 			Panel1.Invalidate();
 		}
 		#endregion

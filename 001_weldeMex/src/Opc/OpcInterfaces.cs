@@ -192,8 +192,19 @@ namespace weldeMex.Opc
 	{
 		public static readonly int ConstSize = IntPtr.Size == 8 ? 24 : 16;
 
-		[DllImport("oleaut32.dll")]
-		public static extern int VariantClear(IntPtr addrofvariant);
+		// Без oleaut32 (Mono вне Windows) освобождается только строка BSTR, других значений OPC-серверы здесь не дают
+		public static int VariantClear(IntPtr addrofvariant)
+		{
+			if (Environment.OSVersion.Platform != PlatformID.Unix)
+				return OleVariantClear(addrofvariant);
+			if (Marshal.ReadInt16(addrofvariant) == (short)VarEnum.VT_BSTR)
+				Marshal.FreeBSTR(Marshal.ReadIntPtr(addrofvariant, 8));
+			Marshal.WriteInt16(addrofvariant, (short)VarEnum.VT_EMPTY);
+			return 0;
+		}
+
+		[DllImport("oleaut32.dll", EntryPoint = "VariantClear")]
+		static extern int OleVariantClear(IntPtr addrofvariant);
 	}
 
 	/// <summary>Описание добавляемого в группу элемента</summary>

@@ -128,7 +128,8 @@ namespace weldeMex.Opc
             while (retVal == 0);
             
             // Releases the COM enumerator right away, without waiting for garbage collection.
-            Marshal.ReleaseComObject(enumStr);
+            if (Marshal.IsComObject(enumStr))
+                Marshal.ReleaseComObject(enumStr);
             enumStr = null;
 
             lst.TrimToSize();

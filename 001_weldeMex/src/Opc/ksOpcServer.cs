@@ -87,8 +87,7 @@ namespace weldeMex.Opc
 
 			string listId = "13486D51-4821-11D2-A494-3CB306C10000";
 			Guid clsid = new Guid(listId);
-			Type type = Type.GetTypeFromCLSID(clsid, machineName);
-			object serverList = Activator.CreateInstance(type);
+			object serverList = noCom ? OpcServerStub.OpcStub.ServerList() : Activator.CreateInstance(Type.GetTypeFromCLSID(clsid, machineName));
 
 			IOPCServerList iopcServerList = (IOPCServerList)serverList;
 			if (iopcServerList == null)
@@ -119,7 +118,7 @@ namespace weldeMex.Opc
 
 			ksOpcServer[] opcServer = new ksOpcServer[pceltFetched];
 			byte[] csCode = new byte[16];
-			int ptr = (int)rgelt;
+			long ptr = (long)rgelt;
 			for (int i = 0; i < pceltFetched; i++)
 			{
                 opcServer[i] = new ksOpcServer(i);
@@ -133,13 +132,13 @@ namespace weldeMex.Opc
 
 			Marshal.FreeCoTaskMem(rgelt);
 			iEnumGUID = null;
-			if (enumGuid != null)
+			if (enumGuid != null && Marshal.IsComObject(enumGuid))
 			{
 				Marshal.ReleaseComObject(enumGuid);
 				enumGuid = null;
 			}
 			iopcServerList = null;
-			if (serverList != null)
+			if (serverList != null && Marshal.IsComObject(serverList))
 			{
 				Marshal.ReleaseComObject(serverList);
 				serverList = null;
@@ -161,13 +160,13 @@ namespace weldeMex.Opc
                 unsuccess = 0;
 
             }
-			Type t = Type.GetTypeFromProgID(ProgID, MachineName);
+			Type t = noCom ? typeof(object) : Type.GetTypeFromProgID(ProgID, MachineName);
 			if (t == null)
             {
                 unsuccess++;
 				Marshal.ThrowExceptionForHR(unchecked((int)0xC0040011));
             }
-            _serverObj = Activator.CreateInstance(t);
+            _serverObj = noCom ? OpcServerStub.OpcStub.Connect(ProgID) : Activator.CreateInstance(t);
 
 			_server = _serverObj as IOPCServer;
 
@@ -498,11 +497,11 @@ namespace weldeMex.Opc
 				return;
 
 			int itemCount = dwCount;
-			int pphandleSrv = (int)phClientItems; // указатель на массив клиентских хэндлов
-			int ppvVAlues = (int)pvValues; // указатель на массив значений
-			int ppwQualities = (int)pwQualities; // указатель на массив качеств
-			int ppftTimeStamps = (int)pftTimeStamps; // указатель на массив значений меток времени
-			int ppErrs = (int)ppErrors; // указатель на массив значений ошибок
+			long pphandleSrv = (long)phClientItems; // указатель на массив клиентских хэндлов
+			long ppvVAlues = (long)pvValues; // указатель на массив значений
+			long ppwQualities = (long)pwQualities; // указатель на массив качеств
+			long ppftTimeStamps = (long)pftTimeStamps; // указатель на массив значений меток времени
+			long ppErrs = (long)ppErrors; // указатель на массив значений ошибок
 
 			DataChangeEventArgs args = new DataChangeEventArgs();
 			args.transactionID = dwTransid;
@@ -652,7 +651,7 @@ namespace weldeMex.Opc
 			int count = arrDef.Length;
 
 			IntPtr pDef = Marshal.AllocCoTaskMem(count * defSize);
-			int ptr = (int)pDef;
+			long ptr = (long)pDef;
 
 			OPCITEMDEFintern item = new OPCITEMDEFintern();
 			item.wReserved = 0; // reserved, must be zero
@@ -701,7 +700,7 @@ namespace weldeMex.Opc
 				pIOPCItemMgt = null;
 			}
 
-			ptr = (int)pDef;
+			ptr = (long)pDef;
 			if (hasBlob)
 				for (int i = 0; i < count; i++)
 				{
@@ -723,8 +722,8 @@ namespace weldeMex.Opc
 
 			Marshal.FreeCoTaskMem(pDef);
 
-			int pp = (int)pRes;
-			int pr = (int)pErr;
+			long pp = (long)pRes;
+			long pr = (long)pErr;
 
 			if (pp == 0 || pr == 0)
 				Marshal.ThrowExceptionForHR(unchecked((int)0x80004004));
@@ -809,8 +808,8 @@ namespace weldeMex.Opc
 			if (HRESULTS.Failed(result))
 				Marshal.ThrowExceptionForHR(result);
 
-			int pdErrt = (int)pE;
-			int pIST = (int)pP;
+			long pdErrt = (long)pE;
+			long pIST = (long)pP;
 
 			if (pdErrt == 0 || pIST == 0)
 				Marshal.ThrowExceptionForHR(unchecked((int)0x80004004));
@@ -839,9 +838,9 @@ namespace weldeMex.Opc
 				{
 					ar[i].DataValue = null;
 				}
-				// Each native item state is 32 bytes: the client handle at 0, the timestamp at 4,
-				// the quality at 12 and the VARIANT at 16. Item 2 starts at pP + 64.
-				pIST += 32;
+				// Each native item state is 16 bytes and a VARIANT: the client handle at 0, the
+				// timestamp at 4, the quality at 12 and the VARIANT at 16 (32 bytes in all in a 32-bit process).
+				pIST += 16 + DUMMY_VARIANT.ConstSize;
 			}
 
 			Marshal.FreeCoTaskMem(pP);
@@ -853,6 +852,8 @@ namespace weldeMex.Opc
 		#endregion
 
         #region Fields
+        // Без COM (Mono вне Windows) серверы OPC этой машины изображает заменитель stubs/OpcServerStub
+        private static readonly bool noCom = Environment.OSVersion.Platform == PlatformID.Unix;
         private int groupID = 0;
         private object _serverObj = null;
         private IOPCServer _server = null;

@@ -95,6 +95,7 @@ namespace weldeMex.ksMnemoEdit
 		{
 			var dataItem = new ToolStripMenuItem("Данные");
 			dataItem.DropDown.Items.Add("Точки измерения").Click += opcUdp_Click;
+			dataItem.DropDown.Items.Add("OPC серверы").Click += opc_Click;
 			var dictItem = new ToolStripMenuItem("Словари");
 			dataItem.DropDown.Items.Add(dictItem);
 			// The dictionary list is rebuilt each time the menu opens, so files added to the

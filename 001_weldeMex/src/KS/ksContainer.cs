@@ -273,8 +273,9 @@ namespace weldeMex.KS
             }
             topPanel.Height = value;         //Установка высоты верхней панели
             tree.Location = new System.Drawing.Point(0, value);
-            // The tree fills Panel1 under the caption, less 3 pixels of width and 5 of height.
-            tree.Size = new Size(Panel1.Width - 3, Panel1.Height - value - 5); 
+            // The tree fills Panel1 under the caption, less 3 pixels of width and 5 of height. Panel1.Size:
+            // under Mono SplitterPanel.Width/Height read 0 while the form is not yet shown.
+            tree.Size = new Size(Panel1.Size.Width - 3, Panel1.Size.Height - value - 5); 
 			Panel1.Invalidate();
 		}
 		#endregion

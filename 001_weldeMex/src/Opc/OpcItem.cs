@@ -28,10 +28,10 @@ namespace weldeMex.Opc
             error = itemState.Error;
             value = itemState.DataValue;
             quality = (ushort)itemState.Quality;
-            // Turns the FILETIME tick count, counted from 1601, into a DateTime value counted from
-            // year 1. The added timeSpan seconds make the stored time the moment after which the
-            // value counts as stale.
-            time = DateTime.FromBinary(itemState.TimeStamp).ToLocalTime().AddYears(1600).AddSeconds(timeSpan);
+            // Turns the FILETIME (UTC, counted from 1601) into local time; converting it at year 425 and
+            // adding 1600 years put the old local mean time offset of the zone (Moscow: +2:30) into it.
+            // The added timeSpan seconds are the per-server clock correction.
+            time = DateTime.FromFileTime(itemState.TimeStamp).AddSeconds(timeSpan);
         }
     }
 

@@ -84,12 +84,11 @@ namespace weldeMex.Tests
         [Fact]
         public void OpcTagListRequestListsServersBranchesAndTags()
         {
-            ushort port = freePort();
-            Server.Instance.Settings = new Settings { protocol = Protocol.Tcp, tcpIP = "127.0.0.1", tcpPort = port };
+            ushort port = freePort(), replyPort = freePort();
+            Server.Instance.Settings = new Settings { protocol = Protocol.Udp, udpPort = port };
             try
             {
-                Thread.Sleep(500); // the control server starts listening on its own thread
-                byte[] reply = Requester.Instance.getOpcConfig("127.0.0.1", Protocol.Tcp, port, 0);
+                byte[] reply = Requester.Instance.getOpcConfig("127.0.0.1", Protocol.Udp, port, replyPort);
                 weldeMexTree tree = new weldeMexTree();
                 ksNode folder = tree.Add(tree.Add(null, 0, "127.0.0.1", 9), 0, "OPC", 6);
                 OpcStructureReader.CreateOpcServersNodes(folder, reply);

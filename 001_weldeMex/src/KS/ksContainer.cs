@@ -27,7 +27,7 @@ namespace weldeMex.KS
 		{
 			get
 			{
-				return topPanel.Height;
+				return tree.Location.Y;
 			}
 			set
 			{
@@ -272,10 +272,10 @@ namespace weldeMex.KS
                 }
             }
             topPanel.Height = value;         //Установка высоты верхней панели
-            // The tree fills Panel1 under the caption (docked: under Mono bounds set once the
-            // container is docked collapse the anchored tree to nothing).
-            tree.Dock = DockStyle.Fill;
-            tree.BringToFront();
+            tree.Location = new System.Drawing.Point(0, value);
+            // The tree fills Panel1 under the caption, less 3 pixels of width and 5 of height. Panel1.Size:
+            // under Mono SplitterPanel.Width/Height read 0 while the form is not yet shown.
+            tree.Size = new Size(Panel1.Size.Width - 3, Panel1.Size.Height - value - 5); 
 			Panel1.Invalidate();
 		}
 		#endregion

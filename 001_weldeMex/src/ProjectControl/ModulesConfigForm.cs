@@ -134,10 +134,9 @@ namespace weldeMex.ProjectControl
                 configWriter.readFileConfig(config, false, true);
             } finally {
                 // The previous owners are restored in finally so that a failed read still leaves
-                // the main editor wired to the singletons. oldForm is dereferenced here, so a main
-                // form must already be registered.
+                // the main editor wired to the singletons (none when no editor is open).
                 configWriter.ModulesForm = oldForm;
-                Archive.Instance.PointsForm = oldForm._pointsForm;
+                Archive.Instance.PointsForm = oldForm?._pointsForm;
             }
         }
         /// <summary>
@@ -340,7 +339,7 @@ namespace weldeMex.ProjectControl
                             case "Редактор мнемосхем":
                             case "Просмотр мнемосхем":
                             case "Просмотр графиков":
-                            case "Прием текстовых сообщений":
+                            case "Прием сообщений":
                             case "Управление признаками \"Отказ-ремонт\"":
                                 break;
                             default:

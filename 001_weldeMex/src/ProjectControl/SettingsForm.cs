@@ -531,9 +531,9 @@ namespace weldeMex.ProjectControl
 		
 		private void ProjectConfig_FormClosing(object sender, FormClosingEventArgs e)
 		{
-			// Closing by the user only hides the form, so it and its edited lists can be shown
-			// again. Other close reasons still close it.
-			if (e.CloseReason == CloseReason.UserClosing)
+			// Closing by the user only hides a modeless form, so it and its edited lists can be
+			// shown again. A dialog closes (Mono reports OK/Cancel as UserClosing).
+			if (e.CloseReason == CloseReason.UserClosing && !Modal)
 			{
 				e.Cancel = true;
 				Hide();

@@ -7,7 +7,10 @@ using Xunit;
 
 namespace weldeMex.Tests
 {
-    /// <summary>The project configurator's files (example/ is the README's demo, made with the configurator) and request 4.</summary>
+    /// <summary>The project configurator's files (example/ is the README's demo, made with the configurator) and request 4.
+    /// Runs in StartTests' collection (xunit's name for it): both use the ConfigWriter, Server and Requester singletons
+    /// and the CONFIG_FILE next to the test host.</summary>
+    [Collection("Test collection for weldeMex.Tests.StartTests")]
     public class ConfiguratorTests
     {
         static string example(string name)

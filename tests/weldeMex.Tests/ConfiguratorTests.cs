@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Reflection;
 using System.Windows.Forms;
 using weldeMex;
 using weldeMex.ProjectControl;
@@ -7,10 +8,7 @@ using Xunit;
 
 namespace weldeMex.Tests
 {
-    /// <summary>The project configurator's files (example/ is the README's demo, made with the configurator) and request 4.
-    /// Runs in StartTests' collection (xunit's name for it): both use the ConfigWriter, Server and Requester singletons
-    /// and the CONFIG_FILE next to the test host.</summary>
-    [Collection("Test collection for weldeMex.Tests.StartTests")]
+    /// <summary>The project configurator's files (example/ is the README's demo, made with the configurator) and request 4.</summary>
     public class ConfiguratorTests
     {
         static string example(string name)
@@ -76,6 +74,8 @@ namespace weldeMex.Tests
             {
                 form.Free();
                 File.Delete(file);
+                // the next test starts the program with no configuration read
+                typeof(Configurator).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
             }
         }
 

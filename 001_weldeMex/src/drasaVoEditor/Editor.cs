@@ -37,7 +37,7 @@ namespace weldeMex.drasaVoEditor
         private ToolStripMenuItem editMenuItem;
         private ToolStripMenuItem drawMenuItem;
         private ToolStripMenuItem blockMenuItem;
-        private ToolStripMenuItem _blocksSeparator;
+        private ToolStripMenuItem insertBlockMenuItem;
         private Label _hintLabel;
         private TextBox _commandBox;
         private StatusStrip _statusStrip;
@@ -101,7 +101,6 @@ namespace weldeMex.drasaVoEditor
             DraftEdit = new DraftEdit(this, _panel);
             DraftEdit.Alignment = ContentAlignment.MiddleCenter;
             DraftEdit.AutoScroll = true;
-            DraftEdit.AreaInfoIsNecessary = false;
             MouseInput = new MouseInput(this, _commandBox, _positionLabel);
             KeyboardInput = new KeyboardInput(this, _commandBox);
             DraggedEntity = new DraggedEntity(this);
@@ -135,7 +134,7 @@ namespace weldeMex.drasaVoEditor
             commandPanel.Controls.Add(_hintLabel);
 
             _scaleLabel = new ToolStripStatusLabel();
-            _positionLabel = new ToolStripStatusLabel();
+            _positionLabel = new ToolStripStatusLabel { BorderSides = ToolStripStatusLabelBorderSides.Left };
             _statusStrip = new StatusStrip();
             _statusStrip.Items.AddRange(new ToolStripItem[] { _scaleLabel, _positionLabel });
 
@@ -259,8 +258,8 @@ namespace weldeMex.drasaVoEditor
             blockMenuItem = new ToolStripMenuItem("Блоки");
             blockMenuItem.DropDownItems.Add(EditItem("Создать блок", () => new CreateBlockCommand(DraftEdit)));
             blockMenuItem.DropDownItems.Add(EditItem("Создать параметризованный блок", () => new CreateParameterizedBlockCommand(DraftEdit)));
-            _blocksSeparator = new ToolStripMenuItem("Вставить блок");
-            blockMenuItem.DropDownItems.Add(_blocksSeparator);
+            insertBlockMenuItem = new ToolStripMenuItem("Вставить блок");
+            blockMenuItem.DropDownItems.Add(insertBlockMenuItem);
         }
 
         private void CreateViewMenu()
@@ -336,11 +335,14 @@ namespace weldeMex.drasaVoEditor
             _commandBox.KeyDown += KeyboardInput.KeyDown;
             _commandBox.KeyUp += KeyboardInput.KeyUp;
             _commandBox.KeyPress += KeyboardInput.СommandBox_KeyPress;
+            // A resize fits the drawing into the canvas again, as in the viewer.
             _panel.Resize += (sender, e) =>
                 {
                     DraftEdit.Rectangle = _panel.ClientRectangle;
                     DraftEdit.Region = new Region(_panel.ClientRectangle);
+                    DraftEdit.Fit();
                     _panel.Invalidate();
+                    SetScaleText();
                 };
             // Held keys are tracked for Selection and DraggedEntity (see Selection.HeldKeys).
             KeyDown += (sender, e) => Selection.HeldKeys.Add(e.KeyCode);
@@ -522,11 +524,11 @@ namespace weldeMex.drasaVoEditor
         /// </summary>
         public void CreateBlockMenuItems(Draft draft)
         {
-            _blocksSeparator.DropDownItems.Clear();
+            insertBlockMenuItem.DropDownItems.Clear();
             foreach (BlockSpecification specification in draft.Blocks)
             {
                 var spec = specification;
-                _blocksSeparator.DropDownItems.Add(MenuItem(spec.ID, Keys.None, (s, e) =>
+                insertBlockMenuItem.DropDownItems.Add(MenuItem(spec.ID, Keys.None, (s, e) =>
                     {
                         var block = spec.CreateBlock(DraftEdit.Draft);
                         NewEntityCommand command = block is ISize
@@ -536,7 +538,7 @@ namespace weldeMex.drasaVoEditor
                         DoCommand(command);
                     }));
             }
-            _blocksSeparator.Enabled = _blocksSeparator.DropDownItems.Count > 0;
+            insertBlockMenuItem.Enabled = insertBlockMenuItem.DropDownItems.Count > 0;
         }
 
         /// <summary>

@@ -409,5 +409,49 @@ namespace Test { public class Timer : IOnTimer { public void OnTimer(Draft draft
             viewer.Close();
             File.Delete(ocv);
         }
+    
+        [Fact]
+        public void ArgFileFromAMnemoStorageOpensItsDiagram()
+        {
+            string dir = Temp("");
+            string ocv = Save(BoolRect("%1", "%2", "%3"), null);
+            MnemoStorage.MnemoStorageDraftData[] files =
+            {
+                new MnemoStorage.MnemoStorageDraftData { id = 1, name = "demo.ocv", bytes = File.ReadAllBytes(ocv) },
+                new MnemoStorage.MnemoStorageDraftData { id = 2, name = "Котёл.arg", bytes = System.Text.Encoding.GetEncoding(1251).GetBytes("demo.ocv OpcUdp (3) (7)") },
+            };
+            MemoryStream ms = new MemoryStream();
+            BinaryWriter w = new BinaryWriter(ms);
+            w.Write(files.Length);
+            foreach (MnemoStorage.MnemoStorageDraftData file in files)
+            {
+                w.Write(file.name); w.Write(7); w.Write(1);
+                w.Write((ulong)file.id); w.Write(file.id); w.Write(file.name);
+            }
+            MnemoStorage.FileMnemoStorageController storage = new MnemoStorage.FileMnemoStorageController(dir);
+            storage.createDB();
+            storage.save("оператор", "", ms.ToArray(), files, false);
+            MnemoStorageData storageData = new MnemoStorageData { name = "Склад схем", Format = ArchiveFormat.File, Access = ArchiveAccess.File, dir = dir };
+            MnemoViewerData config = new MnemoViewerData { udpPort = 46171 };
+            config.storages.Add(storageData.name);
+
+            MnemoViewer viewer = Viewer(config, storageData);
+            ToolStripMenuItem open = (ToolStripMenuItem)typeof(MultiDocViewer).GetField("openMenuItem", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(viewer);
+            Assert.Equal(new[] { "Склад схем", "", "Открыть файл" }, open.DropDownItems.Cast<ToolStripItem>().Select(i => i.Text ?? ""));
+            WhenShown<OpenStorageForm>(form =>
+            {
+                KS.ksTree tree = (KS.ksTree)typeof(OpenStorageForm).GetField("_tree", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
+                tree.FocusedNode = tree.Nodes[1];
+                form.DialogResult = DialogResult.OK;
+            });
+            open.DropDownItems[0].PerformClick();
+            MnemoView view = (MnemoView)viewer.Documents.Single();
+            Assert.Equal("Котёл", view.Name);
+            Assert.Equal(new[] { "3:7" }, view._udpInputs.Select(i => i.ServerID + ":" + i.ID));
+            viewer.Close();
+            ((Form)open.DropDownItems[0].Tag).Dispose();
+            File.Delete(ocv);
+            Directory.Delete(dir, true);
+        }
     }
 }

@@ -170,8 +170,8 @@ namespace weldeMex.ksMnemoView
         private void OpenStorageForm_FormClosing(object sender, FormClosingEventArgs e)
         {
             // A user close only hides the form, so the tree and selection are kept for the next
-            // time it is shown.
-            if (e.CloseReason == CloseReason.UserClosing)
+            // time it is shown. Shown as a dialog it closes (Mono gives OK/Cancel the UserClosing reason).
+            if (e.CloseReason == CloseReason.UserClosing && !Modal)
             {
                 e.Cancel = true;
                 this.Hide();

@@ -400,7 +400,7 @@ namespace Test { public class Timer : IOnTimer { public void OnTimer(Draft draft
             Circle lamp = (Circle)view.Draft.Layers[0][0];
             Assert.Equal(10f, lamp.Radius);
             Assert.True(Until(() => lamp.Radius == 20), "step 12");
-            view.Draft.Events.Deactivate(view.DraftView);
+            view.Draft.Events.Deactivate(view.DraftView);            // таймер больше не вернёт радиус 20
             view.Draft.Events.SwitchEvents(view.DraftView, true);
             typeof(Control).GetMethod("OnMouseClick", BindingFlags.NonPublic | BindingFlags.Instance)
                 .Invoke(view, new object[] { new MouseEventArgs(MouseButtons.Left, 1, 5, 5, 0) });

@@ -22,8 +22,8 @@ namespace weldeMex.Tests
     }
 
     /// <summary>
-    /// The file archiver (module 13) started from its config bytes, fed by OPC packets on loopback
-    /// UDP ports 482xx, writing into a temp folder.
+    /// The file archiver (module 13) started from its config bytes, fed by OPC packets on free loopback
+    /// UDP ports, writing into a temp folder.
     /// </summary>
     public class ArchiveTests
     {
@@ -102,12 +102,13 @@ namespace weldeMex.Tests
         public void FileArchiveWritesTodaySessionsAndCurrentsAndPacksThePastDay()
         {
             string dir = tempDir();
-            ArchivatorForm form = start(new ArchivatorData { dir = dir, inUdpPort = 48201 },
+            ushort port = Poll.FreePort();
+            ArchivatorForm form = start(new ArchivatorData { dir = dir, inUdpPort = port },
                 new object[] { D, "d" }, new object[] { I, "never" });
             FileArchivatorController archive = new FileArchivatorController(dir);
             try
             {
-                send(48201, dir, "d", 2.5, D, 2.5);
+                send(port, dir, "d", 2.5, D, 2.5);
                 wait(1500);
                 Assert.Equal(new object[] { 2.5 }, values(dir, "d"));
                 Item past = archive.getTable("d", yesterday).Single();
@@ -125,17 +126,18 @@ namespace weldeMex.Tests
         public void ArchivingRulesWriteOnlyTheValuesThatPass()
         {
             string dir = tempDir();
-            ArchivatorForm form = start(new ArchivatorData { dir = dir, inUdpPort = 48202 },
+            ushort port = Poll.FreePort();
+            ArchivatorForm form = start(new ArchivatorData { dir = dir, inUdpPort = port },
                 new object[] { D, "abs", 1.0, false }, new object[] { P, "pct", 10.0, true }, new object[] { I, "eq" },
                 new object[] { F, "per", 0.0, false, 1 }, new object[] { W, "win", 0.0, false, 0, DateTime.Now.AddHours(-1) },
                 new object[] { C, "cond", 0.0, false, 0, DateTime.MinValue, true }, new object[] { S, "s" });
             try
             {
-                send(48202, dir, "s", 1, D, 10.0, P, 100.0, I, 5, F, 5, W, 1, C, 1, S, 1);
+                send(port, dir, "s", 1, D, 10.0, P, 100.0, I, 5, F, 5, W, 1, C, 1, S, 1);
                 wait(1500);
-                send(48202, dir, "s", 2, D, 10.5, P, 105.0, I, 5, F, 5, W, 2, C, 2, S, 2);
+                send(port, dir, "s", 2, D, 10.5, P, 105.0, I, 5, F, 5, W, 2, C, 2, S, 2);
                 wait(1500);
-                send(48202, dir, "s", 3, D, 11.5, P, 120.0, I, 6, F, 5, W, 3, C, 3, S, 3);
+                send(port, dir, "s", 3, D, 11.5, P, 120.0, I, 6, F, 5, W, 3, C, 3, S, 3);
                 wait(1500);
                 Assert.Equal(new object[] { 10.0, 11.5 }, values(dir, "abs"));
                 Assert.Equal(new object[] { 100.0, 120.0 }, values(dir, "pct"));
@@ -148,23 +150,24 @@ namespace weldeMex.Tests
         }
 
         [Theory]
-        [InlineData(Protocol.Udp, (ushort)48203)]
-        [InlineData(Protocol.Tcp, (ushort)48205)]
-        public void QueryServerAnswersCurrentsSessionsDayTablesAndExistence(Protocol protocol, ushort port)
+        [InlineData(Protocol.Udp)]
+        [InlineData(Protocol.Tcp)]
+        public void QueryServerAnswersCurrentsSessionsDayTablesAndExistence(Protocol protocol)
         {
             string dir = tempDir(false); // first start: the archive folder does not exist yet
+            ushort port = Poll.FreePort(), server = Poll.FreePort();
             ArchivatorForm form = start(new ArchivatorData
             {
                 dir = dir, inUdpPort = port, Access = ArchiveAccess.Client, Protocol = protocol,
-                udpPort = (ushort)(port + 1), tcpPort = (ushort)(port + 1), tcpIP = "127.0.0.1"
+                udpPort = server, tcpPort = server, tcpIP = "127.0.0.1"
             }, new object[] { D, "d" });
             IArchive client;
             if (protocol == Protocol.Tcp)
-                client = new ArchiveTcpClient("127.0.0.1", (ushort)(port + 1));
+                client = new ArchiveTcpClient("127.0.0.1", server);
             else
             {
                 // As ArchiveUnit does: the client listens for the replies on its own port.
-                ArchiveUdpClient udp = new ArchiveUdpClient("127.0.0.1", (ushort)(port + 1), "127.0.0.1", 48209) { Timeout = 5 };
+                ArchiveUdpClient udp = new ArchiveUdpClient("127.0.0.1", server, "127.0.0.1", Poll.FreePort()) { Timeout = 5 };
                 udp.Run();
                 client = udp;
             }
@@ -188,7 +191,8 @@ namespace weldeMex.Tests
         public void DiagnosticsShowArrivedPacketsCurrentValuesAndWrittenTables()
         {
             string dir = tempDir();
-            ArchivatorForm form = start(new ArchivatorData { dir = dir, inUdpPort = 48207 }, new object[] { D, "d" });
+            ushort port = Poll.FreePort();
+            ArchivatorForm form = start(new ArchivatorData { dir = dir, inUdpPort = port }, new object[] { D, "d" });
             try
             {
                 ContextMenuStrip menu = (ContextMenuStrip)typeof(ArchivatorForm)
@@ -200,7 +204,7 @@ namespace weldeMex.Tests
                 foreach (Form f in analyzers)
                     foreach (Control b in f.Controls.Find("startButton", true))
                         ((Button)b).PerformClick();
-                send(48207, dir, "d", 2.5, D, 2.5, S, 0);
+                send(port, dir, "d", 2.5, D, 2.5, S, 0);
                 wait(3500);
                 ksTree[] trees = analyzers.OrderBy(f => f.Name).Select(f => f.Controls.OfType<ksContainer>().Single().Tree).ToArray();
                 Assert.StartsWith("d.dat (", trees[0].Nodes[0].Text);

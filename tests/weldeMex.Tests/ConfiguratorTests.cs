@@ -82,16 +82,18 @@ namespace weldeMex.Tests
         [Fact]
         public void ConfigurationSentStraightToTheProgramIsSavedWithBak()
         {
+            // Under the test host this is the SDK's TestHostNetFramework folder; StartTests reads it too.
             string path = Path.Combine(Path.GetDirectoryName(Application.ExecutablePath), weldeMexForm.CONFIG_FILE);
+            ushort port = Poll.FreePort(), controlPort = Poll.FreePort();
             File.WriteAllBytes(path, new byte[] { 1 });
             byte[] cfg = File.ReadAllBytes(example("weldeMex.cfg"));
             DateTime time = new DateTime(2024, 3, 1, 12, 0, 0);
             try
             {
                 Server.Instance.SuspendReconfiguration = true; // no window here to rebuild the modules on
-                Server.Instance.Settings = new Settings { protocol = Protocol.Udp, udpPort = 21722, controlPort = 21742 };
-                Requester.Instance.ping("127.0.0.1", Protocol.Udp, 21722, 21742);
-                Requester.Instance.sendConfig("127.0.0.1", ConfigWriter.Instance.packHostConfig(cfg, time), Protocol.Udp, 21722, 21742);
+                Server.Instance.Settings = new Settings { protocol = Protocol.Udp, udpPort = port, controlPort = controlPort };
+                Requester.Instance.ping("127.0.0.1", Protocol.Udp, port, controlPort);
+                Requester.Instance.sendConfig("127.0.0.1", ConfigWriter.Instance.packHostConfig(cfg, time), Protocol.Udp, port, controlPort);
 
                 Assert.Equal(cfg, File.ReadAllBytes(path));
                 Assert.Equal(time, File.GetLastWriteTime(path));

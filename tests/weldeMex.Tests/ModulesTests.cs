@@ -63,25 +63,27 @@ namespace weldeMex.Tests
             try
             {
                 DateTime time = new DateTime(2026, 3, 1, 10, 0, 0, DateTimeKind.Local);
-                byte[] data = packet(42, 2.5, time);
-                Thread.Sleep(300);
+                byte[] data = packet(42, 2.5, time), got = null;
                 byte[] zipped = Zip.zip(data);
-                sender.Send(zipped, zipped.Length, "127.0.0.1", inPort);
-                Assert.Equal(data, receive(route));
+                Assert.True(Poll.Until(() => { sender.Send(zipped, zipped.Length, "127.0.0.1", inPort); return (got = receive(route)) != null; }));
+                Assert.Equal(data, got);
 
                 ms = new MemoryStream();
                 w = new BinaryWriter(ms);
                 w.Write((byte)2); w.Write("127.0.0.1"); w.Write(replyPort); w.Write((ushort)0);
                 w.Write((byte)1); w.Write((byte)3); w.Write((ushort)2); w.Write(INT_ID); w.Write(DOUBLE_ID);
                 byte[] request = Zip.zip(ms.ToArray());
+                // the values are stored by another thread after the packet is passed on
+                OpcDevice device = null;
                 byte[] answer = null;
-                for (int i = 0; i < 5 && answer == null; i++)
+                Assert.True(Poll.Until(() =>
                 {
                     sender.Send(request, request.Length, "127.0.0.1", requestPort);
-                    answer = receive(reply);
-                }
-                OpcDevice device = new OpcDevice();
-                device.Store(answer);
+                    if ((answer = receive(reply)) == null) return false;
+                    device = new OpcDevice();
+                    device.Store(answer);
+                    return device.GetValue(DOUBLE_ID) != null;
+                }));
                 Assert.Equal(3, answer[1]);
                 Assert.Equal(42, device.GetValue(INT_ID));
                 Assert.Equal(2.5, device.GetValue(DOUBLE_ID));

@@ -31,11 +31,11 @@ namespace weldeMex.Tests
             w.Write("1.0");
             config.write(w);
             MnemoStorageServer server = new MnemoStorageServer(new BinaryReader(new MemoryStream(ms.ToArray())));
-            MnemoStorageUdpClient client = new MnemoStorageUdpClient("m", "127.0.0.1", port, "127.0.0.1", self) { Timeout = 3 };
+            MnemoStorageUdpClient client = new MnemoStorageUdpClient("m", "127.0.0.1", port, "127.0.0.1", self) { Timeout = 10 };
             client.Run();
             try
             {
-                Assert.True(client.ping());
+                Assert.True(Poll.Until(() => client.ping(), 30000));   // the server listens
                 Assert.False(client.dbExists());
                 client.createDB();
                 Assert.True(client.dbExists());

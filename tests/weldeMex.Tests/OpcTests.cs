@@ -63,8 +63,7 @@ namespace weldeMex.Tests
                 UdpData data = protocol == Protocol.Udp ? new UdpData(port, false, true) : new UdpData("127.0.0.1", port, true);
                 try
                 {
-                    for (int n = 0; n < 100 && tags.Any(t => data.GetValue(3, t.id) == null); n++)
-                        Thread.Sleep(100);
+                    Assert.True(Poll.Until(() => tags.All(t => data.GetValue(3, t.id)?.measure.value != null), 30000));
                     foreach (var t in tags)
                     {
                         Item item = data.GetValue(3, t.id);

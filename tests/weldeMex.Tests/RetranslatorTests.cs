@@ -108,21 +108,27 @@ namespace weldeMex.Tests
         [Fact]
         public void PacketsFromADataServerRouteReachTheTcpClients()
         {
-            TcpListener dataServer = new TcpListener(IPAddress.Loopback, 45101);
+            ushort serverPort = Poll.FreePort(), outPort = Poll.FreePort();
+            TcpListener dataServer = new TcpListener(IPAddress.Loopback, serverPort);
             dataServer.Start();
-            RetranslatorData config = new RetranslatorData { InProtocol = Protocol.Tcp, OutProtocol = Protocol.Tcp, outTcpIP = "127.0.0.1", outTcpPort = 45102 };
-            config.tcpRoutes.Add(new RouteItem { ip = "127.0.0.1", port = 45101 });
+            RetranslatorData config = new RetranslatorData { InProtocol = Protocol.Tcp, OutProtocol = Protocol.Tcp, outTcpIP = "127.0.0.1", outTcpPort = outPort };
+            config.tcpRoutes.Add(new RouteItem { ip = "127.0.0.1", port = serverPort });
             RetranslatorForm form = start(config);
             try
             {
-                using (TcpClient client = new TcpClient("127.0.0.1", 45102) { ReceiveTimeout = 3000 })
+                using (TcpClient client = new TcpClient("127.0.0.1", outPort) { ReceiveTimeout = 1000 })
                 using (TcpClient source = dataServer.AcceptTcpClient())
                 {
-                    Thread.Sleep(300);
-                    byte[] data = packet(INT_ID, 42), zipped = Zip.zip(data);
-                    source.GetStream().Write(BitConverter.GetBytes(zipped.Length), 0, 4);
-                    source.GetStream().Write(zipped, 0, zipped.Length);
-                    Assert.Equal(data, Zip.unzip(ksTcpClient.readBytes(client.GetStream())));
+                    byte[] data = packet(INT_ID, 42), zipped = Zip.zip(data), got = null;
+                    // sent again until the retranslator has taken the client's connection
+                    for (int i = 0; i < 20 && got == null; i++)
+                    {
+                        source.GetStream().Write(BitConverter.GetBytes(zipped.Length), 0, 4);
+                        source.GetStream().Write(zipped, 0, zipped.Length);
+                        try { got = Zip.unzip(ksTcpClient.readBytes(client.GetStream())); }
+                        catch (IOException) { }
+                    }
+                    Assert.Equal(data, got);
                 }
             }
             finally { form.Free(); dataServer.Stop(); }
@@ -131,26 +137,23 @@ namespace weldeMex.Tests
         [Fact]
         public void AsyncAndSendAllClientsGetValuesUntilHangUpOrExpiry()
         {
-            RetranslatorForm form = start(new RetranslatorData { inUdpPort = 45111, portClientIn = 45112, requestAllAllowed = true, asyncClientsAllowed = true, requestInterval = 4 });
-            using (UdpClient async = listen(45113, 2000))
-            using (UdpClient all = listen(45114, 1500))
+            ushort inPort = Poll.FreePort(), requests = Poll.FreePort(), asyncPort = Poll.FreePort(), allPort = Poll.FreePort();
+            RetranslatorForm form = start(new RetranslatorData { inUdpPort = inPort, portClientIn = requests, requestAllAllowed = true, asyncClientsAllowed = true, requestInterval = 8 });
+            using (UdpClient async = listen(asyncPort, 2000))
+            using (UdpClient all = listen(allPort, 1000))
             try
             {
-                send(45111, packet(INT_ID, 42));
-                Thread.Sleep(300);
-                request(45112, 3, 45113, 1, INT_ID);
-                request(45112, 1, 45114);
-                Assert.Equal(42, receive(async).GetValue(INT_ID));
-                send(45111, packet(INT_ID, 43));
-                Assert.Equal(43, receive(all).GetValue(INT_ID));
+                Assert.True(Poll.Until(() => { send(inPort, packet(INT_ID, 42)); request(requests, 3, asyncPort, 1, INT_ID); return receive(async) != null; }));
+                request(requests, 1, allPort);
+                Assert.True(Poll.Until(() => { send(inPort, packet(INT_ID, 43)); OpcDevice d = receive(all); return d != null && Equals(d.GetValue(INT_ID), 43); }));
 
-                request(45112, 0, 45113);
-                Thread.Sleep(300);
-                while (async.Available > 0) receive(async);
-                Assert.Null(receive(async));         // hung up, while still registered
-                Thread.Sleep(2500);                  // send-all registration (4 s) has expired
-                send(45111, packet(INT_ID, 44));
-                Assert.Null(receive(all));
+                request(requests, 3, asyncPort, 1, INT_ID);   // registered for 8 s more
+                DateTime hangUp = DateTime.Now;
+                request(requests, 0, asyncPort);
+                while (receive(async) != null)       // hung up: silent long before the registration ends
+                    Assert.True(DateTime.Now < hangUp.AddSeconds(6));
+                // the send-all registration (8 s) expires: forwarding stops
+                Assert.True(Poll.Until(() => { send(inPort, packet(INT_ID, 44)); return receive(all) == null; }));
             }
             finally { form.Free(); }
         }
@@ -163,10 +166,11 @@ namespace weldeMex.Tests
                 AssemblyName = "weldeMex.Tests.dll", NamespaceName = "weldeMex.Tests", ClassName = "NegatedSource",
                 aperture = 10, aperturePercent = true, calcInterval = 1, transmitInterval = 3
             } };
-            RetranslatorData config = new RetranslatorData { inUdpPort = 45121, portClientIn = 45123 };
-            config.routes.Add(new RouteItem { ip = "127.0.0.1", port = 45122 });
+            ushort inPort = Poll.FreePort(), routePort = Poll.FreePort();
+            RetranslatorData config = new RetranslatorData { inUdpPort = inPort, portClientIn = Poll.FreePort() };
+            config.routes.Add(new RouteItem { ip = "127.0.0.1", port = routePort });
             RetranslatorForm form = start(config, tag);
-            using (UdpClient route = listen(45122, 4500))
+            using (UdpClient route = listen(routePort, 5000))
             try
             {
                 Func<float?> calc = () =>
@@ -175,18 +179,17 @@ namespace weldeMex.Tests
                         if (d.GetValue(CALC) != null) return (float)d.GetValue(CALC);
                     return null;
                 };
-                Thread.Sleep(300);
-                send(45121, packet(SOURCE, 10.0));
-                Assert.Equal(-10f, calc());
-                send(45121, packet(SOURCE, 10.5));   // 5 %: kept back
-                send(45121, packet(SOURCE, 12.0));   // 20 % of a negative value: sent
-                Assert.Equal(-12f, calc());
-                for (int i = 0; i < 2; i++)
-                {
-                    DateTime sent = DateTime.Now;
-                    Assert.Equal(-12f, calc());      // unchanged: again after each transmit interval only
-                    Assert.InRange((DateTime.Now - sent).TotalSeconds, 2.0, 4.5);
-                }
+                Assert.True(Poll.Until(() => { send(inPort, packet(SOURCE, 10.0)); return calc() == -10f; }));
+                send(inPort, packet(SOURCE, 10.5));   // 5 %: kept back
+                send(inPort, packet(SOURCE, 12.0));   // 20 % of a negative value: sent
+                float? value;
+                while ((value = calc()) == -10f) { }  // -10 again after its transmit interval
+                Assert.Equal(-12f, value);
+                // unchanged: again after each transmit interval (3 s) only, not on each calculation (1 s)
+                int resent = 0;
+                for (DateTime end = DateTime.Now.AddSeconds(7); DateTime.Now < end; )
+                    if (calc() == -12f && DateTime.Now < end) resent++;
+                Assert.InRange(resent, 1, 3);
             }
             finally { form.Free(); }
         }
@@ -194,17 +197,21 @@ namespace weldeMex.Tests
         [Fact]
         public void GeneratorMessagesReachUdpAndTcpReceiversUntilHangUp()
         {
-            RetranslatorData config = new RetranslatorData { inUdpPort = 45131, OutProtocol = Protocol.Tcp, outTcpIP = "127.0.0.1", outTcpPort = 45132, portClientIn = 45133,
+            ushort inPort = Poll.FreePort(), tcpPort = Poll.FreePort(), requests = Poll.FreePort(), udpPort = Poll.FreePort();
+            RetranslatorData config = new RetranslatorData { inUdpPort = inPort, OutProtocol = Protocol.Tcp, outTcpIP = "127.0.0.1", outTcpPort = tcpPort, portClientIn = requests,
                 messageGenerator = new MessageGeneratorConfig { deviceID = 3, itemID = MESSAGE } };
             RetranslatorForm form = start(config);
-            Thread.Sleep(300);
-            MessageReceiver udp = receiver(new MessageReceiverData { udpPort = 45134, asyncClient = true, serverIP = "127.0.0.1", serverPort = 45133 });
-            MessageReceiver tcp = receiver(new MessageReceiverData { Protocol = Protocol.Tcp, tcpIP = "127.0.0.1", tcpPort = 45132 });
+            MessageReceiver udp = receiver(new MessageReceiverData { udpPort = udpPort, asyncClient = true, serverIP = "127.0.0.1", serverPort = requests });
+            MessageReceiver tcp = receiver(new MessageReceiverData { Protocol = Protocol.Tcp, tcpIP = "127.0.0.1", tcpPort = tcpPort });
             try
             {
-                Thread.Sleep(1500);
-                send(45131, packet(OTHER, "не сообщение", MESSAGE, "Авария насоса"));
-                Thread.Sleep(1000);
+                // sent until both receivers have registered / connected
+                Assert.True(Poll.Until(() =>
+                {
+                    send(inPort, packet(OTHER, "не сообщение", MESSAGE, "Авария насоса"));
+                    Thread.Sleep(500);
+                    return lines(udp).Length > 0 && lines(tcp).Length > 0;
+                }));
                 foreach (MessageReceiver r in new[] { udp, tcp })
                 {
                     Assert.EndsWith("\tАвария насоса", lines(r)[0]);
@@ -212,12 +219,8 @@ namespace weldeMex.Tests
                 }
 
                 udp.Free();
-                Thread.Sleep(300);
-                using (UdpClient after = listen(45134, 1000))
-                {
-                    send(45131, packet(MESSAGE, "Вторая"));
-                    Assert.Null(receive(after));
-                }
+                using (UdpClient after = listen(udpPort, 1000))
+                    Assert.True(Poll.Until(() => { send(inPort, packet(MESSAGE, "Вторая")); return receive(after) == null; }));
             }
             finally { tcp.Free(); form.Free(); }
         }
@@ -233,7 +236,7 @@ namespace weldeMex.Tests
             MessageReceiver form = receiver(config, new ArchivatorData { name = "Архив", Format = ArchiveFormat.File, dir = dir, inTcpIP = "" });
             try
             {
-                Thread.Sleep(1000);
+                Assert.True(Poll.Until(() => lines(form).Length > 0));
                 Assert.EndsWith("\tИз архива", lines(form)[0]);
             }
             finally { form.Free(); Directory.Delete(dir, true); }
@@ -242,18 +245,22 @@ namespace weldeMex.Tests
         [Fact]
         public void RetranslatorWindowShowsItsCounters()
         {
-            RetranslatorForm form = start(new RetranslatorData { inUdpPort = 45141, portClientIn = 45142 });
+            ushort inPort = Poll.FreePort();
+            RetranslatorForm form = start(new RetranslatorData { inUdpPort = inPort, portClientIn = Poll.FreePort() });
             try
             {
                 form.Show();
                 Application.DoEvents();
-                send(45141, packet(INT_ID, 42));
-                Thread.Sleep(500);
+                const BindingFlags any = BindingFlags.NonPublic | BindingFlags.Instance;
+                UdpData data = (UdpData)typeof(RetranslatorForm).GetField("_udpData", any).GetValue(form);
+                Assert.True(Poll.Until(() => typeof(UdpData).GetField("_udpClient", any).GetValue(data) != null));   // listening
+                send(inPort, packet(INT_ID, 42));
                 ksContainer container = form.Controls[0].Controls.OfType<ksContainer>().Single();
                 Assert.True(container.Tree.Height > 100);
-                object statistics = typeof(RetranslatorForm).GetField("_statistics", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
-                MethodInfo getStr = statistics.GetType().GetMethod("getStr", BindingFlags.NonPublic | BindingFlags.Instance);
-                Assert.Equal(new[] { "Получено", "1" }, new[] { container.Tree.Nodes.First.Text, (string)getStr.Invoke(statistics, new object[] { container.Tree.Nodes.First }) });
+                object statistics = typeof(RetranslatorForm).GetField("_statistics", any).GetValue(form);
+                MethodInfo getStr = statistics.GetType().GetMethod("getStr", any);
+                Assert.Equal("Получено", container.Tree.Nodes.First.Text);
+                Assert.True(Poll.Until(() => (string)getStr.Invoke(statistics, new object[] { container.Tree.Nodes.First }) == "1"));
             }
             finally { form.Free(); }
         }

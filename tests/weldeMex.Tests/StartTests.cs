@@ -43,6 +43,8 @@ namespace weldeMex.Tests
         public void StartsWithoutConfigurationOffersTheConfiguratorAndAnswersAPing()
         {
             weldeMexForm form = weldeMexForm.Instance;
+            // no configuration: none left next to the test host by a run that was stopped in ConfiguratorTests
+            File.Delete(Path.Combine(Path.GetDirectoryName(Application.ExecutablePath), weldeMexForm.CONFIG_FILE));
             form.configureBegin();
             form.configureRest();
             Assert.Equal(new[] { "Управление проектом", "", "О программе", "", "Выход" },

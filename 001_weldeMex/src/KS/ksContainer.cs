@@ -274,7 +274,8 @@ namespace weldeMex.KS
             topPanel.Height = value;         //Установка высоты верхней панели
             tree.Location = new System.Drawing.Point(0, value);
             // The tree fills Panel1 under the caption, less 3 pixels of width and 5 of height.
-            tree.Size = new Size(Panel1.Width - 3, Panel1.Height - value - 5); 
+            // Size, not Width/Height: Mono's SplitterPanel reports Width/Height 0 while hidden.
+            tree.Size = new Size(Panel1.Size.Width - 3, Panel1.Size.Height - value - 5); 
 			Panel1.Invalidate();
 		}
 		#endregion

@@ -993,7 +993,8 @@ namespace weldeMex.ManualInput
 					try
 					{
 						NetworkStream lowerStream = _client.GetStream();
-						ksTcpClient.writeBytes(lowerStream, datagram.bytes);
+						if (datagram.bytes != null) // устройство без изменений
+							ksTcpClient.writeBytes(lowerStream, datagram.bytes);
 					}
 					catch (Exception e)
 					{

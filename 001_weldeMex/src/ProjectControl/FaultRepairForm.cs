@@ -30,7 +30,7 @@ namespace weldeMex.ProjectControl
 		private string _version;
 		private byte[] _image;
 
-		private string _user = "";
+		private string _user = Environment.UserName;
 
 		private PointsTree _tempTree;
 		private ModulesTree _tempModulesTree;

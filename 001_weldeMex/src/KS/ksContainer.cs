@@ -273,8 +273,8 @@ namespace weldeMex.KS
             }
             topPanel.Height = value;         //Установка высоты верхней панели
             tree.Location = new System.Drawing.Point(0, value);
-            // The tree fills Panel1 under the caption, less 3 pixels of width and 5 of height.
-            // Size, not Width/Height: Mono's SplitterPanel reports Width/Height 0 while hidden.
+            // The tree fills Panel1 under the caption, less 3 pixels of width and 5 of height. Panel1.Size:
+            // under Mono SplitterPanel.Width/Height read 0 while the form is not yet shown.
             tree.Size = new Size(Panel1.Size.Width - 3, Panel1.Size.Height - value - 5); 
 			Panel1.Invalidate();
 		}

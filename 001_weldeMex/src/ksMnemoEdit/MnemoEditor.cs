@@ -212,7 +212,7 @@ namespace weldeMex.ksMnemoEdit
 				// menu.
 				if ( inputs.Length == 1 )
 				{
-					SetLink( block, _dragNode, 0 );
+					SetLink( block, _dragNode, block.Properties.IndexOf( inputs[0] ) / MnemoIndicator.INPUT_ITEMS_COUNT );
 					DraftEdit.Selection.Select( block );
 				}
 				else
@@ -229,9 +229,9 @@ namespace weldeMex.ksMnemoEdit
             
 			Property[] properties = MnemoIndicator.ExtractInputProperties(block);
 
-			// Each input takes six consecutive properties. The one at offset 3 is checked for
-			// type, so the inputs are at 3, 9, 15 and so on.
-			for ( int i = 3; i < properties.Length; i += 6 )
+			// Each input takes INPUT_ITEMS_COUNT (8) consecutive properties. The one at offset 3 is
+			// checked for type, so the inputs are at 3, 11, 19 and so on.
+			for ( int i = 3; i < properties.Length; i += MnemoIndicator.INPUT_ITEMS_COUNT )
 			{
 				var isTypeOk = IsTypeOK(dragNode, properties[i]);
 
@@ -356,7 +356,7 @@ namespace weldeMex.ksMnemoEdit
 			{
 			    var item = new ToolStripMenuItem(inputs[n].Name);
 
-				// Reads the index from Tag rather than from the loop variable n.
+				// Reads the block's input index from Tag rather than from the loop variable n.
 				item.Click += ( sender, e ) =>
 					{
 						int i = (int)( (ToolStripMenuItem)sender ).Tag;
@@ -365,7 +365,7 @@ namespace weldeMex.ksMnemoEdit
 						DraftEdit.Selection.Select( block );
 					};
 
-				item.Tag = n;
+				item.Tag = block.Properties.IndexOf( inputs[n] ) / MnemoIndicator.INPUT_ITEMS_COUNT;
 
 				_dropMenu.Items.Add( item );
 			}
@@ -375,8 +375,8 @@ namespace weldeMex.ksMnemoEdit
 		}
 
 		/// <summary>
-		/// Writes protocol, path and parameter into properties n*6, n*6+1 and n*6+2. For example,
-		/// input 2 uses properties 12, 13 and 14. A node from none of the browsers writes empty
+		/// Writes protocol, path and parameter into properties n*8, n*8+1 and n*8+2. For example,
+		/// input 2 uses properties 16, 17 and 18. A node from none of the browsers writes empty
 		/// strings.
 		/// </summary>
 		void SetLink( ParameterizedBlock block, ksNode dragNode, int inputIndex )
@@ -409,10 +409,10 @@ namespace weldeMex.ksMnemoEdit
 				param    = dragNode.Parent == null ? "" : string.Concat(dragNode.Parent.Text, '/', dragNode.Text);
 			}
 
-			var n = inputIndex;
-			((PropertyString)block.Properties[n*6]).Value = protocol;
-			((PropertyString)block.Properties[n*6 + 1]).Value = path;
-			((PropertyString)block.Properties[n*6 + 2]).Value = param;
+			var n = inputIndex * MnemoIndicator.INPUT_ITEMS_COUNT;
+			((PropertyString)block.Properties[n]).Value = protocol;
+			((PropertyString)block.Properties[n + 1]).Value = path;
+			((PropertyString)block.Properties[n + 2]).Value = param;
 		}
 
 		/// <summary>
@@ -497,10 +497,10 @@ namespace weldeMex.ksMnemoEdit
 
 		string GetInputAttachment( ParameterizedBlock block, int inputIndex )
 		{
-			var n = inputIndex;
-			var protocol = ((PropertyString)block.Properties[n*6]).Value;
-			var path = ((PropertyString)block.Properties[n*6 + 1]).Value;
-			var param = ((PropertyString)block.Properties[n*6 + 2]).Value;
+			var n = inputIndex * MnemoIndicator.INPUT_ITEMS_COUNT;
+			var protocol = ((PropertyString)block.Properties[n]).Value;
+			var path = ((PropertyString)block.Properties[n + 1]).Value;
+			var param = ((PropertyString)block.Properties[n + 2]).Value;
 			// Empty or null parts are shown as ??? so an unbound input is easy to spot.
 			return string.Format("Вход: {0}/{1}/{2}",
 				protocol == null || protocol == "" ? "???" : protocol,

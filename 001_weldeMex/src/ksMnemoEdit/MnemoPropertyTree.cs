@@ -31,7 +31,7 @@ namespace weldeMex.ksMnemoEdit
                 for (int i = 0; i < inputsCount; i++)
                 {
                     // Each insert shifts later children down by one, so the index in the
-                    // hidden-row line below adds 1 to step past the new node.
+                    // hidden-row line below adds i + 1 to step past the i + 1 input nodes.
                     ksNode inputNode = root.Children.Insert(start + i);
                     inputNode.Text = "ВХОД " + (inputsCount == 1 ? "" : (i + 1).ToString());
                     inputNode.StyleIndex = 0;
@@ -40,7 +40,7 @@ namespace weldeMex.ksMnemoEdit
                     {
                         // Hides the flat row that the base made for this input property; the same
                         // property is shown again under the input node.
-                        root.Children[start + i * MnemoIndicator.INPUT_ITEMS_COUNT + j + 1].Visible = false;
+                        root.Children[start + i * MnemoIndicator.INPUT_ITEMS_COUNT + j + 1 + i].Visible = false;
                         CreateNode(inputNode, block.Properties[i * MnemoIndicator.INPUT_ITEMS_COUNT + j]);
                     }
                     inputNode.Expanded = true;

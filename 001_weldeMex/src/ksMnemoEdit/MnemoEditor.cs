@@ -201,7 +201,9 @@ namespace weldeMex.ksMnemoEdit
 			Point pp = _panel.PointToClient( new Point( e.X, e.Y ) );
 
 			Entity entity = DraftEdit.GetEntityOutlineAt( pp );
-			_dragNode = GetDraggedNode();
+			// Mono delivers the drop after DoDragDrop has returned and the browser's DraggedNode
+			// is cleared, so the node is taken from the drag data.
+			_dragNode = (ksNode)e.Data.GetData( typeof( ksNode ) );
 
 			var block = entity as ParameterizedBlock;
 
@@ -246,7 +248,7 @@ namespace weldeMex.ksMnemoEdit
 	    bool IsTypeOK( ksNode dragNode, Property property )
 		{
 			// A dragged dictionary entry is accepted by any input.
-			if (IsDictionaryDragged()) 
+			if (_dictionaryBrowser != null && dragNode.Tree == _dictionaryBrowser._tree) 
 				return true;
 
 			// ImageIndex stands for the kind of node. Each kind accepts only the property types

@@ -350,7 +350,7 @@ namespace weldeMex.Tests
             MnemoView view = (MnemoView)viewer.Documents.Last();
             Assert.Equal(bound, Link(view.Draft.GetParamBlocks()[0], 0));
             Assert.Equal("3:7", view._udpInputs.Single().ServerID + ":" + view._udpInputs.Single().ID);
-            viewer.Close();
+            viewer.Dispose();
             Directory.Delete(dir, true);
         }
 

@@ -115,6 +115,10 @@ namespace weldeMex
     {
       _config = config;
       Text = _config.name;
+      // Worker threads show the messages through Invoke even before the window is shown: Mono's
+      // TextBox measures its text with GDI+, which broke when used from two threads at once.
+      CreateHandle();
+      _noHandle = false;
       // The host name is sent in every retranslation request and in the hang-up message so the
       // server can tell clients apart.
       _host = Dns.GetHostName();

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
@@ -28,11 +29,7 @@ namespace weldeMex.Tests
 
         static void assertReceived(UdpData data, Action send)
         {
-            for (int n = 0; n < 50 && data.GetValue(7, (ushort)ids[5]) == null; n++)
-            {
-                send();
-                Thread.Sleep(100);
-            }
+            Assert.True(Poll.Until(() => { send(); Thread.Sleep(100); return ids.All(id => data.GetValue(7, (ushort)id)?.measure.value != null); }));
             for (int i = 0; i < ids.Length; i++)
             {
                 Item item = data.GetValue(7, (ushort)ids[i]);
@@ -46,11 +43,12 @@ namespace weldeMex.Tests
         public void UdpPacketOfEachTypeIsStoredByDevice()
         {
             byte[] bytes = packet();
-            UdpData data = new UdpData(47311, false, true);
+            ushort port = Poll.FreePort();
+            UdpData data = new UdpData(port, false, true);
             try
             {
                 using (UdpClient sender = new UdpClient())
-                    assertReceived(data, () => sender.Send(bytes, bytes.Length, "127.0.0.1", 47311));
+                    assertReceived(data, () => sender.Send(bytes, bytes.Length, "127.0.0.1", port));
             }
             finally { data.Dispose(); }
         }
@@ -58,9 +56,9 @@ namespace weldeMex.Tests
         [Fact]
         public void TcpFramedPacketsReachTheConnectingUdpData()
         {
-            TcpListener listener = new TcpListener(IPAddress.Loopback, 47312);
+            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
-            UdpData data = new UdpData("127.0.0.1", 47312, true);
+            UdpData data = new UdpData("127.0.0.1", ((IPEndPoint)listener.LocalEndpoint).Port, true);
             try
             {
                 for (int n = 0; n < 50 && !listener.Pending(); n++)

@@ -123,6 +123,8 @@ namespace weldeMex
 		}
 
 		private void timer1_Tick(object sender, System.EventArgs e) {
+			// A task that ended before ShowDialog began had its DialogResult reset by it: close now.
+			if (!_thread.IsAlive) DialogResult = DialogResult.OK;
 			// Cycles 1..10 at one step per second (Interval 1000), starting from the full bar
 			// (Value 10), so the bar loops without ever ending.
 			if (progressBar1.Value == 10) {

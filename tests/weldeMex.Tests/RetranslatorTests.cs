@@ -26,7 +26,7 @@ namespace weldeMex.Tests
     }
 
     /// <summary>
-    /// Retranslator (module 11) and message receiver (module 21) on loopback ports 451xx
+    /// Retranslator (module 11) and message receiver (module 21) on free loopback ports
     /// (UDP forwarding and sync requests are in ModulesTests).
     /// </summary>
     public class RetranslatorTests

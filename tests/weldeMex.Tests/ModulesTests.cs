@@ -23,12 +23,6 @@ namespace weldeMex.Tests
     {
         const ushort INT_ID = (7 << 12) | 1, DOUBLE_ID = (11 << 12) | 2;
 
-        static ushort freePort()
-        {
-            using (UdpClient c = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
-                return (ushort)((IPEndPoint)c.Client.LocalEndPoint).Port;
-        }
-
         static byte[] packet(int i, double d, DateTime time)
         {
             MemoryStream ms = new MemoryStream();
@@ -49,7 +43,7 @@ namespace weldeMex.Tests
         [Fact]
         public void RetranslatorPassesPacketsOnAndAnswersSyncRequest()
         {
-            ushort inPort = freePort(), routePort = freePort(), requestPort = freePort(), replyPort = freePort();
+            ushort inPort = Poll.FreePort(), routePort = Poll.FreePort(), requestPort = Poll.FreePort(), replyPort = Poll.FreePort();
             RetranslatorData config = new RetranslatorData { inUdpPort = inPort, portClientIn = requestPort, syncClientsAllowed = true };
             config.routes.Add(new RouteItem { ip = "127.0.0.1", port = routePort });
             MemoryStream ms = new MemoryStream();
@@ -101,7 +95,7 @@ namespace weldeMex.Tests
             {
                 Format = ArchiveFormat.Sql, server = server, dbName = "modules_test",
                 connectionString = Environment.GetEnvironmentVariable(env) ?? defaultConnection,
-                InProtocol = Protocol.Udp, inUdpPort = freePort(), inTcpIP = "", dir = "", tcpIP = "",
+                InProtocol = Protocol.Udp, inUdpPort = Poll.FreePort(), inTcpIP = "", dir = "", tcpIP = "",
                 isCurrentValuesServer = true, active = true
             };
             // Test runs on the same machine share the servers' tables: one at a time.

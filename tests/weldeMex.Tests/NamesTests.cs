@@ -10,12 +10,6 @@ namespace weldeMex.Tests
 {
     public class NamesTests
     {
-        static ushort freePort()
-        {
-            using (UdpClient c = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
-                return (ushort)((IPEndPoint)c.Client.LocalEndPoint).Port;
-        }
-
         /// <summary>
         /// A mnemo storage served over UDP (folder storage, access "client"): the client's request
         /// codes reach the server's StorageRequest cases and the server's replies come back.
@@ -24,7 +18,7 @@ namespace weldeMex.Tests
         public void MnemoStorageServerAnswersTheUdpClient()
         {
             string dir = Path.Combine(Path.GetTempPath(), "weldeMex-names-" + Guid.NewGuid().ToString("N"));
-            ushort port = freePort(), self = freePort();
+            ushort port = Poll.FreePort(), self = Poll.FreePort();
             MnemoStorageData config = new MnemoStorageData { Format = ArchiveFormat.File, Access = ArchiveAccess.Client, Protocol = Protocol.Udp, udpPort = port, dir = dir };
             MemoryStream ms = new MemoryStream();
             BinaryWriter w = new BinaryWriter(ms);

@@ -29,15 +29,6 @@ namespace weldeMex.Tests
             (7 << 12 | 3, 0, "Furnace.Counters.Cycles"), (0 << 12 | 4, 2, "Furnace.Running"),
         };
 
-        static ushort freePort()
-        {
-            TcpListener l = new TcpListener(IPAddress.Loopback, 0);
-            l.Start();
-            ushort port = (ushort)((IPEndPoint)l.LocalEndpoint).Port;
-            l.Stop();
-            return port;
-        }
-
         static TranslatorForm translator(Protocol protocol, ushort port)
         {
             MemoryStream ms = new MemoryStream();
@@ -58,7 +49,7 @@ namespace weldeMex.Tests
         {
             foreach (Protocol protocol in new[] { Protocol.Udp, Protocol.Tcp })
             {
-                ushort port = freePort();
+                ushort port = Poll.FreePort();
                 TranslatorForm form = translator(protocol, port);
                 UdpData data = protocol == Protocol.Udp ? new UdpData(port, false, true) : new UdpData("127.0.0.1", port, true);
                 try
@@ -83,7 +74,7 @@ namespace weldeMex.Tests
         [Fact]
         public void OpcTagListRequestListsServersBranchesAndTags()
         {
-            ushort port = freePort(), replyPort = freePort();
+            ushort port = Poll.FreePort(), replyPort = Poll.FreePort();
             Server.Instance.Settings = new Settings { protocol = Protocol.Udp, udpPort = port };
             try
             {

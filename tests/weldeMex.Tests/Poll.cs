@@ -38,11 +38,18 @@ namespace weldeMex.Tests
             return true;
         }
 
-        /// <summary>A loopback port no one listens on (Mono binds UDP with SO_REUSEADDR: a taken fixed port gives no error).</summary>
+        /// <summary>
+        /// A loopback port no one listens on. Mono binds UDP with SO_REUSEADDR, so a taken fixed port gives
+        /// no error, and a probe with it may be given a port that such a socket holds: the probe has none.
+        /// </summary>
         public static ushort FreePort()
         {
-            using (UdpClient c = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
-                return (ushort)((IPEndPoint)c.Client.LocalEndPoint).Port;
+            using (Socket s = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp))
+            {
+                s.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, false);
+                s.Bind(new IPEndPoint(IPAddress.Loopback, 0));
+                return (ushort)((IPEndPoint)s.LocalEndPoint).Port;
+            }
         }
     }
 }

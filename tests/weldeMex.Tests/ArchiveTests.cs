@@ -150,12 +150,12 @@ namespace weldeMex.Tests
         }
 
         [Theory]
-        [InlineData(Protocol.Udp)]
-        [InlineData(Protocol.Tcp)]
-        public void QueryServerAnswersCurrentsSessionsDayTablesAndExistence(Protocol protocol)
+        [InlineData(Protocol.Udp, (ushort)48203)]
+        [InlineData(Protocol.Tcp, (ushort)48205)]
+        public void QueryServerAnswersCurrentsSessionsDayTablesAndExistence(Protocol protocol, ushort port)
         {
             string dir = tempDir(false); // first start: the archive folder does not exist yet
-            ushort port = Poll.FreePort(), server = Poll.FreePort();
+            ushort server = (ushort)(port + 1);
             ArchivatorForm form = start(new ArchivatorData
             {
                 dir = dir, inUdpPort = port, Access = ArchiveAccess.Client, Protocol = protocol,
@@ -167,7 +167,7 @@ namespace weldeMex.Tests
             else
             {
                 // As ArchiveUnit does: the client listens for the replies on its own port.
-                ArchiveUdpClient udp = new ArchiveUdpClient("127.0.0.1", server, "127.0.0.1", Poll.FreePort()) { Timeout = 5 };
+                ArchiveUdpClient udp = new ArchiveUdpClient("127.0.0.1", server, "127.0.0.1", 48209) { Timeout = 5 };
                 udp.Run();
                 client = udp;
             }

@@ -478,6 +478,8 @@ namespace weldeMex.GraphicsViewer
 
         public void addChannels(System.Collections.Generic.List<weldeMex.KS.ksNode> list)
         {
+            foreach (weldeMex.KS.ksNode node in list.ToArray())
+                if (node.State == 0) addChannel(node);
         }
 
         /// <summary>
@@ -2066,8 +2068,8 @@ namespace weldeMex.GraphicsViewer
                 remember[remember.pos] = new ViewParams(_timeStrip);
                 if (_grafs.Count > 0)
                 {
-                    pushMinMax();
                     checkIfLoadNeed();
+                    pushMinMax();
                     resetBitmaps();
                 }
                 _timeStrip.Invalidate();

@@ -170,8 +170,8 @@ namespace weldeMex.GraphicsViewer
                             m3 = m;
                         }
                     }
-                    // Only the first day's measures are scanned.
-                    break;
+                    // The days after the first reading past t2 are not scanned.
+                    if (m4 != null) break;
                 }
                 // нет измерений внутри диапазона
                 if (m2 == null)

@@ -1,0 +1,228 @@
+using System;
+using System.Data.Common;
+using System.Drawing;
+using System.Drawing.Imaging;
+using System.IO;
+using System.Linq;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+using weldeMex.Archivator;
+using weldeMex.Device;
+using weldeMex.GraphicsViewer;
+using weldeMex.KS;
+using Xunit;
+
+namespace weldeMex.Tests
+{
+    /// <summary>
+    /// The trend viewer (module 20) on archives that the archiver (module 13) filled from OPC packets
+    /// sent to loopback UDP ports 483xx. SQL: PostgreSQL schema / MariaDB database trends_test.
+    /// </summary>
+    public class TrendTests
+    {
+        const ushort F = 11 << 12 | 1, B = 0 << 12 | 2, S = 12 << 12 | 3, T = 13 << 12 | 4;
+        static readonly ushort[] ids = { F, B, S, T };
+        static readonly DateTime past = DateTime.Today.AddDays(-4);
+
+        /// <summary>A folder archive holding a work session 4..3 days ago (100 and 60 on the first day, 50 on the second).</summary>
+        static string folder()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "trends-" + Guid.NewGuid().ToString("N"));
+            FileArchivatorController archive = new FileArchivatorController(dir);
+            Directory.CreateDirectory(dir);
+            File.WriteAllBytes(archive.getSessionFileName(), new WorkSessions(new[] { new Range(past.AddHours(8), past.AddHours(44)) }).ToBytes());
+            foreach (var day in new[] { new { t = past, v = new[] { 100.0, 60.0 } }, new { t = past.AddDays(1), v = new[] { 50.0 } } })
+            {
+                MemoryStream ms = new MemoryStream();
+                BinaryWriter w = new BinaryWriter(ms);
+                for (int i = 0; i < day.v.Length; i++)
+                    new Item(3, F, day.v[i], 192, day.t.AddHours(10 + 2 * i)).write(w);
+                Directory.CreateDirectory(archive.getPath(day.t));
+                File.WriteAllBytes(Path.Combine(archive.getPath(day.t), "f.zip"), Zip.zip(ms.ToArray()));
+            }
+            return dir;
+        }
+
+        /// <summary>Starts the archiver on its config bytes (ConfigWriter.writeArchive) and sends it 70, 85, 95 with the other tags until all are archived.</summary>
+        static ArchivatorForm archivate(ArchivatorData config)
+        {
+            MemoryStream ms = new MemoryStream();
+            BinaryWriter w = new BinaryWriter(ms);
+            w.Write("1.0"); config.write(w);
+            w.Write(ids.Length);
+            foreach (ushort id in ids)
+            {
+                w.Write((byte)3); w.Write(id); w.Write(true); w.Write(false); w.Write(""); w.Write(""); w.Write("");
+                w.Write(DateTime.MinValue.ToBinary()); w.Write(DateTime.MinValue.ToBinary());
+                w.Write(0.0); w.Write(false); w.Write(0); w.Write(table(id));
+            }
+            ArchivatorForm form = ArchivatorForm.Create(ms.ToArray());
+            IArchive reader = config.Format == ArchiveFormat.Sql ? new SqlArchive(config) : (IArchive)new FileArchivatorController(config.dir);
+            int n = 0;
+            foreach (double v in new[] { 70.0, 85.0, 95.0 })
+            {
+                ms = new MemoryStream();
+                w = new BinaryWriter(ms);
+                w.Write((byte)5); w.Write((byte)3); w.Write((ushort)4);
+                foreach (object[] iv in new[] { new object[] { F, v }, new object[] { B, v > 80 }, new object[] { S, "s" + v }, new object[] { T, DateTime.Today.AddDays(v) } })
+                {
+                    w.Write((ushort)iv[0]); OpcDevice.writeValue(w, iv[1], OpcDevice.GetTypeIndex((ushort)iv[0]));
+                    w.Write((ushort)(v == 85 ? 0 : 192)); w.Write(DateTime.Now.ToBinary());
+                }
+                byte[] zipped = Zip.zip(ms.ToArray());
+                n++;
+                using (UdpClient sender = new UdpClient())
+                    for (int i = 0; i < 40 && rows(reader, table(T)) < n; i++)
+                    {
+                        sender.Send(zipped, zipped.Length, "127.0.0.1", config.inUdpPort);
+                        wait(500);
+                    }
+            }
+            Assert.Equal(3, rows(reader, table(F)));
+            return form;
+        }
+
+        static string table(ushort id) { return "tr_" + "fbst"[Array.IndexOf(ids, id)]; }
+
+        static int rows(IArchive archive, string table)
+        {
+            try
+            {
+                if (archive is SqlArchive) { ((SqlArchive)archive).Connect(); archive.dbExists(); }
+                Item[] items = archive.getTable(table, DateTime.Now);
+                return items == null ? 0 : items.Length;
+            }
+            catch { return 0; }
+        }
+
+        /// <summary>The viewer's config bytes as ConfigWriter.writeGraphicViewer writes them: device 3 with the four tags in every archive.</summary>
+        static MainForm viewer(params ArchivatorData[] archives)
+        {
+            MemoryStream ms = new MemoryStream();
+            BinaryWriter w = new BinaryWriter(ms);
+            w.Write("1.0");
+            GraphicsViewerData data = new GraphicsViewerData();
+            foreach (ArchivatorData a in archives) data.Arhives.Add(a.name);
+            data.write(w);
+            foreach (ArchivatorData a in archives)
+            {
+                a.write(w);
+                w.Write(1);
+                w.Write("Прибор"); w.Write(8); w.Write((byte)3); w.Write(4 + 13);
+                ItemData[] tags = { new FloatItemData { id = F, uom = "°C", topPred = 80, topAvar = 90 }, new BoolItemData { id = B }, new StringItemData { id = S }, new DateTimeItemData { id = T } };
+                for (int i = 0; i < 17; i++)
+                {
+                    ItemData tag = i < 4 ? tags[i] : new FloatItemData { id = (ushort)(F + i) };
+                    w.Write("Тег " + i); w.Write(i < 4 ? new[] { 1, 2, 3, 4 }[i] : 1);
+                    tag.write(w);
+                    new ArchiveInfo { table = table(i < 4 ? tag.id : F), doArhiv = true }.Write(w);
+                }
+            }
+            MainForm form = new MainForm(new BinaryReader(new MemoryStream(ms.ToArray()))) { Size = new Size(1200, 800) };
+            form.Show();
+            return form;
+        }
+
+        static object call(object o, string method, params object[] args)
+        {
+            return o.GetType().GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Public).Invoke(o, args);
+        }
+
+        static T field<T>(object o, string name)
+        {
+            return (T)o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Public).GetValue(o);
+        }
+
+        static ksNode tag(MainForm form, int unit, int i) { return form._units[unit].tree.Nodes.First.Children[i]; }
+
+        static void tick(MainForm form, int unit, int i)
+        {
+            form.tabControl1.SelectedIndex = unit;
+            call(form, "tree_StateIconClick", form._units[unit].tree, new NodeMouseEventArgs(tag(form, unit, i), null));
+        }
+
+        /// <summary>Draws the page's channels; each channel keeps its own picture in Graf._bitmap.</summary>
+        static Bitmap draw(GraphicsPanel page)
+        {
+            ksTimeStrip strip = field<ksTimeStrip>(page, "_timeStrip");
+            Bitmap b = new Bitmap(strip.Width, strip.Height);
+            using (Graphics g = Graphics.FromImage(b)) call(page, "DrawChannels", g);
+            return b;
+        }
+
+        static int count(Bitmap b, Color c)
+        {
+            int n = 0;
+            for (int x = 0; x < b.Width; x++)
+                for (int y = 0; y < b.Height; y++)
+                    if (b.GetPixel(x, y).ToArgb() == c.ToArgb()) n++;
+            return n;
+        }
+
+        /// <summary>Acts on the dialog of type T once it is shown (modal dialogs block the caller).</summary>
+        static void whenShown<T>(Action<T> act) where T : Form
+        {
+            System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer { Interval = 200 };
+            timer.Tick += delegate
+            {
+                T f = Application.OpenForms.OfType<T>().FirstOrDefault(d => d.Modal);
+                if (f == null) return;
+                timer.Dispose();
+                act(f);
+                f.Close();
+            };
+            timer.Start();
+        }
+
+        static void wait(int ms)
+        {
+            for (DateTime end = DateTime.Now.AddMilliseconds(ms); DateTime.Now < end; Thread.Sleep(20))
+                Application.DoEvents();
+        }
+
+        static void mouse(GraphicsPanel page, string handler, int x, int y)
+        {
+            call(page, handler, null, new MouseEventArgs(MouseButtons.Left, 1, x, y, 0));
+        }
+
+        [Fact]
+        public void TickedTagsOfEachArchiveTabAreDrawnWithLimitsFlagsAndSessionGapsUpTo16APage()
+        {
+            string dir = folder();
+            ArchivatorData config = new ArchivatorData { name = "Папка", dir = dir, inUdpPort = 48301, Format = ArchiveFormat.File };
+            ArchivatorForm archiver = archivate(config);
+            try
+            {
+                using (MainForm form = viewer(config, new ArchivatorData { name = "Второй", dir = dir, Format = ArchiveFormat.File }))
+                {
+                    Assert.Equal(new[] { "Папка", "Второй" }, form.tabControl1.TabPages.Cast<TabPage>().Select(p => p.Text));
+                    for (int i = 0; i < 4; i++) tick(form, 0, i);
+                    GraphicsPanel page = form.ActivePage;
+                    Assert.Equal(new[] { typeof(FloatGraf), typeof(Graf), typeof(Graf), typeof(Graf) }, page._grafs.Select(g => g.GetType()));
+                    call(page, "fitRange", DateTime.Now.AddSeconds(-40), DateTime.Now.AddSeconds(5));
+                    draw(page);
+                    Bitmap[] pictures = page._grafs.Select(g => g._bitmap).ToArray();
+                    Color ink = Color.FromArgb(0, 128, 192);
+                    // numeric line, alarm and warning limits, flags: normal, bad quality (85), beyond alarm (95); the gap since the last session
+                    foreach (Color c in new[] { ink, Color.Red, Color.Yellow, Color.Lime, Color.Magenta, Color.Brown })
+                        Assert.True(count(pictures[0], c) > 0, c.Name);
+                    Assert.True(count(pictures[1], ink) > 0);           // steps
+                    Assert.True(count(pictures[2], Color.Red) > 0);     // text marks
+                    Assert.True(count(pictures[3], Color.Red) > 0);
+
+                    for (int i = 4; i < 10; i++) tag(form, 0, i).Selected = true;
+                    tick(form, 0, 4);                                   // ticks the whole selection
+                    for (int i = 10; i < 16; i++) tick(form, 1, i);
+                    Assert.Equal(16, page._grafs.Count);
+                    whenShown<Form>(f => { });                          // "Ограничение не больше 16 каналов"
+                    tick(form, 1, 16);
+                    Assert.Equal(16, page._grafs.Count);
+                    Assert.Equal(0, tag(form, 1, 16).State);
+                }
+            }
+            finally { archiver.Free(); }
+        }
+    }
+}

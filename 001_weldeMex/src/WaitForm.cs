@@ -38,6 +38,7 @@ namespace weldeMex
 			// Required for Windows Form Designer support
 			//
 			InitializeComponent();
+			CreateHandle(); // the worker posts its result to it even before ShowDialog runs
 		}
 
 		/// <summary>
@@ -143,9 +144,9 @@ namespace weldeMex
 					_exception = true;
 				}
 			}
-			// Runs on the worker thread; setting DialogResult is what ends ShowDialog. If it is
-			// never reached, the dialog stays open.
-			this.DialogResult = DialogResult.OK;
+			// Setting DialogResult is what ends ShowDialog. It is posted to the dialog's thread: set
+			// from the worker, Mono's modal loop would not wake up for it.
+			BeginInvoke((MethodInvoker)delegate { DialogResult = DialogResult.OK; });
 		}
 
 		private void _askBool() {
@@ -158,7 +159,7 @@ namespace weldeMex
 					_exception = true;
 				}
 			}
-			this.DialogResult = DialogResult.OK;
+			BeginInvoke((MethodInvoker)delegate { DialogResult = DialogResult.OK; });
 
 		}
 
@@ -172,7 +173,7 @@ namespace weldeMex
 					_exception = true;
 				}
 			}
-			this.DialogResult = DialogResult.OK;
+			BeginInvoke((MethodInvoker)delegate { DialogResult = DialogResult.OK; });
 		}
 		private void _askObj() {
 			_exception = false;
@@ -184,7 +185,7 @@ namespace weldeMex
 					_exception = true;
 				}
 			}
-			this.DialogResult = DialogResult.OK;
+			BeginInvoke((MethodInvoker)delegate { DialogResult = DialogResult.OK; });
 		}
 
 

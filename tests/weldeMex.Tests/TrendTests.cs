@@ -74,7 +74,7 @@ namespace weldeMex.Tests
                 byte[] zipped = Zip.zip(ms.ToArray());
                 n++;
                 using (UdpClient sender = new UdpClient())
-                    for (int i = 0; i < 40 && rows(reader, table(T)) < n; i++)
+                    for (int i = 0; i < 40 && rows(reader, table(F)) < n; i++)
                     {
                         sender.Send(zipped, zipped.Length, "127.0.0.1", config.inUdpPort);
                         wait(500);
@@ -220,6 +220,58 @@ namespace weldeMex.Tests
                     tick(form, 1, 16);
                     Assert.Equal(16, page._grafs.Count);
                     Assert.Equal(0, tag(form, 1, 16).State);
+                }
+            }
+            finally { archiver.Free(); }
+        }
+    
+        [Theory]
+        [InlineData("folder")]
+        [InlineData("tcp")]
+        [InlineData("udp")]
+        [InlineData("WELDEMEX_PG")]
+        [InlineData("WELDEMEX_MYSQL")]
+        public void EachKindOfArchiveGivesTheCurveOfTodaysValues(string kind)
+        {
+            ArchivatorData config = new ArchivatorData { name = kind, dir = folder(), Format = ArchiveFormat.File, inUdpPort = (ushort)(48310 + kind.Length), host = "127.0.0.1", tcpIP = "127.0.0.1" };
+            if (kind == "tcp" || kind == "udp")
+            {
+                config.Access = ArchiveAccess.Client;
+                config.Protocol = kind == "tcp" ? Protocol.Tcp : Protocol.Udp;
+                config.tcpPort = config.udpPort = (ushort)(config.inUdpPort + 10);
+                config.outUdpPort = (ushort)(config.inUdpPort + 20);
+            }
+            else if (kind != "folder")
+            {
+                bool pg = kind == "WELDEMEX_PG";
+                config.Format = ArchiveFormat.Sql;
+                config.server = pg ? SqlServer.PostgreSql : SqlServer.MySql;
+                config.dbName = "trends_test";
+                config.isCurrentValuesServer = true;
+                config.connectionString = (Environment.GetEnvironmentVariable(kind) ?? (pg ? "Host=127.0.0.1;Username=weldemex;Password=weldemex;Database=weldemex" : "Server=127.0.0.1;User ID=weldemex;Password=weldemex;SslMode=None")) + (pg ? ";Search Path=trends_test" : "");
+                using (DbConnection connection = kSql.CreateConnection(config.server))
+                {
+                    connection.ConnectionString = config.connectionString;
+                    connection.Open();
+                    DbCommand command = connection.CreateCommand();
+                    foreach (string sql in pg ? new[] { "DROP SCHEMA IF EXISTS trends_test CASCADE", "CREATE SCHEMA trends_test" } : new[] { "DROP DATABASE IF EXISTS trends_test", "CREATE DATABASE trends_test" })
+                    {
+                        command.CommandText = sql;
+                        command.ExecuteNonQuery();
+                    }
+                }
+            }
+            ArchivatorForm archiver = archivate(config);
+            try
+            {
+                using (MainForm form = viewer(config))
+                {
+                    tick(form, 0, 0);
+                    FloatGraf graf = (FloatGraf)form.ActivePage._grafs.Single();
+                    Assert.Equal(new[] { 70.0, 85.0, 95.0 }, graf._measures.getDay(DateTime.Now).Select(m => Convert.ToDouble(m.value)));
+                    call(form.ActivePage, "fitRange", DateTime.Now.AddSeconds(-40), DateTime.Now.AddSeconds(5));
+                    draw(form.ActivePage);
+                    Assert.True(count(graf._bitmap, Color.FromArgb(0, 128, 192)) > 0);
                 }
             }
             finally { archiver.Free(); }

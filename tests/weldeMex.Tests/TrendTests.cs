@@ -40,7 +40,7 @@ namespace weldeMex.Tests
                 for (int i = 0; i < day.v.Length; i++)
                     new Item(3, F, day.v[i], 192, day.t.AddHours(10 + 2 * i)).write(w);
                 Directory.CreateDirectory(archive.getPath(day.t));
-                File.WriteAllBytes(Path.Combine(archive.getPath(day.t), "f.zip"), Zip.zip(ms.ToArray()));
+                File.WriteAllBytes(Path.Combine(archive.getPath(day.t), table(F) + ".zip"), Zip.zip(ms.ToArray()));
             }
             return dir;
         }
@@ -272,6 +272,149 @@ namespace weldeMex.Tests
                     call(form.ActivePage, "fitRange", DateTime.Now.AddSeconds(-40), DateTime.Now.AddSeconds(5));
                     draw(form.ActivePage);
                     Assert.True(count(graf._bitmap, Color.FromArgb(0, 128, 192)) > 0);
+                }
+            }
+            finally { archiver.Free(); }
+        }
+    
+        static double[] values(DayMeasures day) { return day.Select(m => Convert.ToDouble(m.value)).ToArray(); }
+
+        [Fact]
+        public void IntervalZoomPanBackAndForwardLoadEachDayOnce()
+        {
+            ArchivatorData config = new ArchivatorData { name = "Папка", dir = folder(), inUdpPort = 48330, Format = ArchiveFormat.File };
+            ArchivatorForm archiver = archivate(config);
+            try
+            {
+                using (MainForm form = viewer(config))
+                {
+                    tick(form, 0, 0);
+                    GraphicsPanel page = form.ActivePage;
+                    FloatGraf graf = (FloatGraf)page._grafs[0];
+                    ksTimeStrip strip = field<ksTimeStrip>(page, "_timeStrip");
+                    Assert.Empty(graf._measures.getDay(past.AddHours(10)));   // the last 36 hours are shown
+                    Assert.Equal(new[] { 70f, 95f }, new[] { graf._min, graf._max });
+
+                    whenShown<RangeDialog>(d =>
+                    {
+                        d.dateTimePicker1.Value = d.dateTimePicker3.Value = past;
+                        d.dateTimePicker2.Value = d.dateTimePicker4.Value = past.AddDays(1).AddHours(23);
+                        d.AcceptButton.PerformClick();
+                    });
+                    call(page, "intervalButton_Click", null, EventArgs.Empty);
+                    Assert.Equal(past, strip.LeftSideTime);
+                    Assert.Equal(new[] { 100.0, 60.0 }, values(graf._measures.getDay(past.AddHours(10))));
+                    Assert.Equal(new[] { 50f, 100f }, new[] { graf._min, graf._max });
+
+                    call(page, "backButton_Click", null, EventArgs.Empty);
+                    Assert.Equal(new[] { 70f, 95f }, new[] { graf._min, graf._max });
+                    call(page, "forwardButton_Click", null, EventArgs.Empty);
+                    Assert.Equal(new[] { 50f, 100f }, new[] { graf._min, graf._max });
+
+                    // a box dragged over 9..13 h of the first day
+                    int y = strip.ScaleHeight + 20, x1 = strip.TimeToX(past.AddHours(9)), x2 = strip.TimeToX(past.AddHours(13));
+                    mouse(page, "panel_MouseDown", x1, y);
+                    mouse(page, "panel_MouseMove", x2, y);
+                    mouse(page, "panel_MouseUp", x2, y);
+                    Assert.InRange(strip.LeftSideTime, past.AddHours(8), past.AddHours(9));
+                    Assert.InRange(strip.RightSideTime, past.AddHours(12), past.AddHours(14));
+                    Assert.Equal(100f, graf._max);
+
+                    // the scale dragged to the right shows the time before
+                    DateTime left = strip.LeftSideTime;
+                    mouse(page, "panel_MouseDown", 300, 5);
+                    mouse(page, "panel_MouseMove", 600, 5);
+                    mouse(page, "panel_MouseUp", 600, 5);
+                    Assert.True(strip.LeftSideTime < left);
+
+                    call(page, "backButton_Click", null, EventArgs.Empty);
+                    call(page, "backButton_Click", null, EventArgs.Empty);
+                    Assert.Equal(new[] { 70.0, 85.0, 95.0 }, values(graf._measures.getDay(DateTime.Now)));
+                    Assert.Equal(new[] { 100.0, 60.0 }, values(graf._measures.getDay(past.AddHours(10))));
+                }
+            }
+            finally { archiver.Free(); }
+        }
+
+        [Fact]
+        public void CursorValuesLegendAndTheScaleOfTheVisibleRangeOrOfAllData()
+        {
+            ArchivatorData config = new ArchivatorData { name = "Папка", dir = folder(), inUdpPort = 48331, Format = ArchiveFormat.File };
+            ArchivatorForm archiver = archivate(config);
+            try
+            {
+                using (MainForm form = viewer(config))
+                {
+                    tick(form, 0, 0);
+                    GraphicsPanel page = form.ActivePage;
+                    FloatGraf graf = (FloatGraf)page._grafs[0];
+                    ksTimeStrip strip = field<ksTimeStrip>(page, "_timeStrip");
+                    form._units[0].checkAndLoad(tag(form, 0, 0), past, DateTime.Now);
+                    draw(page);
+                    Assert.InRange(graf._scale.min, 40, 50);            // all data: 50..100
+                    Assert.InRange(graf._scale.max, 100, 120);
+                    field<ToolStripButton>(page, "visibleRangeScaleButton").Checked = true;
+                    draw(page);
+                    Assert.InRange(graf._scale.min, 60, 70);            // the last 36 hours: 70..95
+                    Assert.InRange(graf._scale.max, 95, 110);
+
+                    call(page, "fitRange", DateTime.Now.AddSeconds(-40), DateTime.Now.AddSeconds(5));
+                    int x = strip.Width / 2, top = strip.ScaleHeight + 30;
+                    Bitmap b = new Bitmap(strip.Width, strip.Height);
+                    mouse(page, "panel_MouseMove", x, top + 10);
+                    using (Graphics g = Graphics.FromImage(b))
+                        call(page, "panel_PostPaint", null, new PaintEventArgs(g, new Rectangle(0, 0, b.Width, b.Height)));
+                    Assert.True(count(b.Clone(new Rectangle(x + 4, top, 100, graf._height - 30), b.PixelFormat), Color.Beige) > 100);   // value box
+                    Assert.True(count(b.Clone(new Rectangle(x - 30, 4, 60, 24), b.PixelFormat), Color.Beige) > 100);                    // time box
+
+                    bool legend = false;
+                    whenShown<LegendForm>(f => legend = true);
+                    call(page, "legengButton_Click", null, EventArgs.Empty);
+                    Assert.True(legend);
+                }
+            }
+            finally { archiver.Free(); }
+        }
+
+        [Fact]
+        public void PagesChannelPropertiesAndTheVisibleValuesAsAList()
+        {
+            ArchivatorData config = new ArchivatorData { name = "Папка", dir = folder(), inUdpPort = 48332, Format = ArchiveFormat.File };
+            ArchivatorForm archiver = archivate(config);
+            try
+            {
+                using (MainForm form = viewer(config, new ArchivatorData { name = "Второй", dir = config.dir, Format = ArchiveFormat.File }))
+                {
+                    tick(form, 0, 0);
+                    tick(form, 1, 1);
+                    GraphicsPanel first = form.ActivePage;
+                    form.tabControl2.SelectedIndex = form.tabControl2.TabCount - 1;     // "+"
+                    Assert.Equal(2, form._graphics.Count);
+                    Assert.Equal(0, tag(form, 0, 0).State);
+                    tick(form, 0, 2);
+                    form.tabControl2.SelectedIndex = 1;
+                    Assert.Equal(new[] { 1, 0 }, new int[] { tag(form, 0, 0).State, tag(form, 0, 2).State });
+
+                    // properties of the channel of the second archive, while the first archive's tab is shown
+                    form.tabControl1.SelectedIndex = 0;
+                    Graf graf = first._grafs[1];
+                    ksTimeStrip strip = field<ksTimeStrip>(first, "_timeStrip");
+                    call(first, "panel_MouseDown", null, new MouseEventArgs(MouseButtons.Right, 1, 300, strip.ScaleHeight + graf._height + 20, 0));
+                    string shown = null;
+                    whenShown<PropertiesForm>(f => shown = field<Label>(f, "label1").Text);
+                    call(first, "channelPropertiesItem_Click", null, EventArgs.Empty);
+                    Assert.Equal("Тег 1", shown);
+
+                    first.GetType().GetField("_focused", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(first, 0);
+                    call(first, "listItem_Click", null, EventArgs.Empty);
+                    ValuesForm list = Application.OpenForms.OfType<ValuesForm>().Single();
+                    Assert.Equal("Тег 0 (3)", list.label1.Text);
+                    Assert.Equal(new[] { "192\t70", "0\t85", "192\t95" }, list.textBox1.Lines.Select(l => l.Substring(l.IndexOf('\t') + 1)));
+                    list.Close();
+
+                    first.deleteTabButton.PerformClick();
+                    Assert.Single(form._graphics);
+                    Assert.Equal(new[] { 0, 1 }, new int[] { tag(form, 0, 0).State, tag(form, 0, 2).State });
                 }
             }
             finally { archiver.Free(); }

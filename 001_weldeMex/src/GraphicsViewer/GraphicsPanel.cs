@@ -2105,7 +2105,7 @@ namespace weldeMex.GraphicsViewer
         #region popup menus handling
         private void channelPropertiesItem_Click(object sender, System.EventArgs e)
         {
-            new PropertiesForm(_mainForm.ActiveUnit.tree.FocusedNode).ShowDialog();
+            new PropertiesForm(_grafs[_focused]._node).ShowDialog();
         }
 
         private void listItem_Click(object sender, System.EventArgs e)

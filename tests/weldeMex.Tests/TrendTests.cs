@@ -359,7 +359,8 @@ namespace weldeMex.Tests
                     Assert.InRange(graf._scale.max, 95, 110);
 
                     call(page, "fitRange", DateTime.Now.AddSeconds(-40), DateTime.Now.AddSeconds(5));
-                    int x = strip.Width / 2, top = strip.ScaleHeight + 30;
+                    DayMeasures today = graf._measures.getDay(DateTime.Now);
+                    int x = (strip.TimeToX(today[0].time) + strip.TimeToX(today[1].time)) / 2, top = strip.ScaleHeight + 30;
                     Bitmap b = new Bitmap(strip.Width, strip.Height);
                     mouse(page, "panel_MouseMove", x, top + 10);
                     using (Graphics g = Graphics.FromImage(b))

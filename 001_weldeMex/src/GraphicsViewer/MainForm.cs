@@ -220,6 +220,8 @@ namespace weldeMex.GraphicsViewer
             {
                 t.deleteTabButton.Visible = f;
             }
+            // Selecting was unhooked above, so the ticks are synced to the page now shown here.
+            setCheckBoxes(ActivePage._grafs);
         }
 
         private void tabControl2_Selecting(object sender, TabControlCancelEventArgs e)

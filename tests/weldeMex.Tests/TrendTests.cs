@@ -59,6 +59,7 @@ namespace weldeMex.Tests
                 w.Write(0.0); w.Write(false); w.Write(0); w.Write(table(id));
             }
             ArchivatorForm form = ArchivatorForm.Create(ms.ToArray());
+            wait(1000);     // the session start is written first: values before it are outside every session
             IArchive reader = config.Format == ArchiveFormat.Sql ? new SqlArchive(config) : (IArchive)new FileArchivatorController(config.dir);
             int n = 0;
             foreach (double v in new[] { 70.0, 85.0, 95.0 })

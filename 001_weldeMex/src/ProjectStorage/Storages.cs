@@ -343,7 +343,7 @@ namespace weldeMex.ProjectStorage
                                 }
                                 default:
                                 {
-                                    var client = new ProjectStorageTcpClient( data.name, _host, data.tcpPort );
+                                    var client = new ProjectStorageTcpClient( data.name, data.host, data.tcpPort );
                                     
                                     setLogEvents( client, true );
 
@@ -379,14 +379,14 @@ namespace weldeMex.ProjectStorage
         }
 
         /// <summary>
-        /// Reads from the current storage. On an exception it logs the error, advances to the next
-        /// index with wrap-around (with 3 storages: 2 goes to 0), and retries. With a single
-        /// storage, a failure ends the loop and returns null.
+        /// Reads from the current storage. On an exception or an empty answer it logs, advances to
+        /// the next index with wrap-around (with 3 storages: 2 goes to 0), and retries. When every
+        /// storage has been tried, the loop ends and returns null.
         /// </summary>
         object getInfo( int mode, int id )
         {
             object info = null;
-            int current;
+            int current, first = _currentStorage;
 
             while(true)
             {
@@ -438,6 +438,7 @@ namespace weldeMex.ProjectStorage
 
                     if ( info != null )
                         break;
+                    throw new Exception( "Нет данных." );
                 }
                 catch (Exception e)
                 {
@@ -446,7 +447,7 @@ namespace weldeMex.ProjectStorage
                     if ( ( current = ( current + 1 ) ) >= Count )
                         current = 0;
 
-                    if ( current == _currentStorage )
+                    if ( current == first )
                         break;
 
                     // Remembers the new storage so later reads start from it.

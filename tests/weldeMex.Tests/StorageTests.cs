@@ -1,5 +1,8 @@
 using System;
 using System.IO;
+using System.Threading;
+using System.Windows.Forms;
+using weldeMex.KS;
 using weldeMex;
 using weldeMex.MnemoStorage;
 using weldeMex.ProjectControl;
@@ -82,6 +85,46 @@ namespace weldeMex.Tests
             if (storage.dbExists()) storage.dropDB();
             try { saveAndReadBack(data); }
             finally { storage = Storages.Instance.getStorage(0); if (storage.dbExists()) storage.dropDB(); }
+        }
+
+        [Fact]
+        public void HostTakesNewerConfigurationFromItsStorageAtStartAndOnNotify()
+        {
+            string storageDir = Path.Combine(_dir, "storage"), cfg = Path.Combine(_dir, "weldeMex.cfg");
+            byte[][] versions = new byte[3][];
+            using (ModulesConfigForm form = new ModulesConfigForm())
+            {
+                form._settings.enabled = true;
+                ComputerData computer = new ComputerData { id = 1 };
+                ksNode host = computer.createNode(form.Tree.Nodes);
+                ProjectStorageData module = new ProjectStorageData { Access = ArchiveAccess.File, dir = storageDir, host = host.Text };
+                module.createNode(host.Children);
+                for (int i = 0; i < versions.Length; i++)
+                {
+                    module.node.Text = module.name = "Хранилище " + i;
+                    versions[i] = ConfigWriter.Instance.getHostConfig(host);
+                }
+            }
+            File.WriteAllBytes(cfg, versions[0]);
+            FileProjectStorageController storage = new FileProjectStorageController(storageDir);
+            storage.checkDirectories();
+            DateTime time = new DateTime(2024, 6, 1, 12, 0, 0);
+            storage.saveHost(1, "Компьютер", time, versions[1]);
+
+            IntPtr handle = weldeMexForm.Instance.Handle; // the tray form's window receives the reconfiguration
+            VersionChecker.Instance.ConfigFile = cfg;
+            Configurator.Instance.readConfig(cfg);
+            Assert.Equal(1, VersionChecker.Instance.checkOnStart());
+            Assert.Equal(versions[1], File.ReadAllBytes(cfg));
+            Assert.Equal(time, File.GetLastWriteTime(cfg));
+            Assert.Equal(0, VersionChecker.Instance.checkOnStart());
+
+            // "Известить" (control request 3) and the periodic timer run the same check
+            storage.saveHost(1, "Компьютер", time.AddHours(1), versions[2]);
+            VersionChecker.Instance.checkOnDemand();
+            Assert.Equal(versions[2], File.ReadAllBytes(cfg));
+            for (int t = 0; t < 30 && Configurator.Instance.getForms(25)[0].Text != "Хранилище 2"; t++) { Application.DoEvents(); Thread.Sleep(100); }
+            Assert.Equal("Хранилище 2", Configurator.Instance.getForms(25)[0].Text);
         }
     }
 }

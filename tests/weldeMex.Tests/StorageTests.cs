@@ -1,8 +1,10 @@
 using System;
 using System.IO;
+using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using weldeMex.KS;
+using weldeMex.ksMnemoView;
 using weldeMex;
 using weldeMex.MnemoStorage;
 using weldeMex.ProjectControl;
@@ -125,6 +127,65 @@ namespace weldeMex.Tests
             Assert.Equal(versions[2], File.ReadAllBytes(cfg));
             for (int t = 0; t < 30 && Configurator.Instance.getForms(25)[0].Text != "Хранилище 2"; t++) { Application.DoEvents(); Thread.Sleep(100); }
             Assert.Equal("Хранилище 2", Configurator.Instance.getForms(25)[0].Text);
+        }
+
+        static object call(object target, string method, params object[] args)
+        {
+            return target.GetType().GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(target, args);
+        }
+
+        // what a user does in "Хранилище мнемосхем": a folder with an .ocv and a .dxf, "Сохранить в хранилище",
+        // then the storage opened again shows them with their previews and the history has the version
+        void mnemoStorageKeepsDiagrams(MnemoStorageData data)
+        {
+            string ocv = Path.Combine(_dir, "насос.ocv"), dxf = Path.Combine(_dir, "план.dxf");
+            drasaVo.Draft draft = new drasaVo.Draft();
+            draft.Layers.Add(new drasaVo.Layer { Name = "Схема" });
+            draft.Layers[0].Add(new drasaVo.Circle { Location = new System.Drawing.PointF(50, 50), Radius = 20 });
+            draft.Save(ocv);
+            File.WriteAllText(dxf, string.Join("\n", "0", "SECTION", "2", "TABLES", "0", "TABLE", "2", "LAYER", "0", "LAYER", "2", "0", "70", "0", "62", "7", "0", "ENDTAB", "0", "ENDSEC", "0", "SECTION", "2", "ENTITIES", "0", "LINE", "8", "0", "10", "0", "20", "0", "11", "100", "21", "50", "0", "ENDSEC", "0", "EOF"));
+            using (MnemoStorageForm form = new MnemoStorageForm(data, 0, null))
+            {
+                call(form, "addFolder", new object[] { null });
+                ksNode folder = form._tree.Nodes[0];
+                folder.Text = "Цех";
+                call(form, "addDraft", ocv, folder);
+                call(form, "addDraft", dxf, folder);
+                typeof(MnemoStorageForm).GetField("_comment", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(form, "схемы цеха");
+                call(form, "doSave");
+            }
+            MnemoStorages.Instance.Clear();
+            using (MnemoStorageForm form = new MnemoStorageForm(data, 0, null))
+            {
+                ksNode folder = form._tree.Nodes[0];
+                Assert.Equal("Цех", folder.Text);
+                Assert.Equal(new[] { "насос.ocv", "план.dxf" }, new[] { folder.Children[0].Text, folder.Children[1].Text });
+                Assert.Single(((drasaVo.Draft)form._tree.getDraft(folder.Children[0])).Layers[0]);
+                Assert.NotNull(form._tree.getDraft(folder.Children[1]));
+                MnemoStorageHistoryForm history = new MnemoStorageHistoryForm(form, data);
+                history.read();
+                Assert.Equal("схемы цеха", Assert.Single(form._iStorage.getHistory().history).comment);
+            }
+            // the mnemo viewer's "Открыть" from the storage
+            using (OpenStorageForm open = new OpenStorageForm(data))
+            {
+                open.fillTree();
+                ksTree tree = (ksTree)typeof(OpenStorageForm).GetField("_tree", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(open);
+                tree.FocusedNode = tree.Nodes[0].Children[0];
+                MnemoStorageDraftData file = Assert.Single(open.getFiles());
+                drasaVo.Draft opened = new drasaVo.Draft();
+                opened.Open(Zip.unzip(file.bytes));
+                Assert.Single(opened.Layers[0]);
+            }
+        }
+
+        [Fact]
+        public void MnemoStorageServerKeepsDiagramsInAFolder()
+        {
+            MnemoStorageData server = new MnemoStorageData { name = "мнемосхемы", host = "127.0.0.1", dir = _dir + "/m", udpPort = 3145, udpTransmitPort = 3165, history = true };
+            MnemoStorageServerForm form = new MnemoStorageServerForm(module(server));
+            try { mnemoStorageKeepsDiagrams(server); }
+            finally { form.Free(); MnemoStorages.Instance.Clear(); }
         }
     }
 }

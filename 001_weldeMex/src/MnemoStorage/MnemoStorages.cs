@@ -306,10 +306,8 @@
         						}
         						else
         						{
-        							// The TCP client is built from the local host name and
-        							// tcpPort; data.tcpIP is not passed, though find compares it.
         							MnemoStorageTcpClient c = new MnemoStorageTcpClient(
-        								data.name, _host, data.tcpPort);
+        								data.name, data.host, data.tcpPort);
         							_storages[index] = c;
         							setLogEvents(c, true);
         						}

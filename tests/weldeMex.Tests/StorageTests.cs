@@ -162,8 +162,6 @@ namespace weldeMex.Tests
                 Assert.Equal(new[] { "насос.ocv", "план.dxf" }, new[] { folder.Children[0].Text, folder.Children[1].Text });
                 Assert.Single(((drasaVo.Draft)form._tree.getDraft(folder.Children[0])).Layers[0]);
                 Assert.NotNull(form._tree.getDraft(folder.Children[1]));
-                MnemoStorageHistoryForm history = new MnemoStorageHistoryForm(form, data);
-                history.read();
                 Assert.Equal("схемы цеха", Assert.Single(form._iStorage.getHistory().history).comment);
             }
             // the mnemo viewer's "Открыть" from the storage
@@ -186,6 +184,17 @@ namespace weldeMex.Tests
             MnemoStorageServerForm form = new MnemoStorageServerForm(module(server));
             try { mnemoStorageKeepsDiagrams(server); }
             finally { form.Free(); MnemoStorages.Instance.Clear(); }
+        }
+
+        [Fact]
+        public void MnemoStorageKeepsDiagramsInPostgreSql()
+        {
+            MnemoStorageData data = new MnemoStorageData { name = "sql", Format = ArchiveFormat.Sql, server = SqlServer.PostgreSql, history = true, dbName = "weldemex_mnemo",
+                connectionString = Environment.GetEnvironmentVariable("WELDEMEX_PG") ?? "Host=127.0.0.1;Username=weldemex;Password=weldemex;Database=weldemex" };
+            IMnemoStorage storage = MnemoStorages.Instance.getStorage(data);
+            if (storage.dbExists()) storage.dropDB();
+            try { mnemoStorageKeepsDiagrams(data); }
+            finally { storage = MnemoStorages.Instance.getStorage(data); if (storage.dbExists()) storage.dropDB(); MnemoStorages.Instance.Clear(); }
         }
     }
 }

@@ -196,5 +196,46 @@ namespace weldeMex.Tests
             try { mnemoStorageKeepsDiagrams(data); }
             finally { storage = MnemoStorages.Instance.getStorage(data); if (storage.dbExists()) storage.dropDB(); MnemoStorages.Instance.Clear(); }
         }
+
+        [Fact]
+        public void HistoryOfAProjectOnAStorageServerDiffsOpensAndRollsBack()
+        {
+            ProjectStorageData tcp = new ProjectStorageData { name = "tcp", dir = Path.Combine(_dir, "h"), Protocol = Protocol.Tcp, tcpIP = "127.0.0.1", tcpPort = 16163 };
+            ProjectStorageServer server = new ProjectStorageServer(module(tcp));
+            try
+            {
+                using (ModulesConfigForm form = new ModulesConfigForm())
+                {
+                    form._settings.enabled = true;
+                    ComputerData computer = new ComputerData { id = 1 };
+                    ksNode host = computer.createNode(form.Tree.Nodes);
+                    host.Text = computer.name = computer.host = tcp.host = "127.0.0.1";
+                    tcp.createNode(host.Children);
+                    ConfigWriter.Instance.User = "оператор";
+                    ConfigWriter.Instance.save("", "первая");
+                    byte[] first = computer.config;
+                    computer.prim = "цех 2";
+                    ConfigWriter.Instance.save("", "вторая");
+                    IProjectStorage storage = Storages.Instance.getStorage(0);
+
+                    HistoryForm history = new HistoryForm(form, storage);
+                    history.read(storage.getHistory());
+                    ksTree tree = (ksTree)typeof(HistoryForm).GetField("_tree", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(history);
+                    Assert.Equal("(оператор)\nвторая", tree.Nodes[1].Text.Substring(tree.Nodes[1].Text.IndexOf('(')));
+                    tree.Nodes[1].Expand(false);
+                    Assert.Equal("Комментарии", Assert.Single(tree.Nodes[1].Children).Text);
+                    using (ModulesConfigForm opened = (ModulesConfigForm)call(history, "getForm", tree.Nodes[0]))
+                        Assert.Equal("", ((ComputerData)opened.Tree.Nodes[0].Data).prim);
+
+                    // rollback as the history window does it; the server program has no configurator of its own
+                    ConfigWriter.Instance.ModulesForm = null;
+                    storage.deleteHistory(2);
+                    Assert.Single(storage.getHistory().history);
+                    Assert.Equal(Zip.unzip(first), Zip.unzip(storage.getHostConfig(1)));
+                    history.Dispose();
+                }
+            }
+            finally { server.Dispose(); }
+        }
     }
 }

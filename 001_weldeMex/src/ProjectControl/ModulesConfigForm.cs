@@ -134,10 +134,10 @@ namespace weldeMex.ProjectControl
                 configWriter.readFileConfig(config, false, true);
             } finally {
                 // The previous owners are restored in finally so that a failed read still leaves
-                // the main editor wired to the singletons. oldForm is dereferenced here, so a main
-                // form must already be registered.
+                // the main editor wired to the singletons. On a storage server there is no main
+                // form (network rollback), and the points form is then left unset.
                 configWriter.ModulesForm = oldForm;
-                Archive.Instance.PointsForm = oldForm._pointsForm;
+                Archive.Instance.PointsForm = oldForm?._pointsForm;
             }
         }
         /// <summary>

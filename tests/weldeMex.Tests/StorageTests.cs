@@ -162,7 +162,12 @@ namespace weldeMex.Tests
                 Assert.Equal(new[] { "насос.ocv", "план.dxf" }, new[] { folder.Children[0].Text, folder.Children[1].Text });
                 Assert.Single(((drasaVo.Draft)form._tree.getDraft(folder.Children[0])).Layers[0]);
                 Assert.NotNull(form._tree.getDraft(folder.Children[1]));
-                Assert.Equal("схемы цеха", Assert.Single(form._iStorage.getHistory().history).comment);
+                using (MnemoStorageHistoryForm history = new MnemoStorageHistoryForm(form, data))
+                {
+                    history.read();
+                    ksTree versions = (ksTree)typeof(MnemoStorageHistoryForm).GetField("_tree", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(history);
+                    Assert.EndsWith("схемы цеха", Assert.Single(versions.Nodes).Text);
+                }
             }
             // the mnemo viewer's "Открыть" from the storage
             using (OpenStorageForm open = new OpenStorageForm(data))

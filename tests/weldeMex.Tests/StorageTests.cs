@@ -75,6 +75,16 @@ namespace weldeMex.Tests
             }
         }
 
+        [Fact]
+        public void AReadMovesOnWhenAStorageHoldsNothingAndEndsWhenNoneDoes()
+        {
+            Storages.Instance.add(new ProjectStorageData { name = "a", Access = ArchiveAccess.File, dir = Path.Combine(_dir, "a") });
+            Storages.Instance.add(new ProjectStorageData { name = "b", Access = ArchiveAccess.File, dir = Path.Combine(_dir, "b") });
+            new FileProjectStorageController(Path.Combine(_dir, "b")).saveHost(7, "pc", DateTime.Now, new byte[] { 7 });
+            Assert.Equal(new byte[] { 7 }, Storages.Instance.getHostConfig(7));
+            Assert.Null(Storages.Instance.getHostConfig(8));
+        }
+
         [Theory]
         [InlineData(SqlServer.PostgreSql, "WELDEMEX_PG", "Host=127.0.0.1;Username=weldemex;Password=weldemex;Database=weldemex")]
         [InlineData(SqlServer.MySql, "WELDEMEX_MYSQL", "Server=127.0.0.1;User ID=weldemex;Password=weldemex;Database=weldemex")]
@@ -183,12 +193,16 @@ namespace weldeMex.Tests
         }
 
         [Fact]
-        public void MnemoStorageServerKeepsDiagramsInAFolder()
+        public void MnemoStorageServerKeepsDiagramsInAFolderOverUdpAndTcp()
         {
-            MnemoStorageData server = new MnemoStorageData { name = "мнемосхемы", host = "127.0.0.1", dir = _dir + "/m", udpPort = 3145, udpTransmitPort = 3165, history = true };
-            MnemoStorageServerForm form = new MnemoStorageServerForm(module(server));
-            try { mnemoStorageKeepsDiagrams(server); }
-            finally { form.Free(); MnemoStorages.Instance.Clear(); }
+            MnemoStorageData udp = new MnemoStorageData { name = "udp", host = "127.0.0.1", dir = _dir + "/mu", udpPort = 3145, udpTransmitPort = 3165, history = true };
+            MnemoStorageData tcp = new MnemoStorageData { name = "tcp", host = "127.0.0.1", dir = _dir + "/mt", Protocol = Protocol.Tcp, tcpIP = "127.0.0.1", tcpPort = 3146, history = true };
+            foreach (MnemoStorageData server in new[] { udp, tcp })
+            {
+                MnemoStorageServerForm form = new MnemoStorageServerForm(module(server));
+                try { mnemoStorageKeepsDiagrams(server); }
+                finally { form.Free(); MnemoStorages.Instance.Clear(); }
+            }
         }
 
         [Fact]

@@ -134,8 +134,9 @@ namespace weldeMex
 
 		private void doProc() {
 			_exception = false;
-			// The short pause gives ShowDialog time to start before a fast task sets DialogResult.
-			Thread.Sleep(20);
+			// Waits until ShowDialog has shown the form, so a fast task does not set DialogResult
+			// before ShowDialog resets it (the dialog would then never close).
+			while (!Visible) Thread.Sleep(20);
 			if (_proc != null) {
 				try {
 					_proc();
@@ -150,7 +151,7 @@ namespace weldeMex
 
 		private void _askBool() {
 			_exception = false;
-			Thread.Sleep(20);
+			while (!Visible) Thread.Sleep(20);
 			if (_boolProc != null) {
 				try {
 					_boolResult = _boolProc();
@@ -164,7 +165,7 @@ namespace weldeMex
 
 		private void _askInt() {
 			_exception = false;
-			Thread.Sleep(20);
+			while (!Visible) Thread.Sleep(20);
 			if (_intProc != null) {
 				try {
 					_intResult = _intProc();
@@ -176,7 +177,7 @@ namespace weldeMex
 		}
 		private void _askObj() {
 			_exception = false;
-			Thread.Sleep(20);
+			while (!Visible) Thread.Sleep(20);
 			if (_objProc != null) {
 				try {
 					_objResult = _objProc();

@@ -137,6 +137,7 @@ namespace weldeMex.Tests
             Assert.Equal(versions[2], File.ReadAllBytes(cfg));
             for (int t = 0; t < 30 && Configurator.Instance.getForms(25)[0].Text != "Хранилище 2"; t++) { Application.DoEvents(); Thread.Sleep(100); }
             Assert.Equal("Хранилище 2", Configurator.Instance.getForms(25)[0].Text);
+            Configurator.Instance.Dispose(); // the module forms this host started
         }
 
         static object call(object target, string method, params object[] args)

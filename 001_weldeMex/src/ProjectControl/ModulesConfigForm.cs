@@ -134,8 +134,7 @@ namespace weldeMex.ProjectControl
                 configWriter.readFileConfig(config, false, true);
             } finally {
                 // The previous owners are restored in finally so that a failed read still leaves
-                // the main editor wired to the singletons. On a storage server there is no main
-                // form (network rollback), and the points form is then left unset.
+                // the main editor wired to the singletons (none when no editor is open).
                 configWriter.ModulesForm = oldForm;
                 Archive.Instance.PointsForm = oldForm?._pointsForm;
             }
@@ -340,7 +339,7 @@ namespace weldeMex.ProjectControl
                             case "Редактор мнемосхем":
                             case "Просмотр мнемосхем":
                             case "Просмотр графиков":
-                            case "Прием текстовых сообщений":
+                            case "Прием сообщений":
                             case "Управление признаками \"Отказ-ремонт\"":
                                 break;
                             default:

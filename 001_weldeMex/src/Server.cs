@@ -84,7 +84,10 @@ namespace weldeMex
       { 
         _suspendReconf = value;
         if (!value && _isReconfSuspended)
+        {
+          _isReconfSuspended = false; // отложенное перечитывание выполняется один раз
           VersionChecker.Instance.rereadConfig();
+        }
       }
     }
 

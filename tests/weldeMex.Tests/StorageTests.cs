@@ -17,7 +17,13 @@ namespace weldeMex.Tests
     {
         readonly string _dir = Path.Combine(Path.GetTempPath(), "st-" + Guid.NewGuid().ToString("N"));
 
-        public StorageTests() { Directory.CreateDirectory(_dir); Storages.Instance.Clear(); }
+        public StorageTests()
+        {
+            Directory.CreateDirectory(_dir);
+            Storages.Instance.Clear();
+            // a configuration pushed while an earlier test held reconfiguration back is re-read here, not in the first save
+            try { Server.Instance.SuspendReconfiguration = false; } catch { }
+        }
 
         public void Dispose()
         {
@@ -124,6 +130,7 @@ namespace weldeMex.Tests
             storage.saveHost(1, "Компьютер", time, versions[1]);
 
             IntPtr handle = weldeMexForm.Instance.Handle; // the tray form's window receives the reconfiguration
+            string programConfig = VersionChecker.Instance.ConfigFile;
             VersionChecker.Instance.ConfigFile = cfg;
             Configurator.Instance.readConfig(cfg);
             Assert.Equal(1, VersionChecker.Instance.checkOnStart());
@@ -138,6 +145,7 @@ namespace weldeMex.Tests
             for (int t = 0; t < 30 && Configurator.Instance.getForms(25)[0].Text != "Хранилище 2"; t++) { Application.DoEvents(); Thread.Sleep(100); }
             Assert.Equal("Хранилище 2", Configurator.Instance.getForms(25)[0].Text);
             Configurator.Instance.Dispose(); // the module forms this host started
+            VersionChecker.Instance.ConfigFile = programConfig;
         }
 
         static object call(object target, string method, params object[] args)

@@ -196,12 +196,21 @@ namespace weldeMex.Tests
             ArchivatorForm archiver = archivate(config);
             try
             {
-                using (MainForm form = viewer(config, new ArchivatorData { name = "Второй", dir = dir, Format = ArchiveFormat.File }))
+                using (MainForm form = viewer(config, new ArchivatorData { name = "Второй", dir = folder(), Format = ArchiveFormat.File }))
                 {
                     Assert.Equal(new[] { "Папка", "Второй" }, form.tabControl1.TabPages.Cast<TabPage>().Select(p => p.Text));
                     for (int i = 0; i < 4; i++) tick(form, 0, i);
                     GraphicsPanel page = form.ActivePage;
                     Assert.Equal(new[] { typeof(FloatGraf), typeof(Graf), typeof(Graf), typeof(Graf) }, page._grafs.Select(g => g.GetType()));
+                    for (int i = 4; i < 10; i++) tag(form, 0, i).Selected = true;
+                    tick(form, 0, 4);                                   // ticks the whole selection
+                    for (int i = 10; i < 16; i++) tick(form, 1, i);
+                    Assert.Equal(16, page._grafs.Count);
+                    whenShown<Form>(f => { });                          // "Ограничение не больше 16 каналов"
+                    tick(form, 1, 16);
+                    Assert.Equal(16, page._grafs.Count);
+                    Assert.Equal(0, tag(form, 1, 16).State);
+
                     call(page, "fitRange", DateTime.Now.AddSeconds(-40), DateTime.Now.AddSeconds(5));
                     draw(page);
                     Bitmap[] pictures = page._grafs.Select(g => g._bitmap).ToArray();
@@ -212,15 +221,6 @@ namespace weldeMex.Tests
                     Assert.True(count(pictures[1], ink) > 0);           // steps
                     Assert.True(count(pictures[2], Color.Red) > 0);     // text marks
                     Assert.True(count(pictures[3], Color.Red) > 0);
-
-                    for (int i = 4; i < 10; i++) tag(form, 0, i).Selected = true;
-                    tick(form, 0, 4);                                   // ticks the whole selection
-                    for (int i = 10; i < 16; i++) tick(form, 1, i);
-                    Assert.Equal(16, page._grafs.Count);
-                    whenShown<Form>(f => { });                          // "Ограничение не больше 16 каналов"
-                    tick(form, 1, 16);
-                    Assert.Equal(16, page._grafs.Count);
-                    Assert.Equal(0, tag(form, 1, 16).State);
                 }
             }
             finally { archiver.Free(); }

@@ -234,7 +234,7 @@ namespace weldeMex.Tests
         [InlineData("WELDEMEX_MYSQL")]
         public void EachKindOfArchiveGivesTheCurveOfTodaysValues(string kind)
         {
-            ArchivatorData config = new ArchivatorData { name = kind, dir = folder(), Format = ArchiveFormat.File, inUdpPort = (ushort)(48310 + kind.Length), host = "127.0.0.1", tcpIP = "127.0.0.1" };
+            ArchivatorData config = new ArchivatorData { name = kind, dir = folder(), Format = ArchiveFormat.File, inUdpPort = (ushort)(48310 + kind.Length + (kind == "udp" ? 4 : 0)), host = "127.0.0.1", tcpIP = "127.0.0.1" };
             if (kind == "tcp" || kind == "udp")
             {
                 config.Access = ArchiveAccess.Client;

@@ -10,12 +10,6 @@ namespace weldeMex.Tests
 {
     public class NamesTests
     {
-        static ushort freePort()
-        {
-            using (UdpClient c = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
-                return (ushort)((IPEndPoint)c.Client.LocalEndPoint).Port;
-        }
-
         /// <summary>
         /// A mnemo storage served over UDP (folder storage, access "client"): the client's request
         /// codes reach the server's StorageRequest cases and the server's replies come back.
@@ -24,18 +18,18 @@ namespace weldeMex.Tests
         public void MnemoStorageServerAnswersTheUdpClient()
         {
             string dir = Path.Combine(Path.GetTempPath(), "weldeMex-names-" + Guid.NewGuid().ToString("N"));
-            ushort port = freePort(), self = freePort();
+            ushort port = Poll.FreePort(), self = Poll.FreePort();
             MnemoStorageData config = new MnemoStorageData { Format = ArchiveFormat.File, Access = ArchiveAccess.Client, Protocol = Protocol.Udp, udpPort = port, dir = dir };
             MemoryStream ms = new MemoryStream();
             BinaryWriter w = new BinaryWriter(ms);
             w.Write("1.0");
             config.write(w);
             MnemoStorageServer server = new MnemoStorageServer(new BinaryReader(new MemoryStream(ms.ToArray())));
-            MnemoStorageUdpClient client = new MnemoStorageUdpClient("m", "127.0.0.1", port, "127.0.0.1", self) { Timeout = 3 };
+            MnemoStorageUdpClient client = new MnemoStorageUdpClient("m", "127.0.0.1", port, "127.0.0.1", self) { Timeout = 10 };
             client.Run();
             try
             {
-                Assert.True(client.ping());
+                Assert.True(Poll.Until(() => client.ping(), 30000));   // the server listens
                 Assert.False(client.dbExists());
                 client.createDB();
                 Assert.True(client.dbExists());

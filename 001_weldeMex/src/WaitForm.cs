@@ -38,6 +38,7 @@ namespace weldeMex
 			// Required for Windows Form Designer support
 			//
 			InitializeComponent();
+			CreateHandle(); // the worker posts its result to it even before ShowDialog runs
 		}
 
 		/// <summary>
@@ -136,8 +137,9 @@ namespace weldeMex
 
 		private void doProc() {
 			_exception = false;
-			// The short pause gives ShowDialog time to start before a fast task sets DialogResult.
-			Thread.Sleep(20);
+			// Waits until ShowDialog has shown the form, so a fast task does not set DialogResult
+			// before ShowDialog resets it (the dialog would then never close).
+			while (!Visible) Thread.Sleep(20);
 			if (_proc != null) {
 				try {
 					_proc();
@@ -145,14 +147,14 @@ namespace weldeMex
 					_exception = true;
 				}
 			}
-			// Runs on the worker thread; setting DialogResult is what ends ShowDialog. If it is
-			// never reached, the dialog stays open.
-			this.DialogResult = DialogResult.OK;
+			// Setting DialogResult is what ends ShowDialog. It is posted to the dialog's thread: set
+			// from the worker, Mono's modal loop would not wake up for it.
+			BeginInvoke((MethodInvoker)delegate { DialogResult = DialogResult.OK; });
 		}
 
 		private void _askBool() {
 			_exception = false;
-			Thread.Sleep(20);
+			while (!Visible) Thread.Sleep(20);
 			if (_boolProc != null) {
 				try {
 					_boolResult = _boolProc();
@@ -160,13 +162,13 @@ namespace weldeMex
 					_exception = true;
 				}
 			}
-			this.DialogResult = DialogResult.OK;
+			BeginInvoke((MethodInvoker)delegate { DialogResult = DialogResult.OK; });
 
 		}
 
 		private void _askInt() {
 			_exception = false;
-			Thread.Sleep(20);
+			while (!Visible) Thread.Sleep(20);
 			if (_intProc != null) {
 				try {
 					_intResult = _intProc();
@@ -174,11 +176,11 @@ namespace weldeMex
 					_exception = true;
 				}
 			}
-			this.DialogResult = DialogResult.OK;
+			BeginInvoke((MethodInvoker)delegate { DialogResult = DialogResult.OK; });
 		}
 		private void _askObj() {
 			_exception = false;
-			Thread.Sleep(20);
+			while (!Visible) Thread.Sleep(20);
 			if (_objProc != null) {
 				try {
 					_objResult = _objProc();
@@ -186,7 +188,7 @@ namespace weldeMex
 					_exception = true;
 				}
 			}
-			this.DialogResult = DialogResult.OK;
+			BeginInvoke((MethodInvoker)delegate { DialogResult = DialogResult.OK; });
 		}
 
 

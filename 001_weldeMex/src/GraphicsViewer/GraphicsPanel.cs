@@ -478,6 +478,8 @@ namespace weldeMex.GraphicsViewer
 
         public void addChannels(System.Collections.Generic.List<weldeMex.KS.ksNode> list)
         {
+            foreach (weldeMex.KS.ksNode node in list.ToArray())
+                if (node.State == 0) addChannel(node);
         }
 
         /// <summary>
@@ -2066,8 +2068,8 @@ namespace weldeMex.GraphicsViewer
                 remember[remember.pos] = new ViewParams(_timeStrip);
                 if (_grafs.Count > 0)
                 {
-                    pushMinMax();
                     checkIfLoadNeed();
+                    pushMinMax();
                     resetBitmaps();
                 }
                 _timeStrip.Invalidate();
@@ -2103,7 +2105,7 @@ namespace weldeMex.GraphicsViewer
         #region popup menus handling
         private void channelPropertiesItem_Click(object sender, System.EventArgs e)
         {
-            new PropertiesForm(_mainForm.ActiveUnit.tree.FocusedNode).ShowDialog();
+            new PropertiesForm(_grafs[_focused]._node).ShowDialog();
         }
 
         private void listItem_Click(object sender, System.EventArgs e)

@@ -45,8 +45,6 @@ namespace weldeMex.Tests
             weldeMexForm form = weldeMexForm.Instance;
             // no configuration: none left next to the test host by a run that was stopped in ConfiguratorTests
             File.Delete(Path.Combine(Path.GetDirectoryName(Application.ExecutablePath), weldeMexForm.CONFIG_FILE));
-            // nor the project storages that other tests registered
-            typeof(weldeMex.ProjectStorage.Storages).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
             form.configureBegin();
             form.configureRest();
             Assert.Equal(new[] { "Управление проектом", "", "О программе", "", "Выход" },

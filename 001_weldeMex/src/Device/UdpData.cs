@@ -558,7 +558,7 @@ namespace weldeMex.Device
        {
          try
          {
-           clearClient();
+           // the thread's finally closes the client; closing it here first raced with the thread's own catch
            _thread.Abort();
          }
          catch { }

@@ -45,6 +45,8 @@ namespace weldeMex.Tests
             weldeMexForm form = weldeMexForm.Instance;
             // no configuration: none left next to the test host by a run that was stopped in ConfiguratorTests
             File.Delete(Path.Combine(Path.GetDirectoryName(Application.ExecutablePath), weldeMexForm.CONFIG_FILE));
+            // and no modules left in the Configurator by earlier tests in this process: a started program has a new one
+            typeof(Configurator).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
             form.configureBegin();
             form.configureRest();
             Assert.Equal(new[] { "Управление проектом", "", "О программе", "", "Выход" },

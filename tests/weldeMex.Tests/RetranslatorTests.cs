@@ -129,9 +129,13 @@ namespace weldeMex.Tests
                         catch (IOException) { }
                     }
                     Assert.Equal(data, got);
+                    // freed while its route is still connected: Mono 6.8 may end the process when it aborts
+                    // a route thread that waits to reconnect
+                    form.Free();
+                    form = null;
                 }
             }
-            finally { form.Free(); dataServer.Stop(); }
+            finally { if (form != null) form.Free(); dataServer.Stop(); }
         }
 
         [Fact]

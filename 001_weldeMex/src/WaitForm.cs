@@ -38,6 +38,7 @@ namespace weldeMex
 			// Required for Windows Form Designer support
 			//
 			InitializeComponent();
+			CreateHandle(); // the worker posts its result to it even before ShowDialog runs
 		}
 
 		/// <summary>
@@ -123,6 +124,8 @@ namespace weldeMex
 		}
 
 		private void timer1_Tick(object sender, System.EventArgs e) {
+			// A task that ended before ShowDialog began had its DialogResult reset by it: close now.
+			if (!_thread.IsAlive) DialogResult = DialogResult.OK;
 			// Cycles 1..10 at one step per second (Interval 1000), starting from the full bar
 			// (Value 10), so the bar loops without ever ending.
 			if (progressBar1.Value == 10) {

@@ -235,6 +235,39 @@ namespace weldeMex.Tests
         }
 
         [Fact]
+        public void DefinesATextIndicatorThatShowsNoTextForABadValue()
+        {
+            using (MnemoEditor editor = Editor())
+            using (System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer { Interval = 50 })
+            {
+                timer.Tick += (s, e) =>
+                {
+                    TextForm text = Application.OpenForms.OfType<TextForm>().FirstOrDefault(f => f.Visible);
+                    if (text == null)
+                        return;
+                    timer.Stop();
+                    text.textBox1.Text = "12.5";
+                    text.DialogResult = DialogResult.OK;
+                };
+                timer.Start();
+                Menu(editor, "Рисование", "Текст");
+                Type(editor, "0; 0", "60; 20");
+                // FloatLabel: the input, font, format, then the texts of bad quality, fault and repair, left empty.
+                drasaVo.Properties p = Inputs(new PropertySingle());
+                p.Add(new PropertyFont { Value = new Font(FontFamily.GenericSansSerif, 10) });
+                p.Add(new PropertyFormat());
+                for (int i = 0; i < 3; i++)
+                    p.Add(new PropertyString());
+                Define(editor, "FloatLabel", f => f.SetProperties(Library("FloatLabel"), p, InsertAs.block, SizeF.Empty));
+                ParameterizedBlock block = (ParameterizedBlock)Last(editor);
+                Assert.Equal("", ((MultiString)block[0]).Text);
+                // The block is drawn with its empty text (Mono's GDI+ crashed adding an empty path).
+                editor.DraftEdit.NeedsRefresh = true;
+                editor.DraftEdit.Control.Refresh();
+            }
+        }
+
+        [Fact]
         public void BindsTagsAndDictionaryWordsDraggedOntoFittingInputs()
         {
             string dictionary = Path.Combine(Path.GetTempPath(), "Насосы.txt");

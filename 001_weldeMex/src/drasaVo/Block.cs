@@ -118,7 +118,7 @@ namespace weldeMex.drasaVo
 							Transform(clone);
 							clone.Render(graphics, matrix);
 							_areaInfos.Add(clone._areaInfo);
-							if (clone._areaInfo.AreaPath != null)
+							if (clone._areaInfo.AreaPath != null && clone._areaInfo.AreaPath.PointCount > 0)
 								pathWithoutAreaInfo.AddPath(clone._areaInfo.AreaPath, false);
 							// The area is detached before Dispose so the copy kept in _areaInfos
 							// survives.

@@ -177,6 +177,16 @@ namespace weldeMex.Tests
             timer.Start();
         }
 
+        /// <summary>Appends one record a tag, all with the same time, to today's file of table tr_f (tags 0 and 4 of the viewer); no work sessions.</summary>
+        static void writeToday(string dir, double value, DateTime time)
+        {
+            string file = Path.Combine(new FileArchivatorController(dir).getPath(time), table(F) + ".dat");
+            Directory.CreateDirectory(Path.GetDirectoryName(file));
+            using (BinaryWriter w = new BinaryWriter(File.Open(file, FileMode.Append)))
+                foreach (ushort id in new[] { F, (ushort)(F + 4) })
+                    new Item(3, id, value, 192, time).write(w);
+        }
+
         static void wait(int ms)
         {
             for (DateTime end = DateTime.Now.AddMilliseconds(ms); DateTime.Now < end; Thread.Sleep(20))
@@ -420,6 +430,48 @@ namespace weldeMex.Tests
                 }
             }
             finally { archiver.Free(); }
+        }
+
+        [Fact]
+        public void TagsOfOneTableWithOneTimeAreAllLoadedAndTodayAddsOnlyNewerRecords()
+        {
+            ArchivatorData config = new ArchivatorData { name = "Папка", dir = Path.Combine(Path.GetTempPath(), "trends-" + Guid.NewGuid().ToString("N")), Format = ArchiveFormat.File, Access = ArchiveAccess.File };
+            writeToday(config.dir, 70, DateTime.Now.AddSeconds(-2));
+            using (MainForm form = viewer(config))
+            {
+                tick(form, 0, 0);
+                tick(form, 0, 4);
+                writeToday(config.dir, 80, DateTime.Now.AddSeconds(-1));
+                foreach (int i in new[] { 0, 4 })
+                    form._units[0].checkAndLoad(tag(form, 0, i), DateTime.Today, DateTime.Now);
+                foreach (Graf graf in form.ActivePage._grafs)
+                    Assert.Equal(new[] { 70.0, 80.0 }, values(graf._measures.getDay(DateTime.Now)));
+            }
+        }
+
+        [Fact]
+        public void ClosingTheSecondAndThenTheFirstPageShowsTheOtherPageDrawn()
+        {
+            ArchivatorData config = new ArchivatorData { name = "Папка", dir = Path.Combine(Path.GetTempPath(), "trends-" + Guid.NewGuid().ToString("N")), Format = ArchiveFormat.File, Access = ArchiveAccess.File };
+            writeToday(config.dir, 70, DateTime.Now.AddSeconds(-2));
+            using (MainForm form = viewer(config))
+            {
+                tick(form, 0, 0);
+                GraphicsPanel first = form.ActivePage;
+                foreach (int close in new[] { 1, 0 })
+                {
+                    form.tabControl2.SelectedIndex = form.tabControl2.TabCount - 1;     // "+"
+                    tick(form, 0, 4);
+                    GraphicsPanel shown = form._graphics[1 - close];
+                    form.tabControl2.SelectedIndex = close + 1;
+                    form.ActivePage.deleteTabButton.PerformClick();
+                    Assert.Same(shown, form.ActivePage);
+                    Assert.True(shown.Visible);
+                    call(shown, "fitRange", DateTime.Now.AddSeconds(-40), DateTime.Now.AddSeconds(5));
+                    draw(shown);
+                    Assert.True(count(shown._grafs[0]._bitmap, Color.FromArgb(0, 128, 192)) > 0);
+                }
+            }
         }
     }
 }

@@ -144,13 +144,15 @@ namespace weldeMex.GraphicsViewer
             {
                 if (day > today) break;
                 Item[] items = _archive.getTable(table, day);
-                DateTime last = DateTime.MinValue;
-                if (day == today) _todayLoaded.TryGetValue(table, out last);
+                DateTime loaded = DateTime.MinValue;
+                if (day == today) _todayLoaded.TryGetValue(table, out loaded);
+                DateTime last = loaded;
                 if (items != null)
                 {
                     foreach (Item v in items)
                     {
-                        if (v.measure.time <= last) continue;
+                        // The tags of one table share a packet's time: only what an earlier load took is skipped.
+                        if (v.measure.time <= loaded) continue;
                         // Таблицы SQL не хранят прибор: записи относятся к прибору тега.
                         byte device = config.Format == ArchiveFormat.Sql ? item.device : v.device;
                         getMeasures(device, v.id).add(v.measure);

@@ -208,11 +208,12 @@ namespace weldeMex.GraphicsViewer
             // The Selecting handler is unhooked so removing the page does not trigger toggling or
             // adding a tab.
             tabControl2.TabPages.RemoveAt(remIndex + 1);
+            // .NET lands on the toggle tab, Mono keeps the position without SelectedIndexChanged. The
+            // toggle tab would leave no graph page shown, so selection moves through it to the first
+            // graph page, which sets currentPage and shows the page on both.
+            tabControl2.SelectedIndex = 0;
+            tabControl2.SelectedIndex = 1;
             tabControl2.Selecting += new TabControlCancelEventHandler(tabControl2_Selecting);
-            // Landing on the toggle tab would leave no graph page shown, so selection moves to the
-            // first graph page.
-            if (tabControl2.SelectedIndex == 0)
-                tabControl2.SelectedIndex = 1;
 
             bool f = _graphics.Count > 1;
 

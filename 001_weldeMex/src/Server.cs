@@ -103,13 +103,15 @@ namespace weldeMex
 
     public void Dispose()
     {
-      clearUdpClient();
-      clearTcpListener();
+      // The thread is aborted before the listener is stopped: Mono ends the process when it aborts a
+      // thread whose AcceptTcpClient a stop has just broken off.
       if (_tcpThread != null)
       {
         _tcpThread.Abort();
         _tcpThread = null;
       }
+      clearUdpClient();
+      clearTcpListener();
     }
 
     private void Run()

@@ -85,11 +85,9 @@ namespace weldeMex
         ///</summary>
         public virtual void Dispose()
         {
-            // Stopping the listener first makes a pending AcceptTcpClient throw. That exits the
-            // loop through the outer catch and finally.
-            clearUdpClient();
-            clearTcpListener();
-
+            // The thread is aborted before the listener is stopped: Mono ends the process when it
+            // aborts a thread whose AcceptTcpClient a stop has just broken off. The stop then ends
+            // a pending AcceptTcpClient on .NET, where the abort waits for it.
             if (_tcpThread != null)
             {
                 // The listener thread's finally sets _tcpThread to null itself, so it may already
@@ -97,6 +95,8 @@ namespace weldeMex
                 _tcpThread.Abort();
                 _tcpThread = null;
             }
+            clearUdpClient();
+            clearTcpListener();
         }
 
         #endregion

@@ -129,10 +129,8 @@ namespace weldeMex.Device
 
      public void Dispose()
      {
-       clearUdpClient();
-       clearTcpClient();
-       clearCurrentArchive();
-
+       // Threads are aborted before their sockets are closed: Mono ends the process when it aborts a
+       // thread whose blocking socket call a close has just broken off.
        if (_tcpThreads != null)
        {
          foreach (TcpThread tcpThread in _tcpThreads)
@@ -152,6 +150,10 @@ namespace weldeMex.Device
          _storeThread.Abort();
          _storeThread = null;
        }
+
+       clearUdpClient();
+       clearTcpClient();
+       clearCurrentArchive();
 
        if (_textMessagesReader != null)
        {
@@ -423,10 +425,11 @@ namespace weldeMex.Device
 
      void clearTcpClient()
      {
-       if (_tcpClient != null)
+       // Dispose and the aborted listen thread's finally may both clear it.
+       TcpClient client = Interlocked.Exchange(ref _tcpClient, null);
+       if (client != null)
        {
-         _tcpClient.Close();
-         _tcpClient = null;
+         client.Close();
          if (OnTcpClientClose != null) OnTcpClientClose(this, EventArgs.Empty);
        }
      }

@@ -140,21 +140,31 @@ namespace weldeMex.Tests
         /// <summary>"Блоки" → "Создать параметризованный блок" on the selection; the dialog is filled and confirmed.</summary>
         static void Define(Editor editor, string name, Action<ParameterizedBlockForm> fill)
         {
-            using (System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer { Interval = 50 })
+            using (WhenShown<ParameterizedBlockForm>(form =>
             {
-                timer.Tick += (s, e) =>
-                {
-                    ParameterizedBlockForm form = Application.OpenForms.OfType<ParameterizedBlockForm>().FirstOrDefault(f => f.Visible);
-                    if (form == null)
-                        return;
-                    timer.Stop();
-                    fill(form);
-                    ((Button)form.Controls.Find("okButton", true)[0]).PerformClick();
-                };
-                timer.Start();
+                fill(form);
+                ((Button)form.Controls.Find("okButton", true)[0]).PerformClick();
+            }))
+            {
                 Menu(editor, "Блоки", "Создать параметризованный блок");
                 Type(editor, "0; 0", name);
             }
+        }
+
+        /// <summary>Acts on the form of type T once a modal dialog has shown it; dispose the timer after the call that shows it.</summary>
+        static System.Windows.Forms.Timer WhenShown<T>(Action<T> act) where T : Form
+        {
+            System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer { Interval = 50 };
+            timer.Tick += (s, e) =>
+            {
+                T form = Application.OpenForms.OfType<T>().FirstOrDefault(f => f.Visible);
+                if (form == null)
+                    return;
+                timer.Stop();
+                act(form);
+            };
+            timer.Start();
+            return timer;
         }
 
         /// <summary>A browser node dragged onto the drawing point as Mono runs it: DragOver while the browser's
@@ -238,18 +248,8 @@ namespace weldeMex.Tests
         public void DefinesATextIndicatorThatShowsNoTextForABadValue()
         {
             using (MnemoEditor editor = Editor())
-            using (System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer { Interval = 50 })
+            using (WhenShown<TextForm>(text => { text.textBox1.Text = "12.5"; text.DialogResult = DialogResult.OK; }))
             {
-                timer.Tick += (s, e) =>
-                {
-                    TextForm text = Application.OpenForms.OfType<TextForm>().FirstOrDefault(f => f.Visible);
-                    if (text == null)
-                        return;
-                    timer.Stop();
-                    text.textBox1.Text = "12.5";
-                    text.DialogResult = DialogResult.OK;
-                };
-                timer.Start();
                 Menu(editor, "Рисование", "Текст");
                 Type(editor, "0; 0", "60; 20");
                 // FloatLabel: the input, font, format, then the texts of bad quality, fault and repair, left empty.

@@ -187,6 +187,14 @@ namespace weldeMex.Tests
                     new Item(3, id, value, 192, time).write(w);
         }
 
+        /// <summary>A folder archive read as files, holding 70 of tags 0 and 4 written two seconds ago.</summary>
+        static ArchivatorData todayArchive()
+        {
+            ArchivatorData config = new ArchivatorData { name = "Папка", dir = Path.Combine(Path.GetTempPath(), "trends-" + Guid.NewGuid().ToString("N")), Format = ArchiveFormat.File, Access = ArchiveAccess.File };
+            writeToday(config.dir, 70, DateTime.Now.AddSeconds(-2));
+            return config;
+        }
+
         static void wait(int ms)
         {
             for (DateTime end = DateTime.Now.AddMilliseconds(ms); DateTime.Now < end; Thread.Sleep(20))
@@ -435,8 +443,7 @@ namespace weldeMex.Tests
         [Fact]
         public void TagsOfOneTableWithOneTimeAreAllLoadedAndTodayAddsOnlyNewerRecords()
         {
-            ArchivatorData config = new ArchivatorData { name = "Папка", dir = Path.Combine(Path.GetTempPath(), "trends-" + Guid.NewGuid().ToString("N")), Format = ArchiveFormat.File, Access = ArchiveAccess.File };
-            writeToday(config.dir, 70, DateTime.Now.AddSeconds(-2));
+            ArchivatorData config = todayArchive();
             using (MainForm form = viewer(config))
             {
                 tick(form, 0, 0);
@@ -452,8 +459,7 @@ namespace weldeMex.Tests
         [Fact]
         public void ClosingTheSecondAndThenTheFirstPageShowsTheOtherPageDrawn()
         {
-            ArchivatorData config = new ArchivatorData { name = "Папка", dir = Path.Combine(Path.GetTempPath(), "trends-" + Guid.NewGuid().ToString("N")), Format = ArchiveFormat.File, Access = ArchiveAccess.File };
-            writeToday(config.dir, 70, DateTime.Now.AddSeconds(-2));
+            ArchivatorData config = todayArchive();
             using (MainForm form = viewer(config))
             {
                 tick(form, 0, 0);

@@ -103,15 +103,13 @@ namespace weldeMex
 
     public void Dispose()
     {
-      // The thread is aborted before the listener is stopped: Mono ends the process when it aborts a
-      // thread whose AcceptTcpClient a stop has just broken off.
+      clearUdpClient();
+      clearTcpListener();
       if (_tcpThread != null)
       {
         _tcpThread.Abort();
         _tcpThread = null;
       }
-      clearUdpClient();
-      clearTcpListener();
     }
 
     private void Run()

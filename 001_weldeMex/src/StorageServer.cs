@@ -85,9 +85,11 @@ namespace weldeMex
         ///</summary>
         public virtual void Dispose()
         {
-            // The thread is aborted before the listener is stopped: Mono ends the process when it
-            // aborts a thread whose AcceptTcpClient a stop has just broken off. The stop then ends
-            // a pending AcceptTcpClient on .NET, where the abort waits for it.
+            // Stopping the listener first makes a pending AcceptTcpClient throw. That exits the
+            // loop through the outer catch and finally.
+            clearUdpClient();
+            clearTcpListener();
+
             if (_tcpThread != null)
             {
                 // The listener thread's finally sets _tcpThread to null itself, so it may already
@@ -95,8 +97,6 @@ namespace weldeMex
                 _tcpThread.Abort();
                 _tcpThread = null;
             }
-            clearUdpClient();
-            clearTcpListener();
         }
 
         #endregion

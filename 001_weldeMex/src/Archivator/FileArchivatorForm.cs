@@ -61,15 +61,14 @@ namespace weldeMex.Archivator {
 
         public override void Free() {
             // Servers are stopped before base.Free so no request reaches a freed controller.
+            clearUdpClient(); // ликвидируем ядро сервера
+            clearTcpListener(); // ликвидируем сервер прослушки
             if (_tcpThread != null) {
                 // Abort is needed because the listener thread may be blocked in AcceptTcpClient;
-                // clearTcpListener below also unblocks it. Mono ends the process when it aborts a
-                // thread whose AcceptTcpClient a stop has just broken off, so the abort comes first.
+                // clearTcpListener above also unblocks it.
                 _tcpThread.Abort();
                 _tcpThread = null;
             }
-            clearUdpClient(); // ликвидируем ядро сервера
-            clearTcpListener(); // ликвидируем сервер прослушки
             base.Free();
         }
 

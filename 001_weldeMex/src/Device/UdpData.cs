@@ -129,8 +129,10 @@ namespace weldeMex.Device
 
      public void Dispose()
      {
-       // Threads are aborted before their sockets are closed: Mono ends the process when it aborts a
-       // thread whose blocking socket call a close has just broken off.
+       clearUdpClient();
+       clearTcpClient();
+       clearCurrentArchive();
+
        if (_tcpThreads != null)
        {
          foreach (TcpThread tcpThread in _tcpThreads)
@@ -150,10 +152,6 @@ namespace weldeMex.Device
          _storeThread.Abort();
          _storeThread = null;
        }
-
-       clearUdpClient();
-       clearTcpClient();
-       clearCurrentArchive();
 
        if (_textMessagesReader != null)
        {
@@ -425,11 +423,10 @@ namespace weldeMex.Device
 
      void clearTcpClient()
      {
-       // Dispose and the aborted listen thread's finally may both clear it.
-       TcpClient client = Interlocked.Exchange(ref _tcpClient, null);
-       if (client != null)
+       if (_tcpClient != null)
        {
-         client.Close();
+         _tcpClient.Close();
+         _tcpClient = null;
          if (OnTcpClientClose != null) OnTcpClientClose(this, EventArgs.Empty);
        }
      }

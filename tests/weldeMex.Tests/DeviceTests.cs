@@ -67,6 +67,8 @@ namespace weldeMex.Tests
                 {
                     ksTcpClient.writeBytes(client.GetStream(), packet());
                     assertReceived(data, () => { });
+                    // freed while connected: Mono 6.8 can end the process aborting a thread whose read the peer's close just broke off
+                    data.Dispose();
                 }
             }
             finally

@@ -130,7 +130,6 @@ namespace weldeMex.Device
      public void Dispose()
      {
        clearUdpClient();
-       clearTcpClient();
        clearCurrentArchive();
 
        if (_tcpThreads != null)
@@ -146,6 +145,9 @@ namespace weldeMex.Device
          _listenThread.Abort();
          _listenThread = null;
        }
+       // The TCP client is closed after its thread is aborted: Mono 6.8 ends the process when it aborts a
+       // thread whose read a close has just broken off.
+       clearTcpClient();
 
        if (_storeThread != null)
        {
@@ -423,10 +425,11 @@ namespace weldeMex.Device
 
      void clearTcpClient()
      {
-       if (_tcpClient != null)
+       // Dispose and the aborted listen thread's finally may both clear it.
+       TcpClient client = Interlocked.Exchange(ref _tcpClient, null);
+       if (client != null)
        {
-         _tcpClient.Close();
-         _tcpClient = null;
+         client.Close();
          if (OnTcpClientClose != null) OnTcpClientClose(this, EventArgs.Empty);
        }
      }

@@ -140,6 +140,7 @@ namespace weldeMex.Archivator
             _grid.AddColumn(5, 100, "Длительность записи, мсек.", ContentAlignment.TopCenter, null);
             _grid.CellPaint += new CellPaintEventHandler(grid_CellPaint);
             this._grid.AllowColumnSize = true;
+            this.FormClosed += new FormClosedEventHandler(analizer_FormClosed);
 
         }
 
@@ -172,17 +173,27 @@ namespace weldeMex.Archivator
             Close();
         }
 
+        private void analizer_FormClosed(object sender, FormClosedEventArgs e)
+        {
+            if (stopButton.Enabled) _form.OnSave -= new SaveTableEventHandler(OnSave);
+        }
+
         private void clearButton_Click(object sender, EventArgs e)
         {
             _tree.Nodes.Clear();
         }
 
         /// <summary>
-        /// Runs on whichever thread raises OnSave; only EndUpdate is marshalled to the tree's
-        /// thread, the nodes are added on the calling thread.
+        /// Called on whichever thread raises OnSave; the work is marshalled to the tree's
+        /// thread, so the nodes are added on that thread.
         /// </summary>
         private void OnSave(object sender, SaveTableEventArgs e)
         {
+            if (_tree.InvokeRequired)
+            {
+                _tree.Invoke(new SaveTableEventHandler(OnSave), sender, e);
+                return;
+            }
             _tree.BeginUpdate();
             // Root node ID holds the save's tickCount, shown in the duration column (ID 5); child
             // nodes get ID 0.

@@ -130,29 +130,36 @@ namespace weldeMex.Archivator
       try
       {
         connect();
-        _isConnected = true;
       }
       catch(Exception e)
       {
         addLog(String.Format("{0}: Ошибка при подключении к архиву: {1}.", _config.name, e.Message));
         return;
       }
-      if (!dbExists())
+      try
       {
-        addLog(String.Format("{0}: Создание базы данных...", _config.name));
-        try
+        if (!dbExists())
         {
-          createDB();
-          addLog(String.Format("{0}: Создание базы данных OK.", _config.name));
+          addLog(String.Format("{0}: Создание базы данных...", _config.name));
+          try
+          {
+            createDB();
+            addLog(String.Format("{0}: Создание базы данных OK.", _config.name));
+          }
+          catch (Exception e)
+          {
+            addLog(String.Format("{0}: Ошибка при создании базы данных: {1}", _config.name, e.Message));
+            return;
+          }
         }
-        catch (Exception e)
-        {
-          addLog(String.Format("{0}: Ошибка при создании базы данных: {1}", _config.name, e.Message));
-          return;
-        }
+        else
+          checkTables();
       }
-      else
-        checkTables();
+      catch (Exception e)
+      {
+        addLog(String.Format("{0}: Ошибка при проверке базы данных: {1}", _config.name, e.Message));
+        return;
+      }
       try
       {
         addLog(String.Format("{0}: Открывается журнал сессий.", _config.name));
@@ -164,6 +171,7 @@ namespace weldeMex.Archivator
         addLog(String.Format("{0}: Ошибка при работе с журналом сессий: {1}", _config.name, e.Message));
         return;
       }
+      _isConnected = true;
       addLog(String.Format("{0}: Подключение к архиву OK.", _config.name));
     }
 
@@ -192,8 +200,8 @@ namespace weldeMex.Archivator
           // Waits about one second per cycle in 100 ms steps.
           for (Int32 i = 0; i < 10; i++) Thread.Sleep(100);
 
-          // Reconnects on every cycle until connect succeeds; later failures in doConnect log and
-          // return but leave _isConnected true.
+          // Reconnects on every cycle until connect and archive setup succeed; failures in
+          // doConnect log and return, leaving _isConnected false.
           if (!_isConnected) doConnect();
           if (!_isConnected) continue;
           

@@ -63,10 +63,11 @@ namespace weldeMex.Archivator {
             // Servers are stopped before base.Free so no request reaches a freed controller.
             clearUdpClient(); // ликвидируем ядро сервера
             clearTcpListener(); // ликвидируем сервер прослушки
-            if (_tcpThread != null) {
+            Thread tcpThread = _tcpThread;
+            if (tcpThread != null) {
                 // Abort is needed because the listener thread may be blocked in AcceptTcpClient;
                 // clearTcpListener above also unblocks it.
-                _tcpThread.Abort();
+                tcpThread.Abort();
                 _tcpThread = null;
             }
             base.Free();
@@ -150,10 +151,15 @@ namespace weldeMex.Archivator {
                         // those given in addColumns and the sort switch.
                         return File.GetLastWriteTime(_controller.getPath(node.Text)).ToString();
                     case 2: // размер файла
-                        return sizeAsStr(new FileInfo(_controller.getPath(node.Text)).Length);
+                        return sizeAsStr(fileSize(_controller.getPath(node.Text)));
                 }
             }
             return base.getStr(node, column);
+        }
+
+        private long fileSize(string path) { // размер файла, 0 если файла нет
+            FileInfo info = new FileInfo(path);
+            return info.Exists ? info.Length : 0L;
         }
 
         private string sizeAsStr(long size) { // размер файла, как строка
@@ -174,7 +180,7 @@ namespace weldeMex.Archivator {
             long size = 0L;
             foreach (ksNode node in _tree.Nodes) {
                 // Sums only the current table files shown as tree nodes, not the whole directory.
-                size += new FileInfo(_controller.getPath(node.Text)).Length;
+                size += fileSize(_controller.getPath(node.Text));
             }
             return size;
         }
@@ -219,8 +225,8 @@ namespace weldeMex.Archivator {
 
             // Subtracting is safe from overflow since file lengths are non-negative longs.
             long delta = // разница между 2-мя размерами
-                 new FileInfo(_controller.getPath(x.Text)).Length -
-                 new FileInfo(_controller.getPath(y.Text)).Length;
+                 fileSize(_controller.getPath(x.Text)) -
+                 fileSize(_controller.getPath(y.Text));
 
             // 1-й размер меньше => 1-й должен быть ниже
             if (delta < 0)

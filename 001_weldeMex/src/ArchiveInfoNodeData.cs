@@ -24,13 +24,14 @@ namespace weldeMex
         }
         public override void CopyTo(NodeData data)
         {
-            // This adds to the target's existing list rather than replacing it, so copying twice
-            // duplicates the entries.
+            // This replaces the target's existing list with clones of this node's entries.
             base.CopyTo(data);
+            List<ArchiveInfo> copies = new List<ArchiveInfo>();
             foreach (ArchiveInfo archive in arhivInfo)
             {
-                ((ArchiveInfoNodeData)data).arhivInfo.Add((ArchiveInfo)archive.Clone());
+                copies.Add((ArchiveInfo)archive.Clone());
             }
+            ((ArchiveInfoNodeData)data).arhivInfo = copies;
         }
         public override void write(System.IO.BinaryWriter writer)
         {

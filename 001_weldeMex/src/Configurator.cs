@@ -225,6 +225,7 @@ namespace weldeMex {
 
       foreach (int index in _manualRunModulesID) {
         _manuallyCreatedForms.AddRange(getForms(index).ToArray());
+        getForms(index).Clear();
         getConfigs(index).Clear();
       }
     }

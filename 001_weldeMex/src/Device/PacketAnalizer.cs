@@ -119,6 +119,16 @@ namespace weldeMex.Device
 			this._grid.AddColumn(4, 100, "Время", System.Drawing.ContentAlignment.TopLeft, null);
 			this._grid.CellPaint += new KS.CellPaintEventHandler(this.grid_CellPaint);
 			this._grid.AllowColumnSize = true;
+			this.FormClosed += new FormClosedEventHandler(this.PacketAnalizer_FormClosed);
+		}
+
+		private void PacketAnalizer_FormClosed(object sender, FormClosedEventArgs e)
+		{
+			// An enabled Stop button means the handler is still subscribed.
+			if (this.stopButton.Enabled)
+			{
+				this.stopButton_Click(this, EventArgs.Empty);
+			}
 		}
 
 		/// <summary>

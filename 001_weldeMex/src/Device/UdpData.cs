@@ -166,7 +166,7 @@ namespace weldeMex.Device
 
      public void StoreValue(byte deviceID, ushort itemID, object value, ushort quality, DateTime time)
      {
-       OpcDevice device = (OpcDevice)getDevice(deviceID, 0);
+       OpcDevice device = (OpcDevice)getDevice(deviceID, 0x05);
        device.SetValue(itemID, value);
        device.SetQuality(itemID, quality);
        device.SetTime(itemID, time);
@@ -323,7 +323,13 @@ namespace weldeMex.Device
            }
            catch
            {
-             _currentArchive.next();
+             try
+             {
+               _currentArchive.next();
+             }
+             catch
+             {
+             }
            }
 
            for (int tick = _archiveInterval * 1000; tick > 0; tick -= 100)

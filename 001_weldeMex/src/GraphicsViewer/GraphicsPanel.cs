@@ -1551,8 +1551,8 @@ namespace weldeMex.GraphicsViewer
                         if (intData != null)
                         {
                             long value = m.asInt(tagType);
-                            if (value < intData.bottomAvar || value > intData.topAvar) return 4;
-                            if (value < intData.bottomPred || value > intData.topPred) return 5;
+                            if ((intData.bottomAvar != int.MinValue && value < intData.bottomAvar) || (intData.topAvar != int.MinValue && value > intData.topAvar)) return 4;
+                            if ((intData.bottomPred != int.MinValue && value < intData.bottomPred) || (intData.topPred != int.MinValue && value > intData.topPred)) return 5;
                         }
 
                         FloatItemData floatData = graf._item as FloatItemData;
@@ -1762,6 +1762,7 @@ namespace weldeMex.GraphicsViewer
             }
             bitmap.RotateFlip(System.Drawing.RotateFlipType.Rotate270FlipNone);
             graphics.DrawImage(bitmap, x - size.Height / 2, y - size.Width, bitmap.Width, bitmap.Height);
+            bitmap.Dispose();
         }
 
         private void drawSessions(System.Drawing.Graphics graphics, int top, int bottom)

@@ -35,16 +35,21 @@ namespace weldeMex.GraphicsViewer
 
             _graphics = new List<GraphicsPanel>();
             _graphics.Add(new GraphicsPanel(tabPage3, this));
+            bool configRead = false;
             try
             {
                 readConfig(reader);
+                configRead = true;
                 readFaultRepair();
                 tabControl2.TabPages[0].BackColor = Color.White;
             
             }
             catch (Exception ex)
             {
-                addLog(String.Format("{0}: Ошибка при создании формы: {1}", _config.name, ex.Message));
+                addLog(String.Format("{0}: Ошибка при создании формы: {1}", Text, ex.Message));
+                // An unread config leaves null units behind; the fault-repair history is optional.
+                if (!configRead)
+                    throw;
             }
         }
 
@@ -369,7 +374,7 @@ namespace weldeMex.GraphicsViewer
             ksNode n = t.GetNodeAt(e.Y);
             if (e.Button == System.Windows.Forms.MouseButtons.Right)
             {
-                ItemData data = n.Data as ItemData;
+                ItemData data = n != null ? n.Data as ItemData : null;
                 if (data != null)
                 {
                     // Listing values is offered only for channels ticked on the current page.

@@ -402,9 +402,11 @@ namespace weldeMex.KS
         addChild.Enabled = false;
         deleteMenu.Enabled = false;
         colorMenu.Enabled = false;
+        colorToolStripMenuItem.Enabled = false;
         alignMenu.Enabled = false;
         if(col != null)
         {
+          colorToolStripMenuItem.Enabled = true;
           addChild.Enabled = true;
           deleteMenu.Enabled = true;
           colorMenu.Enabled = true;

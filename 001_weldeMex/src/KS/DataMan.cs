@@ -324,7 +324,7 @@ namespace weldeMex.KS
 		/// </summary>
 		public DataMenSets Clone()
 		{
-			return (DataMenSets)this.MemberwiseClone();
+			return new DataMenSets(this.ToArray());
 		}
 		#endregion
 

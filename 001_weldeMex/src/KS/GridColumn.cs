@@ -349,8 +349,8 @@ public class GridColumn {
          (expanded ? '1' : '0') +
          (enabled ? '1' : '0') +
          ((int)this.alignment).ToString("X8") +
-         this.caption.Length.ToString("X8") +
-         this.caption +
+         (this.caption ?? "").Length.ToString("X8") +
+         (this.caption ?? "") +
          (this.color.IsKnownColor ? '1' : '0') +
          (this.color.IsKnownColor ?
             ((int)this.color.ToKnownColor()).ToString("X8") :
@@ -515,11 +515,19 @@ public class GridColumn {
                   // only visible column of its parent, so focus on parent
                   newFocus = _getParent();
                } else {
-                  // focus on next/prev visible column
-                  newFocus = _getNextVisible();
-
-                  if (newFocus == null)
-                     newFocus = _getPrevVisible();
+                  // focus on the visible column after this one's span, else the one before it
+                  int first = -1, last = -1;
+                  for (int i = 0; i < owner.grid.visibleColumns.Count; i++) {
+                     GridColumn v = owner.grid.visibleColumns[i];
+                     if ((v == this) || ((children != null) && children.ownsColumn(v))) {
+                        if (first < 0) first = i;
+                        last = i;
+                     }
+                  }
+                  if ((last >= 0) && (last + 1 < owner.grid.visibleColumns.Count))
+                     newFocus = owner.grid.visibleColumns[last + 1];
+                  else if (first > 0)
+                     newFocus = owner.grid.visibleColumns[first - 1];
 
                }
                owner.grid._setFocusedColumn(newFocus);
@@ -1063,17 +1071,23 @@ public class GridColumns : System.Collections.IEnumerable, ISerializable {
 
    internal void _doRemoveAt(int index) {
 
-      grid.BeginUpdate();
+      if (grid != null)
+         grid.BeginUpdate();
       GridColumn c = columns[index];
+      bool wasVisible = c.visible;
       // The column is hidden first, so that focus moves off it or its descendants while it is
       // still in the list and its neighbours can still be found.
-      c._setVisible(false);
+      if (grid != null)
+         c._setVisible(false);
       if (c.children != null)
          c.children._setGrid(null);
       c.owner = null;
       columns.RemoveAt(index);
-      grid.updateVisibleList();
-      grid.EndUpdate();
+      c.visible = wasVisible;
+      if (grid != null) {
+         grid.updateVisibleList();
+         grid.EndUpdate();
+      }
    }
 
    internal void _doClear() {
@@ -1103,6 +1117,8 @@ public class GridColumns : System.Collections.IEnumerable, ISerializable {
          // in a list of four puts it after the original items 1 and 2.
          columns.RemoveAt(fromIndex);
          columns.Insert(toIndex, c);
+         if (grid != null)
+            grid.updateVisibleList();
       }
    }
 

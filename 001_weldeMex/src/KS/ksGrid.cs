@@ -1064,6 +1064,7 @@ namespace weldeMex.KS
 									{
 										break;
 									}
+									sb.Color = Color.Transparent;
 									if(col.Focused == true && FocusColumnColor != Color.Transparent)
 									{
 										sb.Color = FocusColumnColor;
@@ -2343,10 +2344,11 @@ namespace weldeMex.KS
 						break;
 					case GridState.ColSizing:
 					case GridState.RowSizing:
-						// prevY is forced to 0 so the erase and the redraw use the same Y.
+						// For column sizing prevY is forced to 0 so the erase and the redraw use
+						// the same Y; for row sizing it follows the pointer.
 						this.drawSizingLine(this.prevX, this.prevY);
 						this.prevX = e.X;
-						this.prevY = 0;
+						this.prevY = (this.gridState == GridState.RowSizing) ? e.Y : 0;
 						this.drawSizingLine(this.prevX, this.prevY);
 						break;
 					default:
@@ -2690,7 +2692,7 @@ namespace weldeMex.KS
 									{
 										GridColumns owner = gridColumn.owner;
 										int index = owner.IndexOf(gridColumn);
-										remember.owner._doRemoveAt(columns.IndexOf(remember));
+										remember.owner._doRemoveAt(remember.owner.IndexOf(remember));
 										owner._doInsert(index, remember);
 										remember._setVisible(true);
 										if(ui != null)

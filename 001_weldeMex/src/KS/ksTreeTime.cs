@@ -365,7 +365,13 @@ namespace weldeMex.KS
 
                         // delete from end
                         for (int j = list.Count - 1; j > i; j--)
-                            Remove(list[j]);
+                        {
+                            list[j].hScroll.Dispose();
+                            list.RemoveAt(j);
+
+                            if (PostRemove != null)
+                                PostRemove(this, EventArgs.Empty);
+                        }
 
                         if (list[i].Width <= 0 && i > 0)
                             Remove(list[i]);
@@ -802,7 +808,7 @@ namespace weldeMex.KS
             snapshot = new Bitmap(this.Width, this.Height);
 
             using (Graphics g = Graphics.FromImage(snapshot))
-                g.CopyFromScreen(PointToScreen(this.Location), new Point(0, 0),
+                g.CopyFromScreen(PointToScreen(Point.Empty), new Point(0, 0),
                                  new Size(Width, Height));
         }
 

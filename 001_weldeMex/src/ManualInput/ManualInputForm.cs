@@ -557,14 +557,14 @@ namespace weldeMex.ManualInput
 					case "UInt32":
 						{
 							uint v = uint.Parse(text);
-							checkOutOfLimit((int)v, data);
+							checkOutOfLimit((int)Math.Min(v, (uint)int.MaxValue), data);
 							measure.value = v;
 							break;
 						}
 					case "UInt64":
 						{
 							ulong v = ulong.Parse(text);
-							checkOutOfLimit((int)v, data);
+							checkOutOfLimit((int)Math.Min(v, (ulong)int.MaxValue), data);
 							measure.value = v;
 							break;
 						}
@@ -585,7 +585,7 @@ namespace weldeMex.ManualInput
 					case "Int64":
 						{
 							long v = long.Parse(text);
-							checkOutOfLimit((int)v, data);
+							checkOutOfLimit((int)Math.Max((long)int.MinValue, Math.Min(v, (long)int.MaxValue)), data);
 							measure.value = v;
 							break;
 						}
@@ -683,10 +683,13 @@ namespace weldeMex.ManualInput
 				}
 
 				// ждать пока данные будут отправлены
-				while (_isBusy)
+				Enabled = false;
+				while (_isBusy && _transmitThread != null)
 				{
+					Application.DoEvents();
 					Thread.Sleep(100);
 				}
+				Enabled = true;
 
 				if (_errors.Count > 0)
 				{
@@ -717,7 +720,7 @@ namespace weldeMex.ManualInput
 					// The same sibling-bounded walk as in getChangedNodes. It covers only devices
 					// whose UserBool1 is clear. The TCP thread sets UserBool1 on a device whose
 					// send failed, so that device keeps its tags marked as changed.
-					for (next = device.NextSibling, node = device.Children.First; node != next; node = node.Next)
+					for (next = device.NextSibling, node = device.Children.First; node != null && node != next; node = node.Next)
 					{
 						if (node.UserBool1)
 						{
@@ -745,7 +748,7 @@ namespace weldeMex.ManualInput
 			{
 				for (ksNode node = _tree.Nodes.First; node != null; node = node.Next)
 				{
-					if (node.UserBool1)
+					if (node.UserBool1 && weldeMexTree.IsTag(node))
 					{
 						undo(node);
 					}
@@ -850,7 +853,7 @@ namespace weldeMex.ManualInput
 			List<ksNode> nodes = new List<ksNode>();
 			// The device's tags are walked from its first child up to its next sibling, so the
 			// walk stops at the sibling and never reaches nodes of the next device.
-			for (ksNode next = device.NextSibling, node = device.Children.First; node != next; node = node.Next)
+			for (ksNode next = device.NextSibling, node = device.Children.First; node != null && node != next; node = node.Next)
 			{
 				if (node.UserBool1)
 				{
@@ -936,7 +939,7 @@ namespace weldeMex.ManualInput
 					}
 					catch (Exception e)
 					{
-						node.UserBool2 = true;
+						node.UserBool1 = true;
 						addLog(string.Format("{0}: Ошибка при передаче данных: {1}", _config.name, e.Message));
 						MessageBox.Show(e.Message, "Ошибка", MessageBoxButtons.OK, MessageBoxIcon.Hand);
 					}
@@ -1021,8 +1024,12 @@ namespace weldeMex.ManualInput
 					_isBusy = false;
 				}
 			}
-			catch
+			catch (ThreadAbortException)
 			{
+			}
+			catch (Exception e)
+			{
+				addLog(string.Format("{0}: Ошибка TCP потока: {1}", _config.name, e.Message));
 			}
 			finally
 			{

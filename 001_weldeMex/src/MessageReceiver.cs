@@ -162,13 +162,20 @@ namespace weldeMex
             Device.Item currentItem = _udpData.GetValue(item.device, item.id);
             if (currentItem != null && currentItem.measure.equals(item.measure)) return;
 
-            lock (_list)
+            // Each archive polls on its own thread; they show their messages one at a time, and
+            // the UI thread never takes this lock, so Invoke under it cannot hang.
+            lock (_archives)
             {
-              // When not frozen, only the newest message goes to the window; when frozen, messages
-              // pile up at the head of _list until unfreezing.
-              if (!_isFreezed) _list.Clear();
-              _list.Insert(0, item.measure.time.ToLongTimeString() + ' ' + (String)item.measure.value);
-              if (_list.Count > 0 && !_isFreezed)
+              bool show;
+              lock (_list)
+              {
+                // When not frozen, only the newest message goes to the window; when frozen, messages
+                // pile up at the head of _list until unfreezing.
+                if (!_isFreezed) _list.Clear();
+                _list.Insert(0, item.measure.time.ToLongTimeString() + ' ' + (String)item.measure.value);
+                show = _list.Count > 0 && !_isFreezed;
+              }
+              if (show)
               {
                 if (_noHandle)
                   _addLines();
@@ -210,6 +217,9 @@ namespace weldeMex
     /// <param name="e">Аргументы события.</param>
     private void OnReceive(object sender, Device.UdpData.ReceivedEventArgs e)
     {
+      bool show;
+      lock (_list)
+      {
       // Очистка списка, если не заморожена
       if (!_isFreezed) _list.Clear();
 
@@ -235,12 +245,12 @@ namespace weldeMex
         }
       }
 
-      lock (_list)
+        show = _list.Count > 0 && !_isFreezed;
+      }
+
+      if (show)
       {
-        if (_list.Count > 0 && !_isFreezed)
-        {
-          if (_noHandle) _addLines(); else Invoke(_addLines);
-        }
+        if (_noHandle) _addLines(); else Invoke(_addLines);
       }
     }
 
@@ -253,17 +263,20 @@ namespace weldeMex
     {
       // Обработка переносов строк
       List<string> lines = new List<string>();
-      foreach (string s in _list)
+      lock (_list)
       {
-        // If an entry has no space, i is -1, so the time part is empty and the whole string
-        // becomes the text.
-        int i               = s.IndexOf(' ');
-        string time         = s.Substring(0, i + 1);
-        string[] lineBreaks = s.Substring(i + 1).Split(new char[] { '\n' });
+        foreach (string s in _list)
+        {
+          // If an entry has no space, i is -1, so the time part is empty and the whole string
+          // becomes the text.
+          int i               = s.IndexOf(' ');
+          string time         = s.Substring(0, i + 1);
+          string[] lineBreaks = s.Substring(i + 1).Split(new char[] { '\n' });
 
-        lines.Add(time + '\t' + lineBreaks[0]);
-        for (int j = 1; j < lineBreaks.Length; j++)
-          lines.Add('\t' + lineBreaks[j]);
+          lines.Add(time + '\t' + lineBreaks[0]);
+          for (int j = 1; j < lineBreaks.Length; j++)
+            lines.Add('\t' + lineBreaks[j]);
+        }
       }
 
       lines.Add("");

@@ -662,7 +662,7 @@ namespace weldeMex.MnemoStorage {
 				case DialogResult.Yes:
 					try {
 						save();
-						return true;
+						return !isChanged();
 					}
 					catch (Exception ex) {
 						showError(ex.Message);

@@ -353,9 +353,9 @@ namespace weldeMex
                     
                     FileSystemWatcher watcher = new FileSystemWatcher(dir);
                     watcher.IncludeSubdirectories = false;
-                    // Only LastWrite changes are watched. Deletes are matched by file name without
+                    // LastWrite and file name changes are watched. Deletes are matched by file name without
                     // extension, and only the first dictionary with that name is removed.
-                    watcher.NotifyFilter = NotifyFilters.LastWrite;
+                    watcher.NotifyFilter = NotifyFilters.LastWrite | NotifyFilters.FileName;
                     watcher.Created += new FileSystemEventHandler((object sender, FileSystemEventArgs e) =>
                     {
                         try
@@ -483,7 +483,7 @@ namespace weldeMex
                                 _asyncTimer.Dispose();
                                 _asyncTimer = null;
                             }
-                            _asyncTimer = new System.Threading.Timer(onAsyncTimer, null, 0, _config.asyncRepeat * 1000);
+                            _asyncTimer = new System.Threading.Timer(onAsyncTimer, createAsyncRequest(), 0, _config.asyncRepeat * 1000);
                             break;
                         case Protocol.Tcp:
                             // TCP is a single write on the existing connection; _tcpClient must
@@ -502,14 +502,20 @@ namespace weldeMex
             }
 
             /// <summary>
-            /// Runs on a thread-pool thread and reads _documents without a lock.
+            /// Runs on a thread-pool thread and sends the request built on the GUI thread.
             /// </summary>
             private void onAsyncTimer(Object state)
             {
-
-                byte[] request = createAsyncRequest();
-                _udpClient.Send(request, request.Length, _config.serverRequestsIP, (int)_config.serverRequestsPort);
-                addLog(String.Format("{0}: Асинхронный запрос (UDP).", _config.name));
+                try
+                {
+                    byte[] request = (byte[])state;
+                    _udpClient.Send(request, request.Length, _config.serverRequestsIP, (int)_config.serverRequestsPort);
+                    addLog(String.Format("{0}: Асинхронный запрос (UDP).", _config.name));
+                }
+                catch (Exception ex)
+                {
+                    addLog(String.Format("{0}: Ошибка при асинхронном запросе: {1}", _config.name, ex.Message));
+                }
             }
 
             private byte[] createAsyncRequest()
@@ -551,8 +557,15 @@ namespace weldeMex
             }
             private void OnRetranslationRequestTimer(Object state)
             {
-                byte[] request = createSendAllRequest();
-                _udpClient.Send(request, request.Length, _config.serverRequestsIP, (int)_config.serverRequestsPort);  
+                try
+                {
+                    byte[] request = createSendAllRequest();
+                    _udpClient.Send(request, request.Length, _config.serverRequestsIP, (int)_config.serverRequestsPort);  
+                }
+                catch (Exception ex)
+                {
+                    addLog(String.Format("{0}: {1}", _config.name, ex.Message));
+                }
             }
 
             /// <summary>

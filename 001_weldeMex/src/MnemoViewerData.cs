@@ -18,9 +18,10 @@ namespace weldeMex
 
         public override object Clone()
         {
-            // The base clone is shallow, so storages is copied to avoid sharing the list; arhives
-            // is still shared with the original.
+            // The base clone is shallow, so storages and arhives are copied to avoid sharing the
+            // lists with the original.
             MnemoViewerData data = (MnemoViewerData)base.Clone();
+            data.arhives = new List<string>(arhives);
             data.storages = new List<string>();
             foreach (string str in storages)
                 data.storages.Add(str);

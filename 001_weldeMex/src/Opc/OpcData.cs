@@ -397,7 +397,7 @@ namespace weldeMex.Opc
 			{
 				OnOldItemsThreadStart(this, EventArgs.Empty);
 			}
-			foreach (ksOpcServer srv in this)
+			foreach (ksOpcServer srv in ToArray())
 			{
 				try
 				{
@@ -423,7 +423,7 @@ namespace weldeMex.Opc
 				OnCheckConnectionsThreadStart(this, EventArgs.Empty);
 			}
 			int i = 0;
-			foreach (ksOpcServer srv in this)
+			foreach (ksOpcServer srv in ToArray())
 			{
 				if (!srv.IsConnected)
 				{

@@ -100,6 +100,7 @@ namespace weldeMex.Opc
 		void OnCancelComplete([In] int dwTransid, [In] int hGroup);
 	}
 
+	[ComImport]
 	[ComVisible(true)]
 	[InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
 	[Guid("39c13a50-011e-11d0-9675-0020afd8adb3")]

@@ -44,9 +44,8 @@ namespace weldeMex
             ksNode node = data.createNode(nodes);
             node.Text = reader.ReadString(); // имя ветки
             data.host = node.Root.Text;
-            // This replaces the Data that createNode attached, but data.host was already set on
-            // the replaced object.
-            node.Data = new FolderData();
+            // This attaches data, whose host is already set, as the node's Data.
+            node.Data = data;
             int z = reader.ReadInt32();
             for (int i = 0; i < z; i++)
             { // 1 - каталог - признак ветки

@@ -20,11 +20,14 @@ namespace weldeMex
                 using (BinaryWriter writer = new BinaryWriter(stream))
                 {
                     ksOpcServer[] servers = ksOpcServer.EnumOpcServers("127.0.0.1");
-                    // The count is written before the loop, so a server that fails mid-write
-                    // leaves the stream out of step for the reader.
+                    // The count is patched after the loop, and a server that fails mid-write
+                    // is cut back out of the stream so the reader stays in step.
                     writer.Write(servers.Length);
+                    int written = 0;
                     foreach (ksOpcServer server in servers)
                     {
+                        writer.Flush();
+                        long start = stream.Position;
                         try
                         {
                             writer.Write(server.ProgID); // имя сервера
@@ -47,9 +50,19 @@ namespace weldeMex
                             }
                             server.Disconnect(); // отключиться от сервера
                             server.Dispose();
+                            written++;
                         }
-                        catch { }
+                        catch
+                        {
+                            writer.Flush();
+                            stream.SetLength(start);
+                            stream.Position = start;
+                        }
                     }
+                    writer.Flush();
+                    stream.Position = 0;
+                    writer.Write(written);
+                    writer.Flush();
                     data = stream.ToArray();
                 }
             }

@@ -504,14 +504,17 @@ namespace weldeMex.ProjectControl
                     writer.Write(_settings.controlPort);
                     break;
             }
-            writer.Write(computer.additionalSoft.Count);
+            List<FileData> softFiles = new List<FileData>();
             foreach (String additionalSoft in computer.additionalSoft)
                 foreach(FileData fileData in _settings.files)
                     if (Path.GetFileName(fileData.path) == additionalSoft)
                     {
-                        fileData.write(writer);
+                        softFiles.Add(fileData);
                         break;
                     }
+            writer.Write(softFiles.Count);
+            foreach (FileData fileData in softFiles)
+                fileData.write(writer);
 
             List<ksNode> modules = new List<ksNode>();
             foreach (ksNode module in host.Children)

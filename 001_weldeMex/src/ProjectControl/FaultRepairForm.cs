@@ -275,8 +275,8 @@ namespace weldeMex.ProjectControl
 			// ItemData, so unsaved edits survive a trip through history.
 			_tree.EnterNode(_tree.Nodes.First);
 			_tree.EndUpdate();
-			_grid.Enabled = true;
-			checkIsChanged();
+			_grid.Enabled = Configurator.Instance.Settings.enabled;
+			if (_grid.Enabled) checkIsChanged();
 		}
 
 		private void radioButton2_Click(object sender, EventArgs e)

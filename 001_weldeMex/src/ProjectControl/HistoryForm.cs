@@ -1612,7 +1612,7 @@ namespace weldeMex.ProjectControl
             {
                 MnemoViewerData data = (MnemoViewerData)node.Data;
                 MnemoViewerData data2 = (MnemoViewerData)node2.Data;
-                count -= data.storages.Count - data.arhives.Count;
+                count -= data.storages.Count + data.arhives.Count;
                 int count1 = data.arhives.Count;
                 int count2 = data2.arhives.Count;
                 for(int i = 0; i < count1; i++)

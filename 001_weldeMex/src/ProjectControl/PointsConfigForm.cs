@@ -530,7 +530,7 @@ namespace weldeMex.ProjectControl
         {
             // New folders and tags can only be added under a folder or a logical device.
             folderMenuItem.Enabled = intMenuItem.Enabled = floatMenuItem.Enabled =
-            boolMenuItem.Enabled = stringMenuItem.Enabled = timeMenuItem.Enabled = calcMenuItem.Enabled = 
+            boolMenuItem.Enabled = stringMenuItem.Enabled = timeMenuItem.Enabled = calcMenuItem.Enabled = manualMenuItem.Enabled =
                 weldeMexTree.IsFolder(node) || weldeMexTree.IsLogicDevice(node);
             editButton.Enabled = node != null;
             upButton.Enabled = node != null && node.Index > 0;
@@ -784,8 +784,8 @@ namespace weldeMex.ProjectControl
         /// </summary>
         private ListItem[] getReferences(byte device, ushort id, bool aboutDevice)
         {
-            // At most one entry is kept per channel. A retranslator match replaces a receiver
-            // match, and later archive items replace earlier ones.
+            // Every matching archive item gets its own entry. A retranslator channel gives at
+            // most one entry.
             List<ListItem> items = new List<ListItem>();
             // по всем модулям
             foreach (ksNode moduleNode in _modulesForm.Tree.Nodes)
@@ -804,7 +804,11 @@ namespace weldeMex.ProjectControl
                         foreach (MessageReceiverData.ArchiveItem ai in mrd.archives)
                             if (ai.device == device)
                                 if (aboutDevice || ai.id == id)
-                                    item = new ListItem(ai);
+                                {
+                                    ListItem aItem = new ListItem(ai);
+                                    aItem.name = string.Format("{0}/{1}", moduleNode.Text, channelNode.Text);
+                                    items.Add(aItem);
+                                }
 
                     // если это канал ретранслятора
                     RetranslatorData rd = channelNode.Data as RetranslatorData;

@@ -909,8 +909,8 @@ namespace weldeMex.KS
 			if (ok)
 			{
 				NodeEditedEventArgs args = new NodeEditedEventArgs(node, editBox.Text.Replace("\r\n", "\n"));
-				// A rejecting handler may throw between its own BeginUpdate and EndUpdate
-				// (scheme.cs does), so the update count is put back as it was.
+				// A rejecting handler may throw between its own BeginUpdate and EndUpdate, so the
+				// update count is put back as it was.
 				int count = updateCount;
 				try
 				{

@@ -566,7 +566,8 @@ namespace weldeMex.ProjectControl
                 if (getName(e.Text, data.GetType()) != null)
                 {
                     // Throws to reject a name another module of the same type already has.
-                    // BeginUpdate has been called and EndUpdate is skipped in that case.
+                    // EndUpdate is called first so the tree is not left in update mode.
+                    EndUpdate();
                     throw new Exception();
                 }
 

@@ -559,7 +559,7 @@ namespace weldeMex.ProjectStorage
 		{
 			object obj = executeScalar(query);
 			// DateTime.MinValue marks a NULL result; copy relies on it to detect absent ids.
-			if (obj is System.DBNull) return DateTime.MinValue;
+			if (obj == null || obj is System.DBNull) return DateTime.MinValue;
 			return (DateTime)obj;
 		}
 	}

@@ -90,11 +90,12 @@ namespace weldeMex
             clearUdpClient();
             clearTcpListener();
 
-            if (_tcpThread != null)
+            Thread tcpThread = _tcpThread;
+            if (tcpThread != null)
             {
                 // The listener thread's finally sets _tcpThread to null itself, so it may already
                 // be null here.
-                _tcpThread.Abort();
+                tcpThread.Abort();
                 _tcpThread = null;
             }
         }

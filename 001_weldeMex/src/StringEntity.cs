@@ -222,16 +222,20 @@ namespace weldeMex
                 else
                 {
                     // When the text must stay readable, the top and bottom alignment flip instead
-                    // of the glyphs. If the result is upside down (over 90°), it is turned back by
+                    // of the glyphs. If the result is upside down (beyond ±90°), it is turned back by
                     // 180° steps and left and right are swapped.
                     ContentAlignment newAlign = MirrorAlignment(Alignment);
 
-                    if (Angle > 90)
+                    if (Angle > 90 || Angle < -90)
                     {
                         newAlign = CorrectAlignment(Alignment);
                         while (Angle > 90)
                         {
                             Angle -= 180;
+                        }
+                        while (Angle < -90)
+                        {
+                            Angle += 180;
                         }
                     }
                     Alignment = newAlign;

@@ -91,9 +91,6 @@ namespace weldeMex
                     onAccept(info);
                 }
                 info.Socket.BeginReceive(info.Buffer, 0, info.Buffer.Length, SocketFlags.None, new AsyncCallback(OnReceive), info);
-                // Re-posting only happens on success. If EndAccept throws, this accept slot is not
-                // renewed.
-                _socket.BeginAccept(new AsyncCallback(OnAccept), result.AsyncState);
             }
             catch
             {
@@ -101,7 +98,19 @@ namespace weldeMex
                 {
                     CloseConnection(info);
                 }
-            }            
+            }
+            finally
+            {
+                // Every completed accept posts one replacement. Once the listener is closed this
+                // throws and is ignored.
+                try
+                {
+                    _socket.BeginAccept(new AsyncCallback(OnAccept), _socket);
+                }
+                catch
+                {
+                }
+            }
         }
 
         private void OnReceive(IAsyncResult result)
@@ -153,13 +162,18 @@ namespace weldeMex
                 }
                 else
                 {
-                    // Unlike the other close paths, this one does not take the list lock.
-                    CloseConnection(info);
+                    lock (_connections)
+                    {
+                        CloseConnection(info);
+                    }
                 }
             }
             catch
             {
-                CloseConnection(info);
+                lock (_connections)
+                {
+                    CloseConnection(info);
+                }
             }
         }
 
@@ -169,17 +183,14 @@ namespace weldeMex
         /// </summary>
         private void CloseConnection(ConnectionInfo info)
         {
-            if (onClose != null)
+            bool listed = _connections.Remove(info);
+            if (listed && onClose != null)
             {
                 onClose(info);
             }
             if (info.Socket != null)
             {
                 info.Socket.Close();
-            }
-            if (_connections.Contains(info))
-            {
-                _connections.Remove(info);
             }
         }        
     }

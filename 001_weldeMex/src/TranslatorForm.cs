@@ -464,6 +464,7 @@ namespace weldeMex
 				using (BinaryWriter writer = new BinaryWriter(stream))
 				{
 					int i = -1;
+					long mark = 0;
 					// The outer loop only ends through the break after every item has been
 					// visited, so one bad item never drops the rest of the packet.
 					while (true)
@@ -472,8 +473,8 @@ namespace weldeMex
 						{
 							// The inner loop resumes at the next item after an exception, because
 							// i is not reset; an item whose value fails to convert or write is
-							// skipped, but bytes already written for it stay in the stream and
-							// count is not advanced for them.
+							// skipped, and bytes already written for its unfinished record are cut
+							// from the stream, so count matches the records kept.
 							while (++i < items.Count)
 							{
 								OpcItem item = items[i];
@@ -490,6 +491,7 @@ namespace weldeMex
 										writer.Write(item.quality);
 										writer.Write(item.time.ToBinary());
 										count++;
+										mark = stream.Position;
 									}
 								else
 									MessageBox.Show("Translator. Item.time == DateTime.MinValue");
@@ -499,6 +501,8 @@ namespace weldeMex
 						}
 						catch
 						{
+							writer.Flush();
+							stream.SetLength(mark);
 						}
 					}
 
@@ -547,11 +551,14 @@ namespace weldeMex
 							try
 							{
 								_udpClient.Send(dgram.buffer, dgram.buffer.Length, _config.udpIP, (int)_config.udpPort);
-								_send.Add(DateTime.Now);
-								// The per-device list is picked by the root node's index, which
-								// matches the order in which _deviceSend was filled in the
-								// constructor.
-								_deviceSend[dgram.node.Index].Add(DateTime.Now);
+								lock (_send)
+								{
+									_send.Add(DateTime.Now);
+									// The per-device list is picked by the root node's index, which
+									// matches the order in which _deviceSend was filled in the
+									// constructor.
+									_deviceSend[dgram.node.Index].Add(DateTime.Now);
+								}
 							}
 							catch
 							{
@@ -607,8 +614,11 @@ namespace weldeMex
 								// отправляем пакет
 								NetworkStream stream = client.GetStream();
 								ksTcpClient.writeBytes(stream, dgram.buffer);
-								_send.Add(DateTime.Now);
-								_deviceSend[dgram.node.Index].Add(DateTime.Now);
+								lock (_send)
+								{
+									_send.Add(DateTime.Now);
+									_deviceSend[dgram.node.Index].Add(DateTime.Now);
+								}
 							}
 							catch
 							{
@@ -623,8 +633,10 @@ namespace weldeMex
 						Thread.Sleep(1);
 				}
 			}
-			catch
+			catch (Exception ex)
 			{
+				if (!(ex is ThreadAbortException))
+					addLog(string.Format("{0}: Ошибка передающего потока: {1}", _config.name, ex.Message));
 			}
 			finally
 			{
@@ -663,10 +675,13 @@ namespace weldeMex
 			// Cutoff is one hour back, matching the caption of the sent-packets label.
 			DateTime tenMinutes = DateTime.Now - new TimeSpan(1, 0, 0);
 
-			trim(_send, tenMinutes);
+			lock (_send)
+			{
+				trim(_send, tenMinutes);
 
-			foreach (List<DateTime> dates in _deviceSend)
-				trim(dates, tenMinutes);
+				foreach (List<DateTime> dates in _deviceSend)
+					trim(dates, tenMinutes);
+			}
 		}
 
 		/// <summary>

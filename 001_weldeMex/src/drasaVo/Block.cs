@@ -74,6 +74,8 @@ namespace weldeMex.drasaVo
 		protected GraphicsPath GetPath(ICollection<Entity> entities)
 			{
 			GraphicsPath path = new GraphicsPath();
+			if (entities == null)
+				return path;
 			foreach (Entity e in entities)
 				{
 				Entity clone = e.Clone();
@@ -109,7 +111,7 @@ namespace weldeMex.drasaVo
 				// Areas from the previous render are dropped first; every render adds them again.
 				ClearAreaInfo();
 				GraphicsPath pathWithoutAreaInfo = new GraphicsPath();
-				foreach (Entity e in entities)
+				foreach (Entity e in entities ?? new List<Entity>())
 					if (e.Visible)
 						{
 						Entity clone = e.Clone();
@@ -153,13 +155,16 @@ namespace weldeMex.drasaVo
 			{
 			if (Background != null && !Background.IsTransparentForMouseClick())
 				return _areaInfo.IsVisible(point);
-			// Each stored area is placed into specification entity i for the query, then the
-			// entity's own area is put back.
-			for (int i = 0; i < _areaInfos.Count; i++)
+			// Render stored one area per visible entity, in order. Each is placed into its visible
+			// specification entity for the query, then the entity's own area is put back.
+			int i = 0;
+			for (int j = 0; i < _areaInfos.Count && j < Specification.Count; j++)
 				{
-				Entity s = Specification[i];
+				Entity s = Specification[j];
+				if (!s.Visible)
+					continue;
 				AreaInfo s_info = s._areaInfo;
-				s._areaInfo = _areaInfos[i];
+				s._areaInfo = _areaInfos[i++];
 				bool result = s.IsVisible(point);
 				s._areaInfo = s_info;
 				if (result)

@@ -307,6 +307,8 @@ namespace weldeMex.drasaVo
             // Entity layer names are collected but ignored inside blocks; entities stay in their
             // definition.
             string layer = null;
+            // True while reading the codes that directly follow BLOCK, before its first entity.
+            bool header = false;
             while (i < lines.Length)
             {
                 string type  = lines[i++];
@@ -315,6 +317,7 @@ namespace weldeMex.drasaVo
                 switch (type)
                 {
                     case "0":
+                        header = value == "BLOCK";
                         switch (value)
                         {
                             case "ENDSEC":
@@ -358,9 +361,10 @@ namespace weldeMex.drasaVo
                         }
                         break;
                     case "2":
-                        // The last code-2 value inside a block becomes its ID, matched later
+                        // The code-2 value of the BLOCK record becomes its ID, matched later
                         // against INSERT names.
-                        block.ID = ConvertCodePage(value);
+                        if (header)
+                            block.ID = ConvertCodePage(value);
                         break;
                 }
                 if (entity != null)
@@ -614,8 +618,10 @@ namespace weldeMex.drasaVo
                         arc.Height = axisY * 2;
                         // Start and end parameters are in radians; the arc works in degrees.
                         arc.StartAngle = (float)(start * 180 / Math.PI);
-                        // Not wrapped like ReadArcProperty, so an end parameter below start gives
-                        // a negative sweep.
+                        // Wrapped like ReadArcProperty, so an end parameter below start still
+                        // gives a positive sweep.
+                        if (end < start)
+                            end += (float)(2 * Math.PI);
                         arc.CentralAngle = (float)((end - start) * 180 / Math.PI);
                         MirrorEntity(arc);
                         return arc;

@@ -407,8 +407,8 @@ namespace weldeMex.drasaVo
                 var rows = ((size.Width / 210) + (size.Width % 210 > 0 ? 1 : 0)) * ((size.Height / 297) + (size.Height % 297 > 0 ? 1 : 0));
                 var pageWidth = columns > rows ? 210 : 297;
                 var pageHeight = columns > rows ? 297 : 210;
-                dialog.PrintPreviewControl.Columns = (size.Width / pageWidth);
-                dialog.PrintPreviewControl.Rows = (size.Height / pageHeight);
+                dialog.PrintPreviewControl.Columns = Math.Max(1, size.Width / pageWidth);
+                dialog.PrintPreviewControl.Rows = Math.Max(1, size.Height / pageHeight);
                 _fromPage = 1;
                 _toPage = (columns < rows) ? columns : rows;
                 _printSize = size;

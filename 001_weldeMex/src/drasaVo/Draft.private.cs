@@ -209,7 +209,9 @@ namespace weldeMex.drasaVo
         /// </summary>
         private void ResolveExternalBlocks()
         {
-            foreach (var spec in Blocks)
+            var specs = new BlockSpecification[Blocks.Count];
+            Blocks.CopyTo(specs, 0);
+            foreach (var spec in specs)
             {
                 if (spec.ExternalLibrary == null) continue;
                 var defDraft = ReadExternalBlock(spec.ExternalLibrary, spec.ID);
@@ -293,10 +295,12 @@ namespace weldeMex.drasaVo
                     return ImageFormat.Bmp;
                 case ".GIF":
                     return ImageFormat.Gif;
+                case ".JPG":
                 case ".JPEG":
                     return ImageFormat.Jpeg;
                 case ".PNG":
                     return ImageFormat.Png;
+                case ".TIF":
                 case ".TIFF":
                     return ImageFormat.Tiff;
                 case ".EMF":

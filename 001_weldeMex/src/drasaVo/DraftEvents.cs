@@ -447,9 +447,9 @@ namespace weldeMex.drasaVo
                 {
                     _timer2.Stop();
                     DraftView view = GetView(_clickedControl);
-                    if (view.Draft.Events.OnMouseClick != null)
+                    if (view != null && view.Draft.Events.OnMouseClick != null)
                         view.Draft.Events.RunOnMouseClick(view.Draft.Events.OnMouseClick,
-                            _x, _y, _button, view, PostMouseClick);
+                            _x, _y, _button, view, view.Draft.Events.PostMouseClick);
                 };
             }
 

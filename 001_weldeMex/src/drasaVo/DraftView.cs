@@ -159,6 +159,7 @@ namespace weldeMex.drasaVo {
 		/// Освобождает занимаемые DraftView ресурсы.
 		/// </summary>
 		public virtual void Dispose() {
+			_control.Paint -= new PaintEventHandler(ControlPaint);
 			if (_bmp != null) {
 				_bmp.Dispose();
 			}

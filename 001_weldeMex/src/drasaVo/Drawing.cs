@@ -305,13 +305,12 @@ namespace weldeMex.drasaVo
     }
 
     /// <summary>
-    /// The index is set before the list, so it is checked against the target's old list and can
-    /// throw even when it fits the new one.
+    /// The list is set before the index, so the index is checked against the new list.
     /// </summary>
     public override void AssignTo(Property property)
     {
-      ((PropertyEnum)property).CurrentIndex = CurrentIndex;
       ((PropertyEnum)property).PossibleValues = PossibleValues;
+      ((PropertyEnum)property).CurrentIndex = CurrentIndex;
     }
 
     public override void Swap(Property property)
@@ -327,13 +326,13 @@ namespace weldeMex.drasaVo
       if (result)
       {
         PropertyEnum property2 = property as PropertyEnum;
-        // Both lists are read here, so a null PossibleValues on either side throws.
+        // A null list equals an empty one, as both are written as an empty list.
         result =
           (property2 != null) &&
           CurrentIndex == property2.CurrentIndex &&
-          PossibleValues.Length == property2.PossibleValues.Length;
+          (PossibleValues ?? new string[0]).Length == (property2.PossibleValues ?? new string[0]).Length;
 
-        if (result)
+        if (result && PossibleValues != null)
           for (int i = 0; i < PossibleValues.Length; i++)
             if (PossibleValues[i] != property2.PossibleValues[i])
               return false; ;

@@ -136,8 +136,8 @@ namespace weldeMex.drasaVo
 			// MemberwiseClone shares references. Pen and fill are replaced with copies, and the
 			// clone gets its own empty AreaInfo so hit-testing state is not shared.
 			var clone = (Entity)this.MemberwiseClone ();
-			if (clone.Foreground != null) clone.Foreground = clone.Foreground.Clone();
-			if (clone.Background != null) clone.Background = clone.Background.Clone();
+			if (clone._foreground != null) clone._foreground = clone._foreground.Clone();
+			if (clone._background != null) clone._background = clone._background.Clone();
 			clone._areaInfo = new AreaInfo();
 			return clone;
 			}

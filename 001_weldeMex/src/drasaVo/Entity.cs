@@ -128,12 +128,13 @@ namespace weldeMex.drasaVo
         public bool Remove(Entity entity)
         {
             List<Entity> entities;
-            if (_entities.TryGetValue(entity.ID, out entities) && entities.Remove(entity))
+            string id = entity.ID != null ? entity.ID.Trim() : null;
+            if (id != null && _entities.TryGetValue(id, out entities) && entities.Remove(entity))
             {
                 // An emptied list is dropped, so GetID never returns an empty list and Count
                 // counts only identifiers that still have entities.
                 if (entities.Count == 0)
-                    _entities.Remove(entity.ID);
+                    _entities.Remove(id);
                 return true;
             }
             return false;

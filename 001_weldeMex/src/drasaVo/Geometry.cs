@@ -317,16 +317,17 @@ namespace weldeMex.drasaVo
         /// </summary>
         public static RectangleF CalcIntersection(PointF p1, PointF p2, Arc arc)
         {
+            PointF location = arc.Location;
             if (arc.Angle != 0)
             {
                 // Rotating the line into the ellipse's unrotated frame lets the axis-aligned
                 // ellipse equation be used; the same rotation is applied to the results at the
                 // end.
                 p2 = RotatePoint(p2, p1, -arc.Angle);
-                arc.Location = RotatePoint(arc.Location, p1, -arc.Angle);
+                location = RotatePoint(arc.Location, p1, -arc.Angle);
             }
 
-            SizeF center = new SizeF(arc.X + arc.Width / 2, arc.Y + arc.Height / 2);
+            SizeF center = new SizeF(location.X + arc.Width / 2, location.Y + arc.Height / 2);
 
             p1 -= center;
             p2 -= center;
@@ -402,8 +403,11 @@ namespace weldeMex.drasaVo
             }
 
             p1 += center;
-            p.Location += center;
-            p.Location = RotatePoint(p.Location, p1, arc.Angle);
+            if (p.X != float.MaxValue)
+            {
+                p.Location += center;
+                p.Location = RotatePoint(p.Location, p1, arc.Angle);
+            }
 
             if (det > 0 && p.Width != float.MaxValue)
             {
@@ -475,6 +479,7 @@ namespace weldeMex.drasaVo
             PointF p = new PointF(float.MaxValue, 0);
 
             if (angle < 0) angle += 360;
+            while (angle >= 360) angle -= 360;
 
             float halfWidth = width / 2;
             float halfHeight = height / 2;
@@ -613,9 +618,9 @@ namespace weldeMex.drasaVo
                 _endAngle = p.Y;
             }
 
-            // Passes angle here and then rotates again below, so the ellipse's rotation is applied
-            // twice for any nonzero angle.
-            PointF p1 = CalcEllipsePoint(location.X, location.Y, size.Width, size.Height, angle, _startAngle);
+            // The point is found in the unrotated frame; the ellipse's rotation is applied once,
+            // below.
+            PointF p1 = CalcEllipsePoint(location.X, location.Y, size.Width, size.Height, 0f, _startAngle);
 
             return RotatePoint(p1, location, angle);
         }

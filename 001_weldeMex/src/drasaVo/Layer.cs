@@ -172,14 +172,15 @@ namespace weldeMex.drasaVo {
             // leave the caller's Graphics clipped.
             try {
                 // установка области пересечения
-                graphics.Clip = region ?? Geometry.CalcRegion(rectangle, angle);
+                Region ownRegion = region == null ? Geometry.CalcRegion(rectangle, angle) : null;
+                graphics.Clip = region ?? ownRegion;
                 // вычисление суммарной матрицы преобразования
                 using (Matrix matrix = Geometry.CalcMatrix(rectangle.Location,
                         angle, scale, offset)) {
                     // отрисовка содержимого слоя
                     Render(graphics, matrix);
                     // освобождение области отсечения
-                    if (region == null) graphics.Clip.Dispose();
+                    if (ownRegion != null) ownRegion.Dispose();
                 }
             }
             finally {
@@ -249,9 +250,8 @@ namespace weldeMex.drasaVo {
                                 // A non-text entity is drawn outline only, in the layer colour,
                                 // with no fill.
                                 entity.Foreground = pen;
-                                // If Render throws, the catch below skips the restore, and this
-                                // entity stays attached to the shared pen, which is then disposed,
-                                // and keeps a null background.
+                                // The entity's own foreground and background are put back in the
+                                // finally below, even if Render throws.
                                 entity.Background = null;
                             }
                             else {
@@ -265,18 +265,22 @@ namespace weldeMex.drasaVo {
                                 stringEntity.Background = new SolidBackground(Color);
                             }
                             // отрисовка со временными привязками
-                            entity.Render(graphics, matrix);
-                            // обратное назначение привязок
-                            if (stringEntity == null) {
-                                entity.Foreground = foreground;
-                                entity.Background = background;
+                            try {
+                                entity.Render(graphics, matrix);
                             }
-                            else {
-                                // The temporary background is disposed before the original is put
-                                // back, so the entity never holds a disposed background.
-                                stringEntity.Background.Dispose();
-                                stringEntity.Foreground = foreground;
-                                stringEntity.Background = background;
+                            finally {
+                                // обратное назначение привязок
+                                if (stringEntity == null) {
+                                    entity.Foreground = foreground;
+                                    entity.Background = background;
+                                }
+                                else {
+                                    // The temporary background is disposed before the original is put
+                                    // back, so the entity never holds a disposed background.
+                                    stringEntity.Background.Dispose();
+                                    stringEntity.Foreground = foreground;
+                                    stringEntity.Background = background;
+                                }
                             }
                         }
                         catch {
@@ -510,7 +514,7 @@ namespace weldeMex.drasaVo {
             // если нет DrawString, то элемент PictureBox
             // не перерисовывается
             // создание фиктивного изображения
-            Bitmap bitmap = new Bitmap(1, 1);
+            using (Bitmap bitmap = new Bitmap(1, 1))
             // GDI+ способен забыть даже себя
             using (Graphics graphics = Graphics.FromImage(bitmap)) {
                 // включение сглаживания

@@ -192,15 +192,15 @@ draft = GetDraft()
                 if (items.Count == 1)
                 {
                     Entity e = items[0];
-                    // The ID becomes a Lua global name as is, so an ID that is not a valid Lua
-                    // identifier breaks the whole init script.
+                    // The ID is used as a quoted key of the global table, so any ID text
+                    // becomes a Lua global name.
                     str += string.Format("{0} = draft.Layers[{1}][{2}]\n",
-                        id, draft.Layers.IndexOf(e.Layer), e.Index);
+                        LuaGlobal(id), draft.Layers.IndexOf(e.Layer), e.Index);
                 }
                 else
                 {
                     // если элементов с одинаковыми ID >= 2
-                    StringBuilder s = new StringBuilder(string.Format("{0} = ", id));
+                    StringBuilder s = new StringBuilder(string.Format("{0} = ", LuaGlobal(id)));
                     s.Append("{");
 
                     foreach (Entity e in items)
@@ -218,6 +218,19 @@ draft = GetDraft()
 			}
 
 			return str;
+		}
+
+		// Возвращает ссылку на глобальную переменную Lua с именем id
+		private static string LuaGlobal(string id)
+		{
+			StringBuilder sb = new StringBuilder("_G[\"");
+			foreach (char c in id)
+			{
+				if (c == '\\' || c == '"') sb.Append('\\').Append(c);
+				else if (c < ' ') sb.Append('\\').Append(((int)c).ToString("000"));
+				else sb.Append(c);
+			}
+			return sb.Append("\"]").ToString();
 		}
 	}
 }

@@ -133,7 +133,7 @@ namespace weldeMex.drasaVo
             if (equal)
             {
                 var paramSpec = specification as ParameterizedBlockSpecification;
-                equal = paramSpec != null && Code.IsEqual(paramSpec.Code) && InsertAs == paramSpec.InsertAs &&
+                equal = paramSpec != null && (Code == null ? paramSpec.Code == null : Code.IsEqual(paramSpec.Code)) && InsertAs == paramSpec.InsertAs &&
                     DefaultSize == paramSpec.DefaultSize;
                 if (equal)
                 {

@@ -131,11 +131,11 @@ namespace weldeMex.drasaVo
             CenterColor = Color.FromArgb(reader.ReadInt32());
             int surroundColorsLength = reader.ReadInt32();
             SurroundColors = new Color[surroundColorsLength];
-            // The loop fills the array from the last index down, so colors saved as [a, b, c] load
-            // back as [c, b, a].
-            while (surroundColorsLength-- > 0)
+            // The loop fills the array from the first index up, so colors saved as [a, b, c] load
+            // back as [a, b, c].
+            for (int i = 0; i < surroundColorsLength; i++)
             {
-                SurroundColors[surroundColorsLength] = Color.FromArgb(reader.ReadInt32());
+                SurroundColors[i] = Color.FromArgb(reader.ReadInt32());
             }
         }
 

@@ -143,17 +143,22 @@ namespace weldeMex.drasaVo
 
         public static bool IsEqual(string pattern1, string pattern2)
         {
-            // Empty strings give null here, so the Length checks below throw for empty input.
+            // Empty strings give null here; two empty strings count as equal.
             float[] f1 = ParsePattern(pattern1);
             float[] f2 = ParsePattern(pattern2);
 
-            // Patterns of different length fall through and count as equal.
+            if (f1 == null || f2 == null)
+                return f1 == f2;
+
+            // Patterns of different length differ.
             if (f1.Length == f2.Length)
             {
                 for (int i = 0; i < f1.Length; i++)
                     if (f1[i] != f2[i])
                         return false;
             }
+            else
+                return false;
 
             return true;
         }
@@ -162,7 +167,7 @@ namespace weldeMex.drasaVo
         {
             float[] f = ParsePattern(pattern);
 
-            if (f.Length == 0)
+            if (f == null || f.Length == 0)
                 return true;
 
             foreach (float pat in f)

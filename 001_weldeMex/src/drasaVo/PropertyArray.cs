@@ -75,11 +75,17 @@ namespace weldeMex.drasaVo
         }
 
         /// <summary>
-        /// Replaces the target's items with clones, keeping the target's own list instance.
+        /// Replaces the target's items with clones, keeping the target's own list instance when it has one.
         /// </summary>
         public override void AssignTo(Property property)
         {
-            ((PropertyArray)property).Value.Clear();
+            if (((PropertyArray)property).Value == null)
+                ((PropertyArray)property).Value = new List<Property>();
+            else
+                ((PropertyArray)property).Value.Clear();
+
+            if (Value == null)
+                return;
 
             foreach (Property current in Value)
                 ((PropertyArray)property).Value.Add(current.Clone());
@@ -87,11 +93,19 @@ namespace weldeMex.drasaVo
 
         /// <summary>
         /// Exchanges contents in place through a temporary copy, so both list instances keep their
-        /// identity while their items move across.
+        /// identity while their items move across. If either side has no list, the references are exchanged.
         /// </summary>
         public override void Swap(Property property)
         {
             PropertyArray property1 = (PropertyArray)property;
+            if (Value == null || property1.Value == null)
+            {
+                IList<Property> temp = Value;
+                Value = property1.Value;
+                property1.Value = temp;
+                return;
+            }
+
             List<Property> value = new List<Property>();
 
             foreach (Property current in Value)
@@ -119,10 +133,10 @@ namespace weldeMex.drasaVo
             if (isEqual)
             {
                 PropertyArray property1 = property as PropertyArray;
-                isEqual = property1 != null && property1.Value.Count == Value.Count;
+                isEqual = property1 != null && (property1.Value == null ? 0 : property1.Value.Count) == (Value == null ? 0 : Value.Count);
                 if (isEqual)
                 {
-                    for (int index = 0; index < Value.Count; ++index)
+                    for (int index = 0; Value != null && index < Value.Count; ++index)
                     {
                         if (!Value[index].Equals(property1.Value[index]))
                             return false;

@@ -75,8 +75,8 @@ namespace weldeMex.drasaVo
 
         public override void AssignTo(Property property)
         {
-            ((PropertyPoint)property).X = X;
-            ((PropertyPoint)property).Y = Y;
+            ((PropertyPoint)property).X = (PropertySingle)X.Clone();
+            ((PropertyPoint)property).Y = (PropertySingle)Y.Clone();
         }
 
         /// <summary>

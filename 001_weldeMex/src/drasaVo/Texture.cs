@@ -97,12 +97,10 @@ namespace weldeMex.drasaVo
 
 		private System.Drawing.Bitmap CloneBitmap()
 		{
-			// Bitmap normally needs its source stream kept open, so decoding from bytes and then
-			// copying depends on how that constructor buffers the data.
-			using(var ms = new System.IO.MemoryStream(GetBitmapBytes()))
-			{
-				return new System.Drawing.Bitmap(ms);
-			}
+			// Bitmap needs its source stream kept open, so the stream is left open for the
+			// lifetime of the decoded bitmap.
+			var ms = new System.IO.MemoryStream(GetBitmapBytes());
+			return new System.Drawing.Bitmap(ms);
 		}
 	}
 }

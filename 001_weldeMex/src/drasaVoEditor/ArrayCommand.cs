@@ -33,6 +33,8 @@ namespace weldeMex.drasaVoEditor
         protected override void OnCommit()
         {
             GetParams();
+            PointF point2 = ((PropertyPoint)Inputs[3].Property).Value;
+            size = new SizeF(point2.X - point1.X, point2.Y - point1.Y);
             List<Entity> entities = new List<Entity>();
             // Cell (0,0) is skipped because the originals already sit there. For 3 columns by 2
             // rows that adds 5 copies of each entity.
@@ -46,8 +48,7 @@ namespace weldeMex.drasaVoEditor
                         foreach (Entity entity in Entities)
                         {
                             row = entity.Clone();
-                            // This uses the size set by the last DoDraw, i.e. the cursor offset at
-                            // the moment of commit.
+                            // This uses the offset from the first point to the entered second point.
                             row.Move(size.Width * i, size.Height * j);
                             _layer.Add(row);
                             entities.Add(row);
@@ -59,8 +60,8 @@ namespace weldeMex.drasaVoEditor
             base.OnCommit();
         }
         /// <summary>
-        /// The command can commit once the first point (input 2) is entered. The second point comes
-        /// from the cursor.
+        /// The preview is drawn once the first point (input 2) is entered. It takes the second point
+        /// from the cursor; the commit takes it from input 3.
         /// </summary>
         protected override bool IsEnoughInfo()
         {

@@ -62,6 +62,7 @@ namespace weldeMex.drasaVoEditor
         private dr.Font _font;
         private System.Windows.Forms.CheckBox backgroundDefaultCheckBox;
         private string _textureFileName;
+        private kS.Texture _copiedTexture; // текстура, взятая из объекта или установок, когда файла нет
         private System.Windows.Forms.GroupBox groupBox6;
         private System.Windows.Forms.CheckBox penDefaultCheckBox;
         private System.Windows.Forms.CheckBox windowCheckBox;
@@ -465,7 +466,7 @@ namespace weldeMex.drasaVoEditor
 
             kS.SolidBackground solid = background as kS.SolidBackground;
             return solid != null && // если не солид, то установки false
-                solid.Color == dr.Color.Black;
+                solid.Color.A == 0;
         }
         private bool IsDefaultBackground()
         {
@@ -518,9 +519,11 @@ namespace weldeMex.drasaVoEditor
                         kS.TextureBackground texture = background as weldeMex.drasaVo.TextureBackground;
                         if (texture != null)
                         {
+                            wrapBox.SelectedIndex = (int)texture.Wrap;
                             textureCheckBox.Checked = true;
                             _texture = texture.Texture.Bitmap;
-                            wrapBox.SelectedIndex = (int)texture.Wrap;
+                            _copiedTexture = texture.Texture;
+                            _textureFileName = null;
                         }
                         else
                         {
@@ -572,7 +575,7 @@ namespace weldeMex.drasaVoEditor
                 {
                     if (textureCheckBox.Checked) // выбрана текстура
                     {
-                        kS.Texture texture = new kS.Texture(_textureFileName);
+                        kS.Texture texture = _textureFileName == null ? _copiedTexture : new kS.Texture(_textureFileName);
                         kS.Texture exists=this.Editor.DraftEdit.Draft.Textures.Find(texture);
                         if(exists==null)
                         {

@@ -30,7 +30,7 @@ namespace weldeMex.drasaVoEditor
             // reach the original's value.
             InputStep step = (InputStep)this.MemberwiseClone();
             step.Property = this.Property.Clone();
-            if (CheckValue != null) step.CheckValue += (CheckValueEventHandler)CheckValue.Clone();
+            if (CheckValue != null) step.CheckValue = (CheckValueEventHandler)CheckValue.Clone();
             return step;
         }
     }
@@ -156,9 +156,8 @@ namespace weldeMex.drasaVoEditor
             {
                 CheckValueEventArgs e = new CheckValueEventArgs(@string);
                 step.CheckValue(draftEdit, e);
-                // Stores the original text even when the handler changed e.Value, unlike the
-                // point, float and int checks.
-                if (e.OK) p.Value = @string;
+                // Stores the handler's e.Value, like the point, float and int checks.
+                if (e.OK) p.Value = (String)e.Value;
                 return e.OK;
             }
             p.Value = @string;

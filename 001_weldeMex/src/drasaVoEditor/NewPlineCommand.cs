@@ -99,6 +99,10 @@ namespace weldeMex.drasaVoEditor
 
 				_stepSettings.RemoveAt(i);
 				RestoreSettings(settings);
+				// The snapshot holds the flags for the step after Inputs[i]; the step that is
+				// pending again asks for what its hint says.
+				_width1Needed = Inputs[i].Hint == WIDTH1_STRING;
+				_width2Needed = Inputs[i].Hint == WIDTH2_STRING;
 			}
 			base.UndoStep();
 		}

@@ -80,7 +80,8 @@ namespace weldeMex.drasaVoEditor
             if (Inputs.CurrentIndex > 0)
             {
                 base.UndoStep();
-                PointsEntity.RemoveLastVertex();
+                if (Inputs.CurrentIndex > 0)
+                    PointsEntity.RemoveLastVertex();
                 UpdateView();
             }
         }

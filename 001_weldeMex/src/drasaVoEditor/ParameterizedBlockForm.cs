@@ -628,8 +628,8 @@ namespace weldeMex.drasaVoEditor
                 {
                     if (i != node.Index)
                         possibleValues.Add(property.PossibleValues[i]);
-                    else if (property.CurrentIndex == i)
-                        property.CurrentIndex = i - 1;
+                    else if (property.CurrentIndex >= i)
+                        property.CurrentIndex--;
                 }
                 property.PossibleValues = possibleValues.ToArray();
             }
@@ -700,8 +700,8 @@ namespace weldeMex.drasaVoEditor
                 return;
             }           
             editButton.Enabled = deleteButton.Enabled = true;
-            upButton.Enabled = node.Index > 0;
-            downButton.Enabled = node.Index < _tree.Nodes.Count - 1;
+            upButton.Enabled = node.Level == 0 && node.Index > 0;
+            downButton.Enabled = node.Level == 0 && node.Index < _tree.Nodes.Count - 1;
             addChoiceButton.Enabled = node.Tag == 10;
         }
 

@@ -51,7 +51,7 @@ namespace weldeMex.drasaVoEditor
                 {
                     // Goes backward so that removing a vertex does not shift the indices still to
                     // be checked.
-                    for (int i = line.Count - 1; i >= 0; i--)
+                    for (int i = line.Count - 1; i >= 0 && line.Count > 2; i--)
                     {
                         PointF point2 = this.DraftEdit.PointToView(line[i]);
                         if (Helper.IsOverPoint(point2, viewPoint.X, viewPoint.Y))
@@ -59,8 +59,8 @@ namespace weldeMex.drasaVoEditor
                             this._entities.Add(entity);
                             this._index.Add(i);
                             this._points.Add(line[i]);
-                            // Every vertex under the cursor is removed, so overlapping points go
-                            // together.
+                            // Vertices under the cursor are removed while more than two remain,
+                            // so overlapping points go together.
                             line.RemoveVertexAt(i);
                             UpdateLayer(line);
                         }

@@ -74,6 +74,7 @@ namespace weldeMex.drasaVoEditor
 		protected override void DoDraw(Graphics graphics, Matrix matrix)
 		{
 			float scale = CalcScale();
+			if (float.IsInfinity(scale) || float.IsNaN(scale) || scale == 0f) return;
 			PointF center = ((PropertyPoint)Inputs[0].Property).Value;
 			foreach (Entity entity in Entities)
 			{

@@ -289,7 +289,7 @@ namespace weldeMex.drasaVoEditor
             _grid.PostEdit += new EditedEventHandler(PropertyEditor.grid_PostEdit);
             // A cancelled edit must release the cursor clip that PreTextEdit set, or the mouse
             // stays trapped in the cell.
-            _grid.CancelEdit += ((sender, e) => Cursor.Clip = Screen.PrimaryScreen.Bounds);
+            _grid.CancelEdit += ((sender, e) => Cursor.Clip = Rectangle.Empty);
         }
 
         private void PreTextEdit()
@@ -303,7 +303,7 @@ namespace weldeMex.drasaVoEditor
 
         private void PostEdit()
         {
-            Cursor.Clip = Screen.PrimaryScreen.Bounds;//возвращает курсор обратно
+            Cursor.Clip = Rectangle.Empty;//возвращает курсор обратно
             weldeMex.drasaVo.Entity entity = GetEntity(_editedNode);
             // Some edits change which other nodes or what row heights the tree shows, so those
             // parts are rebuilt here.

@@ -61,12 +61,13 @@ public class SelectedMark
 	public void DrawGradient(Graphics graphics, DraftEdit draftEdit, Entity entity)
 	{
 		GradientBackground gradientBackground = entity.Background as GradientBackground;
-		PointF pt = draftEdit.PointToView(gradientBackground.Point1);
-		PointF pt2 = draftEdit.PointToView(gradientBackground.Point2);
-		// Moves view points into the marks bitmap, whose origin is the draft rectangle's top-left.
-		SizeF offset = new SizeF(0f - draftEdit.Rectangle.X, 0f - draftEdit.Rectangle.Y);
-		pt += offset;
-		pt2 += offset;
+		// Drawn straight on the control (as while a gradient point is dragged), so no marks-bitmap
+		// offset.
+		DrawGradientLine(graphics, draftEdit.PointToView(gradientBackground.Point1), draftEdit.PointToView(gradientBackground.Point2));
+	}
+
+	private void DrawGradientLine(Graphics graphics, PointF pt, PointF pt2)
+	{
 		graphics.DrawLine(Pens.Gold, pt.X, pt.Y, pt2.X, pt2.Y);
 		DrawMark(graphics, pt, Mark.gold);
 		DrawMark(graphics, pt2, Mark.gold);
@@ -80,7 +81,7 @@ public class SelectedMark
 		if (width != 0f && height != 0f)
 		{
 			Bitmap bitmap = new Bitmap((int)width, (int)height);
-			Graphics graphics = Graphics.FromImage(bitmap);
+			using Graphics graphics = Graphics.FromImage(bitmap);
 			graphics.Clear(Color.Transparent);
 			SizeF offset = new SizeF(0f - draftEdit.Rectangle.X, 0f - draftEdit.Rectangle.Y);
 			foreach (Entity item in draftEdit.Selection)
@@ -106,9 +107,9 @@ public class SelectedMark
 				DrawMark(graphics, draftEdit.PointToView(keyPoints[i]) + offset, Mark.blue);
 			}
 		}
-		if (entity.Background is GradientBackground)
+		if (entity.Background is GradientBackground gradientBackground)
 		{
-			DrawGradient(graphics, draftEdit, entity);
+			DrawGradientLine(graphics, draftEdit.PointToView(gradientBackground.Point1) + offset, draftEdit.PointToView(gradientBackground.Point2) + offset);
 		}
 		if (entity.Background is PathGradientBackground pathGradientBackground)
 		{

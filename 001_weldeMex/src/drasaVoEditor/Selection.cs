@@ -198,9 +198,15 @@ namespace weldeMex.drasaVoEditor
 					_items.Clear();
 				}
 
-				// AddRange does not skip duplicates, so holding plus over already selected
-				// entities lists them twice.
-				_items.AddRange(entities);
+				// Entities already in the selection are skipped, so holding plus never lists
+				// them twice.
+				foreach (Entity entity in entities)
+				{
+					if (!_items.Contains(entity))
+					{
+						_items.Add(entity);
+					}
+				}
 			}
 
 			EndUpdate();

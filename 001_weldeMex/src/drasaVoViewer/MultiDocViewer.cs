@@ -327,6 +327,7 @@ namespace weldeMex.drasaVoViewer
                             // Vertical tiling is reapplied so the remaining windows share the
                             // space.
                             LayoutMdi(MdiLayout.TileVertical);
+                            break;
                         }
                 }
                 else

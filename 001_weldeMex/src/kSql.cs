@@ -154,7 +154,7 @@ namespace weldeMex
             {
                 using (FbCommand cmd = con.CreateCommand())
                 {
-                    cmd.CommandText = "DROP DATABASE " + dbName;
+                    cmd.CommandText = "DROP DATABASE";
                     cmd.ExecuteNonQuery();
                 }
             }

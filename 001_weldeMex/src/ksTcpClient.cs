@@ -14,9 +14,9 @@ namespace weldeMex
         public static byte[] readBytes(NetworkStream stream)
         {
             byte[] bytes = new byte[4];
-            // A single Read may return fewer than 4 bytes; the prefix is decoded from whatever was
+            // A single Read may return fewer than 4 bytes, so reading continues until all 4 are
             // filled.
-            stream.Read(bytes, 0, bytes.Length);
+            readFully(stream, bytes);
             int length;
             using(MemoryStream ms = new MemoryStream(bytes))
             {
@@ -59,7 +59,7 @@ namespace weldeMex
         public static int readInt(NetworkStream stream)
         {
             byte[] bytes = new byte[4];
-            stream.Read(bytes, 0, 4);
+            readFully(stream, bytes);
             using (MemoryStream ms = new MemoryStream(bytes))
             {
                 using (BinaryReader br = new BinaryReader(ms))
@@ -72,13 +72,27 @@ namespace weldeMex
         public static DateTime readTime(NetworkStream stream)
         {
             byte[] bytes = new byte[8];
-            stream.Read(bytes, 0, bytes.Length);
+            readFully(stream, bytes);
             using (MemoryStream ms = new MemoryStream(bytes))
             {
                 using (BinaryReader br = new BinaryReader(ms))
                 {
                     return DateTime.FromBinary(br.ReadInt64());
                 }
+            }
+        }
+
+        private static void readFully(NetworkStream stream, byte[] bytes)
+        {
+            int offset = 0;
+            while (offset < bytes.Length)
+            {
+                int readed = stream.Read(bytes, offset, bytes.Length - offset);
+                if (readed <= 0)
+                {
+                    throw new EndOfStreamException();
+                }
+                offset += readed;
             }
         }
 

@@ -102,6 +102,7 @@ namespace weldeMex
                 t -= 0.1;
                 if (t < 0)
                 {
+                    _isWaiting = false;
                     return null;
                 }
             }

@@ -686,11 +686,11 @@ namespace IndicatorsLibrary
                 // The upper bands are drawn with a length of (max − limit) from the left, then
                 // shifted so that their end meets the background's end. Each one then covers the
                 // span from the limit to max.
-                SetRect(line, maxValue - nomMin, minValue, k, foreColor2, width);
+                SetRect(line, maxValue - nomMin + minValue, minValue, k, foreColor2, width);
                 line.Move(startPosition - line[1].X, 0);
                 SetRect(block[3] as Line, reactorMin, minValue, k, foreColor1, width);
                 line = block[4] as Line;
-                SetRect(line, maxValue - nomMax, minValue, k, foreColor1, width);
+                SetRect(line, maxValue - nomMax + minValue, minValue, k, foreColor1, width);
                 line.Move(startPosition - line[1].X, 0);
                 baseColor = getColor(block, 16);
                 // The value bar is set last, after the bands.

@@ -235,7 +235,7 @@ namespace weldeMex.ProjectControl
 			{
 				// Releases the cursor confinement set in startEdit; without this the pointer stays
 				// trapped in the cell after cancelling.
-				Cursor.Clip = Screen.PrimaryScreen.Bounds;
+				Cursor.Clip = Rectangle.Empty;
 			};
 			
 			// Передача и проверка введённого в строку редактирования значения
@@ -247,7 +247,7 @@ namespace weldeMex.ProjectControl
 					// setStr throws only when DateTime.Parse fails on the time column, but that
 					// column is never made editable by isEditableCell.
 					setStr(grd, e.Text, _editedNode, _editedCol);
-					Cursor.Clip = Screen.PrimaryScreen.Bounds;
+					Cursor.Clip = Rectangle.Empty;
 					grid.Invalidate();
 				}
 				catch (Exception err)
@@ -266,7 +266,7 @@ namespace weldeMex.ProjectControl
 					// The cursor is confined to the cell while editing; it is released for the
 					// message box so the user can reach it, then restored.
 					Rectangle rect = Cursor.Clip;
-					Cursor.Clip = Screen.PrimaryScreen.Bounds;
+					Cursor.Clip = Rectangle.Empty;
 					MessageBox.Show(err.Message, "Ошибка", MessageBoxButtons.OK, MessageBoxIcon.Error);
 					Cursor.Clip = rect;
 					grid.editBox.Focus();

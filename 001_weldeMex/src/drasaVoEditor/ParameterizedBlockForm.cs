@@ -362,7 +362,7 @@ namespace weldeMex.drasaVoEditor
             // When an edit is cancelled, the cursor clip set by PreTextEdit is released.
             _grid.CancelEdit += delegate(object sender, EventArgs e)
             {
-                Cursor.Clip = Screen.PrimaryScreen.Bounds;
+                Cursor.Clip = Rectangle.Empty;
             };
         }
 
@@ -830,7 +830,7 @@ namespace weldeMex.drasaVoEditor
                 _grid.editBox.Text = e.Text;
                 _grid.editBox.Multiline = true;
                 Rectangle clip = Cursor.Clip;
-                Cursor.Clip = Screen.PrimaryScreen.Bounds;
+                Cursor.Clip = Rectangle.Empty;
                 MessageBox.Show("Неверное значение");
                 Cursor.Clip = clip;
                 _grid.editBox.Focus();
@@ -904,7 +904,7 @@ namespace weldeMex.drasaVoEditor
         void PostEdit()
         {
             PropertyTree.Instance.SetFontNodeHeight(_editNode);
-            Cursor.Clip = Screen.PrimaryScreen.Bounds;
+            Cursor.Clip = Rectangle.Empty;
             Editor.DraftEdit.NeedsRefresh = true;
             Editor.DraftEdit.Control.Invalidate();
             _grid.Invalidate();

@@ -202,11 +202,10 @@ namespace weldeMex.drasaVoEditor
                 _grid.editBox.Multiline = false;
                 _grid.editBox.Text = e.Text;
                 _grid.editBox.Multiline = true;
-                // The cursor may be clipped to the grid while editing. It is freed to the whole
-                // primary screen so the message box can be reached, then the previous clip is
-                // restored.
+                // The cursor may be clipped to the grid while editing. It is freed so the message
+                // box can be reached, then the previous clip is restored.
                 Rectangle rectangle = Cursor.Clip;
-                Cursor.Clip = Screen.PrimaryScreen.Bounds;
+                Cursor.Clip = Rectangle.Empty;
                 MessageBox.Show(exception.Message);
                 Cursor.Clip = rectangle;
                 _grid.editBox.Focus();

@@ -105,9 +105,10 @@ namespace weldeMex
     {
       clearUdpClient();
       clearTcpListener();
-      if (_tcpThread != null)
+      Thread tcpThread = _tcpThread;
+      if (tcpThread != null)
       {
-        _tcpThread.Abort();
+        tcpThread.Abort();
         _tcpThread = null;
       }
     }

@@ -404,13 +404,14 @@ namespace weldeMex.drasaVo
             try
             {
                 // Graphics.Clip stores a copy of the region, so the region computed here is not
-                // kept by the Graphics object.
-                graphics.Clip = region == null ? Geometry.CalcRegion(rectangle, angle) : region;
+                // kept by the Graphics object and is disposed here.
+                Region ownRegion = region == null ? Geometry.CalcRegion(rectangle, angle) : null;
+                graphics.Clip = region ?? ownRegion;
                 using (Matrix matrix = Geometry.CalcMatrix(rectangle.Location, angle, scale, offset))
                 {
                     Render(graphics, matrix);
-                    if (region == null)
-                        graphics.Clip.Dispose();
+                    if (ownRegion != null)
+                        ownRegion.Dispose();
                 }
             }
             finally

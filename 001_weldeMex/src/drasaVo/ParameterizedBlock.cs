@@ -274,16 +274,17 @@ namespace weldeMex.drasaVo {
 			if (Background != null && !Background.IsTransparentForMouseClick())
 				return _areaInfo.IsVisible(point);
 			// иначе проверяется каждый элемент
-			for (int i = 0; i < _areaInfos.Count; i++) {
+			int i = 0;
+			for (int j = 0; i < _areaInfos.Count && j < Count; j++) {
 				// ссылка на объект
-				Entity entity = _items[i];
+				Entity entity = _items[j];
+				if (!entity.Visible) continue;
 				// временные зоны просмотра объекта
 				AreaInfo ai = entity._areaInfo;
 				// The item's own area info is swapped for the one this block computed for it, so
 				// hit testing uses the item's placement inside the block. It is restored
-				// afterwards, before returning. The loop bound is _areaInfos.Count, not Count, so
-				// it relies on both lists having the same length.
-				entity._areaInfo = _areaInfos[i];
+				// afterwards, before returning. Render stored one area per visible item, in order.
+				entity._areaInfo = _areaInfos[i++];
 				// видим ли
 				bool b = entity.IsVisible(point);
 				// возврат зоны просмотра

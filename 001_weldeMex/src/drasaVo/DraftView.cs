@@ -441,13 +441,14 @@ namespace weldeMex.drasaVo {
 			// created here and disposed here. A Region set through the property is not disposed.
 			Region old = e.Graphics.Clip;
 			try {
-				e.Graphics.Clip = Region ?? Geometry.CalcRegion(Rectangle, 0f);
+				Region ownRegion = Region == null ? Geometry.CalcRegion(Rectangle, 0f) : null;
+				e.Graphics.Clip = Region ?? ownRegion;
 				try {
 					e.Graphics.DrawImage(_bmp, Rectangle.X, Rectangle.Y);
 					DrawRightBottomSquare(e.Graphics);
 				} finally {
-					if (Region == null) {
-						e.Graphics.Clip.Dispose();
+					if (ownRegion != null) {
+						ownRegion.Dispose();
 					}
 				}
 			} finally {

@@ -213,6 +213,24 @@ namespace weldeMex.Tests
                 Assert.Equal(2, trees[1].Nodes[0].Children.Cast<ksNode>().Sum(n => n.Children.Count));
                 Assert.Equal(2.5, ((Item)trees[2].Nodes[0].Children[0].Data).measure.value);
                 foreach (Form f in analyzers) f.Close();
+                send(port, dir, "d", 3.5, D, 3.5); // closed while capturing: archiving goes on
+            }
+            finally { form.Free(); }
+        }
+
+        [Fact]
+        public void ArchiveThatCannotBeSetUpAtStartIsSetUpOnceItCan()
+        {
+            string dir = tempDir(false);
+            File.WriteAllText(dir, ""); // a file stands where the archive folder goes
+            ushort port = Poll.FreePort();
+            ArchivatorForm form = start(new ArchivatorData { dir = dir, inUdpPort = port }, new object[] { D, "d" });
+            try
+            {
+                wait(2500);
+                File.Delete(dir);
+                send(port, dir, "d", 2.5, D, 2.5);
+                Assert.Equal(DateTime.MaxValue, new FileArchivatorController(dir).getWorkSessions().Single().max);
             }
             finally { form.Free(); }
         }

@@ -60,7 +60,9 @@ namespace weldeMex.Tests
                 byte[] cfg = ConfigWriter.Instance.getHostConfig(form.Tree.Nodes.First);
                 Assert.Equal(Zip.unzip(File.ReadAllBytes(example("weldeMex.cfg"))), Zip.unzip(cfg));
 
-                File.WriteAllBytes(file, cfg);
+                // a program no longer among the project's files is left out, and the rest reads on
+                ((ComputerData)form.Tree.Nodes.First.Data).additionalSoft.Add("removed.exe");
+                File.WriteAllBytes(file, ConfigWriter.Instance.getHostConfig(form.Tree.Nodes.First));
                 Configurator.Instance.readConfig(file);
                 Assert.Equal(1, Configurator.Instance.HostID);
                 Assert.Equal(Protocol.Udp, Configurator.Instance.Settings.protocol);

@@ -50,6 +50,8 @@ namespace weldeMex.Tests
             layer.Add(new Circle { Location = new PointF(150, 60), Radius = 25, Background = new SolidBackground(Color.FromArgb(255, 255, 0)) });
             layer.Add(new StringEntity { Location = new PointF(10, 170), Text = "Насос №1", Font = new Font("DejaVu Sans", 12, FontStyle.Bold) });
             layer.Add(block);
+            layer.Add(new Circle { Radius = 10, Background = new PathGradientBackground { CenterColor = Color.FromArgb(0, 0, 0),
+                SurroundColors = new[] { Color.FromArgb(255, 0, 0), Color.FromArgb(0, 255, 0), Color.FromArgb(0, 0, 255) } } });
 
             string file = TempFile(".ocv");
             draft.Save(file);
@@ -58,8 +60,8 @@ namespace weldeMex.Tests
 
             Layer readLayer = read.Layers[0];
             Assert.Equal("Схема", readLayer.Name);
-            Assert.Equal(5, readLayer.Count);
-            for (int i = 0; i < 5; i++)
+            Assert.Equal(6, readLayer.Count);
+            for (int i = 0; i < 6; i++)
                 Assert.True(layer[i].IsEqual(readLayer[i]), readLayer[i].GetType().Name);
             Pline pline = (Pline)readLayer[1];
             Assert.True(pline.Closed);
@@ -79,6 +81,7 @@ namespace weldeMex.Tests
                 "0", "ENDTAB", "0", "ENDSEC",
                 "0", "SECTION", "2", "BLOCKS",
                 "0", "BLOCK", "2", "B1", "0", "LINE", "8", "0", "10", "0", "20", "0", "11", "5", "21", "5",
+                "0", "HATCH", "8", "0", "10", "0", "20", "0", "2", "SOLID", "70", "1", // an unread entity's code 2 names no block
                 "0", "ENDBLK", "0", "ENDSEC",
                 "0", "SECTION", "2", "ENTITIES",
                 "0", "LINE", "8", "Трубы", "10", "0", "20", "0", "11", "100", "21", "50",
@@ -104,6 +107,7 @@ namespace weldeMex.Tests
             Pline pline = (Pline)pipes[2];
             Assert.True(pline.Closed);
             Assert.NotEqual(0f, pline.SegmentBulges[0]);
+            Assert.NotNull(draft.Blocks.Find("B1"));
             Assert.Same(draft.Blocks.Find("B1"), ((Block)layer0[2]).Specification);
         }
 
@@ -255,20 +259,23 @@ namespace Test
             Layer layer;
             Draft draft = NewDraft(out layer);
             Line pipe = new Line(new[] { new PointF(0, 0), new PointF(10, 0) }, false) { ID = "pipe", Foreground = new PenForeground() };
-            Circle lamp = new Circle { ID = "lamp", Radius = 5 };
+            Circle lamp = new Circle { ID = "lamp", Radius = 5 }, pump = new Circle { ID = "насос-1", Radius = 5 };
             layer.Add(pipe);
             layer.Add(lamp);
+            layer.Add(pump); // an ID that is no Lua name
             using (drasaVo.Lua lua = new drasaVo.Lua(draft))
                 lua.ExecuteString(@"
 pipe.Foreground.Color = Color.Red
 pipe:Move(5, 5)
 lamp.Radius = lamp.Radius * 3
 lamp.Background = SolidBackground(Color.Green)
+_G['насос-1'].Radius = 9
 ");
             Assert.Equal(Color.Red, ((PenForeground)pipe.Foreground).Color);
             Assert.Equal(new PointF(15, 5), pipe[1]);
             Assert.Equal(15f, lamp.Radius);
             Assert.Equal(Color.Green, ((SolidBackground)lamp.Background).Color);
+            Assert.Equal(9f, pump.Radius);
         }
     }
 }

@@ -122,8 +122,10 @@ namespace weldeMex.Tests
                 Type(editor, "0; 0", "0; 10");
                 Assert.Equal(-10f, Bounds(Entities(editor).Last()).X, 2);
                 Menu(editor, "Правка", "Массив");
-                Type(editor, "3", "1", "0; 0", "0; 0");
+                Type(editor, "3", "1", "0; 0", "25; 0");
                 Assert.Equal(5, Entities(editor).Length);
+                // the copies are spaced by the typed second point, not by the cursor
+                Assert.Equal(25f, Bounds(Entities(editor)[4]).X - Bounds(Entities(editor)[3]).X, 2);
                 editor.DraftEdit.Selection.Select(Entities(editor));
                 Key(editor, Keys.Delete);
                 Assert.Empty(Entities(editor));

@@ -63,7 +63,7 @@ namespace weldeMex.Tests
             w.Write(2);
             device(w, 1, new IntItemData { id = INT, max = 100 }, new FloatItemData { id = DOUBLE }, new BoolItemData { id = BOOL },
                 new StringItemData { id = STRING }, new DateTimeItemData { id = DATE });
-            device(w, 2, new IntItemData { id = 0x7002 });
+            device(w, 2, new IntItemData { id = 0x7002 }, new IntItemData { id = 0x8002, max = 100 });
             ms.Position = 0;
             return new ManualInputForm(new BinaryReader(ms));
         }
@@ -87,6 +87,8 @@ namespace weldeMex.Tests
                     Assert.Throws<FormatException>(() => call(form, "setValue", "4x2", tags[0]));
                     Assert.Equal("Введенное значение выходит за установленные пределы",
                         Assert.Throws<Exception>(() => call(form, "setValue", "101", tags[0])).Message);
+                    // an Int64 beyond the int range is checked as it is, not wrapped to 0
+                    Assert.Throws<Exception>(() => call(form, "setValue", "4294967296", tree.Nodes[1].Children[1]));
 
                     DateTime before = DateTime.Now;
                     call(form, "saveButton_Click", null, EventArgs.Empty);

@@ -14,27 +14,27 @@ namespace weldeMex.KS
 	public class ksGrid : UserControl
 	{
 		#region Fields
-		private EventHandler uc;
-		private EventHandler ud;
-		private ColumnCancelEventHandler ue;
-		private ColumnCancelEventHandler uf;
-		private ColumnEventHandler ug;
-		private ColumnEventHandler uh;
-		private ColumnEventHandler ui;
-		private ColumnEventHandler uj;
-		private ColumnCancelSizingEventHandler uk;
-		private ColumnMovingEventHandler ul;
-		private CellCancelEventHandler um;
-		private CellEventHandler un;
-		private CellEventHandler uo;
-		private CellEventHandler uq;
-		private CellMouseEventHandler ur;
-		private CellPaintEventHandler us;
-		private RowCancelSizingEventHandler ut;
-		private RowEventHandler uu;
-		private EditedEventHandler uv;
-		private PlusMinusDraw uw;
-		private PaintEventHandler ux;
+		private EventHandler onEndUpdate;
+		private EventHandler cancelEdit;
+		private ColumnCancelEventHandler preExpand;
+		private ColumnCancelEventHandler preCollapse;
+		private ColumnEventHandler postExpand;
+		private ColumnEventHandler postCollapse;
+		private ColumnEventHandler postColumnMove;
+		private ColumnEventHandler postColumnSize;
+		private ColumnCancelSizingEventHandler preColumnSize;
+		private ColumnMovingEventHandler preColumnMove;
+		private CellCancelEventHandler preCellFocus;
+		private CellEventHandler postCellFocus;
+		private CellEventHandler cellEnter;
+		private CellEventHandler cellExit;
+		private CellMouseEventHandler cellClick;
+		private CellPaintEventHandler cellPaint;
+		private RowCancelSizingEventHandler preRowSize;
+		private RowEventHandler postRowSize;
+		private EditedEventHandler postEdit;
+		private PlusMinusDraw plusMinusDraw;
+		private PaintEventHandler postPaint;
 
 		internal ksTree tree;
 		internal GridColumns columns;
@@ -342,23 +342,23 @@ namespace weldeMex.KS
 				// thread has replaced it in between, so concurrent subscribes and unsubscribes are
 				// not lost. The same pattern is repeated for every event below.
 				EventHandler prev;
-				EventHandler cur = uc;
+				EventHandler cur = onEndUpdate;
 				do
 				{
 					prev = cur;
 					cur = (EventHandler)Interlocked.CompareExchange
-						(ref uc, (EventHandler)Delegate.Combine(prev, value), prev);
+						(ref onEndUpdate, (EventHandler)Delegate.Combine(prev, value), prev);
 				} while(cur != prev);
 			}
 			remove
 			{
 				EventHandler prev;
-				EventHandler cur = uc;
+				EventHandler cur = onEndUpdate;
 				do
 				{
 					prev = cur;
 					cur = (EventHandler)Interlocked.CompareExchange
-						(ref uc, (EventHandler)Delegate.Remove(prev, value), prev);
+						(ref onEndUpdate, (EventHandler)Delegate.Remove(prev, value), prev);
 				} while(cur != prev);
 			}
 		}
@@ -368,23 +368,23 @@ namespace weldeMex.KS
 			add
 			{
 				EventHandler prev;
-				EventHandler cur = ud;
+				EventHandler cur = cancelEdit;
 				do
 				{
 					prev = cur;
 					cur = (EventHandler)Interlocked.CompareExchange
-						(ref ud, (EventHandler)Delegate.Combine(prev, value), prev);
+						(ref cancelEdit, (EventHandler)Delegate.Combine(prev, value), prev);
 				} while(cur != prev);
 			}
 			remove
 			{
 				EventHandler prev;
-				EventHandler cur = ud;
+				EventHandler cur = cancelEdit;
 				do
 				{
 					prev = cur;
 					cur = (EventHandler)Interlocked.CompareExchange
-						(ref ud, (EventHandler)Delegate.Remove(prev, value), prev);
+						(ref cancelEdit, (EventHandler)Delegate.Remove(prev, value), prev);
 				} while(cur != prev);
 			}
 		}
@@ -394,23 +394,23 @@ namespace weldeMex.KS
 			add
 			{
 				ColumnCancelEventHandler prev;
-				ColumnCancelEventHandler cur = ue;
+				ColumnCancelEventHandler cur = preExpand;
 				do
 				{
 					prev = cur;
 					cur = (ColumnCancelEventHandler)Interlocked.CompareExchange
-						(ref ue, (ColumnCancelEventHandler)Delegate.Combine(prev, value), prev);
+						(ref preExpand, (ColumnCancelEventHandler)Delegate.Combine(prev, value), prev);
 				} while(cur != prev);
 			}
 			remove
 			{
 				ColumnCancelEventHandler prev;
-				ColumnCancelEventHandler cur = ue;
+				ColumnCancelEventHandler cur = preExpand;
 				do
 				{
 					prev = cur;
 					cur = (ColumnCancelEventHandler)Interlocked.CompareExchange
-						(ref ue, (ColumnCancelEventHandler)Delegate.Remove(prev, value), prev);
+						(ref preExpand, (ColumnCancelEventHandler)Delegate.Remove(prev, value), prev);
 				} while(cur != prev);
 			}
 		}
@@ -420,23 +420,23 @@ namespace weldeMex.KS
 			add
 			{
 				ColumnCancelEventHandler prev;
-				ColumnCancelEventHandler cur = uf;
+				ColumnCancelEventHandler cur = preCollapse;
 				do
 				{
 					prev = cur;
 					cur = (ColumnCancelEventHandler)Interlocked.CompareExchange
-						(ref uf, (ColumnCancelEventHandler)Delegate.Combine(prev, value), prev);
+						(ref preCollapse, (ColumnCancelEventHandler)Delegate.Combine(prev, value), prev);
 				} while(cur != prev);
 			}
 			remove
 			{
 				ColumnCancelEventHandler prev;
-				ColumnCancelEventHandler cur = uf;
+				ColumnCancelEventHandler cur = preCollapse;
 				do
 				{
 					prev = cur;
 					cur = (ColumnCancelEventHandler)Interlocked.CompareExchange
-						(ref uf, (ColumnCancelEventHandler)Delegate.Remove(prev, value), prev);
+						(ref preCollapse, (ColumnCancelEventHandler)Delegate.Remove(prev, value), prev);
 				} while(cur != prev);
 			}
 		}
@@ -446,23 +446,23 @@ namespace weldeMex.KS
 			add
 			{
 				ColumnEventHandler prev;
-				ColumnEventHandler cur = ug;
+				ColumnEventHandler cur = postExpand;
 				do
 				{
 					prev = cur;
 					cur = (ColumnEventHandler)Interlocked.CompareExchange
-						(ref ug, (ColumnEventHandler)Delegate.Combine(prev, value), prev);
+						(ref postExpand, (ColumnEventHandler)Delegate.Combine(prev, value), prev);
 				} while(cur != prev);
 			}
 			remove
 			{
 				ColumnEventHandler prev;
-				ColumnEventHandler cur = ug;
+				ColumnEventHandler cur = postExpand;
 				do
 				{
 					prev = cur;
 					cur = (ColumnEventHandler)Interlocked.CompareExchange
-						(ref ug, (ColumnEventHandler)Delegate.Remove(prev, value), prev);
+						(ref postExpand, (ColumnEventHandler)Delegate.Remove(prev, value), prev);
 				} while(cur != prev);
 			}
 		}
@@ -472,23 +472,23 @@ namespace weldeMex.KS
 			add
 			{
 				ColumnEventHandler prev;
-				ColumnEventHandler cur = uh;
+				ColumnEventHandler cur = postCollapse;
 				do
 				{
 					prev = cur;
 					cur = (ColumnEventHandler)Interlocked.CompareExchange
-						(ref uh, (ColumnEventHandler)Delegate.Combine(prev, value), prev);
+						(ref postCollapse, (ColumnEventHandler)Delegate.Combine(prev, value), prev);
 				} while(cur != prev);
 			}
 			remove
 			{
 				ColumnEventHandler prev;
-				ColumnEventHandler cur = uh;
+				ColumnEventHandler cur = postCollapse;
 				do
 				{
 					prev = cur;
 					cur = (ColumnEventHandler)Interlocked.CompareExchange
-						(ref uh, (ColumnEventHandler)Delegate.Remove(prev, value), prev);
+						(ref postCollapse, (ColumnEventHandler)Delegate.Remove(prev, value), prev);
 				} while(cur != prev);
 			}
 		}
@@ -498,23 +498,23 @@ namespace weldeMex.KS
 			add
 			{
 				ColumnEventHandler prev;
-				ColumnEventHandler cur = ui;
+				ColumnEventHandler cur = postColumnMove;
 				do
 				{
 					prev = cur;
 					cur = (ColumnEventHandler)Interlocked.CompareExchange
-						(ref ui, (ColumnEventHandler)Delegate.Combine(prev, value), prev);
+						(ref postColumnMove, (ColumnEventHandler)Delegate.Combine(prev, value), prev);
 				} while(cur != prev);
 			}
 			remove
 			{
 				ColumnEventHandler prev;
-				ColumnEventHandler cur = ui;
+				ColumnEventHandler cur = postColumnMove;
 				do
 				{
 					prev = cur;
 					cur = (ColumnEventHandler)Interlocked.CompareExchange
-						(ref ui, (ColumnEventHandler)Delegate.Remove(prev, value), prev);
+						(ref postColumnMove, (ColumnEventHandler)Delegate.Remove(prev, value), prev);
 				} while(cur != prev);
 			}
 		}
@@ -524,23 +524,23 @@ namespace weldeMex.KS
 			add
 			{
 				ColumnEventHandler prev;
-				ColumnEventHandler cur = uj;
+				ColumnEventHandler cur = postColumnSize;
 				do
 				{
 					prev = cur;
 					cur = (ColumnEventHandler)Interlocked.CompareExchange
-						(ref uj, (ColumnEventHandler)Delegate.Combine(prev, value), prev);
+						(ref postColumnSize, (ColumnEventHandler)Delegate.Combine(prev, value), prev);
 				} while(cur != prev);
 			}
 			remove
 			{
 				ColumnEventHandler prev;
-				ColumnEventHandler cur = uj;
+				ColumnEventHandler cur = postColumnSize;
 				do
 				{
 					prev = cur;
 					cur = (ColumnEventHandler)Interlocked.CompareExchange
-						(ref uj, (ColumnEventHandler)Delegate.Remove(prev, value), prev);
+						(ref postColumnSize, (ColumnEventHandler)Delegate.Remove(prev, value), prev);
 				} while(cur != prev);
 			}
 		}
@@ -550,23 +550,23 @@ namespace weldeMex.KS
 			add
 			{
 				ColumnCancelSizingEventHandler prev;
-				ColumnCancelSizingEventHandler cur = uk;
+				ColumnCancelSizingEventHandler cur = preColumnSize;
 				do
 				{
 					prev = cur;
 					cur = (ColumnCancelSizingEventHandler)Interlocked.CompareExchange
-						(ref uk, (ColumnCancelSizingEventHandler)Delegate.Combine(prev, value), prev);
+						(ref preColumnSize, (ColumnCancelSizingEventHandler)Delegate.Combine(prev, value), prev);
 				} while(cur != prev);
 			}
 			remove
 			{
 				ColumnCancelSizingEventHandler prev;
-				ColumnCancelSizingEventHandler cur = uk;
+				ColumnCancelSizingEventHandler cur = preColumnSize;
 				do
 				{
 					prev = cur;
 					cur = (ColumnCancelSizingEventHandler)Interlocked.CompareExchange
-						(ref uk, (ColumnCancelSizingEventHandler)Delegate.Remove(prev, value), prev);
+						(ref preColumnSize, (ColumnCancelSizingEventHandler)Delegate.Remove(prev, value), prev);
 				} while(cur != prev);
 			}
 		}
@@ -576,23 +576,23 @@ namespace weldeMex.KS
 			add
 			{
 				ColumnMovingEventHandler prev;
-				ColumnMovingEventHandler cur = ul;
+				ColumnMovingEventHandler cur = preColumnMove;
 				do
 				{
 					prev = cur;
 					cur = (ColumnMovingEventHandler)Interlocked.CompareExchange
-						(ref ul, (ColumnMovingEventHandler)Delegate.Combine(prev, value), prev);
+						(ref preColumnMove, (ColumnMovingEventHandler)Delegate.Combine(prev, value), prev);
 				} while(cur != prev);
 			}
 			remove
 			{
 				ColumnMovingEventHandler prev;
-				ColumnMovingEventHandler cur = ul;
+				ColumnMovingEventHandler cur = preColumnMove;
 				do
 				{
 					prev = cur;
 					cur = (ColumnMovingEventHandler)Interlocked.CompareExchange
-						(ref ul, (ColumnMovingEventHandler)Delegate.Remove(prev, value), prev);
+						(ref preColumnMove, (ColumnMovingEventHandler)Delegate.Remove(prev, value), prev);
 				} while(cur != prev);
 			}
 		}
@@ -602,23 +602,23 @@ namespace weldeMex.KS
 			add
 			{
 				CellCancelEventHandler prev;
-				CellCancelEventHandler cur = um;
+				CellCancelEventHandler cur = preCellFocus;
 				do
 				{
 					prev = cur;
 					cur = (CellCancelEventHandler)Interlocked.CompareExchange
-						(ref um, (CellCancelEventHandler)Delegate.Combine(prev, value), prev);
+						(ref preCellFocus, (CellCancelEventHandler)Delegate.Combine(prev, value), prev);
 				} while(cur != prev);
 			}
 			remove
 			{
 				CellCancelEventHandler prev;
-				CellCancelEventHandler cur = um;
+				CellCancelEventHandler cur = preCellFocus;
 				do
 				{
 					prev = cur;
 					cur = (CellCancelEventHandler)Interlocked.CompareExchange
-						(ref um, (CellCancelEventHandler)Delegate.Remove(prev, value), prev);
+						(ref preCellFocus, (CellCancelEventHandler)Delegate.Remove(prev, value), prev);
 				} while(cur != prev);
 			}
 		}
@@ -628,23 +628,23 @@ namespace weldeMex.KS
 			add
 			{
 				CellEventHandler prev;
-				CellEventHandler cur = un;
+				CellEventHandler cur = postCellFocus;
 				do
 				{
 					prev = cur;
 					cur = (CellEventHandler)Interlocked.CompareExchange
-						(ref un, (CellEventHandler)Delegate.Combine(prev, value), prev);
+						(ref postCellFocus, (CellEventHandler)Delegate.Combine(prev, value), prev);
 				} while(cur != prev);
 			}
 			remove
 			{
 				CellEventHandler prev;
-				CellEventHandler cur = un;
+				CellEventHandler cur = postCellFocus;
 				do
 				{
 					prev = cur;
 					cur = (CellEventHandler)Interlocked.CompareExchange
-						(ref un, (CellEventHandler)Delegate.Remove(prev, value), prev);
+						(ref postCellFocus, (CellEventHandler)Delegate.Remove(prev, value), prev);
 				} while(cur != prev);
 			}
 		}
@@ -654,23 +654,23 @@ namespace weldeMex.KS
 			add
 			{
 				CellEventHandler prev;
-				CellEventHandler cur = uo;
+				CellEventHandler cur = cellEnter;
 				do
 				{
 					prev = cur;
 					cur = (CellEventHandler)Interlocked.CompareExchange
-						(ref uo, (CellEventHandler)Delegate.Combine(prev, value), prev);
+						(ref cellEnter, (CellEventHandler)Delegate.Combine(prev, value), prev);
 				} while(cur != prev);
 			}
 			remove
 			{
 				CellEventHandler prev;
-				CellEventHandler cur = uo;
+				CellEventHandler cur = cellEnter;
 				do
 				{
 					prev = cur;
 					cur = (CellEventHandler)Interlocked.CompareExchange
-						(ref uo, (CellEventHandler)Delegate.Remove(prev, value), prev);
+						(ref cellEnter, (CellEventHandler)Delegate.Remove(prev, value), prev);
 				} while(cur != prev);
 			}
 		}
@@ -680,23 +680,23 @@ namespace weldeMex.KS
 			add
 			{
 				CellEventHandler prev;
-				CellEventHandler cur = uq;
+				CellEventHandler cur = cellExit;
 				do
 				{
 					prev = cur;
 					cur = (CellEventHandler)Interlocked.CompareExchange
-						(ref uq, (CellEventHandler)Delegate.Combine(prev, value), prev);
+						(ref cellExit, (CellEventHandler)Delegate.Combine(prev, value), prev);
 				} while(cur != prev);
 			}
 			remove
 			{
 				CellEventHandler prev;
-				CellEventHandler cur = uq;
+				CellEventHandler cur = cellExit;
 				do
 				{
 					prev = cur;
 					cur = (CellEventHandler)Interlocked.CompareExchange
-						(ref uq, (CellEventHandler)Delegate.Remove(prev, value), prev);
+						(ref cellExit, (CellEventHandler)Delegate.Remove(prev, value), prev);
 				} while(cur != prev);
 			}
 		}
@@ -706,23 +706,23 @@ namespace weldeMex.KS
 			add
 			{
 				CellMouseEventHandler prev;
-				CellMouseEventHandler cur = ur;
+				CellMouseEventHandler cur = cellClick;
 				do
 				{
 					prev = cur;
 					cur = (CellMouseEventHandler)Interlocked.CompareExchange
-						(ref ur, (CellMouseEventHandler)Delegate.Combine(prev, value), prev);
+						(ref cellClick, (CellMouseEventHandler)Delegate.Combine(prev, value), prev);
 				} while(cur != prev);
 			}
 			remove
 			{
 				CellMouseEventHandler prev;
-				CellMouseEventHandler cur = ur;
+				CellMouseEventHandler cur = cellClick;
 				do
 				{
 					prev = cur;
 					cur = (CellMouseEventHandler)Interlocked.CompareExchange
-						(ref ur, (CellMouseEventHandler)Delegate.Remove(prev, value), prev);
+						(ref cellClick, (CellMouseEventHandler)Delegate.Remove(prev, value), prev);
 				} while(cur != prev);
 			}
 		}
@@ -732,23 +732,23 @@ namespace weldeMex.KS
 			add
 			{
 				CellPaintEventHandler prev;
-				CellPaintEventHandler cur = us;
+				CellPaintEventHandler cur = cellPaint;
 				do
 				{
 					prev = cur;
 					cur = (CellPaintEventHandler)Interlocked.CompareExchange
-						(ref us, (CellPaintEventHandler)Delegate.Combine(prev, value), prev);
+						(ref cellPaint, (CellPaintEventHandler)Delegate.Combine(prev, value), prev);
 				} while(cur != prev);
 			}
 			remove
 			{
 				CellPaintEventHandler prev;
-				CellPaintEventHandler cur = us;
+				CellPaintEventHandler cur = cellPaint;
 				do
 				{
 					prev = cur;
 					cur = (CellPaintEventHandler)Interlocked.CompareExchange
-						(ref us, (CellPaintEventHandler)Delegate.Remove(prev, value), prev);
+						(ref cellPaint, (CellPaintEventHandler)Delegate.Remove(prev, value), prev);
 				} while(cur != prev);
 			}
 		}
@@ -758,23 +758,23 @@ namespace weldeMex.KS
 			add
 			{
 				RowCancelSizingEventHandler prev;
-				RowCancelSizingEventHandler cur = ut;
+				RowCancelSizingEventHandler cur = preRowSize;
 				do
 				{
 					prev = cur;
 					cur = (RowCancelSizingEventHandler)Interlocked.CompareExchange
-						(ref ut, (RowCancelSizingEventHandler)Delegate.Combine(prev, value), prev);
+						(ref preRowSize, (RowCancelSizingEventHandler)Delegate.Combine(prev, value), prev);
 				} while(cur != prev);
 			}
 			remove
 			{
 				RowCancelSizingEventHandler prev;
-				RowCancelSizingEventHandler cur = ut;
+				RowCancelSizingEventHandler cur = preRowSize;
 				do
 				{
 					prev = cur;
 					cur = (RowCancelSizingEventHandler)Interlocked.CompareExchange
-						(ref ut, (RowCancelSizingEventHandler)Delegate.Remove(prev, value), prev);
+						(ref preRowSize, (RowCancelSizingEventHandler)Delegate.Remove(prev, value), prev);
 				} while(cur != prev);
 			}
 		}
@@ -784,23 +784,23 @@ namespace weldeMex.KS
 			add
 			{
 				RowEventHandler prev;
-				RowEventHandler cur = uu;
+				RowEventHandler cur = postRowSize;
 				do
 				{
 					prev = cur;
 					cur = (RowEventHandler)Interlocked.CompareExchange
-						(ref uu, (RowEventHandler)Delegate.Combine(prev, value), prev);
+						(ref postRowSize, (RowEventHandler)Delegate.Combine(prev, value), prev);
 				} while(cur != prev);
 			}
 			remove
 			{
 				RowEventHandler prev;
-				RowEventHandler cur = uu;
+				RowEventHandler cur = postRowSize;
 				do
 				{
 					prev = cur;
 					cur = (RowEventHandler)Interlocked.CompareExchange
-						(ref uu, (RowEventHandler)Delegate.Remove(prev, value), prev);
+						(ref postRowSize, (RowEventHandler)Delegate.Remove(prev, value), prev);
 				} while(cur != prev);
 			}
 		}
@@ -810,23 +810,23 @@ namespace weldeMex.KS
 			add
 			{
 				EditedEventHandler prev;
-				EditedEventHandler cur = uv;
+				EditedEventHandler cur = postEdit;
 				do
 				{
 					prev = cur;
 					cur = (EditedEventHandler)Interlocked.CompareExchange
-						(ref uv, (EditedEventHandler)Delegate.Combine(prev, value), prev);
+						(ref postEdit, (EditedEventHandler)Delegate.Combine(prev, value), prev);
 				} while(cur != prev);
 			}
 			remove
 			{
 				EditedEventHandler prev;
-				EditedEventHandler cur = uv;
+				EditedEventHandler cur = postEdit;
 				do
 				{
 					prev = cur;
 					cur = (EditedEventHandler)Interlocked.CompareExchange
-						(ref uv, (EditedEventHandler)Delegate.Remove(prev, value), prev);
+						(ref postEdit, (EditedEventHandler)Delegate.Remove(prev, value), prev);
 				} while(cur != prev);
 			}
 		}
@@ -836,23 +836,23 @@ namespace weldeMex.KS
 			add
 			{
 				PlusMinusDraw prev;
-				PlusMinusDraw cur = uw;
+				PlusMinusDraw cur = plusMinusDraw;
 				do
 				{
 					prev = cur;
 					cur = (PlusMinusDraw)Interlocked.CompareExchange
-						(ref uw, (PlusMinusDraw)Delegate.Combine(prev, value), prev);
+						(ref plusMinusDraw, (PlusMinusDraw)Delegate.Combine(prev, value), prev);
 				} while(cur != prev);
 			}
 			remove
 			{
 				PlusMinusDraw prev;
-				PlusMinusDraw cur = uw;
+				PlusMinusDraw cur = plusMinusDraw;
 				do
 				{
 					prev = cur;
 					cur = (PlusMinusDraw)Interlocked.CompareExchange
-						(ref uw, (PlusMinusDraw)Delegate.Remove(prev, value), prev);
+						(ref plusMinusDraw, (PlusMinusDraw)Delegate.Remove(prev, value), prev);
 				} while(cur != prev);
 			}
 		}
@@ -862,23 +862,23 @@ namespace weldeMex.KS
 			add
 			{
 				PaintEventHandler prev;
-				PaintEventHandler cur = ux;
+				PaintEventHandler cur = postPaint;
 				do
 				{
 					prev = cur;
 					cur = (PaintEventHandler)Interlocked.CompareExchange
-						(ref ux, (PaintEventHandler)Delegate.Combine(prev, value), prev);
+						(ref postPaint, (PaintEventHandler)Delegate.Combine(prev, value), prev);
 				} while(cur != prev);
 			}
 			remove
 			{
 				PaintEventHandler prev;
-				PaintEventHandler cur = ux;
+				PaintEventHandler cur = postPaint;
 				do
 				{
 					prev = cur;
 					cur = (PaintEventHandler)Interlocked.CompareExchange
-						(ref ux, (PaintEventHandler)Delegate.Remove(prev, value), prev);
+						(ref postPaint, (PaintEventHandler)Delegate.Remove(prev, value), prev);
 				} while(cur != prev);
 			}
 		}
@@ -992,10 +992,10 @@ namespace weldeMex.KS
 								if(col.children != null && col.children.getVisibleCount() > 0)
 								{
 									Rectangle tmp = new Rectangle(r.Left + 3, r.Top + 3, 8, 8);
-									if(uw != null)
+									if(plusMinusDraw != null)
 									{
 										PlusMinusDrawEventArgs args = new PlusMinusDrawEventArgs(col, tmp, g);
-										uw(this, args);
+										plusMinusDraw(this, args);
 										b = args.DoDefaultDraw;
 									}
 									else
@@ -1013,12 +1013,12 @@ namespace weldeMex.KS
 								r.Width -= addWidth;
 
 								b = true;
-								if(us != null)
+								if(cellPaint != null)
 								{
 									// For header cells, CellPaint receives a null node and row 0.
 									// Clearing DoDefaultDraw suppresses the caption text.
 									CellPaintEventArgs args = new CellPaintEventArgs(null, col, 0, r, g);
-									us(this, args);
+									cellPaint(this, args);
 									b = args.DoDefaultDraw;
 								}
 								if(b)
@@ -1135,7 +1135,7 @@ namespace weldeMex.KS
 							// CellPaint is raised for body cells after the grid lines are drawn,
 							// and regardless of DoDefaultDraw, so the host draws over the finished
 							// background.
-							if(us != null)
+							if(cellPaint != null)
 							{
 								tmpWidth = -hscrollPos;
 
@@ -1157,7 +1157,7 @@ namespace weldeMex.KS
 										int row = 1;
 										for(; node != null && n < Height; node = node.nextVisible)
 										{
-											us(this, new CellPaintEventArgs(node, col, row++, new Rectangle(tmpWidth, n, col.width, node.height), g));
+											cellPaint(this, new CellPaintEventArgs(node, col, row++, new Rectangle(tmpWidth, n, col.width, node.height), g));
 											n += node.height;
 										}
 									}
@@ -1180,7 +1180,7 @@ namespace weldeMex.KS
 			{
 				base.OnPaint(e);
 				draw(e.Graphics, e.ClipRectangle);
-				if(ux != null) ux(this, e);
+				if(postPaint != null) postPaint(this, e);
 			}
 		}
 		#endregion
@@ -1440,9 +1440,9 @@ namespace weldeMex.KS
 			if(editBox != null && editBox.Visible)
 			{
 				editBox.Visible = false;
-				if(ud != null)
+				if(cancelEdit != null)
 				{
-					ud(this, EventArgs.Empty);
+					cancelEdit(this, EventArgs.Empty);
 				}
 				this.Focus();
 			}
@@ -1457,12 +1457,12 @@ namespace weldeMex.KS
 			if(editBox.Visible)
 			{
 				bool flag = true;
-				if(this.uv != null)
+				if(this.postEdit != null)
 				{
 					EditedEventArgs args = new EditedEventArgs(this.editBox.Text, true);
 					if(!Disposing)
 					{
-						this.uv(this, args);
+						this.postEdit(this, args);
 					}
 					flag = args.OK;
 				}
@@ -1488,11 +1488,11 @@ namespace weldeMex.KS
 				ColumnCancelEventHandler tmp;
 				if(value)
 				{
-					tmp = ue;
+					tmp = preExpand;
 				}
 				else
 				{
-					tmp = uf;
+					tmp = preCollapse;
 				}
 
 				if(tmp != null)
@@ -1515,9 +1515,9 @@ namespace weldeMex.KS
 							{
 								_setFocusedColumn(col.children.getVisibleCol(0));
 							}
-							if(this.ug != null)
+							if(this.postExpand != null)
 							{
-								this.ug(this, new ColumnEventArgs(col));
+								this.postExpand(this, new ColumnEventArgs(col));
 							}
 						}
 						else
@@ -1526,9 +1526,9 @@ namespace weldeMex.KS
 							{
 								_setFocusedColumn(col);
 							}
-							if(uh != null)
+							if(postCollapse != null)
 							{
-								this.uh(this, new ColumnEventArgs(col));
+								this.postCollapse(this, new ColumnEventArgs(col));
 							}
 						}
 					}
@@ -1691,10 +1691,10 @@ namespace weldeMex.KS
 							}
 
 							bool e = true;
-							if(um != null)
+							if(preCellFocus != null)
 							{
 								CellCancelEventArgs args = new CellCancelEventArgs(node, value, row);
-								um(this, args);
+								preCellFocus(this, args);
 								e = !args.Cancel;
 							}
 							if(e)
@@ -1712,9 +1712,9 @@ namespace weldeMex.KS
 									hscrollPos += r.Left + 1;
 								}
 
-								if(un != null)
+								if(postCellFocus != null)
 								{
-									un(this, new CellEventArgs(node, focusedCol, row));
+									postCellFocus(this, new CellEventArgs(node, focusedCol, row));
 								}
 							}
 						}
@@ -1809,9 +1809,9 @@ namespace weldeMex.KS
 			{
 				updateScrollBar();
 				this.Refresh();
-				if(uc != null)
+				if(onEndUpdate != null)
 				{
-					uc(this, EventArgs.Empty);
+					onEndUpdate(this, EventArgs.Empty);
 				}
 			}
 		}
@@ -2325,10 +2325,10 @@ namespace weldeMex.KS
 							if(col != null && col != this.prevCol)
 							{
 								bool flag = true;
-								if(ul != null)
+								if(preColumnMove != null)
 								{
 									ColumnMovingEventArgs args = new ColumnMovingEventArgs(col, col.owner.IndexOf(col));
-									ul(this, args);
+									preColumnMove(this, args);
 									flag = !args.Cancel;
 								}
 								if(flag)
@@ -2368,15 +2368,15 @@ namespace weldeMex.KS
 				
 				if(mouseOverRow != row || mouseOverCol != gridColumn)
 				{
-					if(mouseOverRow != -1 && mouseOverCol != null && uq != null)
+					if(mouseOverRow != -1 && mouseOverCol != null && cellExit != null)
 					{
-						uq(this, new CellEventArgs(_doNodeAtRow(mouseOverRow), mouseOverCol, mouseOverRow));
+						cellExit(this, new CellEventArgs(_doNodeAtRow(mouseOverRow), mouseOverCol, mouseOverRow));
 					}
 					mouseOverRow = row;
 					mouseOverCol = gridColumn;
-					if(row != -1 && gridColumn != null && uo != null)
+					if(row != -1 && gridColumn != null && cellEnter != null)
 					{
-						uo(this, new CellEventArgs(_doNodeAtRow(row), gridColumn, row));
+						cellEnter(this, new CellEventArgs(_doNodeAtRow(row), gridColumn, row));
 					}
 				}
 
@@ -2386,10 +2386,10 @@ namespace weldeMex.KS
 					if(gridColumn != null)
 					{
 						bool flag = true;
-						if(uk != null)
+						if(preColumnSize != null)
 						{
 							ColumnCancelSizingEventArgs args = new ColumnCancelSizingEventArgs(gridColumn, 0, 0);
-							uk(this, args);
+							preColumnSize(this, args);
 							flag = !args.Cancel;
 						}
 						if(flag)
@@ -2409,10 +2409,10 @@ namespace weldeMex.KS
 						{
 							ksNode node = _doNodeAtRow(row);
 							bool flag = true;
-							if(ut != null)
+							if(preRowSize != null)
 							{
 								RowCancelSizingEventArgs args = new RowCancelSizingEventArgs(gridColumn, row, node, 0, 0);
-								ut(this, args);
+								preRowSize(this, args);
 								flag = !args.Cancel;
 							}
 							if(flag)
@@ -2451,10 +2451,10 @@ namespace weldeMex.KS
 				int left = this.remember.getLeft() - this.hscrollPos;
 				int maxWidth = Screen.PrimaryScreen.Bounds.Width - this.PointToScreen(new Point(left, 0)).X;
 				bool flag = true;
-				if(uk != null)
+				if(preColumnSize != null)
 				{
 					ColumnCancelSizingEventArgs args = new ColumnCancelSizingEventArgs(this.remember, maxWidth, minSize);
-					uk(this, args);
+					preColumnSize(this, args);
 					flag = !args.Cancel;
 				}
 				if(flag)
@@ -2503,10 +2503,10 @@ namespace weldeMex.KS
 					prevCol = node;
 					int maxHeight = Screen.PrimaryScreen.Bounds.Height - this.PointToScreen(new Point(0, rect.Top)).Y;
 					bool flag = true;
-					if(ut != null)
+					if(preRowSize != null)
 					{
 						RowCancelSizingEventArgs args = new RowCancelSizingEventArgs(gridColumn, row, node, maxHeight, minSize);
-						ut(this, args);
+						preRowSize(this, args);
 						flag = !args.Cancel;
 					}
 					if(flag)
@@ -2606,9 +2606,9 @@ namespace weldeMex.KS
 					}
 					else
 					{
-						if(ur != null)
+						if(cellClick != null)
 						{
-							ur(this, new CellMouseEventArgs(node, gridColumn, row, e));
+							cellClick(this, new CellMouseEventArgs(node, gridColumn, row, e));
 						}
 
 						if(row > 0 && node != null)
@@ -2673,9 +2673,9 @@ namespace weldeMex.KS
 									width = 5;
 								}
 								this.remember.Width = width;
-								if(uj != null)
+								if(postColumnSize != null)
 								{
-									uj(this, new ColumnEventArgs(this.remember));
+									postColumnSize(this, new ColumnEventArgs(this.remember));
 									break;
 								}
 								break;
@@ -2695,9 +2695,9 @@ namespace weldeMex.KS
 										remember.owner._doRemoveAt(remember.owner.IndexOf(remember));
 										owner._doInsert(index, remember);
 										remember._setVisible(true);
-										if(ui != null)
+										if(postColumnMove != null)
 										{
-											ui(this, new ColumnEventArgs(remember));
+											postColumnMove(this, new ColumnEventArgs(remember));
 										}
 									}
 									break;
@@ -2726,11 +2726,11 @@ namespace weldeMex.KS
 									// height.
 									node.Height = e.Y - tree._doGetNodeTop(node) - captionHeight;
 								}
-								if(uu != null)
+								if(postRowSize != null)
 								{
 									node = (ksNode)prevCol;
 									row = ((node == null) ? 0 : _doNodeRow(node));
-									uu(this, new RowEventArgs(remember, row));
+									postRowSize(this, new RowEventArgs(remember, row));
 								}
 								break;
 						}
@@ -2793,9 +2793,9 @@ namespace weldeMex.KS
 		/// </summary>
 		internal void _doOnLeave(System.EventArgs e)
 		{
-			if(uq != null && mouseOverRow != -1 && mouseOverCol != null)
+			if(cellExit != null && mouseOverRow != -1 && mouseOverCol != null)
 			{
-				uq(this, new CellEventArgs(_doNodeAtRow(mouseOverRow), mouseOverCol, mouseOverRow));
+				cellExit(this, new CellEventArgs(_doNodeAtRow(mouseOverRow), mouseOverCol, mouseOverRow));
 			}
 			mouseOverRow = -1;
 			mouseOverCol = null;

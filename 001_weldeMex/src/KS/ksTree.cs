@@ -16,21 +16,21 @@ namespace weldeMex.KS
 	public class ksTree : Control
 	{
 		#region Fields
-		private EventHandler uc;
-		private NodeCancelEventHandler ud;
-		private NodeEventHandler ue;
-		private NodeCancelEventHandler uf;
-		private NodeEventHandler ug;
-		private NodePreExpandEventHandler uh;
-		private NodeCancelEventHandler ui;
-		private NodeMouseEventHandler uj;
-		private NodeMouseEventHandler uk;
-		private NodeDrawEventHandler ul;
-		private NodePlusMunusDrawEventHandler um;
-		private NodeEditedEventHandler un;
-		private EventHandler uo;
-		private NodeSetHeightEventHandler uq;
-		private PaintEventHandler ur;
+		private EventHandler onEndUpdate;
+		private NodeCancelEventHandler preChange;
+		private NodeEventHandler postChange;
+		private NodeCancelEventHandler preSelect;
+		private NodeEventHandler postSelect;
+		private NodePreExpandEventHandler preExpand;
+		private NodeCancelEventHandler preCollapse;
+		private NodeMouseEventHandler nodeDblClick;
+		private NodeMouseEventHandler stateIconClick;
+		private NodeDrawEventHandler nodeDraw;
+		private NodePlusMunusDrawEventHandler plusMinusDraw;
+		private NodeEditedEventHandler postEdit;
+		private EventHandler onCancelEdit;
+		private NodeSetHeightEventHandler preSetHeightHandler;
+		private PaintEventHandler postPaint;
 
 		/// <summary>Horizontal step between tree levels.</summary>
 		internal const int levelStep = 20;
@@ -314,73 +314,73 @@ namespace weldeMex.KS
 		/// <summary>After every outermost EndUpdate, the tree's own changes included.</summary>
 		public event EventHandler OnEndUpdate
 		{
-			add { addHandler(ref uc, value); }
-			remove { removeHandler(ref uc, value); }
+			add { addHandler(ref onEndUpdate, value); }
+			remove { removeHandler(ref onEndUpdate, value); }
 		}
 
 		/// <summary>Before the focus moves; FocusedNode still holds the old node.</summary>
 		public event NodeCancelEventHandler PreChange
 		{
-			add { addHandler(ref ud, value); }
-			remove { removeHandler(ref ud, value); }
+			add { addHandler(ref preChange, value); }
+			remove { removeHandler(ref preChange, value); }
 		}
 
 		public event NodeEventHandler PostChange
 		{
-			add { addHandler(ref ue, value); }
-			remove { removeHandler(ref ue, value); }
+			add { addHandler(ref postChange, value); }
+			remove { removeHandler(ref postChange, value); }
 		}
 
 		/// <summary>Before a node enters Selected.</summary>
 		public event NodeCancelEventHandler PreSelect
 		{
-			add { addHandler(ref uf, value); }
-			remove { removeHandler(ref uf, value); }
+			add { addHandler(ref preSelect, value); }
+			remove { removeHandler(ref preSelect, value); }
 		}
 
 		/// <summary>After a node entered or left Selected.</summary>
 		public event NodeEventHandler PostSelect
 		{
-			add { addHandler(ref ug, value); }
-			remove { removeHandler(ref ug, value); }
+			add { addHandler(ref postSelect, value); }
+			remove { removeHandler(ref postSelect, value); }
 		}
 
 		/// <summary>Before expanding, also when HasChildren is set and no children exist yet.</summary>
 		public event NodePreExpandEventHandler PreExpand
 		{
-			add { addHandler(ref uh, value); }
-			remove { removeHandler(ref uh, value); }
+			add { addHandler(ref preExpand, value); }
+			remove { removeHandler(ref preExpand, value); }
 		}
 
 		public event NodeCancelEventHandler PreCollapse
 		{
-			add { addHandler(ref ui, value); }
-			remove { removeHandler(ref ui, value); }
+			add { addHandler(ref preCollapse, value); }
+			remove { removeHandler(ref preCollapse, value); }
 		}
 
 		public event NodeMouseEventHandler NodeDblClick
 		{
-			add { addHandler(ref uj, value); }
-			remove { removeHandler(ref uj, value); }
+			add { addHandler(ref nodeDblClick, value); }
+			remove { removeHandler(ref nodeDblClick, value); }
 		}
 
 		public event NodeMouseEventHandler StateIconClick
 		{
-			add { addHandler(ref uk, value); }
-			remove { removeHandler(ref uk, value); }
+			add { addHandler(ref stateIconClick, value); }
+			remove { removeHandler(ref stateIconClick, value); }
 		}
 
 		/// <summary>For every painted node, after its default drawing.</summary>
 		public event NodeDrawEventHandler NodeDraw
 		{
-			add { addHandler(ref ul, value); }
-			remove { removeHandler(ref ul, value); }
+			add { addHandler(ref nodeDraw, value); }
+			remove { removeHandler(ref nodeDraw, value); }
 		}
 
 		public event NodePlusMunusDrawEventHandler PlusMinusDraw
 		{
-			add { addHandler(ref um, value); }
-			remove { removeHandler(ref um, value); }
+			add { addHandler(ref plusMinusDraw, value); }
+			remove { removeHandler(ref plusMinusDraw, value); }
 		}
 
 		/// <summary>
@@ -389,27 +389,27 @@ namespace weldeMex.KS
 		/// </summary>
 		public event NodeEditedEventHandler PostEdit
 		{
-			add { addHandler(ref un, value); }
-			remove { removeHandler(ref un, value); }
+			add { addHandler(ref postEdit, value); }
+			remove { removeHandler(ref postEdit, value); }
 		}
 
 		public event EventHandler OnCancelEdit
 		{
-			add { addHandler(ref uo, value); }
-			remove { removeHandler(ref uo, value); }
+			add { addHandler(ref onCancelEdit, value); }
+			remove { removeHandler(ref onCancelEdit, value); }
 		}
 
 		public event NodeSetHeightEventHandler PreSetHeight
 		{
-			add { addHandler(ref uq, value); }
-			remove { removeHandler(ref uq, value); }
+			add { addHandler(ref preSetHeightHandler, value); }
+			remove { removeHandler(ref preSetHeightHandler, value); }
 		}
 
 		/// <summary>After all rows are painted.</summary>
 		public event PaintEventHandler PostPaint
 		{
-			add { addHandler(ref ur, value); }
-			remove { removeHandler(ref ur, value); }
+			add { addHandler(ref postPaint, value); }
+			remove { removeHandler(ref postPaint, value); }
 		}
 		#endregion
 
@@ -468,7 +468,7 @@ namespace weldeMex.KS
 			{
 				base.OnPaint(e);
 				draw(e.Graphics);
-				if (ur != null) ur(this, e);
+				if (postPaint != null) postPaint(this, e);
 			}
 		}
 		#endregion
@@ -530,7 +530,7 @@ namespace weldeMex.KS
 							g.DrawString(n.text, Font, tb, tr, format);
 						}
 					}
-					if (ul != null) ul(this, new NodeDrawEventArgs(n, g, geo));
+					if (nodeDraw != null) nodeDraw(this, new NodeDrawEventArgs(n, g, geo));
 					y += n.height;
 				}
 			}
@@ -543,10 +543,10 @@ namespace weldeMex.KS
 		private void drawPlusMinus(Graphics g, ksNode n, Rectangle rect)
 		{
 			bool def = true;
-			if (um != null)
+			if (plusMinusDraw != null)
 			{
 				NodePlusMinusDrawEventArgs args = new NodePlusMinusDrawEventArgs(n, rect, g);
-				um(this, args);
+				plusMinusDraw(this, args);
 				def = args.DoDefaultDraw;
 			}
 			if (def)
@@ -727,10 +727,10 @@ namespace weldeMex.KS
 
 		internal int preSetHeight(ksNode n, int height)
 		{
-			if (uq != null)
+			if (preSetHeightHandler != null)
 			{
 				NodeSetHeightEventArgs args = new NodeSetHeightEventArgs(n, height);
-				uq(this, args);
+				preSetHeightHandler(this, args);
 				height = args.NewHeight;
 			}
 			return height;
@@ -914,7 +914,7 @@ namespace weldeMex.KS
 				int count = updateCount;
 				try
 				{
-					if (un != null) un(this, args);
+					if (postEdit != null) postEdit(this, args);
 				}
 				catch (Exception)
 				{
@@ -934,7 +934,7 @@ namespace weldeMex.KS
 				}
 			}
 			hideEdit();
-			if (uo != null) uo(this, EventArgs.Empty);
+			if (onCancelEdit != null) onCancelEdit(this, EventArgs.Empty);
 		}
 
 		private void hideEdit()
@@ -1075,14 +1075,14 @@ namespace weldeMex.KS
 			}
 			if (geo.state.Width > 0 && geo.state.Contains(e.X, geo.state.Y))
 			{
-				if (uk != null) uk(this, new NodeMouseEventArgs(node, e));
+				if (stateIconClick != null) stateIconClick(this, new NodeMouseEventArgs(node, e));
 				return;
 			}
 			if (!rowClickFocus && (e.X < geo.icon.Left || e.X >= geo.text.Right))
 				return;
 			_doNodeClick(node, ModifierKeys);
-			if (e.Clicks == 2 && focusedNode == node && uj != null)
-				uj(this, new NodeMouseEventArgs(node, e));
+			if (e.Clicks == 2 && focusedNode == node && nodeDblClick != null)
+				nodeDblClick(this, new NodeMouseEventArgs(node, e));
 		}
 
 		/// <summary>
@@ -1142,26 +1142,26 @@ namespace weldeMex.KS
 		internal void _doSelect(ksNode node, bool value)
 		{
 			if (selected.Contains(node) == value) return;
-			if (value && uf != null)
+			if (value && preSelect != null)
 			{
 				NodeCancelEventArgs args = new NodeCancelEventArgs(node);
-				uf(this, args);
+				preSelect(this, args);
 				if (args.Cancel) return;
 			}
 			BeginUpdate();
 			if (value) selected.Add(node);
 			else selected.Remove(node);
 			EndUpdate();
-			if (ug != null) ug(this, new NodeEventArgs(node));
+			if (postSelect != null) postSelect(this, new NodeEventArgs(node));
 		}
 
 		internal void _setFocusedNode(ksNode value)
 		{
 			if (value == focusedNode) return;
-			if (ud != null)
+			if (preChange != null)
 			{
 				NodeCancelEventArgs args = new NodeCancelEventArgs(value);
-				ud(this, args);
+				preChange(this, args);
 				if (args.Cancel) return;
 			}
 			BeginUpdate();
@@ -1174,7 +1174,7 @@ namespace weldeMex.KS
 			{
 				EndUpdate();
 			}
-			if (ue != null) ue(this, new NodeEventArgs(value));
+			if (postChange != null) postChange(this, new NodeEventArgs(value));
 		}
 
 		/// <summary>
@@ -1191,10 +1191,10 @@ namespace weldeMex.KS
 				{
 					if (node._getHasChildren())
 					{
-						if (uh != null)
+						if (preExpand != null)
 						{
 							NodePreExpandEventArgs args = new NodePreExpandEventArgs(node);
-							uh(this, args);
+							preExpand(this, args);
 							if (args.Cancel) return;
 						}
 						fillChildren(node);
@@ -1202,10 +1202,10 @@ namespace weldeMex.KS
 				}
 				else
 				{
-					if (ui != null)
+					if (preCollapse != null)
 					{
 						NodeCancelEventArgs args = new NodeCancelEventArgs(node);
-						ui(this, args);
+						preCollapse(this, args);
 						if (args.Cancel) return;
 					}
 					if (focusedNode != null && node.IsAncestorTo(focusedNode))
@@ -1280,7 +1280,7 @@ namespace weldeMex.KS
 					updateCount--;
 				}
 				Refresh();
-				if (uc != null) uc(this, EventArgs.Empty);
+				if (onEndUpdate != null) onEndUpdate(this, EventArgs.Empty);
 			}
 		}
 

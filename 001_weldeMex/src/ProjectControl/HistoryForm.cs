@@ -1205,8 +1205,8 @@ namespace weldeMex.ProjectControl
         {
             if (current != null && prev != null)
             {
-                checkInt(list, module, (int)current.deviceID,
-                    (int)prev.deviceID, "Генератор сообщений. Номер логического устройства.");
+                checkInt(list, module, current.deviceID,
+                    prev.deviceID, "Генератор сообщений. Номер логического устройства.");
                 checkPort(list, module, current.itemID,
                     prev.itemID, "Генератор сообщений. Номер тега.");
                 checkRoutes(list, module, current.routes, prev.routes, "Генератор сообщений. ");

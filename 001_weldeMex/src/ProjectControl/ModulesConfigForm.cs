@@ -346,7 +346,7 @@ namespace weldeMex.ProjectControl
                                 // Viewers, the mnemo editor, message receivers and fault-repair
                                 // management keep the default name from NodeData.create. Other
                                 // modules get a generated unique name.
-                                data.name = Tree.createName(item.Text, (Type)data.GetType());
+                                data.name = Tree.createName(item.Text, data.GetType());
                                 break;
                         }
                         data.host = node.Text;
@@ -592,7 +592,7 @@ namespace weldeMex.ProjectControl
                         try {
                             // The database check runs under the wait form. Any error while
                             // checking just disables the drop item.
-                            dropDbItem.Enabled = (bool)WaitForm.AskBool(new WaitBoolDelegate(() => {
+                            dropDbItem.Enabled = WaitForm.AskBool(new WaitBoolDelegate(() => {
                                 return dbExists(Tree.FocusedNode);
                             }));
                         } catch {
@@ -1120,9 +1120,9 @@ namespace weldeMex.ProjectControl
                         try {
                             // A failed ping is turned into an exception so that it reaches the
                             // "server not responding" message.
-                            if (!(bool)WaitForm.AskBool(() => storage.ping(0)))
+                            if (!WaitForm.AskBool(() => storage.ping(0)))
                                 throw new Exception();
-                            if (!(bool)WaitForm.AskBool(() => storage.dbExists())) {
+                            if (!WaitForm.AskBool(() => storage.dbExists())) {
                                 // If the user declines to create the database, the history is not
                                 // opened.
                                 if (MessageBox.Show("База данных хранилища не существует. Создать ее?",

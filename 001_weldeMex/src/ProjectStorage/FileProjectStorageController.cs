@@ -251,7 +251,7 @@ namespace weldeMex.ProjectStorage
 
                     foreach (ksNode node in form.Tree.Nodes)
                     {
-                        byte[] c = (byte[])writer.getHostConfig(node);
+                        byte[] c = writer.getHostConfig(node);
                         File.WriteAllBytes(getHostFileName(((ComputerData)node.Data).id), c);
                     }
                 }

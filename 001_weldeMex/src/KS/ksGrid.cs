@@ -346,7 +346,7 @@ namespace weldeMex.KS
 				do
 				{
 					prev = cur;
-					cur = (EventHandler)Interlocked.CompareExchange
+					cur = Interlocked.CompareExchange
 						(ref onEndUpdate, (EventHandler)Delegate.Combine(prev, value), prev);
 				} while(cur != prev);
 			}
@@ -357,7 +357,7 @@ namespace weldeMex.KS
 				do
 				{
 					prev = cur;
-					cur = (EventHandler)Interlocked.CompareExchange
+					cur = Interlocked.CompareExchange
 						(ref onEndUpdate, (EventHandler)Delegate.Remove(prev, value), prev);
 				} while(cur != prev);
 			}
@@ -372,7 +372,7 @@ namespace weldeMex.KS
 				do
 				{
 					prev = cur;
-					cur = (EventHandler)Interlocked.CompareExchange
+					cur = Interlocked.CompareExchange
 						(ref cancelEdit, (EventHandler)Delegate.Combine(prev, value), prev);
 				} while(cur != prev);
 			}
@@ -383,7 +383,7 @@ namespace weldeMex.KS
 				do
 				{
 					prev = cur;
-					cur = (EventHandler)Interlocked.CompareExchange
+					cur = Interlocked.CompareExchange
 						(ref cancelEdit, (EventHandler)Delegate.Remove(prev, value), prev);
 				} while(cur != prev);
 			}
@@ -398,7 +398,7 @@ namespace weldeMex.KS
 				do
 				{
 					prev = cur;
-					cur = (ColumnCancelEventHandler)Interlocked.CompareExchange
+					cur = Interlocked.CompareExchange
 						(ref preExpand, (ColumnCancelEventHandler)Delegate.Combine(prev, value), prev);
 				} while(cur != prev);
 			}
@@ -409,7 +409,7 @@ namespace weldeMex.KS
 				do
 				{
 					prev = cur;
-					cur = (ColumnCancelEventHandler)Interlocked.CompareExchange
+					cur = Interlocked.CompareExchange
 						(ref preExpand, (ColumnCancelEventHandler)Delegate.Remove(prev, value), prev);
 				} while(cur != prev);
 			}
@@ -424,7 +424,7 @@ namespace weldeMex.KS
 				do
 				{
 					prev = cur;
-					cur = (ColumnCancelEventHandler)Interlocked.CompareExchange
+					cur = Interlocked.CompareExchange
 						(ref preCollapse, (ColumnCancelEventHandler)Delegate.Combine(prev, value), prev);
 				} while(cur != prev);
 			}
@@ -435,7 +435,7 @@ namespace weldeMex.KS
 				do
 				{
 					prev = cur;
-					cur = (ColumnCancelEventHandler)Interlocked.CompareExchange
+					cur = Interlocked.CompareExchange
 						(ref preCollapse, (ColumnCancelEventHandler)Delegate.Remove(prev, value), prev);
 				} while(cur != prev);
 			}
@@ -450,7 +450,7 @@ namespace weldeMex.KS
 				do
 				{
 					prev = cur;
-					cur = (ColumnEventHandler)Interlocked.CompareExchange
+					cur = Interlocked.CompareExchange
 						(ref postExpand, (ColumnEventHandler)Delegate.Combine(prev, value), prev);
 				} while(cur != prev);
 			}
@@ -461,7 +461,7 @@ namespace weldeMex.KS
 				do
 				{
 					prev = cur;
-					cur = (ColumnEventHandler)Interlocked.CompareExchange
+					cur = Interlocked.CompareExchange
 						(ref postExpand, (ColumnEventHandler)Delegate.Remove(prev, value), prev);
 				} while(cur != prev);
 			}
@@ -476,7 +476,7 @@ namespace weldeMex.KS
 				do
 				{
 					prev = cur;
-					cur = (ColumnEventHandler)Interlocked.CompareExchange
+					cur = Interlocked.CompareExchange
 						(ref postCollapse, (ColumnEventHandler)Delegate.Combine(prev, value), prev);
 				} while(cur != prev);
 			}
@@ -487,7 +487,7 @@ namespace weldeMex.KS
 				do
 				{
 					prev = cur;
-					cur = (ColumnEventHandler)Interlocked.CompareExchange
+					cur = Interlocked.CompareExchange
 						(ref postCollapse, (ColumnEventHandler)Delegate.Remove(prev, value), prev);
 				} while(cur != prev);
 			}
@@ -502,7 +502,7 @@ namespace weldeMex.KS
 				do
 				{
 					prev = cur;
-					cur = (ColumnEventHandler)Interlocked.CompareExchange
+					cur = Interlocked.CompareExchange
 						(ref postColumnMove, (ColumnEventHandler)Delegate.Combine(prev, value), prev);
 				} while(cur != prev);
 			}
@@ -513,7 +513,7 @@ namespace weldeMex.KS
 				do
 				{
 					prev = cur;
-					cur = (ColumnEventHandler)Interlocked.CompareExchange
+					cur = Interlocked.CompareExchange
 						(ref postColumnMove, (ColumnEventHandler)Delegate.Remove(prev, value), prev);
 				} while(cur != prev);
 			}
@@ -528,7 +528,7 @@ namespace weldeMex.KS
 				do
 				{
 					prev = cur;
-					cur = (ColumnEventHandler)Interlocked.CompareExchange
+					cur = Interlocked.CompareExchange
 						(ref postColumnSize, (ColumnEventHandler)Delegate.Combine(prev, value), prev);
 				} while(cur != prev);
 			}
@@ -539,7 +539,7 @@ namespace weldeMex.KS
 				do
 				{
 					prev = cur;
-					cur = (ColumnEventHandler)Interlocked.CompareExchange
+					cur = Interlocked.CompareExchange
 						(ref postColumnSize, (ColumnEventHandler)Delegate.Remove(prev, value), prev);
 				} while(cur != prev);
 			}
@@ -554,7 +554,7 @@ namespace weldeMex.KS
 				do
 				{
 					prev = cur;
-					cur = (ColumnCancelSizingEventHandler)Interlocked.CompareExchange
+					cur = Interlocked.CompareExchange
 						(ref preColumnSize, (ColumnCancelSizingEventHandler)Delegate.Combine(prev, value), prev);
 				} while(cur != prev);
 			}
@@ -565,7 +565,7 @@ namespace weldeMex.KS
 				do
 				{
 					prev = cur;
-					cur = (ColumnCancelSizingEventHandler)Interlocked.CompareExchange
+					cur = Interlocked.CompareExchange
 						(ref preColumnSize, (ColumnCancelSizingEventHandler)Delegate.Remove(prev, value), prev);
 				} while(cur != prev);
 			}
@@ -580,7 +580,7 @@ namespace weldeMex.KS
 				do
 				{
 					prev = cur;
-					cur = (ColumnMovingEventHandler)Interlocked.CompareExchange
+					cur = Interlocked.CompareExchange
 						(ref preColumnMove, (ColumnMovingEventHandler)Delegate.Combine(prev, value), prev);
 				} while(cur != prev);
 			}
@@ -591,7 +591,7 @@ namespace weldeMex.KS
 				do
 				{
 					prev = cur;
-					cur = (ColumnMovingEventHandler)Interlocked.CompareExchange
+					cur = Interlocked.CompareExchange
 						(ref preColumnMove, (ColumnMovingEventHandler)Delegate.Remove(prev, value), prev);
 				} while(cur != prev);
 			}
@@ -606,7 +606,7 @@ namespace weldeMex.KS
 				do
 				{
 					prev = cur;
-					cur = (CellCancelEventHandler)Interlocked.CompareExchange
+					cur = Interlocked.CompareExchange
 						(ref preCellFocus, (CellCancelEventHandler)Delegate.Combine(prev, value), prev);
 				} while(cur != prev);
 			}
@@ -617,7 +617,7 @@ namespace weldeMex.KS
 				do
 				{
 					prev = cur;
-					cur = (CellCancelEventHandler)Interlocked.CompareExchange
+					cur = Interlocked.CompareExchange
 						(ref preCellFocus, (CellCancelEventHandler)Delegate.Remove(prev, value), prev);
 				} while(cur != prev);
 			}
@@ -632,7 +632,7 @@ namespace weldeMex.KS
 				do
 				{
 					prev = cur;
-					cur = (CellEventHandler)Interlocked.CompareExchange
+					cur = Interlocked.CompareExchange
 						(ref postCellFocus, (CellEventHandler)Delegate.Combine(prev, value), prev);
 				} while(cur != prev);
 			}
@@ -643,7 +643,7 @@ namespace weldeMex.KS
 				do
 				{
 					prev = cur;
-					cur = (CellEventHandler)Interlocked.CompareExchange
+					cur = Interlocked.CompareExchange
 						(ref postCellFocus, (CellEventHandler)Delegate.Remove(prev, value), prev);
 				} while(cur != prev);
 			}
@@ -658,7 +658,7 @@ namespace weldeMex.KS
 				do
 				{
 					prev = cur;
-					cur = (CellEventHandler)Interlocked.CompareExchange
+					cur = Interlocked.CompareExchange
 						(ref cellEnter, (CellEventHandler)Delegate.Combine(prev, value), prev);
 				} while(cur != prev);
 			}
@@ -669,7 +669,7 @@ namespace weldeMex.KS
 				do
 				{
 					prev = cur;
-					cur = (CellEventHandler)Interlocked.CompareExchange
+					cur = Interlocked.CompareExchange
 						(ref cellEnter, (CellEventHandler)Delegate.Remove(prev, value), prev);
 				} while(cur != prev);
 			}
@@ -684,7 +684,7 @@ namespace weldeMex.KS
 				do
 				{
 					prev = cur;
-					cur = (CellEventHandler)Interlocked.CompareExchange
+					cur = Interlocked.CompareExchange
 						(ref cellExit, (CellEventHandler)Delegate.Combine(prev, value), prev);
 				} while(cur != prev);
 			}
@@ -695,7 +695,7 @@ namespace weldeMex.KS
 				do
 				{
 					prev = cur;
-					cur = (CellEventHandler)Interlocked.CompareExchange
+					cur = Interlocked.CompareExchange
 						(ref cellExit, (CellEventHandler)Delegate.Remove(prev, value), prev);
 				} while(cur != prev);
 			}
@@ -710,7 +710,7 @@ namespace weldeMex.KS
 				do
 				{
 					prev = cur;
-					cur = (CellMouseEventHandler)Interlocked.CompareExchange
+					cur = Interlocked.CompareExchange
 						(ref cellClick, (CellMouseEventHandler)Delegate.Combine(prev, value), prev);
 				} while(cur != prev);
 			}
@@ -721,7 +721,7 @@ namespace weldeMex.KS
 				do
 				{
 					prev = cur;
-					cur = (CellMouseEventHandler)Interlocked.CompareExchange
+					cur = Interlocked.CompareExchange
 						(ref cellClick, (CellMouseEventHandler)Delegate.Remove(prev, value), prev);
 				} while(cur != prev);
 			}
@@ -736,7 +736,7 @@ namespace weldeMex.KS
 				do
 				{
 					prev = cur;
-					cur = (CellPaintEventHandler)Interlocked.CompareExchange
+					cur = Interlocked.CompareExchange
 						(ref cellPaint, (CellPaintEventHandler)Delegate.Combine(prev, value), prev);
 				} while(cur != prev);
 			}
@@ -747,7 +747,7 @@ namespace weldeMex.KS
 				do
 				{
 					prev = cur;
-					cur = (CellPaintEventHandler)Interlocked.CompareExchange
+					cur = Interlocked.CompareExchange
 						(ref cellPaint, (CellPaintEventHandler)Delegate.Remove(prev, value), prev);
 				} while(cur != prev);
 			}
@@ -762,7 +762,7 @@ namespace weldeMex.KS
 				do
 				{
 					prev = cur;
-					cur = (RowCancelSizingEventHandler)Interlocked.CompareExchange
+					cur = Interlocked.CompareExchange
 						(ref preRowSize, (RowCancelSizingEventHandler)Delegate.Combine(prev, value), prev);
 				} while(cur != prev);
 			}
@@ -773,7 +773,7 @@ namespace weldeMex.KS
 				do
 				{
 					prev = cur;
-					cur = (RowCancelSizingEventHandler)Interlocked.CompareExchange
+					cur = Interlocked.CompareExchange
 						(ref preRowSize, (RowCancelSizingEventHandler)Delegate.Remove(prev, value), prev);
 				} while(cur != prev);
 			}
@@ -788,7 +788,7 @@ namespace weldeMex.KS
 				do
 				{
 					prev = cur;
-					cur = (RowEventHandler)Interlocked.CompareExchange
+					cur = Interlocked.CompareExchange
 						(ref postRowSize, (RowEventHandler)Delegate.Combine(prev, value), prev);
 				} while(cur != prev);
 			}
@@ -799,7 +799,7 @@ namespace weldeMex.KS
 				do
 				{
 					prev = cur;
-					cur = (RowEventHandler)Interlocked.CompareExchange
+					cur = Interlocked.CompareExchange
 						(ref postRowSize, (RowEventHandler)Delegate.Remove(prev, value), prev);
 				} while(cur != prev);
 			}
@@ -814,7 +814,7 @@ namespace weldeMex.KS
 				do
 				{
 					prev = cur;
-					cur = (EditedEventHandler)Interlocked.CompareExchange
+					cur = Interlocked.CompareExchange
 						(ref postEdit, (EditedEventHandler)Delegate.Combine(prev, value), prev);
 				} while(cur != prev);
 			}
@@ -825,7 +825,7 @@ namespace weldeMex.KS
 				do
 				{
 					prev = cur;
-					cur = (EditedEventHandler)Interlocked.CompareExchange
+					cur = Interlocked.CompareExchange
 						(ref postEdit, (EditedEventHandler)Delegate.Remove(prev, value), prev);
 				} while(cur != prev);
 			}
@@ -840,7 +840,7 @@ namespace weldeMex.KS
 				do
 				{
 					prev = cur;
-					cur = (PlusMinusDraw)Interlocked.CompareExchange
+					cur = Interlocked.CompareExchange
 						(ref plusMinusDraw, (PlusMinusDraw)Delegate.Combine(prev, value), prev);
 				} while(cur != prev);
 			}
@@ -851,7 +851,7 @@ namespace weldeMex.KS
 				do
 				{
 					prev = cur;
-					cur = (PlusMinusDraw)Interlocked.CompareExchange
+					cur = Interlocked.CompareExchange
 						(ref plusMinusDraw, (PlusMinusDraw)Delegate.Remove(prev, value), prev);
 				} while(cur != prev);
 			}
@@ -866,7 +866,7 @@ namespace weldeMex.KS
 				do
 				{
 					prev = cur;
-					cur = (PaintEventHandler)Interlocked.CompareExchange
+					cur = Interlocked.CompareExchange
 						(ref postPaint, (PaintEventHandler)Delegate.Combine(prev, value), prev);
 				} while(cur != prev);
 			}
@@ -877,7 +877,7 @@ namespace weldeMex.KS
 				do
 				{
 					prev = cur;
-					cur = (PaintEventHandler)Interlocked.CompareExchange
+					cur = Interlocked.CompareExchange
 						(ref postPaint, (PaintEventHandler)Delegate.Remove(prev, value), prev);
 				} while(cur != prev);
 			}

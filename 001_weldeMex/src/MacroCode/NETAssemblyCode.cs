@@ -33,7 +33,7 @@ namespace weldeMex.MacroCode
         /// .Net сборка
         /// </summary>
         public NETAssemblyCode()
-            : base(2) {
+            : base(KIND_NET_ASSEMBLY) {
             // Empty strings, not null, so Write never gets null and loadAssemblies skips unnamed
             // entries.
             AssemblyName = NamespaceName = ClassName = "";

@@ -40,8 +40,8 @@ namespace weldeMex.KS
 			enabled = true;
 		}
 		
-		private DataManGetChildrenEventHandler _getChildren;
-		private DataManChildInitEventHandler _ChildInit;
+		private DataManGetChildrenEventHandler getChildren;
+		private DataManChildInitEventHandler childInit;
 		private bool             enabled;
 		private int              tag;
 		private IContainer       components;
@@ -96,9 +96,9 @@ namespace weldeMex.KS
 				DataManGetChildrenEventHandler prevHandler;
 				do
 				{
-					handler = _getChildren;
+					handler = getChildren;
 					DataManGetChildrenEventHandler newHandler = (DataManGetChildrenEventHandler)System.Delegate.Combine(handler, value);
-					prevHandler = System.Threading.Interlocked.CompareExchange(ref _getChildren, newHandler, handler);
+					prevHandler = System.Threading.Interlocked.CompareExchange(ref getChildren, newHandler, handler);
 				} while (prevHandler != handler);
 			}
 			remove
@@ -107,9 +107,9 @@ namespace weldeMex.KS
 				DataManGetChildrenEventHandler prevHandler;
 				do
 				{
-					handler = _getChildren;
+					handler = getChildren;
 					DataManGetChildrenEventHandler newHandler = (DataManGetChildrenEventHandler)System.Delegate.Remove(handler, value);
-					prevHandler = System.Threading.Interlocked.CompareExchange(ref _getChildren, newHandler, handler);
+					prevHandler = System.Threading.Interlocked.CompareExchange(ref getChildren, newHandler, handler);
 				} while (prevHandler != handler);
 			}
 		}
@@ -126,9 +126,9 @@ namespace weldeMex.KS
 				DataManChildInitEventHandler prevHandler;
 				do
 				{
-					handler = _ChildInit;
+					handler = childInit;
 					DataManChildInitEventHandler newHandler = (DataManChildInitEventHandler)System.Delegate.Combine(handler, value);
-					prevHandler = System.Threading.Interlocked.CompareExchange(ref _ChildInit, newHandler, handler);
+					prevHandler = System.Threading.Interlocked.CompareExchange(ref childInit, newHandler, handler);
 				} while (prevHandler != handler);
 			}
 			remove
@@ -137,9 +137,9 @@ namespace weldeMex.KS
 				DataManChildInitEventHandler prevHandler;
 				do
 				{
-					handler = _ChildInit;
+					handler = childInit;
 					DataManChildInitEventHandler newHandler = (DataManChildInitEventHandler)System.Delegate.Remove(handler, value);
-					prevHandler = System.Threading.Interlocked.CompareExchange(ref _ChildInit, newHandler, handler);
+					prevHandler = System.Threading.Interlocked.CompareExchange(ref childInit, newHandler, handler);
 				} while (prevHandler != handler);
 			}
 		}
@@ -147,11 +147,11 @@ namespace weldeMex.KS
 		public virtual int GetNodeChildren(ksNode node) 
 		{
 			// Returns 0 children when disabled or when nothing is subscribed.
-			if (enabled == true && _getChildren != null) 
+			if (enabled == true && getChildren != null) 
 			{
-				DataManGetChildrenEventArgs hnd = new DataManGetChildrenEventArgs(node);
-				_getChildren(this, hnd);
-				return hnd.Count;
+				DataManGetChildrenEventArgs args = new DataManGetChildrenEventArgs(node);
+				getChildren(this, args);
+				return args.Count;
 			}
 			return 0;
 		}
@@ -162,11 +162,11 @@ namespace weldeMex.KS
 		/// </summary>
 		public virtual bool InitChild(ksNode child, object obj) 
 		{
-			if (child != null && _ChildInit != null) 
+			if (child != null && childInit != null) 
 			{
-				DataManChildInitEventArgs hnd = new DataManChildInitEventArgs(child, obj);
-				_ChildInit(this, hnd);
-				return hnd.Next;
+				DataManChildInitEventArgs args = new DataManChildInitEventArgs(child, obj);
+				childInit(this, args);
+				return args.Next;
 			}
 			return true;
 		}
@@ -287,12 +287,12 @@ namespace weldeMex.KS
 					// descriptor gets no constructor.
 					ConstructorInfo info = typeof(DataMen).GetConstructor(new Type[] { typeof(DataMan[]), typeof(string) });
 					DataMen fd = value as DataMen;
-					DataMan[] ObjData = new DataMan[fd.Count];
+					DataMan[] items = new DataMan[fd.Count];
 					for (int i=0; i<fd.Count; i++)
 					{
-						ObjData[i] = fd[i];
+						items[i] = fd[i];
 					}
-					return new InstanceDescriptor(info, new object[] { ObjData, fd.name });
+					return new InstanceDescriptor(info, new object[] { items, fd.name });
 				}
 				return base.ConvertTo(context, culture,value, destinationType);
 			}
@@ -353,12 +353,12 @@ namespace weldeMex.KS
 				{
 					ConstructorInfo info = typeof(DataMenSets).GetConstructor(new Type[] { typeof(DataMen[]) });
 					DataMenSets fd = value as DataMenSets;
-					DataMen[] ObjData = new DataMen[fd.Count];
+					DataMen[] items = new DataMen[fd.Count];
 					for (int i=0; i<fd.Count; i++)
 					{
-						ObjData[i] = fd[i];
+						items[i] = fd[i];
 					}
-					return new InstanceDescriptor(info, new  object[] { ObjData});
+					return new InstanceDescriptor(info, new  object[] { items});
 				}
 				return base.ConvertTo(context, culture,value, destinationType);
 			}

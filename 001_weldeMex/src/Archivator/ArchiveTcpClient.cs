@@ -14,13 +14,13 @@ namespace weldeMex.Archivator
         // ------------------------------------------------
 
         public bool dbExists() {
-            byte[] result = (byte[])doRequest(104, null); // dbExists
+            byte[] result = (byte[])doRequest((byte)RequestType.DBEXISTS, null); // dbExists
             // Anything other than a single byte 1, including no reply, counts as no database.
             return result != null && result.Length == 1 && result[0] == 1;
         }
 
         public weldeMex.Device.Item[] getCurrents() {
-            byte[] result = (byte[])doRequest(101, null); // getCurrents
+            byte[] result = (byte[])doRequest((byte)RequestType.CURRENTS, null); // getCurrents
             if (result != null)
                 return weldeMex.Device.Item.read(Zip.unzip(result));
             else
@@ -28,7 +28,7 @@ namespace weldeMex.Archivator
         }
 
         public Range[] getWorkSessions() {
-            byte[] result = (byte[])doRequest(102, null); // getWorkSessions
+            byte[] result = (byte[])doRequest((byte)RequestType.GET_SESSIONS, null); // getWorkSessions
             if (result != null)
                 return Range.fromBytes(result);
             else
@@ -42,7 +42,7 @@ namespace weldeMex.Archivator
                     // binary time.
                     writer.Write(table);
                     writer.Write(time.ToBinary());
-                    byte[] result = (byte[])doRequest(103, stream.ToArray()); // getTable
+                    byte[] result = (byte[])doRequest((byte)RequestType.READ_TABLE, stream.ToArray()); // getTable
                     if (result != null)
                         return weldeMex.Device.Item.read(Zip.unzip(result));
                     else
@@ -59,13 +59,13 @@ namespace weldeMex.Archivator
             // body.
             stream.WriteByte(request);
             switch (request) {
-                case 101: // getCurrents
-                case 102: // getWorkSessions
+                case (byte)RequestType.CURRENTS: // getCurrents
+                case (byte)RequestType.GET_SESSIONS: // getWorkSessions
                     return ksTcpClient.readBytes(stream);
-                case 103: // getTable
+                case (byte)RequestType.READ_TABLE: // getTable
                     ksTcpClient.writeBytes(stream, (byte[])obj);
                     return ksTcpClient.readBytes(stream);
-                case 104: // dbExists: the server answers one raw byte
+                case (byte)RequestType.DBEXISTS: // dbExists: the server answers one raw byte
                     return new byte[] { (byte)stream.ReadByte() };
                 default:
                     // Other codes are left to the base client.

@@ -272,11 +272,11 @@ namespace weldeMex.Archivator {
 
         private byte[] process(int request, byte[] bytes) {
             switch (request) {
-                case 101: // getCurrents
+                case (int)RequestType.CURRENTS: // getCurrents
                     return weldeMex.Device.Item.toBytes(_controller.getCurrents());
-                case 102: // getWorkSessions
+                case (int)RequestType.GET_SESSIONS: // getWorkSessions
                     return Range.toBytes(_controller.getWorkSessions());
-                case 103: // getTable
+                case (int)RequestType.READ_TABLE: // getTable
                     using (BinaryReader reader = new BinaryReader(new MemoryStream(bytes))) {
                         string table = reader.ReadString();
                         DateTime time = DateTime.FromBinary(reader.ReadInt64());
@@ -286,7 +286,7 @@ namespace weldeMex.Archivator {
                             return null;
                         return weldeMex.Device.Item.toBytes(_controller.getTable(table, time));
                     }
-                case 104: // dbExists
+                case (int)RequestType.DBEXISTS: // dbExists
                     return new byte[] { (byte)(_controller.dbExists() ? 1 : 0) };
                 default:
                     return null;
@@ -337,13 +337,13 @@ namespace weldeMex.Archivator {
             // First byte is the request code; -1 at end of stream falls into default and sends
             // nothing.
             switch (stream.ReadByte()) {
-                case 101: // getCurrents
+                case (int)RequestType.CURRENTS: // getCurrents
                     ksTcpClient.writeBytes(stream, weldeMex.Device.Item.toBytes(_controller.getCurrents()));
                     break;
-                case 102: // getWorkSessions
+                case (int)RequestType.GET_SESSIONS: // getWorkSessions
                     ksTcpClient.writeBytes(stream, Range.toBytes(_controller.getWorkSessions()));
                     break;
-                case 103: // getTable
+                case (int)RequestType.READ_TABLE: // getTable
                     byte[] bytes = ksTcpClient.readBytes(stream);
                     using (BinaryReader reader = new BinaryReader(new MemoryStream(bytes))) {
                         string table = reader.ReadString();
@@ -355,7 +355,7 @@ namespace weldeMex.Archivator {
                         ksTcpClient.writeBytes(stream, weldeMex.Device.Item.toBytes(_controller.getTable(table, time)));
                     }
                     break;
-                case 104: // dbExists
+                case (int)RequestType.DBEXISTS: // dbExists
                     stream.WriteByte((byte)(_controller.dbExists() ? 1 : 0));
                     break;
                 default:

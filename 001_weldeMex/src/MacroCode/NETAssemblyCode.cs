@@ -78,8 +78,7 @@ namespace weldeMex.MacroCode
 
         public override object Clone() {
             // Shallow copy: the clone shares the same loaded Code instance.
-            NETAssemblyCode code = (NETAssemblyCode)MemberwiseClone();
-            return code;
+            return MemberwiseClone();
         }
 
         public override bool IsEqual(Code code) {

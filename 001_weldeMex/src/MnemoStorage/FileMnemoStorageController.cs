@@ -38,8 +38,6 @@ namespace weldeMex.MnemoStorage
 
             data.time = File.GetLastWriteTime(file);
 
-            var bytes = File.ReadAllBytes(file);
-
             using (var fileStream = new MemoryStream(File.ReadAllBytes(file)))
             using (var fileReader = new BinaryReader(fileStream))
             {

@@ -281,8 +281,6 @@ namespace weldeMex.ProjectControl
 
 		private void radioButton2_Click(object sender, EventArgs e)
 		{
-			FaultRepairItems items = new FaultRepairItems();
-
 			if (!radioButton2.Checked) return;
 			_tree.BeginUpdate();
 			_tree.ExitNode();

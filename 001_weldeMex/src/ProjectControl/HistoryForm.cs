@@ -1590,7 +1590,6 @@ namespace weldeMex.ProjectControl
             }
             else if (weldeMexTree.IsRetranslator(node))
             {
-                RetranslatorData data = (RetranslatorData)node.Data;
                 // A retranslator's first two children are compared recursively as groups. Routes
                 // are then paired by IP and port, not by index.
                 checkChildrenComment(list, node.FirstChild, node2.FirstChild);

@@ -154,7 +154,6 @@ namespace weldeMex.ProjectStorage
             int historyID = appendHistory(time, user, comment);
             File.WriteAllBytes(getConfigFileName(historyID), config);
 
-            string dir = Path.Combine(_dir, SOFT_DIR);
             foreach (FileData file in files)
             {
                 string path = getFileName(file.id, SOFT_DIR);

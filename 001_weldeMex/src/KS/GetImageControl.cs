@@ -126,12 +126,12 @@ namespace weldeMex.KS
 
         private int getCol(int x)
         {
-            return (int)Math.Round((decimal)(x / iw));
+            return x / iw;
         }
 
         private int getRow(int y)
         {
-            return (int)(y / ih);
+            return y / ih;
         }
 
         private int getIndex(int x, int y)

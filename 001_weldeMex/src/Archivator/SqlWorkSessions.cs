@@ -62,7 +62,7 @@ namespace weldeMex.Archivator
             Range range = new Range(DateTime.MinValue, DateTime.MaxValue);
             foreach (Item item in list)
             {
-                if (item.id == 0)
+                if (item.id == ON)
                 {
                     range = new Range(DateTime.MaxValue, DateTime.MaxValue);
                     base.Add(range);
@@ -94,7 +94,7 @@ namespace weldeMex.Archivator
                 command.CommandText = "SELECT id FROM sessions WHERE ttime = (SELECT MAX(ttime) FROM sessions)";
                 object obj = command.ExecuteScalar();
                 if (obj == null || obj is DBNull)
-                    session = 1;
+                    session = OFF;
                 else
                     session = Convert.ToInt32(obj);
             }

@@ -25,7 +25,7 @@ namespace weldeMex.drasaVo {
 		/// Конструктор по умолчанию
 		/// </summary>
 		public Arc()
-			: base(5) {
+			: base(ENTITY_ARC) {
 
 		}
 

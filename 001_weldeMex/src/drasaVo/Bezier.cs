@@ -13,7 +13,7 @@ namespace weldeMex.drasaVo {
         /// Конструктор
         /// </summary>
         public Bezier()
-            : base(6) {
+            : base(ENTITY_BEZIER) {
 
         }
 
@@ -22,7 +22,7 @@ namespace weldeMex.drasaVo {
         /// </summary>
         /// <param name="points"></param>
         public Bezier(PointF[] points)
-            : base(6, points) {
+            : base(ENTITY_BEZIER, points) {
 
         }
 

@@ -12,7 +12,7 @@ namespace weldeMex.drasaVo
         public float Radius { get; set; }
 
         public Circle()
-            : base(4)
+            : base(ENTITY_CIRCLE)
         {
         }
 

@@ -9,12 +9,12 @@ namespace weldeMex.drasaVo
     public class Curve : Line
     {
         public Curve()
-            : base(7)
+            : base(ENTITY_CURVE)
         {
         }
 
         public Curve(PointF[] points, bool closed)
-            : base(7, points, closed)
+            : base(ENTITY_CURVE, points, closed)
         {
         }
 

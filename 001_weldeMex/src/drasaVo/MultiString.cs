@@ -30,7 +30,7 @@ namespace weldeMex.drasaVo
         private SizeF _size = SizeF.Empty;
 
         public MultiString()
-            : base(38)
+            : base(ENTITY_TEXT)
         {
         }
 

@@ -169,7 +169,7 @@ namespace weldeMex.drasaVo {
 		/// Конструктор по умолчанию
 		/// </summary>
 		public ParameterizedBlock()
-			: base(40) {
+			: base(ENTITY_PARAMETERIZED_BLOCK) {
 
 		}
 		/// <summary>
@@ -177,7 +177,7 @@ namespace weldeMex.drasaVo {
 		/// </summary>
 		/// <param name="specification">Спецификация</param>
 		public ParameterizedBlock(ParameterizedBlockSpecification specification, Draft draft)
-			: base(40) {
+			: base(ENTITY_PARAMETERIZED_BLOCK) {
 			// инициализация
 			Init(specification, draft);
 		}

@@ -9,7 +9,7 @@ namespace weldeMex.drasaVo
     public class Pie : Arc
     {
         public Pie()
-            : base(8)
+            : base(ENTITY_PIE)
         {
         }
 

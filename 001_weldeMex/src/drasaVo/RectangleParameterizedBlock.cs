@@ -47,7 +47,7 @@ namespace weldeMex.drasaVo {
         /// Конструктор по умолчанию
         /// </summary>
         public RectangleParameterizedBlock()
-            : base(41) {
+            : base(ENTITY_RECTANGLE_PARAMETERIZED_BLOCK) {
         }
 
         /// <summary>
@@ -55,7 +55,7 @@ namespace weldeMex.drasaVo {
         /// </summary>
         /// <param name="specification">Спецификация</param>
         public RectangleParameterizedBlock(ParameterizedBlockSpecification specification, Draft draft)
-            : base(41, specification, draft) {
+            : base(ENTITY_RECTANGLE_PARAMETERIZED_BLOCK, specification, draft) {
             // размер
             Size = specification.DefaultSize;
         }

@@ -63,10 +63,10 @@ namespace weldeMex
             }
 
             /// <summary>
-            /// 9 is the entity type code passed to the base class for plain strings.
+            /// Plain strings pass ENTITY_STRING as their entity type code to the base class.
             /// </summary>
             public StringEntity()
-                : base(9)
+                : base(ENTITY_STRING)
             {
             }
 

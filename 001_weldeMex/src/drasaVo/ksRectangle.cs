@@ -14,7 +14,7 @@ namespace weldeMex.drasaVo
         public float Radius { get; set; }
 
         public ksRectangle()
-            : base(2)
+            : base(ENTITY_RECTANGLE)
         {
         }
 

@@ -13,7 +13,7 @@ namespace weldeMex.KS
     {
         private IContainer components;
         private ImageList imageList;
-        private int c, r, iw, ih;
+        private int columns, rows, cellWidth, cellHeight;
         private ksNode node;
         private bool state;
         private int source_selected;
@@ -65,42 +65,42 @@ namespace weldeMex.KS
             SetStyle(ControlStyles.Selectable, true);
             imageList = images;
 
-            // c - количество колонок
-            c = imageList.Images.Count;
+            // количество колонок
+            columns = imageList.Images.Count;
             // Fewer than six images stay on one row. Ten images give round(sqrt(10)) = 3 columns
             // and 4 rows. Thirty give 5 columns and 6 rows.
-            if (c >= 6)
+            if (columns >= 6)
             {
-                c = (int)Math.Round(Math.Sqrt(c));
-                if (c < 3)
-                    c = 3;
+                columns = (int)Math.Round(Math.Sqrt(columns));
+                if (columns < 3)
+                    columns = 3;
             }
-            r = imageList.Images.Count / c;
-            if (imageList.Images.Count % c > 0) r++;
+            rows = imageList.Images.Count / columns;
+            if (imageList.Images.Count % columns > 0) rows++;
 
             // Each cell pads its image by 4 px. For 16x16 images and 3 columns that is 20 px cells
             // and a width of 63.
-            iw = imageList.ImageSize.Width + 4;
-            ih = imageList.ImageSize.Height + 4;
+            cellWidth = imageList.ImageSize.Width + 4;
+            cellHeight = imageList.ImageSize.Height + 4;
 
-            Width = c * iw + 3;
-            Height = r * ih + 3;
+            Width = columns * cellWidth + 3;
+            Height = rows * cellHeight + 3;
 
             // The grid is rendered once into bmp, and Paint only copies it.
             bmp = new Bitmap(Width, Height);
             Graphics g = Graphics.FromImage(bmp);
             int y = 2;
-            for (int row = 0; row < r; row++)
+            for (int row = 0; row < rows; row++)
             {
                 int x = 2;
-                for (int col = 0; col < c; col++)
+                for (int col = 0; col < columns; col++)
                 {
-                    int index = row * c + col;
+                    int index = row * columns + col;
                     if (index < imageList.Images.Count)
                         g.DrawImage(imageList.Images[index], new Point(x, y));
-                    x += iw;
+                    x += cellWidth;
                 }
-                y += ih;
+                y += cellHeight;
             }
         }
 
@@ -126,17 +126,17 @@ namespace weldeMex.KS
 
         private int getCol(int x)
         {
-            return x / iw;
+            return x / cellWidth;
         }
 
         private int getRow(int y)
         {
-            return y / ih;
+            return y / cellHeight;
         }
 
         private int getIndex(int x, int y)
         {
-            int index = getRow(y) * c + getCol(x);
+            int index = getRow(y) * columns + getCol(x);
             if (index >= imageList.Images.Count)
                 index = -1;
             return index;
@@ -144,8 +144,8 @@ namespace weldeMex.KS
 
         private Rectangle getRect(int index)
         {
-            int col = index % c, row = index / c;
-            return new Rectangle(col * iw, row * ih, iw, ih);
+            int col = index % columns, row = index / columns;
+            return new Rectangle(col * cellWidth, row * cellHeight, cellWidth, cellHeight);
         }
 
         /// <summary>
@@ -219,10 +219,10 @@ namespace weldeMex.KS
                     close();
                     break;
                 case Keys.Up:
-                    setFocus(selected - c);
+                    setFocus(selected - columns);
                     break;
                 case Keys.Down:
-                    setFocus(selected + c);
+                    setFocus(selected + columns);
                     break;
                 case Keys.Right:
                     setFocus(selected + 1);

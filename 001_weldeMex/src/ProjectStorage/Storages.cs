@@ -308,10 +308,10 @@ namespace weldeMex.ProjectStorage
             {
                 case ArchiveFormat.Sql:
                 {
-                    var studio = new SqlProjectStorage( data );
-                    storage = studio;
-                    setLogEvents( studio, true );
-                    studio.Connect();
+                    var sqlStorage = new SqlProjectStorage( data );
+                    storage = sqlStorage;
+                    setLogEvents( sqlStorage, true );
+                    sqlStorage.Connect();
                     break;
                 }
                 default:
@@ -472,12 +472,12 @@ namespace weldeMex.ProjectStorage
                     if ( !this[n].active )
                         continue;
 
-                    var studio = getStorage( n );
+                    var storage = getStorage( n );
 
                     // Creates the database on the first save to a storage that does not have one
                     // yet.
-                    if ( !studio.dbExists() )
-                        studio.createDB();
+                    if ( !storage.dbExists() )
+                        storage.createDB();
 
                     addLog( string.Format( "{0}: {1}...", this[n].name, _logLines[mode + 10] ) );
 
@@ -485,20 +485,20 @@ namespace weldeMex.ProjectStorage
                     {
                         case 1:
                             var sci = (SaveConfigInfo)obj;
-                            studio.saveConfig( sci.time, sci.user, sci.comment, sci.config, sci.files, sci.hosts );
+                            storage.saveConfig( sci.time, sci.user, sci.comment, sci.config, sci.files, sci.hosts );
                             break;
                         case 2:
                             var shi = (SaveHostInfo)obj;
-                            studio.saveHost( shi.id, shi.host, shi.time, shi.bytes );
+                            storage.saveHost( shi.id, shi.host, shi.time, shi.bytes );
                             break;
                         case 3:
-                            studio.saveFaultRepair( (FaultRepairItems)obj );
+                            storage.saveFaultRepair( (FaultRepairItems)obj );
                             break;
                         case 4:
-                            studio.trimHistory( (Int32)obj );
+                            storage.trimHistory( (Int32)obj );
                             break;
                         case 5:
-                            studio.deleteHistory( (Int32)obj );
+                            storage.deleteHistory( (Int32)obj );
                             break;
                     }
 
@@ -541,16 +541,16 @@ namespace weldeMex.ProjectStorage
 
         void onSqlCreateConnection( object sender, EventArgs e )
         {
-            var studio = sender as SqlProjectStorage;
+            var storage = sender as SqlProjectStorage;
 
-            addLog( string.Format( "{0}: Соединение с SQL-сервером.", studio.name ) );
+            addLog( string.Format( "{0}: Соединение с SQL-сервером.", storage.name ) );
         }
 
         void onSqlCloseConnection( object sender, EventArgs e )
         {
-            var studio = sender as SqlProjectStorage;
+            var storage = sender as SqlProjectStorage;
 
-            addLog( string.Format( "{0}: Ликвидировано соединение с SQL-сервером.", studio.name ) );
+            addLog( string.Format( "{0}: Ликвидировано соединение с SQL-сервером.", storage.name ) );
         }
 
         void onSqlCreateConnectionError( object sender, ErrorEventArgs e )
@@ -580,30 +580,30 @@ namespace weldeMex.ProjectStorage
 
         void OnTcpCreate( object sender, EventArgs e )
         {
-            var studio = sender as ProjectStorageTcpClient;
+            var storage = sender as ProjectStorageTcpClient;
 
-            addLog( string.Format( "{0}: Создан клиент приема данных (TCP).", studio._name ) );
+            addLog( string.Format( "{0}: Создан клиент приема данных (TCP).", storage._name ) );
         }
 
         void OnTcpConnect( object sender, EventArgs e )
         {
-            var studio = sender as ProjectStorageTcpClient;
+            var storage = sender as ProjectStorageTcpClient;
 
-            addLog( string.Format( "{0}: Подключение к серверу (TCP).", studio._name ) );
+            addLog( string.Format( "{0}: Подключение к серверу (TCP).", storage._name ) );
         }
 
         void OnTcpConnectError( object sender, EventArgs e )
         {
-            var studio = sender as ProjectStorageTcpClient;
+            var storage = sender as ProjectStorageTcpClient;
 
-            addLog( string.Format( "{0}: Ошибка при подключении к серверу (TCP).", studio._name ) );
+            addLog( string.Format( "{0}: Ошибка при подключении к серверу (TCP).", storage._name ) );
         }
 
         void OnTcpClose( object sender, EventArgs e )
         {
-            var studio = sender as ProjectStorageTcpClient;
+            var storage = sender as ProjectStorageTcpClient;
 
-            addLog( string.Format( "{0}: Ликвидирован клиент приема данных (TCP).", studio._name ) );
+            addLog( string.Format( "{0}: Ликвидирован клиент приема данных (TCP).", storage._name ) );
         }
 
         #endregion

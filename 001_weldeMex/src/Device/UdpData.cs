@@ -166,7 +166,7 @@ namespace weldeMex.Device
 
      public void StoreValue(byte deviceID, ushort itemID, object value, ushort quality, DateTime time)
      {
-       OpcDevice device = (OpcDevice)getDevice(deviceID, 0x05);
+       OpcDevice device = (OpcDevice)getDevice(deviceID, OpcDevice.PACKET_TYPE_OPC);
        device.SetValue(itemID, value);
        device.SetQuality(itemID, quality);
        device.SetTime(itemID, time);

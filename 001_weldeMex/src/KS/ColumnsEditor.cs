@@ -81,7 +81,7 @@ namespace weldeMex.KS
       this.OK.TabIndex = 1;
       this.OK.Text = "OK";
       this.OK.UseVisualStyleBackColor = true;
-      this.OK.Click += new EventHandler(this.button1_Click);
+      this.OK.Click += new EventHandler(this.OK_Click);
       //
       // Cancel
       //
@@ -307,7 +307,7 @@ namespace weldeMex.KS
         knownColors.DropDownItems.Add(item);
       }
 
-      tree.KeyDown += new KeyEventHandler(button1_KeyDown);
+      tree.KeyDown += new KeyEventHandler(tree_KeyDown);
       grid.PostRowSize += new RowEventHandler(grid_PostRowSize);
       grid.MouseDown += new MouseEventHandler(grid_MouseDown);
       grid.CancelEdit += new EventHandler(grid_CancelEdit);
@@ -693,13 +693,13 @@ namespace weldeMex.KS
     /// Writes visibility back into the columns when OK is pressed; BeginUpdate here has no matching
     /// EndUpdate in this method.
     /// </summary>
-    void button1_Click(object sender, EventArgs e)
+    void OK_Click(object sender, EventArgs e)
     {
       grid.BeginUpdate();
       setVisible(grid.columns);
     }
 
-    void button1_KeyDown(object sender, KeyEventArgs e)
+    void tree_KeyDown(object sender, KeyEventArgs e)
     {
       if(e.KeyCode == Keys.Escape)
       {

@@ -238,7 +238,7 @@ namespace weldeMex.Device
 			byte[] buffer = this._buffer;
 			this._buffer = null;
 			this._tree.BeginUpdate();
-			KS.ksNode ksNode = this._tree.Add(null, 0, DateTime.Now.ToLongTimeString(), 6);
+			KS.ksNode packetNode = this._tree.Add(null, 0, DateTime.Now.ToLongTimeString(), 6);
 			try
 			{
 				using (MemoryStream memoryStream = new MemoryStream(buffer))
@@ -247,15 +247,15 @@ namespace weldeMex.Device
 					{
 						// The header byte is discarded.
 						binaryReader.ReadByte();
-						ksNode.ID = (int)binaryReader.ReadByte();
-						ushort num = binaryReader.ReadUInt16();
-						while (num > 0)
+						packetNode.ID = (int)binaryReader.ReadByte();
+						ushort tagCount = binaryReader.ReadUInt16();
+						while (tagCount > 0)
 						{
-							ushort num2 = binaryReader.ReadUInt16();
-							byte typeIndex = OpcDevice.GetTypeIndex(num2);
-							KS.ksNode ksNode2 = this._tree.Add(ksNode, 1, num2.ToString(), this.getImageIndex((int)typeIndex));
-							Item item = new Item((byte)ksNode.ID, num2, "", 0, DateTime.MinValue);
-							ksNode2.Data = item;
+							ushort id = binaryReader.ReadUInt16();
+							byte typeIndex = OpcDevice.GetTypeIndex(id);
+							KS.ksNode tagNode = this._tree.Add(packetNode, 1, id.ToString(), this.getImageIndex((int)typeIndex));
+							Item item = new Item((byte)packetNode.ID, id, "", 0, DateTime.MinValue);
+							tagNode.Data = item;
 							item.measure.value = OpcDevice.readValue(binaryReader, typeIndex);
 							item.measure.quality = binaryReader.ReadUInt16();
 							long dateTime = binaryReader.ReadInt64();
@@ -268,10 +268,10 @@ namespace weldeMex.Device
 							{
 								// An invalid timestamp is kept as DateTime.MinValue and the tag is
 								// marked with icon 12.
-								ksNode2.ImageIndex = 12;
+								tagNode.ImageIndex = 12;
 							}
 							item.measure.time = time;
-							num -= 1;
+							tagCount -= 1;
 						}
 					}
 				}
@@ -280,14 +280,14 @@ namespace weldeMex.Device
 			{
 				// A truncated or malformed packet marks the packet node with icon 8. Tags parsed
 				// before the failure stay in the tree.
-				ksNode.ImageIndex = 8;
+				packetNode.ImageIndex = 8;
 			}
 			finally
 			{
 				// Runs even when parsing fails, so every node keeps its raw packet and EndUpdate
 				// always balances BeginUpdate.
 				byte[] data = Zip.zip(buffer);
-				ksNode.Data = data;
+				packetNode.Data = data;
 				this._tree.EndUpdate();
 			}
 		}

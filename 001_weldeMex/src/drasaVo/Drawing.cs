@@ -18,7 +18,7 @@ namespace weldeMex.drasaVo
     /// Конструктор PropertyWrapMode.
     /// </summary>
     public PropertyWrapMode()
-      : base(25)
+      : base(Property.TYPE_WRAPMODE)
     {
       Value = WrapMode.Tile;
     }
@@ -93,7 +93,7 @@ namespace weldeMex.drasaVo
     /// Конструктор PropertyInt64.
     /// </summary>
     public PropertyInt64()
-      : base(9)
+      : base(Property.TYPE_INT64)
     {
       // The full Int64 range is the default, so Parse rejects only text that is not a number until
       // limits are set.
@@ -239,7 +239,7 @@ namespace weldeMex.drasaVo
     /// Конструктор PropertyEnum.
     /// </summary>
     public PropertyEnum()
-      : base(18)
+      : base(Property.TYPE_ENUM)
     {
     }
 

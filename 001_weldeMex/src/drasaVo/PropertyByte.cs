@@ -17,7 +17,7 @@ namespace weldeMex.drasaVo
         /// Base id 2 is passed to Property; the allowed range defaults to the full byte range.
         /// </summary>
         public PropertyByte()
-            : base(2)
+            : base(Property.TYPE_BYTE)
         {
             Min = 0;
             Max = 255;

@@ -7,7 +7,7 @@ namespace weldeMex.drasaVo
 		public char Value { get; set; }
 
 		public PropertyChar()
-			: base(13)
+			: base(Property.TYPE_CHAR)
 		{
 			// Nothing to do
 		}

@@ -14,7 +14,7 @@ namespace weldeMex.drasaVo
 		public object Value { get; set; }
 		private int _subtype;
 
-		public PropertyClass(int subtype) : base(19)
+		public PropertyClass(int subtype) : base(Property.TYPE_CLASS)
 		{
 			_subtype = subtype;
 		}

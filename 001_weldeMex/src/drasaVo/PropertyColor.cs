@@ -20,7 +20,7 @@ namespace weldeMex.drasaVo {
         /// Конструктор по умолчанию
         /// </summary>
         public PropertyColor()
-            : base(15) {
+            : base(Property.TYPE_COLOR) {
         }
 
         #endregion

@@ -16,7 +16,7 @@ namespace weldeMex.drasaVo
 
 		#region Конструктор
 
-		public PropertyDouble() : base (12)
+		public PropertyDouble() : base (Property.TYPE_DOUBLE)
 			{
 			// The default bounds span the whole double range.
 			Min = double.MinValue;

@@ -16,7 +16,7 @@ namespace weldeMex.drasaVo
         /// <summary>
         /// Initializes a new instance of the <see cref="PropertyHatchStyle"/>.
         /// </summary>
-        public PropertyHatchStyle() : base(24) 
+        public PropertyHatchStyle() : base(Property.TYPE_HATCHSTYLE) 
         {
             Value = HatchStyle.BackwardDiagonal;
         }

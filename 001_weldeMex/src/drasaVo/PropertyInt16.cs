@@ -12,7 +12,7 @@ namespace weldeMex.drasaVo
         public short Min { get; set; }
         public short Max { get; set; }
 
-        public PropertyInt16() : base(7)
+        public PropertyInt16() : base(Property.TYPE_INT16)
         {
             Min = short.MinValue;
             Max = short.MaxValue;

@@ -14,7 +14,7 @@ namespace weldeMex.drasaVo
         /// <summary>
         /// Initializes a new instance of the <see cref="PropertyPoint"/>.
         /// </summary>
-        public PropertyPoint() : base(20) 
+        public PropertyPoint() : base(Property.TYPE_POINT) 
         {
             X = new PropertySingle();
             Y = new PropertySingle();

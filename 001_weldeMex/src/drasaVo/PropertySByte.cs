@@ -12,7 +12,7 @@ namespace weldeMex.drasaVo
         public sbyte Min { get; set; }
         public sbyte Max { get; set; }
 
-        public PropertySByte() : base(3)
+        public PropertySByte() : base(Property.TYPE_SBYTE)
         {
             Min = sbyte.MinValue;
             Max = sbyte.MaxValue;

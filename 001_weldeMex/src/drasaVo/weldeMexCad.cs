@@ -99,7 +99,7 @@ namespace weldeMex.drasaVo
         public float[] DashPattern { get; set; }
 
         public PropertyDashStyle()
-            : base(23)
+            : base(Property.TYPE_DASHSTYLE)
         { Value = DashStyle.Solid; }
 
         public override void Write(BinaryWriter writer)

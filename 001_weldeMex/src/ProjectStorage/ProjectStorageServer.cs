@@ -144,8 +144,8 @@ namespace weldeMex.ProjectStorage
                 using (BinaryReader reader = new BinaryReader(stream))
                 {
                     DateTime time = DateTime.FromBinary(reader.ReadInt64());
-                    string caption = reader.ReadString();
-                    string text = reader.ReadString();
+                    string user = reader.ReadString();
+                    string comment = reader.ReadString();
                     byte[] config = reader.ReadBytes(reader.ReadInt32());
 
                     FileData[] files = new FileData[reader.ReadInt32()];
@@ -162,7 +162,7 @@ namespace weldeMex.ProjectStorage
                         computerDatas[i].config = reader.ReadBytes(reader.ReadInt32());
                     }
 
-                    _controller.saveConfig(time, caption, text, config, files, computerDatas);
+                    _controller.saveConfig(time, user, comment, config, files, computerDatas);
                 }
             }
         }
@@ -174,11 +174,11 @@ namespace weldeMex.ProjectStorage
                 using (BinaryReader reader = new BinaryReader(stream))
                 {
                     int id = reader.ReadInt32();
-                    string user = reader.ReadString();
+                    string host = reader.ReadString();
                     DateTime time = DateTime.FromBinary(reader.ReadInt64());
-                    byte[] config_bytes = reader.ReadBytes(reader.ReadInt32());
+                    byte[] config = reader.ReadBytes(reader.ReadInt32());
 
-                    _controller.saveHost(id, user, time, config_bytes);
+                    _controller.saveHost(id, host, time, config);
                 }
             }
         }

@@ -227,11 +227,11 @@ namespace weldeMex.KS
             tree.RowClickFocus = true;
             tree.defaultStyle.Images = imageList1;
             tree.defaultStyle.PlusMinusSize = 12;
-            tree.PreChange += new NodeCancelEventHandler(ksTree1_PreChange);
-            tree.PlusMinusDraw += new NodePlusMunusDrawEventHandler(ksTree1_PlusMinusDraw);
-            tree.PostChange += new NodeEventHandler(ksTree1_PostChange);
-            tree.NodeDblClick += new NodeMouseEventHandler(ksTree1_NodeDblClick);
-            tree.KeyDown += new System.Windows.Forms.KeyEventHandler(ksTree1_KeyDown);
+            tree.PreChange += new NodeCancelEventHandler(tree_PreChange);
+            tree.PlusMinusDraw += new NodePlusMunusDrawEventHandler(tree_PlusMinusDraw);
+            tree.PostChange += new NodeEventHandler(tree_PostChange);
+            tree.NodeDblClick += new NodeMouseEventHandler(tree_NodeDblClick);
+            tree.KeyDown += new System.Windows.Forms.KeyEventHandler(tree_KeyDown);
         }
 
         /// <summary>
@@ -256,7 +256,7 @@ namespace weldeMex.KS
                     }
                     tree.EndUpdate();
                 }
-                ksTree1_PostChange(null, new NodeEventArgs(tree.focusedNode));
+                tree_PostChange(null, new NodeEventArgs(tree.focusedNode));
             }
         }
 
@@ -343,7 +343,7 @@ namespace weldeMex.KS
             }
         }
 
-        private void ksTree1_PlusMinusDraw(object sender, NodePlusMinusDrawEventArgs e)
+        private void tree_PlusMinusDraw(object sender, NodePlusMinusDrawEventArgs e)
         {
             e.Graphics.DrawImage(e.Node.Expanded ? Images.minus : Images.plus, new System.Drawing.Point(e.PlusMinusRect.X + 2, e.PlusMinusRect.Y + 2));
             e.DoDefaultDraw = false;
@@ -400,7 +400,7 @@ namespace weldeMex.KS
         /// Add and edit apply only to set nodes, and only when DataMen were supplied. Up and down
         /// are bounded by the sibling position.
         /// </summary>
-        private void ksTree1_PostChange(object sender, NodeEventArgs e)
+        private void tree_PostChange(object sender, NodeEventArgs e)
         {
             addDm.Enabled = (list != null && list.Count > 0 && e.Node != null && e.Node._getLevel() == 0);
             editButton.Enabled = addDm.Enabled;
@@ -413,7 +413,7 @@ namespace weldeMex.KS
                 e.Node._setImageIndex(2);
         }
 
-        private void ksTree1_NodeDblClick(object sender, NodeMouseEventArgs e)
+        private void tree_NodeDblClick(object sender, NodeMouseEventArgs e)
         {
             if (e.Node._getLevel() == 0)
                 e.Node._doEdit();
@@ -422,7 +422,7 @@ namespace weldeMex.KS
         /// <summary>
         /// Setting DialogResult on a modal form closes it.
         /// </summary>
-        private void ksTree1_KeyDown(object sender, KeyEventArgs e)
+        private void tree_KeyDown(object sender, KeyEventArgs e)
         {
             switch (e.KeyCode)
             {
@@ -444,7 +444,7 @@ namespace weldeMex.KS
             if (e.KeyCode == System.Windows.Forms.Keys.Escape) DialogResult = System.Windows.Forms.DialogResult.Cancel;
         }
 
-        private void ksTree1_PreChange(object sender, NodeCancelEventArgs e)
+        private void tree_PreChange(object sender, NodeCancelEventArgs e)
         {
             ksNode n = tree.focusedNode;
             if (n != null && n._getLevel() == 1)

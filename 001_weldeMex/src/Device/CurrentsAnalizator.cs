@@ -143,8 +143,7 @@ namespace weldeMex.Device
         /// </summary>
         private int getImageIndex(int tagType)
         {
-            int num = tagType;
-            switch (num)
+            switch (tagType)
             {
                 case 0:
                     return 2;

@@ -247,13 +247,13 @@ namespace weldeMex.Device
 					{
 						// The header byte is discarded.
 						binaryReader.ReadByte();
-						packetNode.ID = (int)binaryReader.ReadByte();
+						packetNode.ID = binaryReader.ReadByte();
 						ushort tagCount = binaryReader.ReadUInt16();
 						while (tagCount > 0)
 						{
 							ushort id = binaryReader.ReadUInt16();
 							byte typeIndex = OpcDevice.GetTypeIndex(id);
-							KS.ksNode tagNode = this._tree.Add(packetNode, 1, id.ToString(), this.getImageIndex((int)typeIndex));
+							KS.ksNode tagNode = this._tree.Add(packetNode, 1, id.ToString(), this.getImageIndex(typeIndex));
 							Item item = new Item((byte)packetNode.ID, id, "", 0, DateTime.MinValue);
 							tagNode.Data = item;
 							item.measure.value = OpcDevice.readValue(binaryReader, typeIndex);
@@ -286,8 +286,7 @@ namespace weldeMex.Device
 			{
 				// Runs even when parsing fails, so every node keeps its raw packet and EndUpdate
 				// always balances BeginUpdate.
-				byte[] data = Zip.zip(buffer);
-				packetNode.Data = data;
+				packetNode.Data = Zip.zip(buffer);
 				this._tree.EndUpdate();
 			}
 		}

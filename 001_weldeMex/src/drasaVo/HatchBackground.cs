@@ -13,7 +13,7 @@ namespace weldeMex.drasaVo
 
         protected internal override int ID
         {
-            get { return 2; }
+            get { return BACKGROUND_HATCH; }
         }
         public Color ForeColor { get; set; }
         public Color BackColor { get; set; }

@@ -10,7 +10,7 @@ namespace weldeMex.drasaVo
 		/// <summary>
 		/// A non-zero fill code, since 0 means "no fill" in entity files.
 		/// </summary>
-		protected internal override int ID{get{return 1;}}
+		protected internal override int ID{get{return BACKGROUND_SOLID;}}
 		public Color Color { get; set; }
 
 		#endregion

@@ -17,7 +17,7 @@ namespace weldeMex.drasaVo
     /// </summary>
     protected internal override Int32 ID
     {
-      get { return 6; }
+      get { return BACKGROUND_WINDOW; }
     }
 
     public override bool IsEqual(Background background)

@@ -553,7 +553,7 @@ namespace weldeMex.drasaVo
         private int _textureIndex;
         private float _angle;
 
-        protected internal override int ID { get { return 3; } }
+        protected internal override int ID { get { return BACKGROUND_TEXTURE; } }
 
         #region Properties
 

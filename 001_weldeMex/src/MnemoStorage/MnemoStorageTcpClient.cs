@@ -18,14 +18,14 @@ namespace weldeMex.MnemoStorage
         {
             // doRequest returns null on any network failure. checkError passes null, so the caller
             // receives null.
-            byte[] structure = (byte[])doRequest(51, historyID);
+            byte[] structure = (byte[])doRequest((byte)StorageRequest.GetObject, historyID);
             checkError(structure);
             return structure;
         }
 
         public void getDraft(MnemoStorageDraftData data)
         {
-            byte[] bytes = (byte[])doRequest(52, data.id);
+            byte[] bytes = (byte[])doRequest((byte)StorageRequest.GetData, data.id);
             checkError(bytes);
             // An empty reply leaves the draft fields unchanged.
             if (bytes.Length > 0)
@@ -49,7 +49,7 @@ namespace weldeMex.MnemoStorage
         {
             // On a network failure doRequest yields null, and this unboxing cast throws instead of
             // returning.
-            int id = (int)doRequest(53, null);
+            int id = (int)doRequest((byte)StorageRequest.GetFreeDataID, null);
             if (id == Int32.MinValue)
             {
                 throw new Exception();
@@ -62,7 +62,7 @@ namespace weldeMex.MnemoStorage
 
         public HistoryData getHistory()
         {
-            byte[] bytes = (byte[])doRequest(54, null);
+            byte[] bytes = (byte[])doRequest((byte)StorageRequest.GetObjects, null);
             checkError(bytes);
             // Empty history and structure arrays are the result when the server sends nothing.
             HistoryData data = new HistoryData() { history = new HistoryItem[0], structure = new StructureItem[0] };
@@ -115,7 +115,7 @@ namespace weldeMex.MnemoStorage
                     }
                     // The packet is sent while the writer is still open. ToArray copies whatever
                     // has been written so far.
-                    int confirm = (int)doRequest(55, stream.ToArray());
+                    int confirm = (int)doRequest((byte)StorageRequest.SaveStructure, stream.ToArray());
                     if (confirm != 1)
                     {
                         throw new Exception();
@@ -142,7 +142,7 @@ namespace weldeMex.MnemoStorage
                     {
                         writer.Write(id);
                     }
-                    int confirm = (int)doRequest(56, stream.ToArray());
+                    int confirm = (int)doRequest((byte)StorageRequest.TrimHistory, stream.ToArray());
                     if (confirm != 1)
                     {
                         throw new Exception();
@@ -153,7 +153,7 @@ namespace weldeMex.MnemoStorage
 
         public void dropDB()
         {
-            int confirm = (int)doRequest(57, null);
+            int confirm = (int)doRequest((byte)StorageRequest.DropDB, null);
             if (confirm != 1)
             {
                 throw new Exception();
@@ -162,13 +162,13 @@ namespace weldeMex.MnemoStorage
 
         public bool dbExists()
         {
-            int confirm = (int)doRequest(58, null);
+            int confirm = (int)doRequest((byte)StorageRequest.DBExists, null);
             return (confirm == 1);
         }
 
         public void createDB()
         {
-            int confirm = (int)doRequest(59, null);
+            int confirm = (int)doRequest((byte)StorageRequest.CreateDB, null);
             if (confirm != 1)
             {
                 throw new Exception();
@@ -177,7 +177,7 @@ namespace weldeMex.MnemoStorage
 
         public bool ping()
         {
-            int confirm = (int)doRequest(60, null);
+            int confirm = (int)doRequest((byte)StorageRequest.GetConnectionIndent, null);
             return (confirm == 1);
         }
 
@@ -190,28 +190,28 @@ namespace weldeMex.MnemoStorage
             stream.WriteByte(request);
             switch (request)
             {
-                case 51:
-                case 52:
+                case (byte)StorageRequest.GetObject:
+                case (byte)StorageRequest.GetData:
                     ksTcpClient.writeInt(stream, (int)obj);
                     return ksTcpClient.readBytes(stream);
 
-                case 53:
+                case (byte)StorageRequest.GetFreeDataID:
                     return ksTcpClient.readInt(stream);
 
-                case 54:
+                case (byte)StorageRequest.GetObjects:
                     return ksTcpClient.readBytes(stream);
 
-                case 55:
-                case 56:
+                case (byte)StorageRequest.SaveStructure:
+                case (byte)StorageRequest.TrimHistory:
                     ksTcpClient.writeBytes(stream, (byte[])obj);
                     // The reply is a single byte returned as int, so callers compare it with 1.
                     // ReadByte gives -1 at end of stream.
                     return stream.ReadByte();
 
-                case 57:
-                case 58:
-                case 59:
-                case 60:
+                case (byte)StorageRequest.DropDB:
+                case (byte)StorageRequest.DBExists:
+                case (byte)StorageRequest.CreateDB:
+                case (byte)StorageRequest.GetConnectionIndent:
                     return stream.ReadByte();
             }
             return base.process(request, obj, stream);

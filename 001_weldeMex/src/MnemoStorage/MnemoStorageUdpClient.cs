@@ -25,12 +25,12 @@ namespace weldeMex.MnemoStorage
 
         public byte[] getStructure(Int32 historyID)
         {
-            return checkResult( createRequest( 51, packID(historyID)));
+            return checkResult( createRequest( (byte)StorageRequest.GetObject, packID(historyID)));
         }
 
         public void getDraft(MnemoStorageDraftData data)
         {
-            byte[] bytes = createRequest(52, packID(data.id));
+            byte[] bytes = createRequest((byte)StorageRequest.GetData, packID(data.id));
             if (bytes.Length > 0)
             {
                 using (MemoryStream ms = new MemoryStream(bytes))
@@ -46,12 +46,12 @@ namespace weldeMex.MnemoStorage
 
         public Int32 getFreeDraftID()
         {
-            return getIntResult(createRequest(53, new byte[0]));
+            return getIntResult(createRequest((byte)StorageRequest.GetFreeDataID, new byte[0]));
         }
 
         public HistoryData getHistory()
         {
-            byte[] bytes = createRequest(54, new byte[0]);
+            byte[] bytes = createRequest((byte)StorageRequest.GetObjects, new byte[0]);
             HistoryData data = new HistoryData() { history = new HistoryItem[0], structure = new StructureItem[0] };
             if (bytes.Length > 0)
             {
@@ -88,7 +88,7 @@ namespace weldeMex.MnemoStorage
                     writer.Write(item.bytes.Length);
                     writer.Write(item.bytes);
                 }
-                if (!getBoolResult(createRequest(55, stream.ToArray())))
+                if (!getBoolResult(createRequest((byte)StorageRequest.SaveStructure, stream.ToArray())))
                     throw new Exception();
             }
         }
@@ -104,31 +104,31 @@ namespace weldeMex.MnemoStorage
                 writer.Write(draftsIDs.Length);
                 foreach (int draftID in draftsIDs)
                     writer.Write(draftID);
-                if (!getBoolResult(createRequest(56, stream.ToArray())))
+                if (!getBoolResult(createRequest((byte)StorageRequest.TrimHistory, stream.ToArray())))
                     throw new Exception();
             }
         }
 
         public void dropDB()
         {
-            if (!getBoolResult(createRequest(57, new byte[0])))
+            if (!getBoolResult(createRequest((byte)StorageRequest.DropDB, new byte[0])))
                 throw new Exception();
         }
 
         public bool dbExists()
         {
-            return getBoolResult( createRequest( 58, new byte[0]));
+            return getBoolResult( createRequest( (byte)StorageRequest.DBExists, new byte[0]));
         }
 
         public void createDB()
         {
-            if (!getBoolResult(createRequest(59, new byte[0])))
+            if (!getBoolResult(createRequest((byte)StorageRequest.CreateDB, new byte[0])))
                 throw new Exception();
         }
 
         public bool ping()
         {
-            return getBoolResult( createRequest(60, new byte[0]));
+            return getBoolResult( createRequest((byte)StorageRequest.GetConnectionIndent, new byte[0]));
         }
 
         byte[] createRequest(byte request, byte[] bytes)

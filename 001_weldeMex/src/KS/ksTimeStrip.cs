@@ -1186,9 +1186,9 @@ namespace weldeMex.KS {
 
     /// <summary>
     /// Decides whether a value gets a text label at the current zoom. Day and the hour factors use
-    /// fixed day patterns; every other factor labels multiples of _magicValue.
+    /// fixed day patterns; every other factor labels multiples of labelInterval.
     /// </summary>
-    private bool magicValue(int i) {
+    private bool isLabelled(int i) {
       switch (scaleFactor) {
         case ScaleFactor.Day: {
             if (step == 1)
@@ -1211,7 +1211,7 @@ namespace weldeMex.KS {
             }
           }
         default:
-          return i % _magicValue() == 0;
+          return i % labelInterval() == 0;
       }
     }
 
@@ -1374,15 +1374,15 @@ namespace weldeMex.KS {
               setY1_Y2();
               switch (scaleFactor) {
                 case ScaleFactor.Year:
-                  if (magicValue(year))
+                  if (isLabelled(year))
                     drawYear(graphics, year, x);
                   break;
                 case ScaleFactor.Quarter:
-                  if ((month == 1) && magicValue(year))
+                  if ((month == 1) && isLabelled(year))
                     drawYear(graphics, year, x);
                   break;
                 case ScaleFactor.Month:
-                  if ((month == 1) && magicValue(year))
+                  if ((month == 1) && isLabelled(year))
                     drawYear(graphics, year, x);
 
                   if (step > 33) {
@@ -1410,7 +1410,7 @@ namespace weldeMex.KS {
                     drawText(graphics, s, boldFont, x, step == 1 ? y2 : y1, Color.Blue);
                   }
 
-                  if (magicValue(day))
+                  if (isLabelled(day))
                     drawText(graphics, day.ToString(), (step > 17) && ((day == 1) || ((day % 5) == 0)) ? boldFont : Font, x, y2, Color.Black);
                   break;
                 case ScaleFactor.Hour6:
@@ -1423,7 +1423,7 @@ namespace weldeMex.KS {
                     } else if (day == 15)
                       drawText(graphics, months[month - 1], boldFont, x, y1, Color.Blue);
 
-                    if (magicValue(day))
+                    if (isLabelled(day))
                       drawText(graphics, day.ToString(), (day == 10) || (day == 20) ? boldFont : Font, x, y2, Color.Black);
                   }
                   break;
@@ -1432,10 +1432,10 @@ namespace weldeMex.KS {
                   if (hour == 0) {
                     if (day == 1)
                       drawShortDate(graphics, d, x, month == 1 ? Color.Red : Color.Blue);
-                    else if (magicValue(day))
+                    else if (isLabelled(day))
                       drawShortDate(graphics, d, x, Color.Black);
                   }
-                  if ((step > 2) && (hour % _magicValue() == 0))
+                  if ((step > 2) && (hour % labelInterval() == 0))
                     drawTime(graphics, d, x, true, false);
                   break;
                 case ScaleFactor.Min15:
@@ -1454,7 +1454,7 @@ namespace weldeMex.KS {
                         c = month == 1 ? Color.Red : Color.Blue;
                       drawShortDate(graphics, d, x, c);
                     }
-                    if (magicValue(hour))
+                    if (isLabelled(hour))
                       drawTime(graphics, d, x, true, false);
                   }
                   break;
@@ -1470,7 +1470,7 @@ namespace weldeMex.KS {
                       drawShortDate(graphics, d, x, c);
                     }
                     drawTime(graphics, d, x, true, true);
-                  } else if (magicValue(minute)) {
+                  } else if (isLabelled(minute)) {
                     drawText(graphics, minute.ToString(), Font, x, y2, Color.Black);
                   }
                   break;
@@ -1496,7 +1496,7 @@ namespace weldeMex.KS {
                       }
                       drawShortDate(graphics, d, x, c);
                       drawText(graphics, d.ToString("T"), boldFont, x, y2, Color.Black);
-                    } else if (magicValue(minute)) {
+                    } else if (isLabelled(minute)) {
                       drawText(graphics, minute.ToString(), Font, x, y2, Color.Black);
                     }
                   }
@@ -1519,7 +1519,7 @@ namespace weldeMex.KS {
                     }
                     drawText(graphics, d.ToString("T"), boldFont, x, y2, Color.Black);
 
-                  } else if (magicValue(second)) {
+                  } else if (isLabelled(second)) {
                     drawText(graphics, second.ToString(), Font, x, y2, Color.Black);
                   }
                   break;
@@ -1545,7 +1545,7 @@ namespace weldeMex.KS {
                         }
                         drawShortDate(graphics, d, x, c);
                         drawTime(graphics, d, x, false, true);
-                      } else if (magicValue(second)) {
+                      } else if (isLabelled(second)) {
                         drawText(graphics, second.ToString(), Font, x, y2, Color.Black);
                       }
                     }
@@ -1576,7 +1576,7 @@ namespace weldeMex.KS {
                       } else {
                         drawText(graphics, second.ToString(), Font, x, y2, Color.Black);
                       }
-                    } else if (magicValue(millisecond)) {
+                    } else if (isLabelled(millisecond)) {
                       drawText(graphics, (second + (double)millisecond / 1000).ToString(), Font, x, y2, Color.Black);
                     }
                   }
@@ -1589,7 +1589,7 @@ namespace weldeMex.KS {
                       }
                       drawShortDate(graphics, d, x, c);
                       drawTime(graphics, d, x, false, true);
-                    } else if (magicValue(millisecond)) {
+                    } else if (isLabelled(millisecond)) {
                       drawText(graphics, (second + (double)millisecond / 1000).ToString(), Font, x, y2, Color.Black);
                     }
                   }
@@ -1663,9 +1663,9 @@ namespace weldeMex.KS {
     /// <summary>
     /// Returns the label interval in scale units for the current step: the narrower the step, the
     /// sparser the labels. Example: Min with step 4 labels every 10th minute. A return of 0 would
-    /// make the modulo in magicValue throw.
+    /// make the modulo in isLabelled throw.
     /// </summary>
-    private int _magicValue() {
+    private int labelInterval() {
       switch (scaleFactor) {
         case ScaleFactor.Year:
           if (step > 35) 

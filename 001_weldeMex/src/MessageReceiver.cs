@@ -130,10 +130,10 @@ namespace weldeMex
       switch (_config.Protocol)
       {
         case Protocol.Udp:
-          _udpData = new Device.UdpData((int)_config.udpPort, _config.broadcast, false);
+          _udpData = new Device.UdpData(_config.udpPort, _config.broadcast, false);
           break;
         case Protocol.Tcp:
-          _udpData = new Device.UdpData(_config.tcpIP, (int)_config.tcpPort, false);
+          _udpData = new Device.UdpData(_config.tcpIP, _config.tcpPort, false);
           _udpData.PostTcpConnect += delegate(object sender, Device.PostTcpConnectEventArgs e)	// TCP Разрешение данных от сервера
           {
             // On every TCP connect a packed one-byte request with code 4 is sent; the UDP request
@@ -197,7 +197,7 @@ namespace weldeMex
         _udpClient = new UdpClient();
         // The request goes out at once and then every repeatRequest seconds, e.g. 10 gives a
         // period of 10000 ms.
-        _requestTimer = new System.Threading.Timer(OnRetranslationRequestTimer, null, 0, (int)_config.repeatRequest * 1000);
+        _requestTimer = new System.Threading.Timer(OnRetranslationRequestTimer, null, 0, _config.repeatRequest * 1000);
       }
     }
 
@@ -303,7 +303,7 @@ namespace weldeMex
         writer.Write(_host);
         writer.Write(_config.udpPort);
         byte[] buf = Zip.zip(ms.ToArray());
-        _udpClient.Send(buf, buf.Length, _config.serverIP, (int)_config.serverPort);
+        _udpClient.Send(buf, buf.Length, _config.serverIP, _config.serverPort);
       }
     }
 
@@ -330,7 +330,7 @@ namespace weldeMex
           writer.Write(_host);
           writer.Write(_config.udpPort);
           byte[] buf = Zip.zip(ms.ToArray());
-          _udpClient.Send(buf, buf.Length, _config.serverIP, (int)_config.serverPort);
+          _udpClient.Send(buf, buf.Length, _config.serverIP, _config.serverPort);
         }
 
         addLog(string.Format("{0}: Послан сигнал отбоя серверу текстовых сообщений.", _config.name));

@@ -550,7 +550,7 @@ namespace weldeMex
 
 							try
 							{
-								_udpClient.Send(dgram.buffer, dgram.buffer.Length, _config.udpIP, (int)_config.udpPort);
+								_udpClient.Send(dgram.buffer, dgram.buffer.Length, _config.udpIP, _config.udpPort);
 								lock (_send)
 								{
 									_send.Add(DateTime.Now);
@@ -581,7 +581,7 @@ namespace weldeMex
 			try
 			{
 				IPAddress ip = ksTcpClient.getIP(_config.tcpIP);
-				IPEndPoint endPoint = new IPEndPoint(ip, (int)_config.tcpPort);
+				IPEndPoint endPoint = new IPEndPoint(ip, _config.tcpPort);
 
 				_tcpListener = new TcpListener(endPoint);
 				_tcpListener.Start();

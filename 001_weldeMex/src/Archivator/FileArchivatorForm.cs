@@ -298,7 +298,7 @@ namespace weldeMex.Archivator {
             TcpClient tcpClient = null;
             try {
                 IPAddress ip = ksTcpClient.getIP(_config.tcpIP);
-                _tcpListener = new TcpListener(new IPEndPoint(ip, (int)_config.tcpPort));
+                _tcpListener = new TcpListener(new IPEndPoint(ip, _config.tcpPort));
                 _tcpListener.Start();
                 addLog(String.Format("{0}: Создан TcpListener сервера ({1}:{2}).", _config.name, ip, _config.tcpPort));
                 // One client is served per iteration; each connection handles exactly one request

@@ -727,7 +727,7 @@ namespace weldeMex.ManualInput
 							measure = (Measure)((ItemData)node.Data).Tag;
 							// Stored values get quality 0xC0, the same as in the sent packet, and
 							// the local time of saving.
-							measure.quality = (byte)0xC0;
+							measure.quality = 0xC0;
 							measure.time = DateTime.Now;
 							node.UserBool1 = false;
 						}
@@ -934,7 +934,7 @@ namespace weldeMex.ManualInput
 						byte[] bytes = createPacket(node);
 						if (bytes != null)
 						{
-							client.Send(bytes, bytes.Length, _config.udpIP, (int)_config.udpPort);
+							client.Send(bytes, bytes.Length, _config.udpIP, _config.udpPort);
 						}
 					}
 					catch (Exception e)
@@ -961,7 +961,7 @@ namespace weldeMex.ManualInput
 			try
 			{
 				IPAddress ip = ksTcpClient.getIP(_config.tcpIP);
-				IPEndPoint iPEndPoint = new IPEndPoint(ip, (int)_config.tcpPort);
+				IPEndPoint iPEndPoint = new IPEndPoint(ip, _config.tcpPort);
 				_tcpListener = new TcpListener(iPEndPoint);
 				_tcpListener.Start();
 				addLog(string.Format("{0}: Создан TcpListener ({1}).", _config.name, iPEndPoint));

@@ -143,11 +143,10 @@ namespace weldeMex.drasaVo {
 		#endregion
 
 		/// <summary>
-		/// These ids select which editable properties are shown for an arc. Their meaning is
-		/// defined by the code that consumes them.
+		/// These Property.ID_* ids select which editable properties are shown for an arc.
 		/// </summary>
 		public override int[] GetProperties() {
-			return new int[] { 1, 2, 11, 12, 15, 16, 25 };
+			return new int[] { Property.ID_ID, Property.ID_LOCATION, Property.ID_WIDTH, Property.ID_HEIGHT, Property.ID_START_ANGLE, Property.ID_CENTRAL_ANGLE, Property.ID_ANGLE };
 		}
 
 		/// <summary>

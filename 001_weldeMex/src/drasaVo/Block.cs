@@ -259,7 +259,7 @@ namespace weldeMex.drasaVo
 
 		public override int[] GetProperties()
 			{
-			return new[] {1, 2, 26, 25};
+			return new[] {Property.ID_ID, Property.ID_LOCATION, Property.ID_BLOCK_SCALE, Property.ID_ANGLE};
 			}
 		#endregion
 		}

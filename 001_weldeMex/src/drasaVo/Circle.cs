@@ -70,7 +70,7 @@ namespace weldeMex.drasaVo
 
         public override int[] GetProperties()
         {
-            return new int[] { 1, 2, 14 };
+            return new int[] { Property.ID_ID, Property.ID_LOCATION, Property.ID_CIRCLE_RADIUS };
         }
 
         /// <summary>

@@ -112,7 +112,7 @@ namespace weldeMex.drasaVo
 
 		public override int[] GetProperties()
 		{
-			return new[] { 52, 53, 54, 55, 60 };
+			return new[] { Property.ID_BACKGROUND_GRADIENT_COLOR1, Property.ID_BACKGROUND_GRADIENT_COLOR2, Property.ID_BACKGROUND_GRADIENT_POINT1, Property.ID_BACKGROUND_GRADIENT_POINT2, Property.ID_BACKGROUND_GRADIENT_FLIP };
 		}
 
 		/// <summary>

@@ -94,7 +94,7 @@ namespace weldeMex.drasaVo
 
         public override int[] GetProperties()
         {
-            return new int[] { 1, 2, Property.ID_IMAGE_SCALE_X, Property.ID_IMAGE_SCALE_Y };
+            return new int[] { Property.ID_ID, Property.ID_LOCATION, Property.ID_IMAGE_SCALE_X, Property.ID_IMAGE_SCALE_Y };
         }
 
         protected override void WriteProperties(BinaryWriter writer)

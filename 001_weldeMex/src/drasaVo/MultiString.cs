@@ -189,7 +189,7 @@ namespace weldeMex.drasaVo
 
         public override int[] GetProperties()
         {
-            return new int[] { 1, 2, 11, 12, 19, 21, 22, 23, 25, 24 };
+            return new int[] { Property.ID_ID, Property.ID_LOCATION, Property.ID_WIDTH, Property.ID_HEIGHT, Property.ID_STRING, Property.ID_STRING_FONT_NAME, Property.ID_STRING_FONT_SIZE, Property.ID_STRING_FONT_STYLE, Property.ID_ANGLE, Property.ID_STRING_ALIGNMENT };
         }
     }
 }

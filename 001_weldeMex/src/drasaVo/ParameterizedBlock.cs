@@ -439,21 +439,22 @@ namespace weldeMex.drasaVo {
 			// список свойств
 			List<int> list = new List<int>();
 			// основные свойства
-			list.Add(1);
-			// This follows the same id scheme as Arc.GetProperties: 1 and 2 first and 25 last,
-			// with the middle ids chosen by the insert mode.
-			list.Add(2);
+			list.Add(Property.ID_ID);
+			// This follows the same id scheme as Arc.GetProperties: ID_ID and ID_LOCATION first and
+			// ID_ANGLE last, with the middle ids chosen by the insert mode.
+			list.Add(Property.ID_LOCATION);
 			// свойства в зависимости от способа вставки
             if (((ParameterizedBlockSpecification)Specification).InsertAs == InsertAs.block) {
-				// With as-is insertion, only id 26 is offered, in place of the 11 and 12 pair.
-				list.Add(26);
+				// With as-is insertion, only ID_BLOCK_SCALE is offered, in place of the ID_WIDTH and
+				// ID_HEIGHT pair.
+				list.Add(Property.ID_BLOCK_SCALE);
 			}
 			else {
-				list.Add(11);
-				list.Add(12);
+				list.Add(Property.ID_WIDTH);
+				list.Add(Property.ID_HEIGHT);
 			}
 			// завершающее свойство
-			list.Add(25);
+			list.Add(Property.ID_ANGLE);
 			// возврат
 			return list.ToArray();
 		}

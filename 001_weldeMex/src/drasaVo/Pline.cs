@@ -1119,7 +1119,7 @@ namespace drasaVo
 			List<int> list = new List<int>( );
 
 			// some pline properties
-			list.Add( 1 );
+			list.Add( Property.ID_ID );
 
 			// segment properties
 			PlineSegment[] segments = GetSegments( );
@@ -1128,23 +1128,23 @@ namespace drasaVo
 			{
 				// Each segment contributes the same five property codes. An open polyline adds one
 				// extra set.
-				list.Add( 5 );
-				list.Add( 67 );
-				list.Add( 70 );
-				list.Add( 68 );
-				list.Add( 69 );
+				list.Add( Property.ID_POINT );
+				list.Add( Property.ID_PLINE_SEGMENT_BULGE );
+				list.Add( Property.ID_PLINE_SEGMENT_RADIUS );
+				list.Add( Property.ID_PLINE_SEGMENT_START_WIDTH );
+				list.Add( Property.ID_PLINE_SEGMENT_END_WIDTH );
 			}
 
 			if ( !this.Closed )
 			{
-				list.Add( 5 );
-				list.Add( 67 );
-				list.Add( 70 );
-				list.Add( 68 );
-				list.Add( 69 );
+				list.Add( Property.ID_POINT );
+				list.Add( Property.ID_PLINE_SEGMENT_BULGE );
+				list.Add( Property.ID_PLINE_SEGMENT_RADIUS );
+				list.Add( Property.ID_PLINE_SEGMENT_START_WIDTH );
+				list.Add( Property.ID_PLINE_SEGMENT_END_WIDTH );
 			}
 
-			list.Add( 9 );
+			list.Add( Property.ID_CLOSED );
 
 			return list.ToArray( );
 		}

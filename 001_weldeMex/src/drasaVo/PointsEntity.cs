@@ -155,10 +155,10 @@ namespace weldeMex.drasaVo
         public override int[] GetProperties()
         {
             List<int> list = new List<int>();
-            list.Add(1);
-            list.Add(8);
+            list.Add(Property.ID_ID);
+            list.Add(Property.ID_POINTS_COUNT);
             for (int i = 0; i < Count; i++)
-                list.Add(5);
+                list.Add(Property.ID_POINT);
             return list.ToArray();
         }
 

@@ -130,7 +130,7 @@ namespace weldeMex.drasaVo
 
 		public override int[] GetProperties()
 			{
-			return new[]{1,2,17,18,25};
+			return new[]{Property.ID_ID,Property.ID_LOCATION,Property.ID_REGULAR_POLYGON_VERTEX_COUNT,Property.ID_REGULAR_POLYGON_RADIUS,Property.ID_ANGLE};
 			}
 		#endregion
 		}

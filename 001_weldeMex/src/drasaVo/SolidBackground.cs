@@ -63,7 +63,7 @@ namespace weldeMex.drasaVo
 
 		public override int[] GetProperties()
 			{
-			return new int[]{44};
+			return new int[]{Property.ID_BACKGROUND_SOLID_COLOR};
 			}
 
 		#region Поля

@@ -364,14 +364,14 @@ namespace weldeMex
             {
                 Int32[] numbers =
                 {
-                        1,
-                        2,
-                        19,
-                        21,
-                        22,
-                        23,
-                        25,
-                        24
+                        Property.ID_ID,
+                        Property.ID_LOCATION,
+                        Property.ID_STRING,
+                        Property.ID_STRING_FONT_NAME,
+                        Property.ID_STRING_FONT_SIZE,
+                        Property.ID_STRING_FONT_STYLE,
+                        Property.ID_ANGLE,
+                        Property.ID_STRING_ALIGNMENT
                     };
                 return numbers;
             }

@@ -156,7 +156,7 @@ namespace weldeMex.drasaVo
 
         public override int[] GetProperties()
         {
-            return new int[] { 1, 2, 11, 12, 13, 25 };
+            return new int[] { Property.ID_ID, Property.ID_LOCATION, Property.ID_WIDTH, Property.ID_HEIGHT, Property.ID_RECTANGLE_RADIUS, Property.ID_ANGLE };
         }
     }
 }

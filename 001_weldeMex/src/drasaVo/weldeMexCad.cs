@@ -671,7 +671,7 @@ namespace weldeMex.drasaVo
         }
         public override int[] GetProperties()
         {
-            return new int[] { 48, 49, 51, 50 };
+            return new int[] { Property.ID_BACKGROUND_TEXTURE_IMAGE, Property.ID_BACKGROUND_TEXTURE_WRAP, Property.ID_BACKGROUND_TEXTURE_SCALE, Property.ID_BACKGROUND_TEXTURE_ANGLE };
         }
 
         #endregion

@@ -1393,8 +1393,8 @@ namespace weldeMex.KS {
                     drawText(graphics, s, boldFont, x + step / 2, y2, Color.Black);
                   } else if (step > 18) {
                     // Roman numerals are used when the columns are too narrow for month names.
-                    string[] foo = { "I", "II", "III", "IV", "V", "VI", "VII", "VIII", "IX", "X", "XI", "XII" };
-                    string s = foo[month - 1];
+                    string[] romanMonths = { "I", "II", "III", "IV", "V", "VI", "VII", "VIII", "IX", "X", "XI", "XII" };
+                    string s = romanMonths[month - 1];
                     drawText(graphics, s, boldFont, x + step / 2, y2, Color.Black);
                   }
 

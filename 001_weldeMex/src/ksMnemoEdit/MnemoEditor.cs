@@ -258,37 +258,37 @@ namespace weldeMex.ksMnemoEdit
 				case 0: //Аналоговый параметр
                     switch (property.Type)
                     {
-                        case (int) Property.TYPE_BYTE:
-                        case (int) Property.TYPE_SBYTE:
-                        case (int) Property.TYPE_UINT16:
-                        case (int) Property.TYPE_INT16:
-                        case (int) Property.TYPE_UINT32:
-                        case (int) Property.TYPE_INT32:
-                        case (int) Property.TYPE_UINT64:
-                        case (int) Property.TYPE_INT64:
-                        case (int) Property.TYPE_DOUBLE:
-                        case (int) Property.TYPE_SINGLE:
+                        case Property.TYPE_BYTE:
+                        case Property.TYPE_SBYTE:
+                        case Property.TYPE_UINT16:
+                        case Property.TYPE_INT16:
+                        case Property.TYPE_UINT32:
+                        case Property.TYPE_INT32:
+                        case Property.TYPE_UINT64:
+                        case Property.TYPE_INT64:
+                        case Property.TYPE_DOUBLE:
+                        case Property.TYPE_SINGLE:
                         return true;
                     }
                     break;
 				case 1: //Иконка расчетного параметра
                     switch (property.Type)
                     {
-                       case (int)Property.TYPE_SINGLE:
-                        case (int) Property.TYPE_DOUBLE:
+                       case Property.TYPE_SINGLE:
+                        case Property.TYPE_DOUBLE:
                         return true;
                     }
                     break;
 				case 2: //Переменная
-                    if (property.Type == (int) Property.TYPE_BOOL)
+                    if (property.Type == Property.TYPE_BOOL)
                         return true;
                     break;
 				case 3: //Флаг
-                    if (property.Type == (int) Property.TYPE_CHAR)
+                    if (property.Type == Property.TYPE_CHAR)
                         return true;
                     break;
 				case 4: //Дискретный параметр
-                     if (property.Type == (int) Property.TYPE_ENUM)
+                     if (property.Type == Property.TYPE_ENUM)
                         return true;
                     break;
 			}
@@ -302,48 +302,48 @@ namespace weldeMex.ksMnemoEdit
 
 			switch ( property.Type )
 			{
-                case (int) Property.TYPE_CHAR: // Флаг
+                case Property.TYPE_CHAR: // Флаг
                     return true;
-                case (int) Property.TYPE_BOOL:
+                case Property.TYPE_BOOL:
 					bool b = false;
 					return Boolean.TryParse( data, out b );
-				case (int) Property.TYPE_BYTE:
+				case Property.TYPE_BYTE:
 					byte c = 0;
 					return Byte.TryParse( data, out c );
-				case (int) Property.TYPE_SBYTE:
+				case Property.TYPE_SBYTE:
 					sbyte d = 0;
 					return SByte.TryParse( data, out d );
-				case (int) Property.TYPE_UINT16:
+				case Property.TYPE_UINT16:
 					byte e = 0;
 					return Byte.TryParse( data, out e );
-				case (int) Property.TYPE_INT16:
+				case Property.TYPE_INT16:
 					byte f = 0;
 					return Byte.TryParse( data, out f );
-				case (int) Property.TYPE_UINT32:
+				case Property.TYPE_UINT32:
 					byte g = 0;
 					return Byte.TryParse( data, out g );
-				case (int) Property.TYPE_INT32:
+				case Property.TYPE_INT32:
 					byte i = 0;
 					return Byte.TryParse( data, out i );
-				case (int) Property.TYPE_UINT64:
+				case Property.TYPE_UINT64:
 					byte j = 0;
 					return Byte.TryParse( data, out j );
-				case (int) Property.TYPE_INT64:
+				case Property.TYPE_INT64:
 					byte k = 0;
 					return Byte.TryParse( data, out k );
-				case (int) Property.TYPE_DECIMAL:
+				case Property.TYPE_DECIMAL:
 					byte m = 0;
 					return Byte.TryParse( data, out m );
-				case (int) Property.TYPE_SINGLE:
+				case Property.TYPE_SINGLE:
 					byte n = 0;
 					return Byte.TryParse( data, out n );
-				case (int) Property.TYPE_DOUBLE:
+				case Property.TYPE_DOUBLE:
 					byte o = 0;
 					return Byte.TryParse( data, out o );
-                case (int) Property.TYPE_STRING: // Строковый параметр
+                case Property.TYPE_STRING: // Строковый параметр
 					byte p = 0;
 					return Byte.TryParse( data, out p );
-                case (int) Property.TYPE_ENUM:
+                case Property.TYPE_ENUM:
 					byte r = 0;
 					return Byte.TryParse( data, out r );
 			}

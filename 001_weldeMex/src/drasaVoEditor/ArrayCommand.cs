@@ -17,7 +17,7 @@ namespace weldeMex.drasaVoEditor
         private SizeF size;
 
         public ArrayCommand(DraftEdit draftEdit)
-            : base(draftEdit, (int)Command.ID_ARRAY)
+            : base(draftEdit, Command.ID_ARRAY)
         {
 
         }

@@ -37,7 +37,7 @@ namespace weldeMex.drasaVoEditor
 		/// </summary>
 		/// <param name="draftEdit">Редактор чертежей, в котором будет выполняться команда</param>
 		public DivideCommand(DraftEdit draftEdit)
-			: base(draftEdit, (int)Command.ID_DIVIDE) { }
+			: base(draftEdit, Command.ID_DIVIDE) { }
 
 		public override Command Clone()
 		{

@@ -17,7 +17,7 @@ namespace weldeMex.drasaVoEditor
 		/// <param name="draftEdit">Редактор чертежа, в котором будет выполняться команда</param>
 		/// <param name="layer">Устанавливаемый слой</param>
 		public LayerCurrentCommand(Layer layer, DraftEdit draftEdit)
-			: base(layer, draftEdit, (int)Command.ID_LAYER_CURRENT)
+			: base(layer, draftEdit, Command.ID_LAYER_CURRENT)
 		{
 			// Saves the layer that was current and this layer's visibility at construction time,
 			// so undo can put both back.

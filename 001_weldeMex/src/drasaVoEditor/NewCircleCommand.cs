@@ -7,7 +7,7 @@ namespace weldeMex.drasaVoEditor
     public class NewCircleCommand : NewEntityCommand
     {
         public NewCircleCommand(DraftEdit draftEdit)
-            : base(draftEdit, (int)Command.ID_NEW_CIRCLE)
+            : base(draftEdit, Command.ID_NEW_CIRCLE)
         {
 
         }

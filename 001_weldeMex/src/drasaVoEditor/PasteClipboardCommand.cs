@@ -31,7 +31,7 @@ namespace weldeMex.drasaVoEditor
     /// </summary>
     /// <param name="draftEdit">Редактор чертежей, в котором будет выполняться команда</param>
     public PasteClipboardCommand(DraftEdit draftEdit)
-      : base(draftEdit, (int)Command.ID_PASTE)
+      : base(draftEdit, Command.ID_PASTE)
     {
     	// Inputs are created in the constructor, so the command is ready to take a point as soon
     	// as it exists.

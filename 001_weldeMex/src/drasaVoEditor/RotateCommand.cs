@@ -16,7 +16,7 @@ namespace weldeMex.drasaVoEditor
 		/// Создает команду
 		/// </summary>
 		/// <param name="draftEdit">Редактор чертежей, в котором будет выполняться команда</param>
-		public RotateCommand(DraftEdit draftEdit) : base(draftEdit, (int)Command.ID_ROTATE) { }
+		public RotateCommand(DraftEdit draftEdit) : base(draftEdit, Command.ID_ROTATE) { }
 
 		protected override void CreateInputs()
 		{

@@ -286,10 +286,10 @@ namespace weldeMex.MnemoStorage
 			using (DbCommand command = _connection.CreateCommand()) {
 				command.CommandText = "SELECT * FROM drafts";
 				using (DbDataReader reader = command.ExecuteReader()) while (reader.Read()) {
-					object deviceName = reader.GetValue(1);
+					object draftName = reader.GetValue(1);
 					list.Add(new SqlFileItem {
 						id = Convert.ToInt32(reader.GetValue(0)),
-						name = deviceName is DBNull ? "" : (string)deviceName,
+						name = draftName is DBNull ? "" : (string)draftName,
 						time = reader.GetDateTime(2),
 						bytes = reader.GetValue(3) as byte[]
 					});

@@ -470,11 +470,11 @@ namespace weldeMex.ProjectStorage
 						{
 							// Null user or comment columns come back as DBNull, which the as cast
 							// turns into null, so they are replaced with empty strings.
-							string a = reader.GetValue(2) as string;
-							if (a == null) a = "";
-							string b = reader.GetValue(3) as string;
-							if (b == null) b = "";
-							list.Add(new HistoryItem { id = Convert.ToInt32(reader.GetValue(0)), time = reader.GetDateTime(1), user = a, comment = b });
+							string user = reader.GetValue(2) as string;
+							if (user == null) user = "";
+							string comment = reader.GetValue(3) as string;
+							if (comment == null) comment = "";
+							list.Add(new HistoryItem { id = Convert.ToInt32(reader.GetValue(0)), time = reader.GetDateTime(1), user = user, comment = comment });
 						}
 						return list.ToArray();
 					}

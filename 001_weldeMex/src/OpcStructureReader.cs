@@ -16,8 +16,8 @@ namespace weldeMex
             {
                 using (BinaryReader reader = new BinaryReader(stream))
                 {
-                    int x = reader.ReadInt32();
-                    for (int i = 0; i < x; i++)
+                    int serverCount = reader.ReadInt32();
+                    for (int i = 0; i < serverCount; i++)
                     {
                         OpcServerData serverData = (OpcServerData)NodeData.create("OPC сервер");
                         // Every node built here records the root node's text as its host.
@@ -25,8 +25,8 @@ namespace weldeMex
                         ksNode child = serverData.createNode(node.Children);
                         child.Text = reader.ReadString(); // имя сервера
                         child.Index = i;
-                        int y = reader.ReadInt32();
-                        while (y-- > 0)
+                        int childCount = reader.ReadInt32();
+                        while (childCount-- > 0)
                         { // 1 - каталог - признак ветки
                             if (reader.ReadInt32() == 1)
                                 readBranch(child.Children, reader);
@@ -46,8 +46,8 @@ namespace weldeMex
             data.host = node.Root.Text;
             // This attaches data, whose host is already set, as the node's Data.
             node.Data = data;
-            int z = reader.ReadInt32();
-            for (int i = 0; i < z; i++)
+            int childCount = reader.ReadInt32();
+            for (int i = 0; i < childCount; i++)
             { // 1 - каталог - признак ветки
                 if (reader.ReadInt32() == 1) 
                     readBranch(node.Children, reader);

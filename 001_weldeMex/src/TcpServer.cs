@@ -152,8 +152,8 @@ namespace weldeMex
             ConnectionInfo info = (ConnectionInfo)result.AsyncState;
             try
             {
-                int num = info.Socket.EndSend(result);
-                if (num != 0)
+                int count = info.Socket.EndSend(result);
+                if (count != 0)
                 {
                     if (onSend != null)
                     {

@@ -362,7 +362,7 @@ namespace weldeMex
             /// </summary>
             public override int[] GetProperties()
             {
-                Int32[] numbers =
+                return new Int32[]
                 {
                         Property.ID_ID,
                         Property.ID_LOCATION,
@@ -373,7 +373,6 @@ namespace weldeMex
                         Property.ID_ANGLE,
                         Property.ID_STRING_ALIGNMENT
                     };
-                return numbers;
             }
 
             internal override Pen GetPen(Matrix matrix)

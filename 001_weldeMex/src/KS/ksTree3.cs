@@ -9,7 +9,7 @@ namespace weldeMex.KS
     /// </summary>
     class ksTree3:ksTree 
     {
-        internal ksTreeTime ts;
+        internal ksTreeTime host;
 
         internal void doOnMouseDown(MouseEventArgs e)
         {
@@ -47,7 +47,7 @@ namespace weldeMex.KS
                 editBox.Multiline = true;
                 editBox.Leave += new EventHandler(onEditLeave);
                 editBox.KeyDown += new KeyEventHandler(onEditKeyDown);
-                editBox.Parent = ts.panel;
+                editBox.Parent = host.panel;
             }
             base.editNode(node);
         }

@@ -416,7 +416,7 @@ namespace weldeMex.KS
             ts.Width = this.Width;
 
             tree = new ksTree3();
-            tree.ts = this;
+            tree.host = this;
             tree.Parent = this;
             tree.Dock = DockStyle.Fill;
             tree.TopSpace = ts.ScaleHeight;

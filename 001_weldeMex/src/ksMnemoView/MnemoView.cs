@@ -319,71 +319,71 @@ namespace weldeMex.ksMnemoView
         {
             switch (input.Value.Type)
             {
-                case 14: ((PropertyString)input.Value).Value = value; break;
-                case 1:
+                case Property.TYPE_STRING: ((PropertyString)input.Value).Value = value; break;
+                case Property.TYPE_BOOL:
                     {
                         bool parsed = false;
                         if (bool.TryParse(value, out parsed))
                             ((PropertyBool)input.Value).Value = parsed;
                         break;
                     }
-                case 2:
+                case Property.TYPE_BYTE:
                     {
                         byte parsed = 0;
                         if (byte.TryParse(value, out parsed))
                             ((PropertyByte)input.Value).Value = parsed;
                         break;
                     }
-                case 3:
+                case Property.TYPE_SBYTE:
                     {
                         sbyte parsed = 0;
                         if (sbyte.TryParse(value, out parsed))
                             ((PropertySByte)input.Value).Value = parsed;
                         break;
                     }
-                case 4:
+                case Property.TYPE_UINT16:
                     {
                         ushort parsed = 0;
                         if (ushort.TryParse(value, out parsed))
                             ((PropertyUInt16)input.Value).Value = parsed;
                         break;
                     }
-                case 5:
+                case Property.TYPE_UINT32:
                     {
                         uint parsed = 0;
                         if (uint.TryParse(value, out parsed))
                             ((PropertyUInt32)input.Value).Value = parsed;
                         break;
                     }
-                case 6:
+                case Property.TYPE_UINT64:
                     {
                         ulong parsed = 0;
                         if (ulong.TryParse(value, out parsed))
                             ((PropertyUInt64)input.Value).Value = parsed;
                         break;
                     }
-                case 7:
+                case Property.TYPE_INT16:
                     {
                         short parsed = 0;
                         if (short.TryParse(value, out parsed))
                             ((PropertyInt16)input.Value).Value = parsed;
                         break;
                     }
-                case 8:
+                case Property.TYPE_INT32:
                     {
                         int parsed = 0;
                         if (int.TryParse(value, out parsed))
                             ((PropertyInt32)input.Value).Value = parsed;
                         break;
                     }
-                case 9:
+                case Property.TYPE_INT64:
                     {
                         long parsed = 0;
                         if (long.TryParse(value, out parsed))
                             ((PropertyInt64)input.Value).Value = parsed;
                         break;
                     }
-                case 10:
+                case Property.TYPE_DECIMAL:
                     {
                         decimal parsed = 0;
                         if (decimal.TryParse(value, out parsed))
@@ -392,7 +392,7 @@ namespace weldeMex.ksMnemoView
                     }
                 // Float and double parse with the drawing's own number format rather than the
                 // current culture, and any parse failure is swallowed.
-                case 11:
+                case Property.TYPE_SINGLE:
                     {
                         try
                         {
@@ -404,7 +404,7 @@ namespace weldeMex.ksMnemoView
                         }
                         break;
                     }
-                case 12:
+                case Property.TYPE_DOUBLE:
                     {
                         try
                         {
@@ -416,14 +416,14 @@ namespace weldeMex.ksMnemoView
                         }
                         break;
                     }
-                case 13:
+                case Property.TYPE_CHAR:
                     {
                         char parsed = ' ';
                         if (char.TryParse(value, out parsed))
                             ((PropertyChar)input.Value).Value = parsed;
                         break;
                     }
-                case 26:
+                case Property.TYPE_DATETIME:
                     {
                         DateTime parsed = new DateTime();
                         if (DateTime.TryParse(value, out parsed))

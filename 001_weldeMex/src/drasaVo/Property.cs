@@ -423,22 +423,22 @@ namespace weldeMex.drasaVo
             // both a larger array and its own entry here, or the lookup will hit a null slot or go
             // out of range.
             Property[] properties = new Property[71];
-            properties[1] = Create(Property.ID_ID, Property.TYPE_STRING, "ID", "ID",
+            properties[Property.ID_ID] = Create(Property.ID_ID, Property.TYPE_STRING, "ID", "ID",
                 delegate(Property property, Entity entity)
                 { ((PropertyString)property).Value = entity.ID; },
                 delegate(Property property, Entity entity)
                 { entity.ID = ((PropertyString)property).Value; });
-            properties[2] = Create(Property.ID_LOCATION, Property.TYPE_POINT, "Точка вставки", "Location",
+            properties[Property.ID_LOCATION] = Create(Property.ID_LOCATION, Property.TYPE_POINT, "Точка вставки", "Location",
                 delegate(Property property, Entity entity)
                 { ((PropertyPoint)property).Value = entity.Location; },
                 delegate(Property property, Entity entity)
                 { entity.Location = ((PropertyPoint)property).Value; });
-            properties[3] = Create(Property.ID_LOCATION_X, Property.TYPE_SINGLE, "X", "X",
+            properties[Property.ID_LOCATION_X] = Create(Property.ID_LOCATION_X, Property.TYPE_SINGLE, "X", "X",
                 delegate(Property property, Entity entity)
                 { Property.GetSingle(property, entity.X); },
                 delegate(Property property, Entity entity)
                 { entity.X = ((PropertySingle)property).Value; });
-            properties[4] = Create(Property.ID_LOCATION_Y, Property.TYPE_SINGLE, "Y", "Y",
+            properties[Property.ID_LOCATION_Y] = Create(Property.ID_LOCATION_Y, Property.TYPE_SINGLE, "Y", "Y",
                 delegate(Property property, Entity entity)
                 { Property.GetSingle(property, entity.Y); },
                 delegate(Property property, Entity entity)
@@ -446,19 +446,19 @@ namespace weldeMex.drasaVo
             // For point-list properties, Tag holds the Int32 index of the point within the
             // PointsEntity. It must be set to a valid index before GetValue/SetValue is called, or
             // the unboxing cast or the indexer fails.
-            properties[5] = Create(Property.ID_POINT, Property.TYPE_POINT, "Точка", "Point",
+            properties[Property.ID_POINT] = Create(Property.ID_POINT, Property.TYPE_POINT, "Точка", "Point",
                 delegate(Property property, Entity entity)
                 { ((PropertyPoint)property).Value = ((PointsEntity)entity)[(Int32)(property.Tag)]; },
                 delegate(Property property, Entity entity)
                 { ((PointsEntity)entity)[(Int32)(property.Tag)] = ((PropertyPoint)property).Value; });
-            properties[6] = Create(Property.ID_POINT_X, Property.TYPE_SINGLE, "X", "Point.X",
+            properties[Property.ID_POINT_X] = Create(Property.ID_POINT_X, Property.TYPE_SINGLE, "X", "Point.X",
                 delegate(Property property, Entity entity)
                 { Property.GetSingle(property, ((PointsEntity)entity)[(Int32)(property.Tag)].X); },
                 delegate(Property property, Entity entity)
                 { PointF point = ((PointsEntity)entity)[(Int32)(property.Tag)];
                     point.X = ((PropertySingle)property).Value;
                     ((PointsEntity)entity)[(Int32)(property.Tag)] = point; });
-            properties[7] = Create(Property.ID_POINT_Y, Property.TYPE_SINGLE, "Y", "Point.Y",
+            properties[Property.ID_POINT_Y] = Create(Property.ID_POINT_Y, Property.TYPE_SINGLE, "Y", "Point.Y",
                 delegate(Property property, Entity entity)
                 { Property.GetSingle(property, ((PointsEntity)entity)[(Int32)(property.Tag)].Y); },
                 delegate(Property property, Entity entity)
@@ -471,20 +471,20 @@ namespace weldeMex.drasaVo
                 });
             // The count is shown for display only. The setter does nothing, so editing it never
             // adds or removes points.
-            properties[8] = Create(Property.ID_POINTS_COUNT, Property.TYPE_INT32, "Количество точек", "",
+            properties[Property.ID_POINTS_COUNT] = Create(Property.ID_POINTS_COUNT, Property.TYPE_INT32, "Количество точек", "",
                 delegate(Property property, Entity entity)
                 { ((PropertyInt32)property).Value = ((PointsEntity)entity).Count; },
                 delegate(Property property, Entity entity)
                 {
                 });
-            properties[9] = Create(Property.ID_CLOSED, Property.TYPE_BOOL, "Замкнута", "Closed",
+            properties[Property.ID_CLOSED] = Create(Property.ID_CLOSED, Property.TYPE_BOOL, "Замкнута", "Closed",
                 delegate(Property property, Entity entity)
                 { ((PropertyBool)property).Value = ((Line)entity).Closed; },
                 delegate(Property property, Entity entity)
                 { ((Line)entity).Closed = ((PropertyBool)property).Value; });
             // Size is carried in a PointF: X holds Width and Y holds Height. For example, a 40×20
             // shape shows as (40, 20).
-            properties[10] = Create(Property.ID_SIZE, Property.TYPE_POINT, "Размер", "Size",
+            properties[Property.ID_SIZE] = Create(Property.ID_SIZE, Property.TYPE_POINT, "Размер", "Size",
                 delegate(Property property, Entity entity)
                 {
                     // The "as" cast yields null for entities that do not implement ISize, so this
@@ -498,59 +498,59 @@ namespace weldeMex.drasaVo
                     PointF point = ((PropertyPoint)property).Value;
                     ie.Size = new SizeF(point.X, point.Y);
                 });
-            properties[11] = Create(Property.ID_WIDTH, Property.TYPE_SINGLE, "Ширина", "Width",
+            properties[Property.ID_WIDTH] = Create(Property.ID_WIDTH, Property.TYPE_SINGLE, "Ширина", "Width",
                 delegate(Property property, Entity entity)
                 { Property.GetSingle(property, (entity as ISize).Width); },
                 delegate(Property property, Entity entity)
                 { (entity as ISize).Width = ((PropertySingle)property).Value; });
-            properties[12] = Create(Property.ID_HEIGHT, Property.TYPE_SINGLE, "Высота", "Height",
+            properties[Property.ID_HEIGHT] = Create(Property.ID_HEIGHT, Property.TYPE_SINGLE, "Высота", "Height",
                 delegate(Property property, Entity entity)
                 { Property.GetSingle(property, (entity as ISize).Height); },
                 delegate(Property property, Entity entity)
                 { (entity as ISize).Height = ((PropertySingle)property).Value; });
-            properties[13] = Create(Property.ID_RECTANGLE_RADIUS, Property.TYPE_SINGLE, "Радиус", "Radius",
+            properties[Property.ID_RECTANGLE_RADIUS] = Create(Property.ID_RECTANGLE_RADIUS, Property.TYPE_SINGLE, "Радиус", "Radius",
                 delegate(Property property, Entity entity)
                 { Property.GetSingle(property, ((ksRectangle)entity).Radius); },
                 delegate(Property property, Entity entity)
                 { ((ksRectangle)entity).Radius = ((PropertySingle)property).Value; });
-            properties[14] = Create(Property.ID_CIRCLE_RADIUS, Property.TYPE_SINGLE, "Радиус", "Radius",
+            properties[Property.ID_CIRCLE_RADIUS] = Create(Property.ID_CIRCLE_RADIUS, Property.TYPE_SINGLE, "Радиус", "Radius",
                 delegate(Property property, Entity entity)
                 { Property.GetSingle(property, ((Circle)entity).Radius); },
                 delegate(Property property, Entity entity)
                 { ((Circle)entity).Radius = ((PropertySingle)property).Value; });
-            properties[15] = Create(Property.ID_START_ANGLE, Property.TYPE_SINGLE, "Начальный угол", "StartAngle",
+            properties[Property.ID_START_ANGLE] = Create(Property.ID_START_ANGLE, Property.TYPE_SINGLE, "Начальный угол", "StartAngle",
                 delegate(Property property, Entity entity)
                 { Property.GetSingle(property, ((Arc)entity).StartAngle); },
                 delegate(Property property, Entity entity)
                 { ((Arc)entity).StartAngle = ((PropertySingle)property).Value; });
-            properties[16] = Create(Property.ID_CENTRAL_ANGLE, Property.TYPE_SINGLE, "Центральный угол", "CentralAngle",
+            properties[Property.ID_CENTRAL_ANGLE] = Create(Property.ID_CENTRAL_ANGLE, Property.TYPE_SINGLE, "Центральный угол", "CentralAngle",
                 delegate(Property property, Entity entity)
                 { Property.GetSingle(property, ((Arc)entity).CentralAngle); },
                 delegate(Property property, Entity entity)
                 { ((Arc)entity).CentralAngle = ((PropertySingle)property).Value; });
-            properties[17] = Create(Property.ID_REGULAR_POLYGON_VERTEX_COUNT, Property.TYPE_INT32, "Количество вершин", "VertexCount",
+            properties[Property.ID_REGULAR_POLYGON_VERTEX_COUNT] = Create(Property.ID_REGULAR_POLYGON_VERTEX_COUNT, Property.TYPE_INT32, "Количество вершин", "VertexCount",
                 delegate(Property property, Entity entity)
                 { ((PropertyInt32)property).Value = ((RegularPolygon)entity).VertexCount; },
                 delegate(Property property, Entity entity)
                 { ((RegularPolygon)entity).VertexCount = ((PropertyInt32)property).Value; });
-            properties[18] = Create(Property.ID_REGULAR_POLYGON_RADIUS, Property.TYPE_SINGLE, "Радиус", "Radius",
+            properties[Property.ID_REGULAR_POLYGON_RADIUS] = Create(Property.ID_REGULAR_POLYGON_RADIUS, Property.TYPE_SINGLE, "Радиус", "Radius",
                 delegate(Property property, Entity entity)
                 { Property.GetSingle(property, ((RegularPolygon)entity).Radius); },
                 delegate(Property property, Entity entity)
                 { ((RegularPolygon)entity).Radius = ((PropertySingle)property).Value; });
-            properties[19] = Create(Property.ID_STRING, Property.TYPE_STRING, "Text", "Text",
+            properties[Property.ID_STRING] = Create(Property.ID_STRING, Property.TYPE_STRING, "Text", "Text",
                 delegate(Property property, Entity entity)
                 { ((PropertyString)property).Value = ((StringEntity)entity).Text; },
                 delegate(Property property, Entity entity)
                 { ((StringEntity)entity).Text = ((PropertyString)property).Value; });
             // This is a TYPE_CLASS entry whose value holder comes from the TYPE_FONT branch in
             // Create, so the cast to PropertyFont matches.
-            properties[20] = Create(Property.ID_STRING_FONT, Property.TYPE_CLASS, "Шрифт", "Fon",
+            properties[Property.ID_STRING_FONT] = Create(Property.ID_STRING_FONT, Property.TYPE_CLASS, "Шрифт", "Fon",
                 delegate(Property property, Entity entity)
                 { ((PropertyFont)property).Value = ((StringEntity)entity).Font; },
                 delegate(Property property, Entity entity)
                 { ((StringEntity)entity).Font = ((PropertyFont)property).Value; });
-            properties[21] = Create(Property.ID_STRING_FONT_NAME, Property.TYPE_STRING, "Шрифт", "FontName",
+            properties[Property.ID_STRING_FONT_NAME] = Create(Property.ID_STRING_FONT_NAME, Property.TYPE_STRING, "Шрифт", "FontName",
                 delegate(Property property, Entity entity)
                 { ((PropertyString)property).Value = ((StringEntity)entity).Font.FontFamily.Name; },
                 delegate(Property property, Entity entity)
@@ -558,7 +558,7 @@ namespace weldeMex.drasaVo
                     // A Font cannot be modified after creation, so a new Font is built from the
                     // edited name plus the current size and style.
                     stringEntity.Font = new Font( ((PropertyString)property).Value, stringEntity.Font.Size, stringEntity.Font.Style ); });
-            properties[22] = Create(Property.ID_STRING_FONT_SIZE, Property.TYPE_SINGLE, "Размер", "FontSize",
+            properties[Property.ID_STRING_FONT_SIZE] = Create(Property.ID_STRING_FONT_SIZE, Property.TYPE_SINGLE, "Размер", "FontSize",
                 delegate(Property property, Entity entity)
                 { Property.GetSingle(property, ((StringEntity)entity).Font.Size); },
                 delegate(Property property, Entity entity)
@@ -566,7 +566,7 @@ namespace weldeMex.drasaVo
                     // Only the size changes; family name and style are taken from the current
                     // font. For example, Arial 10 Bold set to 12 becomes Arial 12 Bold.
                     stringEntity.Font = new Font( stringEntity.Font.FontFamily.Name, ((PropertySingle)property).Value, stringEntity.Font.Style ); });
-            properties[23] = Create(Property.ID_STRING_FONT_STYLE, Property.TYPE_INT32, "Стиль", "FontStyle",
+            properties[Property.ID_STRING_FONT_STYLE] = Create(Property.ID_STRING_FONT_STYLE, Property.TYPE_INT32, "Стиль", "FontStyle",
                 delegate(Property property, Entity entity)
                 { ((PropertyInt32)property).Value = (Int32)((StringEntity)entity).Font.Style; },
                 delegate(Property property, Entity entity)
@@ -574,17 +574,17 @@ namespace weldeMex.drasaVo
                     // The Int32 is cast straight to the FontStyle flags. For example, 3 is Bold |
                     // Italic.
                     stringEntity.Font = new Font( stringEntity.Font.FontFamily.Name, stringEntity.Font.Size, (FontStyle)((PropertyInt32)property).Value ); });
-            properties[24] = Create(Property.ID_STRING_ALIGNMENT, Property.TYPE_ALIGNMENT, "Выравнивание", "Alignment",
+            properties[Property.ID_STRING_ALIGNMENT] = Create(Property.ID_STRING_ALIGNMENT, Property.TYPE_ALIGNMENT, "Выравнивание", "Alignment",
                 delegate(Property property, Entity entity)
                 { ((PropertyAlignment)property).Value = ((StringEntity)entity).Alignment; },
                 delegate(Property property, Entity entity)
                 { ((StringEntity)entity).Alignment = ((PropertyAlignment)property).Value; });
-            properties[25] = Create(Property.ID_ANGLE, Property.TYPE_SINGLE, "Поворот", "Rotation",
+            properties[Property.ID_ANGLE] = Create(Property.ID_ANGLE, Property.TYPE_SINGLE, "Поворот", "Rotation",
                 delegate(Property property, Entity entity)
                   { Property.GetSingle(property, ((AngleEntity)entity).Angle); },
                   delegate(Property property, Entity entity)
                   { ((AngleEntity)entity).Angle = ((PropertySingle)property).Value; });
-            properties[26] = Create(Property.ID_BLOCK_SCALE, Property.TYPE_SINGLE, "Масштаб", "BlockScale",
+            properties[Property.ID_BLOCK_SCALE] = Create(Property.ID_BLOCK_SCALE, Property.TYPE_SINGLE, "Масштаб", "BlockScale",
                   delegate(Property property, Entity entity)
                   { Property.GetSingle(property, ((Block)entity).BlockScale); },
                   delegate(Property property, Entity entity)

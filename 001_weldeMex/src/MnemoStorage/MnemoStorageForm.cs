@@ -541,7 +541,7 @@ namespace weldeMex.MnemoStorage {
 		private void addFolder(ksNode parent) {
 			_tree.BeginUpdate();
 			String name = NEW_DIRECTORY_NAME;
-			ksNode node = _tree.Add(parent, 0, name, 6);
+			ksNode node = _tree.Add(parent, 0, name, (int)ProjectImage.folderClosed);
 			// Moves the new folder in front of the first non-folder sibling, so folders stay above
 			// drafts. If all siblings are folders, the folder keeps the position Add gave it.
 			for (int i = 0; i < node.Owner.Count; ++i) {

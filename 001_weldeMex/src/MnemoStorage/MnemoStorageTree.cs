@@ -191,7 +191,7 @@ namespace weldeMex.MnemoStorage
 
         public bool isFolder(ksNode node)
         {
-            return node.ImageIndex == 6;
+            return node.ImageIndex == (int)ProjectImage.folderClosed;
         }
 
         public bool isArgFile(ksNode node)

@@ -236,7 +236,7 @@
         			// Флаги
         			reader.ReadInt32();
 
-        			if (type == 6)
+        			if (type == (int)ProjectImage.folderClosed)
         			{
         				// Время создания
         				reader.ReadUInt64();

@@ -113,7 +113,7 @@ namespace weldeMex.GraphicsViewer
                     unit.tree.UseTextRenderer = true;
                     unit.tree.StateIconClick += new NodeMouseEventHandler(tree_StateIconClick);
                     unit.tree.PreSelect += new NodeCancelEventHandler(tree_PreSelect);
-                    unit.tree.MouseDown +=new MouseEventHandler(tree1_MouseDown);
+                    unit.tree.MouseDown +=new MouseEventHandler(tree_MouseDown);
                     
                     int count = reader.ReadInt32();
 
@@ -368,7 +368,7 @@ namespace weldeMex.GraphicsViewer
             e.Cancel = !(weldeMexTree.IsTag(e.Node) && e.Node.Tree.Selected.Count < MAX_CHANNELS_COUNT);
         }
 
-        private void tree1_MouseDown(object sender, MouseEventArgs e)
+        private void tree_MouseDown(object sender, MouseEventArgs e)
         {
             ksTree t = (ksTree)sender;
             ksNode n = t.GetNodeAt(e.Y);

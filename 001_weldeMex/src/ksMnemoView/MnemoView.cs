@@ -229,7 +229,7 @@ namespace weldeMex.ksMnemoView
                     // key still updates quality and time while the value keeps its previous
                     // content.
                     if (input.Quality != null)
-                        ((PropertyInt32)input.Quality).Value = (value == null) ? 0 : 192;
+                        ((PropertyInt32)input.Quality).Value = (value == null) ? 0 : KS.TWAODataQuality.Good;
                     if (input.Time != null)
                     {
                         ((PropertyDateTime)input.Time).Value = dictionary.Time;

@@ -156,7 +156,7 @@ namespace weldeMex
                 if (Arhives[i] == name)
                 {
                     Arhives.RemoveAt(i);
-                    ((ksNode)node.Children[1]).Free();
+                    node.Children[1].Free();
                     return;
                 }
             }

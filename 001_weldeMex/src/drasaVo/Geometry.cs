@@ -627,19 +627,19 @@ namespace weldeMex.drasaVo
 
         /// <summary>
         /// Entity type codes are grouped by whether the entity provides line segments, arcs or
-        /// both. Types 8 and 39 appear in both groups.
+        /// both. ENTITY_PIE and ENTITY_PLINE appear in both groups.
         /// </summary>
         public static PointF[] GetLineIntersection(PointF point1, PointF point2, Entity entity, bool belongs)
         {
             List<PointF> points = new List<PointF>();
             switch (entity.Type)
             {
-                case 1:
-                case 2:
-                case 8:
-                case 11:
-                case 13:
-                case 39:
+                case Entity.ENTITY_LINE:
+                case Entity.ENTITY_RECTANGLE:
+                case Entity.ENTITY_PIE:
+                case Entity.ENTITY_NRECT:
+                case Entity.ENTITY_POLYGON:
+                case Entity.ENTITY_PLINE:
                     {
                         foreach (RectangleF r in entity.GetLines())
                         {
@@ -654,11 +654,11 @@ namespace weldeMex.drasaVo
 
             switch (entity.Type)
             {
-                case 3:
-                case 4:
-                case 5:
-                case 8:
-                case 39:
+                case Entity.ENTITY_ELLIPSE:
+                case Entity.ENTITY_CIRCLE:
+                case Entity.ENTITY_ARC:
+                case Entity.ENTITY_PIE:
+                case Entity.ENTITY_PLINE:
                     {
                         foreach (Arc a in entity.GetArcs())
                         {
@@ -716,12 +716,12 @@ namespace weldeMex.drasaVo
 
             switch (entity.Type)
             {
-                case 1:
-                case 2:
-                case 8:
-                case 11:
-                case 13:
-                case 39:
+                case Entity.ENTITY_LINE:
+                case Entity.ENTITY_RECTANGLE:
+                case Entity.ENTITY_PIE:
+                case Entity.ENTITY_NRECT:
+                case Entity.ENTITY_POLYGON:
+                case Entity.ENTITY_PLINE:
                     {
                         foreach (RectangleF r in entity.GetLines())
                             GetArcWithLineIntersection(points, arc, r.Location, new PointF(r.Width, r.Height));
@@ -731,7 +731,7 @@ namespace weldeMex.drasaVo
 
             switch (entity.Type)
             {
-                case 3: //ellipse we try to find intersection ellipse by ellipse like ee(in array) ee(ellipse) ee(in arc)
+                case Entity.ENTITY_ELLIPSE: //ellipse we try to find intersection ellipse by ellipse like ee(in array) ee(ellipse) ee(in arc)
                     {
                         Ellipse e = entity as Ellipse;
                         using (Arc _arc = new Arc())
@@ -744,7 +744,7 @@ namespace weldeMex.drasaVo
                         }
                         break;
                     }
-                case 4: //circle we try to find intersection circle by circle like ee(in array) ee(circle) ee(in arc)
+                case Entity.ENTITY_CIRCLE: //circle we try to find intersection circle by circle like ee(in array) ee(circle) ee(in arc)
                     {
                      
                         Circle c = entity as Circle;
@@ -760,8 +760,8 @@ namespace weldeMex.drasaVo
                     }
                 // The arc's sweep is temporarily widened to the full ellipse and then restored, so
                 // the entity is left unchanged afterwards.
-                case 5: //arc we try to find intersection like arc by arc without central angle only first parameter of arc use
-                case 8: //arc in polyline - obsolete contain arc for show arc in polyline convert arc to lines with arcs
+                case Entity.ENTITY_ARC: //arc we try to find intersection like arc by arc without central angle only first parameter of arc use
+                case Entity.ENTITY_PIE: //arc in polyline - obsolete contain arc for show arc in polyline convert arc to lines with arcs
                     {
                         Arc _arc = (Arc)entity;
                         float startAngle = _arc.StartAngle;
@@ -773,7 +773,7 @@ namespace weldeMex.drasaVo
                         _arc.CentralAngle = centralAngle;
                         break;
                     }
-                case 39:    //polyline with arcs we try to find polyline and arc intersection
+                case Entity.ENTITY_PLINE:    //polyline with arcs we try to find polyline and arc intersection
                     {
                         // Arcs from GetArcs are disposed here after use.
                         foreach (Arc _arc in entity.GetArcs())
@@ -783,9 +783,9 @@ namespace weldeMex.drasaVo
                         }
                         break;
                     }
-                case 6:
+                case Entity.ENTITY_BEZIER:
                     break;
-                case 7:
+                case Entity.ENTITY_CURVE:
                     break;
             }
 

@@ -580,8 +580,7 @@ namespace weldeMex.GraphicsViewer
             int total = 0;
             foreach (Graf graf in _grafs)
             {
-                // 6 matches DIVIDER_HEIGHT.
-                total += graf._height + 6;
+                total += graf._height + DIVIDER_HEIGHT;
             }
             return total;
         }
@@ -1720,7 +1719,7 @@ namespace weldeMex.GraphicsViewer
                             }
                         }
                     }
-                    top += graf._height + 6;
+                    top += graf._height + DIVIDER_HEIGHT;
                 }
                 graphics.DrawImage(bitmap, x + 4, _timeStrip.ScaleHeight);
             }

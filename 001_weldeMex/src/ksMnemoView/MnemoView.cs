@@ -44,7 +44,7 @@ namespace weldeMex.ksMnemoView
             // OPC items are switched to active only when the draft has OPC inputs and an OPC data
             // source exists.
             if ((_opcInputs.Length > 0) && (MnemoViewer._opcData != null))
-                MnemoViewer._opcData.SetActiveState((VT[])_opcInputs, true);
+                MnemoViewer._opcData.SetActiveState(_opcInputs, true);
         }
 
 

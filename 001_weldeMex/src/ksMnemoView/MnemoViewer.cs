@@ -254,7 +254,7 @@ namespace weldeMex
                     case Protocol.Udp:
                         // A UDP client is created only when some kind of request is enabled. The
                         // send methods assume it exists under those same flags.
-                        _udpData = new Device.UdpData((int)_config.udpPort, _config.broadcast, true);
+                        _udpData = new Device.UdpData(_config.udpPort, _config.broadcast, true);
                         if (_config.sync || _config.async || _config.request)
                         {
                             _udpClient = new UdpClient();
@@ -267,7 +267,7 @@ namespace weldeMex
                         }
                         break;
                     case Protocol.Tcp:
-                        _udpData = new Device.UdpData(_config.tcpIP, (int)_config.tcpPort, true);
+                        _udpData = new Device.UdpData(_config.tcpIP, _config.tcpPort, true);
                         // In TCP mode the send-all registration goes out on every (re)connect, not
                         // on a timer.
                         _udpData.PostTcpConnect += (Object sender, Device.PostTcpConnectEventArgs e) =>
@@ -317,7 +317,7 @@ namespace weldeMex
                     MnemoView view = (MnemoView)e.Document;
                     if (view._opcInputs != null && view._opcInputs.Length > 0)
                     {
-                        _opcData.SetActiveState((Opc.VT[])view._opcInputs, false);
+                        _opcData.SetActiveState(view._opcInputs, false);
                     }
                     if (_config.async)
                     {
@@ -450,7 +450,7 @@ namespace weldeMex
                     switch (_config.Protocol)
                     {
                         case Protocol.Udp:
-                            _udpClient.Send(request, request.Length, _config.serverRequestsIP, (int)_config.serverRequestsPort);
+                            _udpClient.Send(request, request.Length, _config.serverRequestsIP, _config.serverRequestsPort);
                             addLog(String.Format("{0}: Синхронный запрос (UDP).", _config.name));
                             break;
                         case Protocol.Tcp:
@@ -509,7 +509,7 @@ namespace weldeMex
                 try
                 {
                     byte[] request = (byte[])state;
-                    _udpClient.Send(request, request.Length, _config.serverRequestsIP, (int)_config.serverRequestsPort);
+                    _udpClient.Send(request, request.Length, _config.serverRequestsIP, _config.serverRequestsPort);
                     addLog(String.Format("{0}: Асинхронный запрос (UDP).", _config.name));
                 }
                 catch (Exception ex)
@@ -560,7 +560,7 @@ namespace weldeMex
                 try
                 {
                     byte[] request = createSendAllRequest();
-                    _udpClient.Send(request, request.Length, _config.serverRequestsIP, (int)_config.serverRequestsPort);  
+                    _udpClient.Send(request, request.Length, _config.serverRequestsIP, _config.serverRequestsPort);  
                 }
                 catch (Exception ex)
                 {
@@ -613,7 +613,7 @@ namespace weldeMex
                                 writer.Write(_host);
                                 writer.Write(_config.udpPort);
                                 byte[] request = Zip.zip(stream.ToArray());
-                                _udpClient.Send(request, request.Length, _config.serverRequestsIP, (int)_config.serverRequestsPort);
+                                _udpClient.Send(request, request.Length, _config.serverRequestsIP, _config.serverRequestsPort);
                                 _udpClient.Close();
                                 addLog(String.Format("{0}: Послан 'отбой'.", _config.name));
                             }

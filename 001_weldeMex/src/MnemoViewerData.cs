@@ -285,19 +285,19 @@ namespace weldeMex
             _protocol = value;
             if (node != null)
             {
-                bool g1 = Protocol == weldeMex.Protocol.Udp;
-                bool g2 = Protocol == weldeMex.Protocol.Tcp;
-                bool g0 = Protocol == weldeMex.Protocol.None;
+                bool isUdp = Protocol == weldeMex.Protocol.Udp;
+                bool isTcp = Protocol == weldeMex.Protocol.Tcp;
+                bool isArchive = Protocol == weldeMex.Protocol.None;
                 // One flag per fixed child in creation order: 0 is the refresh period, 4 and 6..11
                 // are UDP-only, and 12..13 (the data-server IP and port) are TCP-only.
-                bool[] g = new bool[]{true, !g0, !g0, !g0, g1, !g0, g1, true,
-                    g1, g1, g1, g1, g2, g2};
-                for (int i = 0; i < g.Length; i++)
-                    node.Children[i].Visible = g[i];
+                bool[] visible = new bool[]{true, !isArchive, !isArchive, !isArchive, isUdp, !isArchive, isUdp, true,
+                    isUdp, isUdp, isUdp, isUdp, isTcp, isTcp};
+                for (int i = 0; i < visible.Length; i++)
+                    node.Children[i].Visible = visible[i];
                 // Archive nodes are shown only when protocol is None, that is, when reading from
                 // archives.
                 for (int i = 0; i < arhives.Count; i++)
-                    node.Children[14 + i].Visible = g0;
+                    node.Children[14 + i].Visible = isArchive;
             }
         }
 

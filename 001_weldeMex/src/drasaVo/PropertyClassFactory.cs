@@ -25,8 +25,8 @@ namespace weldeMex.drasaVo
 			// prototypes.
 			PropertyFactory pf = PropertyFactory.Instance;
 			
-			RegisterPropertyClass(1, new PropertyClass(1));
-			RegisterPropertyClass(16, new PropertyFont());
+			RegisterPropertyClass(PropertyClass.TYPE_OBJECT, new PropertyClass(PropertyClass.TYPE_OBJECT));
+			RegisterPropertyClass(Property.TYPE_FONT, new PropertyFont());
 		}
         
 		private Hashtable items = new Hashtable();

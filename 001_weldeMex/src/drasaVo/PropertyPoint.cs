@@ -103,7 +103,7 @@ namespace weldeMex.drasaVo
         /// <returns>A <see cref="PointF"/> value for specified entity and index.</returns>
         public static PointF GetPoint(Entity entity, int index)
         {
-            PropertyPoint prop = (PropertyPoint)Property.Properties[5];
+            PropertyPoint prop = (PropertyPoint)Property.Properties[Property.ID_POINT];
             prop.Tag = index;
             prop.GetValue(prop, entity);
             return prop.Value;
@@ -117,7 +117,7 @@ namespace weldeMex.drasaVo
         /// <param name="point">A <see cref="PointF"/> value to set.</param>
         public static void SetPoint(Entity entity, int index, PointF point)
         {
-            PropertyPoint prop = (PropertyPoint)Property.Properties[5];
+            PropertyPoint prop = (PropertyPoint)Property.Properties[Property.ID_POINT];
             prop.Tag = index;
             prop.Value = point;
             prop.SetValue(prop, entity);

@@ -792,7 +792,7 @@ namespace weldeMex.GraphicsViewer
                             downY = e.Y;
                             _timeStrip.Capture = true;
                         }
-                        else if (e.X > 10 && (int)_timeStrip.ScaleFactor < 15)
+                        else if (e.X > 10 && _timeStrip.ScaleFactor < weldeMex.KS.ScaleFactor.Sec)
                         {
                             action = MouseAction.Inverting;
                             downX = _downX = e.X;

@@ -466,7 +466,7 @@ namespace weldeMex
 
             foreach (ksNode node in list)
             {
-                bool flag = true;
+                bool writeChildren = true;
 
                 if (IsLogicDevice(node))
                 {
@@ -479,10 +479,10 @@ namespace weldeMex
                 else
                 {
                     ((ItemData)node.Data).mnemoEditorWrite(writer);
-                    flag = false;
+                    writeChildren = false;
                 }
 
-                if (flag)
+                if (writeChildren)
                 {
                     writeStructureNodes(writer, node.Children);
                 }

@@ -550,9 +550,7 @@ namespace weldeMex.ksMnemoView
         /// </summary>
         private void ReplaceArgs(ParameterizedBlock block, string[] args)
         {
-            int INPUT_PARAM_COUNT = MnemoIndicator.INPUT_ITEMS_COUNT;
-
-            for (int i = 0; i < block.Properties.Count; i += INPUT_PARAM_COUNT)
+            for (int i = 0; i < block.Properties.Count; i += MnemoIndicator.INPUT_ITEMS_COUNT)
             {
                 string engname = block.Properties[i].EngName;
                 if (engname == null)

@@ -462,7 +462,7 @@ namespace weldeMex.drasaVo
                         // Rewind so the caller sees the next entity's code 0.
                         i -= 2;
                         // закрасить заливку
-                        if (e.Type == (int)Entity.ENTITY_POLYGON)
+                        if (e.Type == Entity.ENTITY_POLYGON)
                             e.Background = new SolidBackground(foreground.Color);
                         MirrorEntity(e);
                         return e;
@@ -475,18 +475,18 @@ namespace weldeMex.drasaVo
                     default:
                         switch (e.Type)
                         {
-                            case (int)Entity.ENTITY_LINE:
+                            case Entity.ENTITY_LINE:
                                 if (type == "11" || type == "21")
                                     ReadLineProperty((Line)e, type, value);
                                 break;
-                            case (int)Entity.ENTITY_CIRCLE:
+                            case Entity.ENTITY_CIRCLE:
                                 if (type == "40")
                                     ((Circle)e).Radius = float.Parse(value, NumberFormat);
                                 break;
-                            case (int)Entity.ENTITY_POLYGON:
+                            case Entity.ENTITY_POLYGON:
                                 ReadPolygonProperty((Polygon)e, type, value);
                                 break;
-                            case (int)Entity.ENTITY_ARC:
+                            case Entity.ENTITY_ARC:
                                 ReadArcProperty((Arc)e, type, value);
                                 break;
                         }

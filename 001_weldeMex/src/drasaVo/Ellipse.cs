@@ -9,7 +9,7 @@ namespace weldeMex.drasaVo
 		#region Creation
 
 		public Ellipse()
-			: base((int)Entity.ENTITY_ELLIPSE)
+			: base(Entity.ENTITY_ELLIPSE)
 		{
 		}
 
@@ -53,11 +53,11 @@ namespace weldeMex.drasaVo
 		{
 			return new[]
 				{
-					(Int32)Property.ID_LOCATION_X,
-					(Int32)Property.ID_LOCATION_Y,
-					(Int32)Property.ID_WIDTH,
-					(Int32)Property.ID_HEIGHT,
-					(Int32)Property.ID_ANGLE
+					Property.ID_LOCATION_X,
+					Property.ID_LOCATION_Y,
+					Property.ID_WIDTH,
+					Property.ID_HEIGHT,
+					Property.ID_ANGLE
 				};
 		}
         

@@ -13,7 +13,7 @@ namespace weldeMex.drasaVo
     {
         protected internal override int ID
         {
-            get { return (int)Background.BACKGROUND_PATH_GRADIENT; }
+            get { return Background.BACKGROUND_PATH_GRADIENT; }
         }
 
         /// <summary>
@@ -145,10 +145,10 @@ namespace weldeMex.drasaVo
         public override Int32[] GetProperties()
         {
             return new Int32[4] { 
-                (int)Property.ID_BACKGROUND_PATH_GRADIENT_CENTER,
-                (int)Property.ID_BACKGROUND_PATH_GRADIENT_CENTRAL_COLOR,
-                (int)Property.ID_BACKGROUND_PATH_GRADIENT_COLOR,
-                (int)Property.ID_BACKGROUND_PATH_GRADIENT_COLOR_COUNT
+                Property.ID_BACKGROUND_PATH_GRADIENT_CENTER,
+                Property.ID_BACKGROUND_PATH_GRADIENT_CENTRAL_COLOR,
+                Property.ID_BACKGROUND_PATH_GRADIENT_COLOR,
+                Property.ID_BACKGROUND_PATH_GRADIENT_COLOR_COUNT
             };
         }
 

@@ -15,7 +15,7 @@ namespace drasaVo
 	{
 		#region Constructors
 
-		public Pline() : base( (int)Entity.ENTITY_PLINE )
+		public Pline() : base( Entity.ENTITY_PLINE )
 		{
 			this.Name = "Полилиния";
 

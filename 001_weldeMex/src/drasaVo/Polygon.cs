@@ -5,8 +5,8 @@ namespace weldeMex.drasaVo
 {
     public class Polygon : PointsEntity
     {
-        public Polygon() : base((int)Entity.ENTITY_POLYGON) { }
-        public Polygon(PointF[] points) : base((int)Entity.ENTITY_POLYGON, points) { }
+        public Polygon() : base(Entity.ENTITY_POLYGON) { }
+        public Polygon(PointF[] points) : base(Entity.ENTITY_POLYGON, points) { }
         protected override void Init()
         {
             base.Init();

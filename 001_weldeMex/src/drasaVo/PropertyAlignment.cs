@@ -7,7 +7,7 @@ namespace weldeMex.drasaVo
     {
         public ContentAlignment Value { get; set; }
         public PropertyAlignment()
-            : base((int)Property.TYPE_ALIGNMENT)
+            : base(Property.TYPE_ALIGNMENT)
         {
             this.Value = ContentAlignment.TopLeft;
         }

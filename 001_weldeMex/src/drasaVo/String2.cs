@@ -6,7 +6,7 @@ namespace weldeMex.drasaVo
     public class String2 : StringEntity
     {
         public String2()
-            : base((int)Entity.ENTITY_STRING2)
+            : base(Entity.ENTITY_STRING2)
         {
 
         }

@@ -1135,7 +1135,7 @@ namespace weldeMex.GraphicsViewer
                 System.Drawing.Rectangle rect = new System.Drawing.Rectangle(0, 8, _timeStrip.Width, graf._height - 24);
                 System.DateTime startTime = _timeStrip.LeftSideTime;
                 System.DateTime endTime = _timeStrip.RightSideTime;
-                ushort itemId = Device.OpcDevice.GetTypeIndex(graf._item.id);
+                ushort tagType = Device.OpcDevice.GetTypeIndex(graf._item.id);
                 int state = 0;
                 // state 0 means numeric, 1 string or date/time, 2 boolean. Numeric switches to 3
                 // after the first range, so gridlines and alarm lines are drawn only once per
@@ -1168,18 +1168,18 @@ namespace weldeMex.GraphicsViewer
                                         drawUstavka(graphics, flgraf, rect);
                                         state = 3;
                                     }
-                                    drawFloatChannelCurve(graphics, flgraf, itemId, list, rect, pointsMode);
+                                    drawFloatChannelCurve(graphics, flgraf, tagType, list, rect, pointsMode);
                                     drawHorzLinesElement(graphics, rect, flgraf._scale, false);
                                 }
                                 break;
                             case 1:
-                                drawStringChannel(graphics, itemId, list, rect);
+                                drawStringChannel(graphics, tagType, list, rect);
                                 break;
                             case 2:
                                 drawBoolChannel(graphics, list, rect, pointsMode);
                                 break;
                         }
-                        drawFlags(graphics, graf, 0, graf._height, itemId, list);
+                        drawFlags(graphics, graf, 0, graf._height, tagType, list);
                     }
                 }
                 drawFaultRepair(graphics, graf, 0, graf._height);
@@ -2121,7 +2121,7 @@ namespace weldeMex.GraphicsViewer
             {
                 System.Collections.Generic.List<string> list = new System.Collections.Generic.List<string>();
                 System.DateTime start = _timeStrip.LeftSideTime, end = _timeStrip.RightSideTime;
-                ushort itemId = Device.OpcDevice.GetTypeIndex(item._item.id);
+                ushort tagType = Device.OpcDevice.GetTypeIndex(item._item.id);
                 foreach (Measures range in item._measures.getRanges(start, end))
                 {
                     foreach (DayMeasures day in range.getDays(start, end))
@@ -2131,7 +2131,7 @@ namespace weldeMex.GraphicsViewer
                             if (m.time >= start && m.time <= end)
                             {
                                 // Milliseconds are added because DateTime.ToString drops them.
-                                list.Add(m.time.ToString() + '.' + m.time.Millisecond.ToString("D3") + '\t' + m.quality.ToString() + '\t' + m.asString(itemId, _nfi));
+                                list.Add(m.time.ToString() + '.' + m.time.Millisecond.ToString("D3") + '\t' + m.quality.ToString() + '\t' + m.asString(tagType, _nfi));
                             }
                         }
                     }

@@ -108,12 +108,12 @@ namespace weldeMex
         /// </summary>
         protected static ksNode AddNet(ksNode node, int id, string str, int imageIndex)
         {
-            ksNode node2;
+            ksNode child;
 
-            node2 = node.Tree.Add(node, id, str, imageIndex);
-            node2.StyleIndex = 0;
-            node2.Data = "";
-            return node2;
+            child = node.Tree.Add(node, id, str, imageIndex);
+            child.StyleIndex = 0;
+            child.Data = "";
+            return child;
         }
 
         /// <summary>

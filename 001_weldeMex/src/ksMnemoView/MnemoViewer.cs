@@ -107,9 +107,9 @@ namespace weldeMex
                         openMenuItem.DropDown.Items.Add(item);
                     }
                     openMenuItem.DropDown.Items.Add("-");
-                    ToolStripMenuItem m_item = new ToolStripMenuItem("Открыть файл");
-                    m_item.Click += new EventHandler(openMenuItem_Click);
-                    openMenuItem.DropDown.Items.Add(m_item);
+                    ToolStripMenuItem openFileItem = new ToolStripMenuItem("Открыть файл");
+                    openFileItem.Click += new EventHandler(openMenuItem_Click);
+                    openMenuItem.DropDown.Items.Add(openFileItem);
 
                 }
 
@@ -779,22 +779,22 @@ namespace weldeMex
 
             private void initDiagnostics()
             {
-                ToolStripMenuItem item_1 = new ToolStripMenuItem("Диагностика");
-                menuStrip.Items.Add(item_1);
+                ToolStripMenuItem diagnosticsItem = new ToolStripMenuItem("Диагностика");
+                menuStrip.Items.Add(diagnosticsItem);
                 ToolStripMenuItem item = new ToolStripMenuItem("Анализатор входящих пакетов");
                 item.Click += (Object sender, EventArgs e) =>
                     {
                         Device.PacketAnalizer a = new Device.PacketAnalizer(_udpData);
                         a.Show();
                     };
-                item_1.DropDownItems.Add(item);
+                diagnosticsItem.DropDownItems.Add(item);
                 item = new ToolStripMenuItem("Текущее состояние тегов");
                 item.Click += (Object sender, EventArgs e) =>
                 {
                     Device.CurrentsAnalizator a = new Device.CurrentsAnalizator(_udpData);
                     a.Show();
                 };
-                item_1.DropDownItems.Add(item);
+                diagnosticsItem.DropDownItems.Add(item);
             }
 
 

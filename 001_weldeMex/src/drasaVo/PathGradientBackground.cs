@@ -121,7 +121,7 @@ namespace weldeMex.drasaVo
             writer.Write(SurroundColors.Length);
             foreach (Color color in SurroundColors)
             {
-                writer.Write((int)color.ToArgb());
+                writer.Write(color.ToArgb());
             }
         }
 

@@ -188,7 +188,7 @@ namespace weldeMex.drasaVo
             if (DashPattern != null)
             {
                 foreach (float pat in DashPattern)
-                    writer.Write((float)pat);
+                    writer.Write(pat);
             }
         }
 

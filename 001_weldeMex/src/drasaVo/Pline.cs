@@ -838,8 +838,8 @@ namespace drasaVo
 			else
 			{
 				// making a perpendicular
-				float startY = (float) ( ( ( (float) segment.StartWidth ) / 2 ) * Math.Sin( angle ) );
-				float startX = (float) ( ( ( (float) segment.StartWidth ) / 2 ) * Math.Cos( angle ) );
+				float startY = (float) ( ( segment.StartWidth / 2 ) * Math.Sin( angle ) );
+				float startX = (float) ( ( segment.StartWidth / 2 ) * Math.Cos( angle ) );
 
 				pts.Add( new PointF( segment.Point1.X - startY, segment.Point1.Y + startX ) );
 				pts.Add( new PointF( segment.Point1.X + startY, segment.Point1.Y - startX ) );
@@ -852,8 +852,8 @@ namespace drasaVo
 			}
 			else
 			{
-				float endY = (float) ( ( ( (float) segment.EndWidth ) / 2 ) * Math.Sin( angle ) );
-				float endX = (float) ( ( ( (float) segment.EndWidth ) / 2 ) * Math.Cos( angle ) );
+				float endY = (float) ( ( segment.EndWidth / 2 ) * Math.Sin( angle ) );
+				float endX = (float) ( ( segment.EndWidth / 2 ) * Math.Cos( angle ) );
 
                 pts.Add( new PointF( segment.Point2.X + endY, segment.Point2.Y - endX ) );
 				pts.Add( new PointF( segment.Point2.X - endY, segment.Point2.Y + endX ) );

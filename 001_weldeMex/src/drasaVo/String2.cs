@@ -50,7 +50,7 @@ namespace weldeMex.drasaVo
                     clr = ((SolidBackground)this.Background).Color;
                 }
                 using (Brush brush = new SolidBrush(clr))
-                using (Font font = new Font(this.Font.FontFamily, (float)this.Font.Size, this.Font.Style))
+                using (Font font = new Font(this.Font.FontFamily, this.Font.Size, this.Font.Style))
                 {
                     graphics.DrawString(this.Text, font, brush, new PointF(p.X, p.Y));
                 }
@@ -69,7 +69,7 @@ namespace weldeMex.drasaVo
         {
             this._areaInfo.Clear();
             SizeF txtSize;
-            using (Font font = new Font(this.Font.FontFamily, (float)this.Font.Size, this.Font.Style))
+            using (Font font = new Font(this.Font.FontFamily, this.Font.Size, this.Font.Style))
             {
                 txtSize = graphics.MeasureString(this.Text, font);
             }

@@ -1608,10 +1608,9 @@ namespace weldeMex.GraphicsViewer
                     s = next;
                 }
             }
-            // Despite its name, this is the index of the final flag point. Each earlier point
-            // fills the strip up to the next point's x.
-            int QUALITY = fl.Count - 1;
-            for (int a = 0; a < QUALITY; a++)
+            // Each point before the last fills the strip up to the next point's x.
+            int last = fl.Count - 1;
+            for (int a = 0; a < last; a++)
             {
                 FlagInfo f = fl[a];
                 System.Drawing.Brush brush = flagBrushes[f.color];
@@ -1621,8 +1620,8 @@ namespace weldeMex.GraphicsViewer
                     graphics.DrawLine(flagChangedPen, f.x, bottom - 3, f.x, top + 2);
                 }
             }
-            int x = fl[QUALITY].x;
-            if (x > 0 && x < _timeStrip.Width && !graf.isAtFaultRepairPeriod(fl[QUALITY].time))
+            int x = fl[last].x;
+            if (x > 0 && x < _timeStrip.Width && !graf.isAtFaultRepairPeriod(fl[last].time))
             {
                 graphics.DrawLine(flagChangedPen, x, bottom - 3, x, top + 2);
             }

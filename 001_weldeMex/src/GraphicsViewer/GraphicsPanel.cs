@@ -1727,9 +1727,9 @@ namespace weldeMex.GraphicsViewer
         private void drawPoint(System.Drawing.Graphics graphics, int x, int y, System.Drawing.Pen pen)
         {
             // 2-px pens get a smaller cross (arm 3) than thin pens (arm 6).
-            int id = pen.Width == 2 ? 3 : 6;
-            graphics.DrawLine(pen, x - id, y, x + id, y);
-            graphics.DrawLine(pen, x, y - id, x, y + id);
+            int arm = pen.Width == 2 ? 3 : 6;
+            graphics.DrawLine(pen, x - arm, y, x + arm, y);
+            graphics.DrawLine(pen, x, y - arm, x, y + arm);
         }
 
         private void drawString(System.Drawing.Graphics graphics, string str, int x, int y, System.Drawing.Brush frgBrush, System.Drawing.Brush bkgBrush)

@@ -236,9 +236,7 @@ namespace weldeMex.ksMnemoEdit
 			// checked for type, so the inputs are at 3, 11, 19 and so on.
 			for ( int i = 3; i < properties.Length; i += MnemoIndicator.INPUT_ITEMS_COUNT )
 			{
-				var isTypeOk = IsTypeOK(dragNode, properties[i]);
-
-				if ( isTypeOk )
+				if ( IsTypeOK( dragNode, properties[i] ) )
 					inputs.Add( properties[i] );
 			}
 

@@ -18,7 +18,7 @@ namespace weldeMex.drasaVo {
 		/// </summary>
 		private ContentAlignment _alignment = ContentAlignment.TopLeft;
 
-		private EventHandler rx;
+		private EventHandler _changed;
 
 		private HScrollBar _hBar;
 		private VScrollBar _vBar;
@@ -138,20 +138,20 @@ namespace weldeMex.drasaVo {
 				EventHandler orig;
 				EventHandler comp;
 				// The handler list is replaced lock-free. The update is retried until no other
-				// thread has changed rx between the read and the swap.
+				// thread has replaced _changed between the read and the swap.
 				do {
-					orig = rx;
+					orig = _changed;
 					comp = (EventHandler)Delegate.Combine(orig, value);
-				} while (orig != Interlocked.CompareExchange(ref rx, comp, orig));
+				} while (orig != Interlocked.CompareExchange(ref _changed, comp, orig));
 			}
 			remove {
 				EventHandler orig;
 				EventHandler comp;
 				// Same retry pattern as add, so concurrent removals are not lost.
 				do {
-					orig = rx;
+					orig = _changed;
 					comp = (EventHandler)Delegate.Remove(orig, value);
-				} while (orig != Interlocked.CompareExchange(ref rx, comp, orig));
+				} while (orig != Interlocked.CompareExchange(ref _changed, comp, orig));
 			}
 		}
 
@@ -414,7 +414,7 @@ namespace weldeMex.drasaVo {
 		protected virtual void OnChanged(EventArgs e) {
 			// The delegate is copied to a local so that a concurrent removal cannot null it
 			// between the check and the call.
-			EventHandler h = rx;
+			EventHandler h = _changed;
 			if (h != null)
 				h(this, e);
 		}

@@ -250,13 +250,13 @@ namespace weldeMex.GraphicsViewer
             // Nothing has been recorded yet.
             if (years == null) return new DayMeasures[0];
             var list = new List<DayMeasures>();
-            var _years = getYears(begin, end);
-            foreach (var item in _years)
+            var yearNumbers = getYears(begin, end);
+            foreach (var item in yearNumbers)
             {
                 // getYears only returns years in 2016..2035, so this index is always within the
                 // array.
-                var _year = years[item - 2016];
-                if (_year != null) list.AddRange(_year.getDays(begin, end));
+                var yearMeasures = years[item - 2016];
+                if (yearMeasures != null) list.AddRange(yearMeasures.getDays(begin, end));
             }
             return list.ToArray();
         }

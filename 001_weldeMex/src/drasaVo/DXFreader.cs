@@ -851,20 +851,20 @@ namespace weldeMex.drasaVo
             bool prevSlash = false;
             while (i < parts.Length)
             {
-				String _pp = parts[i++];
-                if (_pp.Length == 0)
+				String part = parts[i++];
+                if (part.Length == 0)
                 {
                     builder.Append('\\');
                     prevSlash = true;
                     continue;
                 }
-                if (prevSlash || _pp[0] != 'P')
+                if (prevSlash || part[0] != 'P')
                 {
-                    builder.Append(_pp);
+                    builder.Append(part);
                 }
-                else if (_pp[0] == 'P')
+                else if (part[0] == 'P')
                 {
-                    builder.Append('\n' + _pp.Substring(1));
+                    builder.Append('\n' + part.Substring(1));
                 }
                 prevSlash = false;
             }

@@ -252,8 +252,8 @@ namespace weldeMex.drasaVo
       else
       {
         writer.Write(PossibleValues.Length);
-        foreach (string valur in PossibleValues)
-          writer.Write(valur);
+        foreach (string value in PossibleValues)
+          writer.Write(value);
       }
       writer.Write(CurrentIndex);
     }

@@ -44,8 +44,8 @@ namespace weldeMex.drasaVo
             bool equal = base.IsEqual(property);
             if (equal)
             {
-                PropertyAlignment pae = property as PropertyAlignment;
-                equal = pae != null && this.Value == pae.Value;
+                PropertyAlignment other = property as PropertyAlignment;
+                equal = other != null && this.Value == other.Value;
             }
             return equal;
         }

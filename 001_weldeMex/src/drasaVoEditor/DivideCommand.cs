@@ -99,9 +99,9 @@ namespace weldeMex.drasaVoEditor
 				{
 					// Only lines, polylines and meshes are split, at the first node under the
 					// point.
-					case (Int32)Entity.ENTITY_LINE:
-					case (Int32)Entity.ENTITY_PLINE:
-					case (Int32)Entity.ENTITY_CURVE:
+					case Entity.ENTITY_LINE:
+					case Entity.ENTITY_PLINE:
+					case Entity.ENTITY_CURVE:
 						line = entity as Line;
 						if (IsOverPoint(line, point, ref index))
 						{

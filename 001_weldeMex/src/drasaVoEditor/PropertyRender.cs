@@ -90,7 +90,7 @@ namespace weldeMex.drasaVoEditor
 			}
 
 			// текстура
-			if (property.ID == (Int32)Property.ID_BACKGROUND_TEXTURE_IMAGE)
+			if (property.ID == Property.ID_BACKGROUND_TEXTURE_IMAGE)
 			{
 				// The texture property is found by its ID, not by type, and nothing is drawn if
 				// there is no texture or bitmap.

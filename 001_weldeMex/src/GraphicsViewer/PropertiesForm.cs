@@ -40,7 +40,7 @@ namespace weldeMex.GraphicsViewer
             label1.Text = node.Text;
 
             // The array index is the row id that getStr and _grid_CellPaint switch on.
-            string[] data = new string[]
+            string[] captions = new string[]
             {
                 "Сервер", "Тег", "Единица измерения", "Отказ", "Ремонт", "Максимум", "Минимум", "Верхняя аварийная уставка",
                 "Верхняя предупредительная уставка", "Нижняя предупредительная уставка", "Нижняя аварийная уставка",
@@ -49,11 +49,11 @@ namespace weldeMex.GraphicsViewer
             // Other types show only rows 0..4: server, tag, unit, fault, repair.
             int last = 4;
             // Float channels show every row, including format and aperture.
-            if (_data is FloatItemData) last = data.Length - 1;
+            if (_data is FloatItemData) last = captions.Length - 1;
             else if (_data is IntItemData || _data is DateTimeItemData) last = 10;
             for (int i = 0; i <= last; i++)
             {
-                _tree.Add(null, i, data[i], 0);
+                _tree.Add(null, i, captions[i], 0);
             }
             // Row 2 (unit) is hidden for these types.
             if (_data is BoolItemData || _data is StringItemData || _data is DateTimeItemData)
@@ -87,11 +87,11 @@ namespace weldeMex.GraphicsViewer
                         e.Node.Focused ? Pens.White : Pens.Black, true, ContentAlignment.MiddleRight, e.Graphics);
                     return;
             }
-            string tip = getStr(e.Node.ID);
+            string text = getStr(e.Node.ID);
             // Rows with no value (null) are left blank.
-            if (tip != null)
+            if (text != null)
             {
-                _grid.DrawString(tip, e.Rect, ContentAlignment.MiddleRight, true, Font,
+                _grid.DrawString(text, e.Rect, ContentAlignment.MiddleRight, true, Font,
                            e.Node.Focused ? Brushes.White : Brushes.Black, e.Graphics);
             }
         }

@@ -309,9 +309,9 @@ namespace weldeMex.drasaVoEditor
             // GetSegments order. Types not listed collect nothing and give -1.
             switch (entity.Type)
             {
-                case 1:
-                case 2:
-                case 7:
+                case Entity.ENTITY_LINE:
+                case Entity.ENTITY_RECTANGLE:
+                case Entity.ENTITY_CURVE:
                     foreach (RectangleF line in entity.GetLines())
                     {
                         // line.Size holds the end point, not a width/height, so it is turned into
@@ -321,8 +321,8 @@ namespace weldeMex.drasaVoEditor
                     }
 
                     break;
-                case 11:
-                case 13:
+                case Entity.ENTITY_NRECT:
+                case Entity.ENTITY_POLYGON:
                     foreach (RectangleF line in entity.GetLines())
                     {
                         points.Add(_CalcPoint(point, line.Location,
@@ -330,7 +330,7 @@ namespace weldeMex.drasaVoEditor
                     }
 
                     break;
-                case 39:
+                case Entity.ENTITY_PLINE:
                     float x, y, Radius, StartAngle, CentralAngle;
                     PlineSegment[] segments = ((Pline) entity).GetSegments();
                     foreach (PlineSegment segment in segments)
@@ -412,10 +412,10 @@ namespace weldeMex.drasaVoEditor
         {
             switch (entity.Type)
             {
-                case 1:
-                case 6:
-                case 7:
-                case 39:
+                case Entity.ENTITY_LINE:
+                case Entity.ENTITY_BEZIER:
+                case Entity.ENTITY_CURVE:
+                case Entity.ENTITY_PLINE:
                     // Closed lines have no free ends, so neither end can be picked.
                     if (IsClosedEntity(entity)) return -1;
                     if (draftEdit.IsNearlyEqual(entity.Location, point))
@@ -432,7 +432,7 @@ namespace weldeMex.drasaVoEditor
                     }
 
                     break;
-                case 5:
+                case Entity.ENTITY_ARC:
                     // Start and end come back packed into a RectangleF: the start in X/Y, the end
                     // in Width/Height.
                     RectangleF result = GetArcEnds((Arc) entity);
@@ -459,13 +459,13 @@ namespace weldeMex.drasaVoEditor
         {
             switch (entity.Type)
             {
-                case 1:
-                case 7:
-                case 39:
-                    // The cast assumes types 1, 7 and 39 all derive from Line.
+                case Entity.ENTITY_LINE:
+                case Entity.ENTITY_CURVE:
+                case Entity.ENTITY_PLINE:
+                    // The cast assumes lines, curves and polylines all derive from Line.
                     return ((Line) entity).Closed;
-                case 2:
-                case 13:
+                case Entity.ENTITY_RECTANGLE:
+                case Entity.ENTITY_POLYGON:
                     return true;
                 default:
                     return false;

@@ -76,11 +76,11 @@ namespace weldeMex.KS
 			if (_tree.Selected.Count > 0 && !down.Selected)
 				return;
 
-			NodeCancelEventArgs cae = new NodeCancelEventArgs(down);
+			NodeCancelEventArgs args = new NodeCancelEventArgs(down);
 			if (PreDrag != null)
-				PreDrag(_tree, cae);
+				PreDrag(_tree, args);
 
-			if (cae.Cancel)
+			if (args.Cancel)
 				return;
 
 			_dragNode = down;

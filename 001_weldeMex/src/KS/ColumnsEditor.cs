@@ -434,13 +434,11 @@ namespace weldeMex.KS
       else
       try
       {
-        int num;
         switch(editedNode.id)
         {
           case 1:
             // Non-numeric text throws, and the catch sets e.OK to false so the value is rejected.
-            num = int.Parse(e.Text);
-            editedCol.ID = num;
+            editedCol.ID = int.Parse(e.Text);
             break;
 
           case 2:
@@ -448,8 +446,7 @@ namespace weldeMex.KS
             break;
 
           case 3:
-            num = int.Parse(e.Text);
-            editedCol.Width = num;
+            editedCol.Width = int.Parse(e.Text);
             break;
         }
 
@@ -496,10 +493,9 @@ namespace weldeMex.KS
 
           case 6: // color
             text = e.Column.Color.ToString();
-            int i = text.Length;
             // Color.ToString gives "Color [Name]"; dropping the first 7 and the last character
             // leaves only the name.
-            text = text.Substring(7, i - 8);
+            text = text.Substring(7, text.Length - 8);
             align = ContentAlignment.MiddleLeft;
             break;
         }

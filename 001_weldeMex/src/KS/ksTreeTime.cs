@@ -182,7 +182,7 @@ namespace weldeMex.KS
         /// </summary>
         private void panel_MouseDown(object sender, MouseEventArgs e)
         {
-            int hx, sx;
+            int sx;
 
             if (e.Button == MouseButtons.Left)
             {

@@ -49,7 +49,7 @@ namespace weldeMex.drasaVoEditor
             // A property with ID 19 on a MultiString opens the multi-line text dialog instead of
             // in-place entry. This check has to run before the switch, because the switch would
             // otherwise send it to a generic editor.
-            if (property.ID == 19 && entity is MultiString)
+            if (property.ID == Property.ID_STRING && entity is MultiString)
             {
                 EditMultiText(property, entity);
                 return;
@@ -57,13 +57,13 @@ namespace weldeMex.drasaVoEditor
 
             switch (property.ID)
             {
-                case 21:
+                case Property.ID_STRING_FONT_NAME:
                     EditFont(property, entity);
                     break;
-                case 48:
+                case Property.ID_BACKGROUND_TEXTURE_IMAGE:
                     EditTexture(property, entity);
                     break;
-                case 70:
+                case Property.ID_PLINE_SEGMENT_RADIUS:
                     // Line spacing shows an empty cell when the value is NaN, rather than the text
                     // "NaN".
                     float lineSpacing = ((PropertySingle)property).Value;
@@ -109,8 +109,8 @@ namespace weldeMex.drasaVoEditor
                 // apply to.
                 switch(_node.ID)
                 {
-                    case 31:
-                    case 33:
+                    case Property.ID_FOREGROUND_PEN_WIDTH:
+                    case Property.ID_FOREGROUND_PEN_STYLE:
                         if (_entity.Foreground == null)
                             CreatePenForeground();
                         break;
@@ -119,7 +119,7 @@ namespace weldeMex.drasaVoEditor
                 // Node 33 holds a custom dash pattern. It is committed as a pair: the dash style
                 // set to Custom and the pattern string. It is not parsed as the property's own
                 // value.
-                if (_node.ID == 33)
+                if (_node.ID == Property.ID_FOREGROUND_PEN_STYLE)
                 {
                     SetCustomPattern(_entity, _node.ID, e.Text);
                 }
@@ -164,14 +164,14 @@ namespace weldeMex.drasaVoEditor
                         // as it was.
                         switch (_node.ID)
                         {
-                            case 6:
-                            case 7:
+                            case Property.ID_POINT_X:
+                            case Property.ID_POINT_Y:
                                 _property.Tag = _node.Parent.Tag;
                                 break;
-                            case 67:
-                            case 68:
-                            case 69:
-                            case 70:
+                            case Property.ID_PLINE_SEGMENT_BULGE:
+                            case Property.ID_PLINE_SEGMENT_START_WIDTH:
+                            case Property.ID_PLINE_SEGMENT_END_WIDTH:
+                            case Property.ID_PLINE_SEGMENT_RADIUS:
                                 _property.Tag = _node.Tag;
                                 break;
                         }
@@ -233,18 +233,18 @@ namespace weldeMex.drasaVoEditor
             // are fill-type flags that all write property 36 (the background).
             switch (property.ID)
             {
-                case 30:
-                    property = Property.Properties[29];
+                case Property.ID_FOREGROUND_PEN:
+                    property = Property.Properties[Property.ID_FOREGROUND];
                     ((PropertyClass)property).Value = null;
                     Commit(property, entity);
                     break;
-                case 37:
-                case 38:
-                case 39:
-                case 40:
-                case 41:
-                case 42:
-                case 43:
+                case Property.ID_BACKGROUND_DEFAULT:
+                case Property.ID_BACKGROUND_SOLID:
+                case Property.ID_BACKGROUND_HATCH:
+                case Property.ID_BACKGROUND_TEXTURE:
+                case Property.ID_BACKGROUND_GRADIENT:
+                case Property.ID_BACKGROUND_PATH_GRADIENT:
+                case Property.ID_BACKGROUND_WINDOW:
                     Background background = null;
                     PropertyBool pb = (PropertyBool)property;
                     // A flag that is already set is switched off by committing a null background.
@@ -252,7 +252,7 @@ namespace weldeMex.drasaVoEditor
                     // switched off by clicking it again.
                     if (pb.Value)
                     {
-                        if (property.ID == 37)
+                        if (property.ID == Property.ID_BACKGROUND_DEFAULT)
                             return;
                     }
                     else
@@ -260,7 +260,7 @@ namespace weldeMex.drasaVoEditor
                         background = CreateBackground(property.ID);
                         switch (property.ID)
                         {
-                            case 41:
+                            case Property.ID_BACKGROUND_GRADIENT:
                                 // A new linear gradient spans the entity's bounds grown by 10 on
                                 // each side. For bounds (0,0)-(100,50) this gives points (-10,-10)
                                 // and (110,60).
@@ -269,7 +269,7 @@ namespace weldeMex.drasaVoEditor
                                 solidBackground.Point1 = new PointF(bounds1.Left - 10, bounds1.Top - 10);
                                 solidBackground.Point2 = new PointF(bounds1.Right + 10, bounds1.Bottom + 10);
                                 break;
-                            case 42:
+                            case Property.ID_BACKGROUND_PATH_GRADIENT:
                                 RectangleF bounds2 = entity.GetPath().GetBounds();
                                 PathGradientBackground pathGradientBackground = (PathGradientBackground)background;
                                 // A new path gradient is centred on the bounds. For bounds
@@ -278,7 +278,7 @@ namespace weldeMex.drasaVoEditor
                                 break;
                         }
                     }
-                    property = (PropertyClass)Property.Properties[36];
+                    property = (PropertyClass)Property.Properties[Property.ID_BACKGROUND];
                     ((PropertyClass) property).Value = background;
                     Commit((PropertyClass) property, entity);
                     break;
@@ -311,11 +311,11 @@ namespace weldeMex.drasaVoEditor
                     // colour, so both go into one command in that order.
                     switch (p.ID)
                     {
-                        case 32:
+                        case Property.ID_FOREGROUND_PEN_COLOR:
                             if (entity.Foreground == null)
                                 CreatePenForeground();
                             break;
-                        case 44:
+                        case Property.ID_BACKGROUND_SOLID_COLOR:
                             if (!(entity.Background is SolidBackground))
                                 CreateSolidBackground();
                             break;
@@ -331,7 +331,7 @@ namespace weldeMex.drasaVoEditor
         {
             if (_fontDialog.ShowDialog() == DialogResult.OK)
             {
-                property = Property.Properties[20];
+                property = Property.Properties[Property.ID_STRING_FONT];
                 ((PropertyFont)property).Value = (Font)_fontDialog.Font.Clone();
                 Commit(property, entity);
             }
@@ -472,20 +472,20 @@ namespace weldeMex.drasaVoEditor
         {
             switch (id)
             {
-                case 38:
+                case Property.ID_BACKGROUND_SOLID:
                     return new SolidBackground();
-                case 39:
+                case Property.ID_BACKGROUND_HATCH:
                     return new HatchBackground();
-                case 40:
+                case Property.ID_BACKGROUND_TEXTURE:
                     return new TextureBackground()
                     {
                         Textures = DraftEdit.Draft.Textures
                     };
-                case 41:
+                case Property.ID_BACKGROUND_GRADIENT:
                     return new GradientBackground();
-                case 42:
+                case Property.ID_BACKGROUND_PATH_GRADIENT:
                     return new PathGradientBackground();
-                case 43:
+                case Property.ID_BACKGROUND_WINDOW:
                     return new WindowBackground();
                 default:
                     return null;
@@ -494,14 +494,14 @@ namespace weldeMex.drasaVoEditor
 
         void CreatePenForeground()
         {
-            Property property = Property.Properties[29];
+            Property property = Property.Properties[Property.ID_FOREGROUND];
             ((PropertyClass)property).Value = new PenForeground();
             _commitProperties.Add(property);
         }
 
         void CreateSolidBackground()
         {
-            Property property = Property.Properties[36];
+            Property property = Property.Properties[Property.ID_BACKGROUND];
             ((PropertyClass)property).Value = new SolidBackground();
             _commitProperties.Add(property);
         }
@@ -575,7 +575,7 @@ namespace weldeMex.drasaVoEditor
                     CreatePenForeground();
                 ((PropertyDashStyle) _property).Value = ((DashStyle) it);
                 _commitProperties.Add(_property);
-                PropertyString p = (PropertyString)Property.Properties[34];
+                PropertyString p = (PropertyString)Property.Properties[Property.ID_FOREGROUND_PEN_PATTERN];
                 // Choosing item 5 copies the pattern from the settings box into property 34. Any
                 // other preset clears the stored pattern.
                 if (it == 5)
@@ -615,7 +615,7 @@ namespace weldeMex.drasaVoEditor
             // matches the settings pattern. A match checks item 5; otherwise item 6 is checked.
             if (style == DashStyle.Custom)
             {
-                PropertyString p = (PropertyString)Property.Properties[34];
+                PropertyString p = (PropertyString)Property.Properties[Property.ID_FOREGROUND_PEN_PATTERN];
                 p.GetValue(p, entity);
                 if (PenForeground.IsEqual(p.Value, customStyleItem.Text))
                 {
@@ -786,10 +786,10 @@ namespace weldeMex.drasaVoEditor
             }
             // Properties 33 and 34 are shared descriptor instances from Property.Properties. They
             // are cloned only when the command is built.
-            PropertyDashStyle _dashStyle = (PropertyDashStyle)Property.Properties[33];
+            PropertyDashStyle _dashStyle = (PropertyDashStyle)Property.Properties[Property.ID_FOREGROUND_PEN_STYLE];
             _dashStyle.Value = DashStyle.Custom;
             _commitProperties.Add(_dashStyle);
-            PropertyString _dashStylePattern = (PropertyString)Property.Properties[34];
+            PropertyString _dashStylePattern = (PropertyString)Property.Properties[Property.ID_FOREGROUND_PEN_PATTERN];
             _dashStylePattern.Value = pattern;
             _commitProperties.Add(_dashStylePattern);
         }

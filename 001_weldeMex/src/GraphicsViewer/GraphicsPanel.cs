@@ -667,7 +667,7 @@ namespace weldeMex.GraphicsViewer
         private int vizirY = -1;
         private int downY = -1;
         private int downX = -1;
-        private int _downX = -1;
+        private int dragStartX = -1;
         private int overDivider = -1;
 
         private void panel_MouseMove(object sender, System.Windows.Forms.MouseEventArgs e)
@@ -719,7 +719,7 @@ namespace weldeMex.GraphicsViewer
                         downX = e.X;
                         // Dragging left moves the view forward in time. The drag is refused once
                         // the right edge would pass now plus about 60 pixels of time.
-                        int shift = downX - _downX;
+                        int shift = downX - dragStartX;
                         if (shift < 0)
                         {
                             System.TimeSpan zeroSpan = _timeStrip.XtoTime(60) - _timeStrip.LeftSideTime;
@@ -777,7 +777,7 @@ namespace weldeMex.GraphicsViewer
                 case System.Windows.Forms.MouseButtons.Left:
                     if (e.Y < _timeStrip.ScaleHeight)
                     {
-                        downX = _downX = e.X;
+                        downX = dragStartX = e.X;
                         action = MouseAction.ScaleMoving;
                         _timeStrip.Cursor = System.Windows.Forms.Cursors.Hand;
                         downTime = _timeStrip.XtoTime(e.X);
@@ -795,7 +795,7 @@ namespace weldeMex.GraphicsViewer
                         else if (e.X > 10 && _timeStrip.ScaleFactor < weldeMex.KS.ScaleFactor.Sec)
                         {
                             action = MouseAction.Inverting;
-                            downX = _downX = e.X;
+                            downX = dragStartX = e.X;
                             _timeStrip.Capture = true;
                             System.Windows.Forms.Cursor.Clip = new System.Drawing.Rectangle(_timeStrip.PointToScreen(new System.Drawing.Point(0, _timeStrip.ScaleHeight)), new System.Drawing.Size(_timeStrip.Width, _timeStrip.Height - _timeStrip.ScaleHeight));
                         }
@@ -827,14 +827,14 @@ namespace weldeMex.GraphicsViewer
                     remember[remember.pos] = new ViewParams(_timeStrip);
                     checkIfLoadNeed();
                     resetBitmaps();
-                    _downX = downX = -1;
+                    dragStartX = downX = -1;
                     _timeStrip.Invalidate();
                     break;
                 case MouseAction.Inverting:
                     // Selections of 5 px or less count as clicks and do not zoom.
-                    if (System.Math.Abs(downX - _downX) > 5)
+                    if (System.Math.Abs(downX - dragStartX) > 5)
                     {
-                        System.DateTime t1 = _timeStrip.XtoTime(_downX);
+                        System.DateTime t1 = _timeStrip.XtoTime(dragStartX);
                         System.DateTime t2 = _timeStrip.XtoTime(e.X);
                         if (t1 != t2)
                         {
@@ -851,7 +851,7 @@ namespace weldeMex.GraphicsViewer
                             pushMinMax();
                             resetBitmaps();
                         }
-                        _downX = downX = -1;
+                        dragStartX = downX = -1;
                         _timeStrip.Invalidate();
                     }
                     break;
@@ -909,7 +909,7 @@ namespace weldeMex.GraphicsViewer
 
         private void clearMouseVars()
         {
-            downY = downX = _downX = overDivider = vizirX = vizirY = -1;
+            downY = downX = dragStartX = overDivider = vizirX = vizirY = -1;
             action = MouseAction.None;
         }
 
@@ -1068,8 +1068,8 @@ namespace weldeMex.GraphicsViewer
                 case MouseAction.Inverting:
                     {
                         System.Drawing.Rectangle rect = new System.Drawing.Rectangle();
-                        rect.X = System.Math.Min(downX, _downX);
-                        rect.Width = System.Math.Abs(downX - _downX);
+                        rect.X = System.Math.Min(downX, dragStartX);
+                        rect.Width = System.Math.Abs(downX - dragStartX);
                         rect.Y = _timeStrip.ScaleHeight;
                         rect.Height = _timeStrip.Height - _timeStrip.ScaleHeight;
 

@@ -64,11 +64,11 @@ namespace weldeMex.drasaVoEditor
                     EditTexture(property, entity);
                     break;
                 case Property.ID_PLINE_SEGMENT_RADIUS:
-                    // Line spacing shows an empty cell when the value is NaN, rather than the text
-                    // "NaN".
-                    float lineSpacing = ((PropertySingle)property).Value;
-                    string s2 = Single.IsNaN(lineSpacing) ? "" : lineSpacing.ToString(Editor.NumberFormat);
-                    EditString(property, s2, HorizontalAlignment.Right);
+                    // A straight segment has a NaN radius, which shows as an empty cell rather than
+                    // the text "NaN".
+                    float radius = ((PropertySingle)property).Value;
+                    string text = Single.IsNaN(radius) ? "" : radius.ToString(Editor.NumberFormat);
+                    EditString(property, text, HorizontalAlignment.Right);
                     break;
                 default:
                     if (property is PropertyBool)
@@ -265,9 +265,9 @@ namespace weldeMex.drasaVoEditor
                                 // each side. For bounds (0,0)-(100,50) this gives points (-10,-10)
                                 // and (110,60).
                                 RectangleF bounds1 = entity.GetPath().GetBounds();
-                                GradientBackground solidBackground = (GradientBackground)background;
-                                solidBackground.Point1 = new PointF(bounds1.Left - 10, bounds1.Top - 10);
-                                solidBackground.Point2 = new PointF(bounds1.Right + 10, bounds1.Bottom + 10);
+                                GradientBackground gradientBackground = (GradientBackground)background;
+                                gradientBackground.Point1 = new PointF(bounds1.Left - 10, bounds1.Top - 10);
+                                gradientBackground.Point2 = new PointF(bounds1.Right + 10, bounds1.Bottom + 10);
                                 break;
                             case Property.ID_BACKGROUND_PATH_GRADIENT:
                                 RectangleF bounds2 = entity.GetPath().GetBounds();

@@ -41,7 +41,7 @@ namespace weldeMex.KS
 		internal GridColumn focusedCol;
 
 		internal GridColumn mouseOverCol;
-		internal GridColumn remember;
+		internal GridColumn draggedCol;
 
 		internal Color lineColor;
 		internal Color focusColor;
@@ -1396,7 +1396,7 @@ namespace weldeMex.KS
 		}
 
 		/// <summary>
-		/// prevCol is the drop target and remember is the column being dragged. The marker goes on
+		/// prevCol is the drop target and draggedCol is the column being dragged. The marker goes on
 		/// the target's left edge when the target is at or before the dragged column in its owner,
 		/// and on its right edge otherwise.
 		/// </summary>
@@ -1405,7 +1405,7 @@ namespace weldeMex.KS
 			GridColumn col = (GridColumn)this.prevCol;
 			Rectangle rectangle = this._doCellRect(col, 0);
 			int x;
-			if(col.owner.IndexOf(col) <= this.remember.owner.IndexOf(this.remember))
+			if(col.owner.IndexOf(col) <= this.draggedCol.owner.IndexOf(this.draggedCol))
 			{
 				x = rectangle.Left - 1;
 			}
@@ -2447,13 +2447,13 @@ namespace weldeMex.KS
 			if(Cursor.Current == Cursors.VSplit)
 			{
 				this.gridState = GridState.ColSizing;
-				this.remember = colForSizing(e.X, e.Y);
-				int left = this.remember.getLeft() - this.hscrollPos;
+				this.draggedCol = colForSizing(e.X, e.Y);
+				int left = this.draggedCol.getLeft() - this.hscrollPos;
 				int maxWidth = Screen.PrimaryScreen.Bounds.Width - this.PointToScreen(new Point(left, 0)).X;
 				bool flag = true;
 				if(preColumnSize != null)
 				{
-					ColumnCancelSizingEventArgs args = new ColumnCancelSizingEventArgs(this.remember, maxWidth, minSize);
+					ColumnCancelSizingEventArgs args = new ColumnCancelSizingEventArgs(this.draggedCol, maxWidth, minSize);
 					preColumnSize(this, args);
 					flag = !args.Cancel;
 				}
@@ -2517,7 +2517,7 @@ namespace weldeMex.KS
 						}
 						Cursor.Clip = new Rectangle(this.PointToScreen(new Point(0, rect.Top + minSize)), new Size(this.Width, maxHeight));
 						this.drawSizingLine(e.X, e.Y);
-						remember = gridColumn;
+						draggedCol = gridColumn;
 					}
 				}
 				else if(gridColumn != null && row != -1)
@@ -2595,7 +2595,7 @@ namespace weldeMex.KS
 						{
 							this.editLeave(null, null);
 						}
-						remember = gridColumn;
+						draggedCol = gridColumn;
 						prevCol = gridColumn;
 						Cursor.Clip = new Rectangle(this.PointToScreen(new Point(0, 0)), new Size(this.Width, captionHeight));
 						gridState = GridState.ColMoving;
@@ -2667,15 +2667,15 @@ namespace weldeMex.KS
 								// coordinates to the pointer. For example, left 100, hscrollPos 20
 								// and X 130 give 130 - 100 + 20 + 1 = 51. Widths below 5 are
 								// raised to 5.
-								width = e.X - this.remember.getLeft() + this.hscrollPos + 1;
+								width = e.X - this.draggedCol.getLeft() + this.hscrollPos + 1;
 								if(width < 5)
 								{
 									width = 5;
 								}
-								this.remember.Width = width;
+								this.draggedCol.Width = width;
 								if(postColumnSize != null)
 								{
-									postColumnSize(this, new ColumnEventArgs(this.remember));
+									postColumnSize(this, new ColumnEventArgs(this.draggedCol));
 									break;
 								}
 								break;
@@ -2688,16 +2688,16 @@ namespace weldeMex.KS
 									{
 										gridColumn = columns._getLastVisible();
 									}
-									if(gridColumn != null && gridColumn != remember)
+									if(gridColumn != null && gridColumn != draggedCol)
 									{
 										GridColumns owner = gridColumn.owner;
 										int index = owner.IndexOf(gridColumn);
-										remember.owner._doRemoveAt(remember.owner.IndexOf(remember));
-										owner._doInsert(index, remember);
-										remember._setVisible(true);
+										draggedCol.owner._doRemoveAt(draggedCol.owner.IndexOf(draggedCol));
+										owner._doInsert(index, draggedCol);
+										draggedCol._setVisible(true);
 										if(postColumnMove != null)
 										{
-											postColumnMove(this, new ColumnEventArgs(remember));
+											postColumnMove(this, new ColumnEventArgs(draggedCol));
 										}
 									}
 									break;
@@ -2709,14 +2709,14 @@ namespace weldeMex.KS
 								// changes; otherwise only that header cell's own height changes.
 								if(node == null)
 								{
-									Rectangle r = _doCellRect(remember, 0);
+									Rectangle r = _doCellRect(draggedCol, 0);
 									if(r.Bottom == captionHeight)
 									{
 										captionHeight = e.Y + 1;
 									}
 									else
 									{
-										remember.height = e.Y - r.Top + 1;
+										draggedCol.height = e.Y - r.Top + 1;
 									}
 								}
 								else
@@ -2730,7 +2730,7 @@ namespace weldeMex.KS
 								{
 									node = (ksNode)prevCol;
 									row = ((node == null) ? 0 : _doNodeRow(node));
-									postRowSize(this, new RowEventArgs(remember, row));
+									postRowSize(this, new RowEventArgs(draggedCol, row));
 								}
 								break;
 						}

@@ -786,12 +786,12 @@ namespace weldeMex.drasaVoEditor
             }
             // Properties 33 and 34 are shared descriptor instances from Property.Properties. They
             // are cloned only when the command is built.
-            PropertyDashStyle _dashStyle = (PropertyDashStyle)Property.Properties[Property.ID_FOREGROUND_PEN_STYLE];
-            _dashStyle.Value = DashStyle.Custom;
-            _commitProperties.Add(_dashStyle);
-            PropertyString _dashStylePattern = (PropertyString)Property.Properties[Property.ID_FOREGROUND_PEN_PATTERN];
-            _dashStylePattern.Value = pattern;
-            _commitProperties.Add(_dashStylePattern);
+            PropertyDashStyle dashStyle = (PropertyDashStyle)Property.Properties[Property.ID_FOREGROUND_PEN_STYLE];
+            dashStyle.Value = DashStyle.Custom;
+            _commitProperties.Add(dashStyle);
+            PropertyString dashStylePattern = (PropertyString)Property.Properties[Property.ID_FOREGROUND_PEN_PATTERN];
+            dashStylePattern.Value = pattern;
+            _commitProperties.Add(dashStylePattern);
         }
 
         void Commit(Property property, Entity entity)
@@ -852,7 +852,7 @@ namespace weldeMex.drasaVoEditor
             return properties;
         }
 
-        int[] GetPripertyIndexes(Property[] properties, ParameterizedBlock block)
+        int[] GetPropertyIndexes(Property[] properties, ParameterizedBlock block)
         {
             int[] indexes = new int[properties.Length];
             for (int i = 0; i < properties.Length; i++)

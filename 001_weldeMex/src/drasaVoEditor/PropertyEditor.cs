@@ -278,9 +278,9 @@ namespace weldeMex.drasaVoEditor
                                 break;
                         }
                     }
-                    property = (PropertyClass)Property.Properties[Property.ID_BACKGROUND];
+                    property = Property.Properties[Property.ID_BACKGROUND];
                     ((PropertyClass) property).Value = background;
-                    Commit((PropertyClass) property, entity);
+                    Commit(property, entity);
                     break;
                 default:
                     PropertyBool p = (PropertyBool)property;

@@ -64,7 +64,7 @@ namespace weldeMex.drasaVoEditor
 
             CreateForegroundNodes(draftEdit, entity, root);
             // ID 36 marks the background group, which FindBackgroundNode looks for.
-            ksNode n = root.Tree.Add(root, 36, "Фон", 0);
+            ksNode n = root.Tree.Add(root, Property.ID_BACKGROUND, "Фон", 0);
             CreateBackgroundsNodes(entity, n);
             // Groups are expanded only when a single element is selected.
             if (draftEdit.Selection.Count == 1) n.Expand(false);
@@ -109,19 +109,19 @@ namespace weldeMex.drasaVoEditor
             {
                 switch (n.ID)
                 {
-                    case 2: // база.точка вставки
-                        AddXY(3, 4, n);
+                    case Property.ID_LOCATION: // база.точка вставки
+                        AddXY(Property.ID_LOCATION_X, Property.ID_LOCATION_Y, n);
                         break;
-                    case 5: // полилиния.вершины
+                    case Property.ID_POINT: // полилиния.вершины
                         n.Text += ' ' + index.ToString();
-                        AddXY(6, 7, n);
+                        AddXY(Property.ID_POINT_X, Property.ID_POINT_Y, n);
                         n.Tag = n.Children[0].Tag = n.Children[1].Tag = index - 1; // индекс вершины
                         index++;
                         break;
-                    case 67: // последний сегмент полилинии - информация
-                    case 68: // последний сегмент полилинии - тенд
-                    case 69: // последний сегмент полилинии - горит
-                    case 70: // последний сегмент полилинии - помигивает
+                    case Property.ID_PLINE_SEGMENT_BULGE:
+                    case Property.ID_PLINE_SEGMENT_START_WIDTH:
+                    case Property.ID_PLINE_SEGMENT_END_WIDTH:
+                    case Property.ID_PLINE_SEGMENT_RADIUS:
                         // A last-segment node takes the vertex index from the node just before it.
                         // These properties must therefore follow a vertex node.
                         n.Tag = n.PrevSibling.Tag; // устанавливаем номер вершины в тэг
@@ -138,7 +138,7 @@ namespace weldeMex.drasaVoEditor
         /// <param name="root">Корневой узел</param>
         private void CreateForegroundNodes(DraftEdit draftEdit, Entity entity, ksNode root)
         {
-            ksNode n = root.Tree.Add(root, 29/*пер.фон*/, "Линия", 0);
+            ksNode n = root.Tree.Add(root, Property.ID_FOREGROUND, "Линия", 0);
             AddNodes(GetForegroundProperties(), n);
             n.Children[0].Text = "По умолчанию";
             if (draftEdit.Selection.Count == 1) n.Expand(false);
@@ -160,7 +160,7 @@ namespace weldeMex.drasaVoEditor
                 node.Tree.Add(node, id, Property.Properties[id].Name, 0);
             }
             {
-                int id = 44;
+                int id = Property.ID_BACKGROUND_SOLID_COLOR;
                 node.Tree.Add(node, id, Property.Properties[id].Name, 0);
             }
 
@@ -173,13 +173,13 @@ namespace weldeMex.drasaVoEditor
 
                 switch (id)
                 {
-                    case 41: // градиент - смещения
+                    case Property.ID_BACKGROUND_GRADIENT: // градиент - смещения
                         // These child indexes follow the order in GetGradientBackgroundProperties.
-                        AddXY(56, 57, t.Children[2]); // поворот
-                        AddXY(58, 59, t.Children[3]); // точка центра
+                        AddXY(Property.ID_BACKGROUND_GRADIENT_POINT1X, Property.ID_BACKGROUND_GRADIENT_POINT1Y, t.Children[2]);
+                        AddXY(Property.ID_BACKGROUND_GRADIENT_POINT2X, Property.ID_BACKGROUND_GRADIENT_POINT2Y, t.Children[3]);
                         break;
-                    case 42: // замкн.гради
-                        AddXY(65, 66, t.Children[0]);
+                    case Property.ID_BACKGROUND_PATH_GRADIENT: // замкн.гради
+                        AddXY(Property.ID_BACKGROUND_PATH_GRADIENT_CENTER_X, Property.ID_BACKGROUND_PATH_GRADIENT_CENTER_Y, t.Children[0]);
 
                         // This runs before the window group is added. The path gradient group is
                         // already at index 5, which is where SetPathSurroundColorsNodes looks.
@@ -230,7 +230,7 @@ namespace weldeMex.drasaVoEditor
                     foreach (ksNode n2 in n.Children)
                     {
                         // первое свойство - отклонения в текущем сегменте
-                        if (n2.ID == 9)
+                        if (n2.ID == Property.ID_CLOSED)
                         {
                             // When the polyline is not closed, this hides the four nodes just
                             // before property 9.
@@ -316,7 +316,7 @@ namespace weldeMex.drasaVoEditor
                 {
                     foreach (ksNode bgroot in node.Children)
                     {
-                        if (bgroot.ID == 36)
+                        if (bgroot.ID == Property.ID_BACKGROUND)
                         {
                             return bgroot;
                         }
@@ -339,7 +339,7 @@ namespace weldeMex.drasaVoEditor
                 ksNode bg = FindBackgroundNode(nodes, entity);
                 foreach (ksNode fill in bg.Children)
                 {
-                    if (fill.ID == 40)
+                    if (fill.ID == Property.ID_BACKGROUND_TEXTURE)
                     {
                         return fill.Children[0];
                     }
@@ -441,28 +441,28 @@ namespace weldeMex.drasaVoEditor
         /// </summary>
         private int[] GetForegrounds()
         {
-            return new int[] { 30 /*передний фон*/ };
+            return new int[] { Property.ID_FOREGROUND_PEN };
         }
 
         private int[] GetForegroundProperties()
         {
-            return new int[] { 30/*перед.фон*/, 31/*код линии*/, 32/*толщина*/, 33/*цвет*/, 35/*масштаб*/ };
+            return new int[] { Property.ID_FOREGROUND_PEN, Property.ID_FOREGROUND_PEN_WIDTH, Property.ID_FOREGROUND_PEN_COLOR, Property.ID_FOREGROUND_PEN_STYLE, Property.ID_SMOOTH };
         }
 
         private int[] GetBackgrounds()
         {
-            return new int[] { 37/*фон*/, 38/*сплошной*/, 39/*штриховка*/, 40/*текстура*/, 41/*градиент*/, 42/*замкн.гради*/, 43/*окно*/ };
+            return new int[] { Property.ID_BACKGROUND_DEFAULT, Property.ID_BACKGROUND_SOLID, Property.ID_BACKGROUND_HATCH, Property.ID_BACKGROUND_TEXTURE, Property.ID_BACKGROUND_GRADIENT, Property.ID_BACKGROUND_PATH_GRADIENT, Property.ID_BACKGROUND_WINDOW };
         }
 
         private int[] GetBackgroundProperties(int id)
         {
             switch (id)
             {
-                case 38: return GetSolidBackgroundProperties();
-                case 39: return GetHatchBackgroundProperties();
-                case 40: return GetTextureBackgroundProperties();
-                case 41: return GetGradientBackgroundProperties();
-                case 42: return GetPathGradientBackgroundProperties();
+                case Property.ID_BACKGROUND_SOLID: return GetSolidBackgroundProperties();
+                case Property.ID_BACKGROUND_HATCH: return GetHatchBackgroundProperties();
+                case Property.ID_BACKGROUND_TEXTURE: return GetTextureBackgroundProperties();
+                case Property.ID_BACKGROUND_GRADIENT: return GetGradientBackgroundProperties();
+                case Property.ID_BACKGROUND_PATH_GRADIENT: return GetPathGradientBackgroundProperties();
             }
             // Fills with no properties of their own, such as 37 and 43, get no child rows.
             return new int[0];
@@ -470,17 +470,17 @@ namespace weldeMex.drasaVoEditor
 
         private int[] GetSolidBackgroundProperties()
         {
-            return new int[] { 44 /*Цвет*/ };
+            return new int[] { Property.ID_BACKGROUND_SOLID_COLOR };
         }
 
         private int[] GetHatchBackgroundProperties()
         {
-            return new int[] { 46/*цвет 1*/, 45/*цвет 2*/, 47/*узор*/ };
+            return new int[] { Property.ID_BACKGROUND_HATCH_STYLE, Property.ID_BACKGROUND_HATCH_BACKCOLOR, Property.ID_BACKGROUND_HATCH_FORECOLOR };
         }
 
         private int[] GetTextureBackgroundProperties()
         {
-            return new int[] { 48/*кол-во по гор*/, 49/*кол-во по вер*/, 50/*смещение*/, 51/*вид заливки*/ };
+            return new int[] { Property.ID_BACKGROUND_TEXTURE_IMAGE, Property.ID_BACKGROUND_TEXTURE_WRAP, Property.ID_BACKGROUND_TEXTURE_ANGLE, Property.ID_BACKGROUND_TEXTURE_SCALE };
         }
 
         /// <summary>
@@ -488,7 +488,7 @@ namespace weldeMex.drasaVoEditor
         /// </summary>
         private int[] GetGradientBackgroundProperties()
         {
-            return new int[] { 52/*цвет 1*/, 53/*цвет 2*/, 54/*тип*/, 55/*угол*/, 60 /*смещение*/ };
+            return new int[] { Property.ID_BACKGROUND_GRADIENT_COLOR1, Property.ID_BACKGROUND_GRADIENT_COLOR2, Property.ID_BACKGROUND_GRADIENT_POINT1, Property.ID_BACKGROUND_GRADIENT_POINT2, Property.ID_BACKGROUND_GRADIENT_FLIP };
         }
 
         /// <summary>
@@ -496,7 +496,7 @@ namespace weldeMex.drasaVoEditor
         /// </summary>
         private int[] GetPathGradientBackgroundProperties()
         {
-            return new int[] { 64/*центр.цвет*/, 61/*цвет окруж*/, 62/*смещение*/ };
+            return new int[] { Property.ID_BACKGROUND_PATH_GRADIENT_CENTER, Property.ID_BACKGROUND_PATH_GRADIENT_CENTRAL_COLOR, Property.ID_BACKGROUND_PATH_GRADIENT_COLOR_COUNT };
         }
     }
 }

@@ -130,33 +130,33 @@ namespace weldeMex.drasaVoEditor
                 return;
             switch (num)
             {
-                case 5:
-                case 6:
-                case 7:
-                case 63:
-                case 67:
-                case 68:
-                case 69:
-                case 70:
+                case Property.ID_POINT:
+                case Property.ID_POINT_X:
+                case Property.ID_POINT_Y:
+                case Property.ID_BACKGROUND_PATH_GRADIENT_COLOR:
+                case Property.ID_PLINE_SEGMENT_BULGE:
+                case Property.ID_PLINE_SEGMENT_START_WIDTH:
+                case Property.ID_PLINE_SEGMENT_END_WIDTH:
+                case Property.ID_PLINE_SEGMENT_RADIUS:
                     // These IDs use the node's Tag to pick which sub-item of the entity the shared
                     // property reads.
                     property.Tag = e.Node.Tag;
                     break;
-                case 64:
+                case Property.ID_BACKGROUND_PATH_GRADIENT_CENTER:
                     break;
-                case 65:
+                case Property.ID_BACKGROUND_PATH_GRADIENT_CENTER_X:
                     break;
-                case 66:
+                case Property.ID_BACKGROUND_PATH_GRADIENT_CENTER_Y:
                     break;
             }
             property.GetValue(property, entity);//задаем свойствам значения в соответствии с ID
             // The stored flag is the opposite of what the "Visibility" row shows, so it is flipped
             // before drawing.
-            if (num == 30)//ID свойства "Видимость"
+            if (num == Property.ID_FOREGROUND_PEN)//ID свойства "Видимость"
             {
                 ((PropertyBool)property).Value = !((PropertyBool)property).Value;
             }
-            if (entity is MultiString && num == 19)//ID свойства "Текст"
+            if (entity is MultiString && num == Property.ID_STRING)//ID свойства "Текст"
             {
                 // Multi-line text is trimmed to fit a single grid row.
                 string text = PropertyRender.Instance.TrimMultiText(property.ToString());
@@ -165,17 +165,17 @@ namespace weldeMex.drasaVoEditor
             }
             switch (property.ID)
             {
-                case 67:
-                case 70:
+                case Property.ID_PLINE_SEGMENT_BULGE:
+                case Property.ID_PLINE_SEGMENT_RADIUS:
                     float singleValue = ((PropertySingle)property).Value;
                     // NaN falls through without drawing, which leaves the cell empty.
                     if (Single.IsNaN(singleValue))
                         break;
                     PropertyRender.Instance.DrawString(e.Graphics, e.Rect, singleValue.ToString(Editor.NumberFormat), e.Node.Focused, _grid);
                     return;
-                case 29:
+                case Property.ID_FOREGROUND:
                     break;
-                case 36:
+                case Property.ID_BACKGROUND:
                     break;
                 default:
                     PropertyRender.Instance.Render(_grid, e.Graphics, property, e.Rect, e.Node.Focused);
@@ -227,12 +227,12 @@ namespace weldeMex.drasaVoEditor
         {
             // With a single entity selected, these group nodes stay expanded and cannot be
             // collapsed.
-            if (DraftEdit.Selection.Count == 1 && (e.Node.ID == 29 ||
-                                            e.Node.ID == 36 ||
-                                            e.Node.ID == 39 ||
-                                            e.Node.ID == 40 ||
-                                            e.Node.ID == 41 ||
-                                            e.Node.ID == 42))
+            if (DraftEdit.Selection.Count == 1 && (e.Node.ID == Property.ID_FOREGROUND ||
+                                            e.Node.ID == Property.ID_BACKGROUND ||
+                                            e.Node.ID == Property.ID_BACKGROUND_HATCH ||
+                                            e.Node.ID == Property.ID_BACKGROUND_TEXTURE ||
+                                            e.Node.ID == Property.ID_BACKGROUND_GRADIENT ||
+                                            e.Node.ID == Property.ID_BACKGROUND_PATH_GRADIENT))
             {
                 e.Cancel = true;
             }
@@ -309,33 +309,33 @@ namespace weldeMex.drasaVoEditor
             // parts are rebuilt here.
             switch (_editedNode.ID)//ID редактируемой ноды
             {
-                case 37:
-                case 38:
-                case 39:
-                case 40:
-                case 41:
-                case 42:
-                case 43: PropertyTree.Instance.ShowBackground(DraftEdit, _tree, entity);
+                case Property.ID_BACKGROUND_DEFAULT:
+                case Property.ID_BACKGROUND_SOLID:
+                case Property.ID_BACKGROUND_HATCH:
+                case Property.ID_BACKGROUND_TEXTURE:
+                case Property.ID_BACKGROUND_GRADIENT:
+                case Property.ID_BACKGROUND_PATH_GRADIENT:
+                case Property.ID_BACKGROUND_WINDOW: PropertyTree.Instance.ShowBackground(DraftEdit, _tree, entity);
                     break;
-                case 48:
+                case Property.ID_BACKGROUND_TEXTURE_IMAGE:
                     _tree.BeginUpdate();
                     PropertyTree.Instance.SetTextureNodeHeight(_editedNode);
                     _tree.EndUpdate();
                     break;
-                case 62:
+                case Property.ID_BACKGROUND_PATH_GRADIENT_COLOR_COUNT:
                     PropertyTree.Instance.SetPathSurroundColorsNodes(_tree, entity);
                     break;
                 case 0:
                     PropertyTree.Instance.SetFontNodeHeight(_editedNode);
                     break;
                 //------------------------------свойства, которые ничего не делают----------------------//
-                case 44:
+                case Property.ID_BACKGROUND_SOLID_COLOR:
                     break;
-                case 45:
+                case Property.ID_BACKGROUND_HATCH_BACKCOLOR:
                     break;
-                case 46:
+                case Property.ID_BACKGROUND_HATCH_STYLE:
                     break;
-                case 47:
+                case Property.ID_BACKGROUND_HATCH_FORECOLOR:
                     break;
             }
             Editor.DraftEdit.NeedsRefresh = true;
@@ -354,7 +354,7 @@ namespace weldeMex.drasaVoEditor
         private bool IsEditable(weldeMex.KS.ksNode node)
         {
             // Root entity rows and the group nodes 29 and 36 have no value of their own to edit.
-            return node != null && node.Level != 0 && (node.ID != 29 && node.ID != 36);
+            return node != null && node.Level != 0 && (node.ID != Property.ID_FOREGROUND && node.ID != Property.ID_BACKGROUND);
         }
         //Методы обрабатывающие события
         private void ksContainer2_Panel2_SizeChanged(object sender, EventArgs e)

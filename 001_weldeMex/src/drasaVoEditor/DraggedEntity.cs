@@ -767,13 +767,13 @@ namespace weldeMex.drasaVoEditor
 		//Math methods-----------------------------------------------------
 		private RectangleF GetRectangle(drasaVo.Entity entity)
 		{
-			return new RectangleF((entity as drasaVo.Entity).Location,
+			return new RectangleF(entity.Location,
 				(entity as drasaVo.ISize).Size);
 		}
 
 		private void SetRectangle(drasaVo.Entity entity, RectangleF rectangle)
 		{
-			(entity as drasaVo.Entity).Location = rectangle.Location;
+			entity.Location = rectangle.Location;
 			(entity as drasaVo.ISize).Size = rectangle.Size;
 		}
 
@@ -804,8 +804,7 @@ namespace weldeMex.drasaVoEditor
 				currentPoint.X, currentPoint.Y);
 
 			if (angle != 0)
-				newRect.Location = drasaVo.Geometry.RotatePoint(newRect.Location, (entity as
-					drasaVo.Entity).Location, angle);
+				newRect.Location = drasaVo.Geometry.RotatePoint(newRect.Location, entity.Location, angle);
 
 			return newRect;
 		}

@@ -73,7 +73,6 @@ public class CreateParameterizedBlockCommand : CreateBlockCommand
 
 	protected override Block CreateBlock()
 	{
-		Block block = base.CreateBlock();
-		return block;
+		return base.CreateBlock();
 	}
 }

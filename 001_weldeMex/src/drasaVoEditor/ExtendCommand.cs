@@ -563,7 +563,7 @@ namespace weldeMex.drasaVoEditor
 		/// Intersections within 0.0001 degrees are skipped, so the arc's own endpoint is not
 		/// picked.
 		/// </summary>
-		private float GetNearestAngle(Arc arc, PointF[] points, bool bb1, ref int index)
+		private float GetNearestAngle(Arc arc, PointF[] points, bool extendStart, ref int index)
 		{
 			float angle = float.MaxValue;
 			for (int i = 0; i < points.Length; i++)
@@ -572,7 +572,7 @@ namespace weldeMex.drasaVoEditor
 				float pointAngle = Geometry.CalcEllipseAngle(point, arc.X, arc.Y, arc.Width, arc.Height, arc.Angle);
 				if (!Geometry.IsBetween(arc.StartAngle, arc.CentralAngle, pointAngle))
 				{
-					if (bb1)
+					if (extendStart)
 					{
 						float nearestAngle = float.MaxValue;
 						if (arc.CentralAngle > 0)

@@ -345,7 +345,7 @@ namespace weldeMex.drasaVoEditor
         private void BackgroundCheckBox_Click(object sender, System.EventArgs e)
         {
             bool check = ((w.CheckBox)sender).Checked;
-            UnckeckAll();
+            UncheckAll();
             if (check)
             {
                 ((w.CheckBox)sender).Checked = true;
@@ -679,7 +679,7 @@ namespace weldeMex.drasaVoEditor
                 );
         }
 
-        private void UnckeckAll()
+        private void UncheckAll()
         {
             backgroundDefaultCheckBox.Checked =
             hatchCheckBox.Checked = textureCheckBox.Checked = gradientCheckBox.Checked = pathGradientCheckBox.Checked = windowCheckBox.Checked = false;

@@ -194,13 +194,13 @@ namespace weldeMex.drasaVoEditor
       Draft draft = new Draft();
       draft.Read(reader);
 
-      BlockSpecifications bss = this.DraftEdit.Draft.Blocks;
+      BlockSpecifications blocks = this.DraftEdit.Draft.Blocks;
 
       List<Entity> list = new List<Entity>();
       // After the serialized drawing comes a count of entries, then a layer index and entity index
       // for each copied shape.
-      Int32 layerCount = reader.ReadInt32();
-      while (layerCount-- > 0)
+      Int32 entityCount = reader.ReadInt32();
+      while (entityCount-- > 0)
       {
         Int32 layerIndex = reader.ReadInt32();
         Int32 entityIndex = reader.ReadInt32();
@@ -212,7 +212,7 @@ namespace weldeMex.drasaVoEditor
           // A block that cannot be put into this drawing stops the whole paste, and its ID goes
           // into the error message.
           if (block.CanBeInserted(this.DraftEdit.Draft))
-            RegisterBlock(block, bss);
+            RegisterBlock(block, blocks);
 
           else
           {

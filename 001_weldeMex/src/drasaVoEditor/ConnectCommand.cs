@@ -51,22 +51,22 @@ namespace weldeMex.drasaVoEditor
             // CurrentIndex 0 to 3 tells the check handlers which step they serve.
             inputStep = new InputStep("Склеить. Выберите первый примитив:",
                 new PropertyPoint(), "");
-            inputStep.CheckValue += new CheckValueEventHandler(CheckValue1);
+            inputStep.CheckValue += new CheckValueEventHandler(CheckEntityValue);
             Inputs.Add(inputStep);
 
             inputStep = new InputStep("Склеить. Выберите точку склейки первого примитива:",
                 new PropertyPoint(), "");
-            inputStep.CheckValue += new CheckValueEventHandler(CheckValue2);
+            inputStep.CheckValue += new CheckValueEventHandler(CheckJoinPointValue);
             Inputs.Add(inputStep);
             
             inputStep = new InputStep("Склеить. Выберите второй примитив:",
                 new PropertyPoint(), "");
-            inputStep.CheckValue += new CheckValueEventHandler(CheckValue1);
+            inputStep.CheckValue += new CheckValueEventHandler(CheckEntityValue);
             Inputs.Add(inputStep);
             
             inputStep = new InputStep("Склеить. Выберите точку склейки второго примитива:",
                 new PropertyPoint(), "");
-            inputStep.CheckValue += new CheckValueEventHandler(CheckValue2);
+            inputStep.CheckValue += new CheckValueEventHandler(CheckJoinPointValue);
             Inputs.Add(inputStep);
         }
 
@@ -74,7 +74,7 @@ namespace weldeMex.drasaVoEditor
         /// Accepts only lines, arcs and polylines; for the second pick, an arc pairs only with an
         /// arc and a line or polyline only with a non-arc.
         /// </summary>
-        private void CheckValue1(object sender, CheckValueEventArgs e)
+        private void CheckEntityValue(object sender, CheckValueEventArgs e)
         {
             e.OK = false;
             PointF point = DraftEdit.PointToView((PointF)e.Value);
@@ -104,7 +104,7 @@ namespace weldeMex.drasaVoEditor
         /// The join point must lie over an end vertex, the last or the first; no middle vertex is
         /// accepted.
         /// </summary>
-        private void CheckValue2(object sender, CheckValueEventArgs e)
+        private void CheckJoinPointValue(object sender, CheckValueEventArgs e)
         {
             e.OK = false;
             PointF point = DraftEdit.PointToView((PointF)e.Value);

@@ -146,6 +146,13 @@ namespace weldeMex.Tests
                 Type(editor, "38; 120");
                 Key(editor, Keys.Escape);
                 Assert.Equal(new RectangleF(0, 120, 50, 0), Bounds(shortLine));
+                // Joining: the first line picked again as the second is refused, then the cut line
+                // is appended at the first one's end and leaves the layer.
+                Menu(editor, "Правка", "Соединить");
+                Type(editor, "20; 120", "50; 120", "20; 120", "0; 120", "20; 100", "0; 100");
+                Assert.Contains(shortLine, Entities(editor));
+                Assert.DoesNotContain(cut, Entities(editor));
+                Assert.Equal(4, ((Line)shortLine).Count);
             }
         }
 

@@ -71,8 +71,8 @@ namespace weldeMex.drasaVoEditor
         }
 
         /// <summary>
-        /// Accepts only lines, arcs and polylines; for the second pick, an arc pairs only with an
-        /// arc and a line or polyline only with a non-arc.
+        /// Accepts only lines, arcs and polylines; the second pick must be another entity, an arc
+        /// paired only with an arc and a line or polyline only with a non-arc.
         /// </summary>
         private void CheckEntityValue(object sender, CheckValueEventArgs e)
         {
@@ -91,6 +91,7 @@ namespace weldeMex.drasaVoEditor
                 }
                 else
                 {
+                    if (entity == _entity1) return;
                     //Arc cannot be connected to line and vice versa
                     if (entity.Type == Entity.ENTITY_ARC) e.OK = _entity1.Type == Entity.ENTITY_ARC;
                     else e.OK = _entity1.Type != Entity.ENTITY_ARC;

@@ -261,8 +261,11 @@ namespace weldeMex
       {
         if (tcpClient != null)
           tcpClient.Close();
-        clearTcpListener();
-        _tcpThread = null;
+        if (_tcpThread == Thread.CurrentThread)
+        { // после Dispose поле может уже принадлежать новому потоку
+          clearTcpListener();
+          _tcpThread = null;
+        }
         addLog("Server: Ликвидирован TCP поток.");
       }
     }

@@ -204,7 +204,7 @@ namespace weldeMex
                             string senderHost = reader.ReadString();
                             ushort senderPort = reader.ReadUInt16();
                             bytes = reader.ReadBytes(reader.ReadInt32());
-                            if (_isWaiting)
+                            if (_isWaiting && senderPort == 0) // ответ упакован с портом отправителя 0
                             {
                                 _bytes = bytes;
                                 _isWaiting = false;

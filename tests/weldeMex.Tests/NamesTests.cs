@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Threading;
 using weldeMex;
 using weldeMex.MnemoStorage;
 using Xunit;
@@ -40,6 +41,21 @@ namespace weldeMex.Tests
                 Assert.Equal("Схема 1", read.name);
                 Assert.Equal(draft.bytes, read.bytes);
                 Assert.Equal(draft.id + 1, client.getFreeDraftID());
+
+                // a request from another peer that comes first is not taken for the answer
+                using (UdpClient peer = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
+                {
+                    Thread answer = new Thread(() =>
+                    {
+                        IPEndPoint from = null;
+                        peer.Receive(ref from);
+                        foreach (byte[] b in new[] { client.pack(new byte[] { 7 }, 1, "127.0.0.1", 1), client.pack(new byte[] { 1 }, 1, "", 0) })
+                            peer.Send(b, b.Length, "127.0.0.1", self);
+                    });
+                    answer.Start();
+                    Assert.Equal(new byte[] { 1 }, client.SyncRequest(1, new byte[0], "127.0.0.1", self, "127.0.0.1", (ushort)((IPEndPoint)peer.Client.LocalEndPoint).Port, 10));
+                    answer.Join();
+                }
             }
             finally
             {

@@ -406,6 +406,9 @@ namespace weldeMex.Tests
             using (MnemoEditor editor = new MnemoEditor(new[] { file }))
             {
                 editor.Show();
+                // Opened from a file, the editor has no project points to show.
+                Menu(editor, "Вид", "Данные", "Точки измерения");
+                Assert.Empty(editor.OwnedForms.OfType<DataBrowser>());
                 Layer layer = editor.DraftEdit.Draft.Layers[0];
                 editor.KeyboardInput.Panel_KeyPress(null, new KeyPressEventArgs('r'));
                 Assert.Equal(30f, ((Circle)layer[1]).Radius);

@@ -141,7 +141,9 @@ namespace weldeMex.ksMnemoEdit
 
 		void opcUdp_Click(object sender, EventArgs e)
 		{
-			_udpBrowser.Show();
+			// Only an editor built from the project's data has measurement points to browse.
+			if (_udpBrowser != null)
+				_udpBrowser.Show();
 		}
 
         void dictionary_Click(object sender, EventArgs e)

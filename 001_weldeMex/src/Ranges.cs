@@ -103,7 +103,7 @@ namespace weldeMex
 				if (range.max < begin)
 					continue;
 
-				if (range.contains(begin) || range.contains(end))
+				if (range.contains(begin) || range.contains(end) || range.min > begin)
 					foundRanges.Add(range);
 			}
 
@@ -136,15 +136,17 @@ namespace weldeMex
 		{
 			List<Range> foundRanges = new List<Range>();
 			int _ranges = 0, _splitRanges = 0;
-			Range splitRange = splitRanges[0];
+			Range splitRange = splitRanges.FirstOrDefault();
+			ranges = ranges.Select(r => new Range(r.min, r.max)).ToArray();
 
 			while (_ranges < ranges.Length)
 			{
 				Range range = ranges[_ranges];
 
-				if (range.isBeforeTo(splitRange))
+				if (_splitRanges == splitRanges.Length || range.isBeforeTo(splitRange))
 				{
 					foundRanges.Add(range);
+					_ranges++;
 				}
 				else if (range.includes(splitRange))
 				{
@@ -156,13 +158,23 @@ namespace weldeMex
 					if (++_splitRanges < splitRanges.Length)
 						splitRange = splitRanges[_splitRanges];
 				}
-				else if (range.intersects(splitRange))
+				else if (splitRange.max <= range.min)
+				{
+					if (++_splitRanges < splitRanges.Length)
+						splitRange = splitRanges[_splitRanges];
+				}
+				else if (range.contains(splitRange.min))
 				{
 					foundRanges.Add(new Range(range.min, splitRange.min));
 					foundRanges.Add(new Range(splitRange.min, range.max));
-					foundRanges.Add(new Range(range.max, splitRange.max));
 
 					_ranges++;
+				}
+				else if (range.contains(splitRange.max))
+				{
+					foundRanges.Add(new Range(range.min, splitRange.max));
+
+					range.min = splitRange.max;
 				}
 				else
 				{
@@ -187,7 +199,7 @@ namespace weldeMex
 
 			foreach (var range in splitRanges)
 			{
-				if (!range.belongs(rangesToExclude))
+				if (!range.belongs(rangesToExclude) && getRange(range.min, rangesToExclude) == null)
 					foundRanges.Add(range);
 			}
 

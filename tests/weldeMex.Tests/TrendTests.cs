@@ -206,9 +206,33 @@ namespace weldeMex.Tests
             call(page, handler, null, new MouseEventArgs(MouseButtons.Left, 1, x, y, 0));
         }
 
+        /// <summary>Runs the call on a thread of its own; one still running after two seconds is aborted and gives false.</summary>
+        static bool ends(ThreadStart run)
+        {
+            Thread thread = new Thread(run) { IsBackground = true };
+            thread.Start();
+            if (thread.Join(2000)) return true;
+            thread.Abort();
+            return false;
+        }
+
         [Fact]
         public void TickedTagsOfEachArchiveTabAreDrawnWithLimitsFlagsAndSessionGapsUpTo16APage()
         {
+            // periods of the session 8..44 h: the ones within a query, and the session less fault periods
+            Func<int, int, Range> r = (a, b) => new Range(past.AddHours(a), past.AddHours(b));
+            Func<Range[], string> hours = rs => string.Join(" ", rs.Select(x => (x.min - past).TotalHours + "-" + (x.max - past).TotalHours));
+            Range session = r(8, 44);
+            Assert.Equal("8-44", hours(Range.getRanges(past, past.AddDays(2), new[] { session })));
+            Assert.Equal("8-44", hours(Range.exclude(new[] { session }, new Range[0])));
+            Assert.Equal("8-10 12-44", hours(Range.exclude(new[] { session }, new[] { r(10, 12) })));
+            Assert.Equal(past.AddHours(8), session.min);
+            Assert.Equal("8-10 12-44", hours(Range.exclude(new[] { session }, new[] { r(0, 2), r(10, 12) })));
+            Assert.Equal("10-40", hours(Range.exclude(new[] { session }, new[] { r(0, 10), r(40, 50) })));
+            string rest = null;
+            Assert.True(ends(() => rest = hours(Range.exclude(new[] { r(0, 2), session }, new[] { r(10, 12) }))));
+            Assert.Equal("0-2 8-10 12-44", rest);
+
             string dir = folder();
             ArchivatorData config = new ArchivatorData { name = "Папка", dir = dir, inUdpPort = 48301, Format = ArchiveFormat.File };
             ArchivatorForm archiver = archivate(config);

@@ -263,6 +263,9 @@ namespace weldeMex.Tests
                     Assert.True(count(pictures[1], ink) > 0);           // steps
                     Assert.True(count(pictures[2], Color.Red) > 0);     // text marks
                     Assert.True(count(pictures[3], Color.Red) > 0);
+
+                    page._grafs[0]._item.faultRepairHistory = new ItemHistory { new ItemState { time = past, state = FaultRepairState.Fault } };
+                    Assert.True(page._grafs[0].isAtFaultRepairPeriod(DateTime.Now));     // the fault marked 4 days ago lasts
                 }
             }
             finally { archiver.Free(); }
@@ -400,6 +403,10 @@ namespace weldeMex.Tests
                     draw(page);
                     Assert.InRange(graf._scale.min, 60, 70);            // the last 36 hours: 70..95
                     Assert.InRange(graf._scale.max, 95, 110);
+                    graf._scale = new GrafScale();                      // a new scale: min above max
+                    Assert.True(ends(graf.calcVScale));
+                    Assert.InRange(graf._scale.min, 50, 64);            // 70..95 less and more 10%
+                    Assert.InRange(graf._scale.max, 104, 120);
 
                     call(page, "fitRange", DateTime.Now.AddSeconds(-40), DateTime.Now.AddSeconds(5));
                     DayMeasures today = graf._measures.getDay(DateTime.Now);

@@ -60,7 +60,7 @@ namespace weldeMex.GraphicsViewer
         }
         /// <summary>
         /// The time falls inside a fault/repair period when the last history entry at or before it
-        /// has a state other than None; a time after every entry returns false.
+        /// has a state other than None; the last entry's state runs on past it.
         /// </summary>
         public bool isAtFaultRepairPeriod(DateTime time)
         {
@@ -77,6 +77,7 @@ namespace weldeMex.GraphicsViewer
                     
                     prevState = faultRepairHistory[i];
                 }
+                return prevState != null && prevState.state != FaultRepairState.None;
             }
             
             return false;
@@ -212,9 +213,9 @@ namespace weldeMex.GraphicsViewer
             double lastAvar = _scale.max;
             double firstAvar = _scale.min;
             
-            // Equal min and max mean no scale yet: the tag's alarm limits, if set, widen the data
-            // range, then 10% headroom is added.
-            if (firstAvar == lastAvar)
+            // Equal min and max, or min above max as in a new scale, mean no scale yet: the tag's
+            // alarm limits, if set, widen the data range, then 10% headroom is added.
+            if (firstAvar >= lastAvar)
             {
                 FloatItemData floatItemData = _item as FloatItemData;
                 
@@ -249,7 +250,7 @@ namespace weldeMex.GraphicsViewer
             double multiplier = 1;
             bool cut = false;
             
-            if (numY != 0)
+            if (numY > 0)
             {
                 // numY is scaled into the range 0.1 to 1 and multiplier records the factor: 5
                 // becomes 0.5 with multiplier 0.1.

@@ -759,18 +759,18 @@ namespace IndicatorsLibrary
         public override void Execute(ParameterizedBlock block, Draft draft)
         {
             // Получение параметров
-            float limitMinAngle = getFloatValue(block, 0);
-            float limitMaxAngle = getFloatValue(block, 1);
-            float setpointMinAngle = getFloatValue(block, 2);
-            float setpointMaxAngle = getFloatValue(block, 3);
-            Color limitLowColor = getColor(block, 4);
-            Color limitHighColor = getColor(block, 5);
-            Color setpointColor = getColor(block, 6);
-            float setpointLowLimit = getFloatValue(block, 7);
-            float setpointHighLimit = getFloatValue(block, 8);
-            float limitLowLimit = getFloatValue(block, 9);
-            float limitHighLimit = getFloatValue(block, 10);
-            float width = getFloatValue(block, 11);
+            float limitMinAngle = getFloatValue(block, 8);
+            float limitMaxAngle = getFloatValue(block, 9);
+            float setpointMinAngle = getFloatValue(block, 10);
+            float setpointMaxAngle = getFloatValue(block, 11);
+            Color limitLowColor = getColor(block, 12);
+            Color limitHighColor = getColor(block, 13);
+            Color setpointColor = getColor(block, 14);
+            float setpointLowLimit = getFloatValue(block, 15);
+            float setpointHighLimit = getFloatValue(block, 16);
+            float limitLowLimit = getFloatValue(block, 17);
+            float limitHighLimit = getFloatValue(block, 18);
+            float width = getFloatValue(block, 19);
 
             // Расчет масштаба угла
             float angleScale = (setpointMaxAngle - setpointMinAngle) / (limitMinAngle - limitMaxAngle);

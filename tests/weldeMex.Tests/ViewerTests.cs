@@ -315,6 +315,32 @@ namespace weldeMex.Tests
         }
 
         [Fact]
+        public void ArcIndicatorReadsItsSettingsAfterItsInput()
+        {
+            // ArrowIndicator2: максимум, минимум, углы 0..180, три цвета, четыре границы, толщина
+            drasaVo.Properties p = new drasaVo.Properties();
+            Input(p, "OpcUdp", "(3)", "(" + TAG + ")", new PropertySingle());
+            foreach (float value in new[] { 100f, 0, 0, 180 })
+                p.Add(new PropertySingle { Value = value });
+            foreach (Color color in new[] { Color.Blue, Color.Red, Color.Lime })
+                p.Add(new PropertyColor { Value = color });
+            foreach (float value in new[] { 10f, 90, 20, 80, 3 })
+                p.Add(new PropertySingle { Value = value });
+            ParameterizedBlockSpecification spec = Spec("ArrowIndicator2", p, new Arc { Foreground = new PenForeground() });
+            for (int i = 1; i < 5; i++)
+                spec.Add(new Arc { Foreground = new PenForeground() });
+            string ocv = Save(spec, null);
+
+            MnemoViewer viewer = Viewer(new MnemoViewerData { udpPort = Poll.FreePort() });
+            ParameterizedBlock block = Open(viewer, ocv).Draft.GetParamBlocks()[0];
+            Arc setpoint = (Arc)block[0];
+            Assert.Equal(new[] { 0f, 180f, 3f, 36f }, new[] { setpoint.StartAngle, setpoint.CentralAngle, ((PenForeground)setpoint.Foreground).Width, ((Arc)block[1]).CentralAngle });
+            Assert.Equal(Color.Lime.ToArgb(), ((PenForeground)setpoint.Foreground).Color.ToArgb());
+            viewer.Close();
+            File.Delete(ocv);
+        }
+
+        [Fact]
         public void TabsTilesCascadeCloseAndWheelZoom()
         {
             MnemoViewer viewer = Viewer(new MnemoViewerData { udpPort = 46141 });

@@ -48,6 +48,7 @@ namespace weldeMex
     public MessageReceiver(MessageReceiverData config)
     {
       InitializeComponent();
+      _archives = new List<ArchivatorData>();
       init(config);
     }
 
@@ -64,8 +65,7 @@ namespace weldeMex
       _config = (MessageReceiverData)NodeData.Read(reader);
 
       // Archiver records are read only for protocol None, and init relies on _archives being
-      // filled before it runs; the other constructor leaves it null, so init throws there when the
-      // protocol is None.
+      // filled before it runs; the other constructor has no records and leaves it empty.
       if (_config.Protocol == Protocol.None)
       {
         _archives = new List<ArchivatorData>();

@@ -242,6 +242,7 @@ namespace weldeMex.Tests
             {
                 Assert.True(Poll.Until(() => lines(form).Length > 0));
                 Assert.EndsWith("\tИз архива", lines(form)[0]);
+                new MessageReceiver(config).Free(); // from the settings alone: no archive records to read
             }
             finally { form.Free(); Directory.Delete(dir, true); }
         }

@@ -89,6 +89,11 @@ namespace weldeMex.Tests
             new FileProjectStorageController(Path.Combine(_dir, "b")).saveHost(7, "pc", DateTime.Now, new byte[] { 7 });
             Assert.Equal(new byte[] { 7 }, Storages.Instance.getHostConfig(7));
             Assert.Null(Storages.Instance.getHostConfig(8));
+            // a new set with fewer storages starts its reads at the first one
+            Assert.Equal(new byte[] { 7 }, Storages.Instance.getHostConfig(7));
+            Storages.Instance.Clear();
+            Storages.Instance.add(new ProjectStorageData { name = "b", Access = ArchiveAccess.File, dir = Path.Combine(_dir, "b") });
+            Assert.Equal(new byte[] { 7 }, Storages.Instance.getHostConfig(7));
         }
 
         [Theory]

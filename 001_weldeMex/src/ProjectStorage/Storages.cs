@@ -235,6 +235,7 @@ namespace weldeMex.ProjectStorage
             Dispose();
             base.Clear();
             _storages.Clear();
+            _currentStorage = 0;
         }
 
         /// <summary>

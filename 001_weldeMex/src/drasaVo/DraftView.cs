@@ -772,7 +772,9 @@ namespace weldeMex.drasaVo {
 				case ContentAlignment.TopLeft:
 				case ContentAlignment.MiddleLeft:
 				case ContentAlignment.BottomLeft:
-					_offset.X = 0;
+					// With the bar shown the offset stays where AjustHorzBar put the thumb.
+					if (!_hBarVisible)
+						_offset.X = 0;
 					return;
 			}
 			float visWidth = (Rectangle.Width - (_vBarVisible ? _vBar.Width : 0)) / Scale;
@@ -806,7 +808,8 @@ namespace weldeMex.drasaVo {
 				case ContentAlignment.TopLeft:
 				case ContentAlignment.TopCenter:
 				case ContentAlignment.TopRight:
-					_offset.Y = 0;
+					if (!_vBarVisible)
+						_offset.Y = 0;
 					return;
 			}
 			float visHeight = (Rectangle.Height - (_hBarVisible ? _hBar.Height : 0)) / Scale;

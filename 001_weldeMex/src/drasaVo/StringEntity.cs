@@ -306,7 +306,9 @@ namespace weldeMex
                 // The font is stored as an index into the draft's font table; Fonts must be set
                 // and must contain Font.
                 writer.Write(Fonts.IndexOf(Font));
-                writer.Write((int)Alignment);
+                // Mirrored text stores its alignment negated, so text that is not mirrored is
+                // written as before.
+                writer.Write(Mirrored ? -(int)Alignment : (int)Alignment);
             }
 
             protected override void ReadProperties(BinaryReader reader)
@@ -314,7 +316,9 @@ namespace weldeMex
                 base.ReadProperties(reader);
                 Text = reader.ReadString();
                 _fontIndex = reader.ReadInt32();
-                Alignment = (ContentAlignment)reader.ReadInt32();
+                int alignment = reader.ReadInt32();
+                Mirrored = alignment < 0;
+                Alignment = (ContentAlignment)Math.Abs(alignment);
             }
 
             /// <summary>

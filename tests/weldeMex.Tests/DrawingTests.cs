@@ -52,6 +52,7 @@ namespace weldeMex.Tests
             layer.Add(block);
             layer.Add(new Circle { Radius = 10, Background = new PathGradientBackground { CenterColor = Color.FromArgb(0, 0, 0),
                 SurroundColors = new[] { Color.FromArgb(255, 0, 0), Color.FromArgb(0, 255, 0), Color.FromArgb(0, 0, 255) } } });
+            layer.Add(new StringEntity { Location = new PointF(10, 190), Text = "Зеркально", Font = new Font("DejaVu Sans", 12), Mirrored = true });
 
             string file = TempFile(".ocv");
             draft.Save(file);
@@ -60,8 +61,8 @@ namespace weldeMex.Tests
 
             Layer readLayer = read.Layers[0];
             Assert.Equal("Схема", readLayer.Name);
-            Assert.Equal(6, readLayer.Count);
-            for (int i = 0; i < 6; i++)
+            Assert.Equal(7, readLayer.Count);
+            for (int i = 0; i < 7; i++)
                 Assert.True(layer[i].IsEqual(readLayer[i]), readLayer[i].GetType().Name);
             Pline pline = (Pline)readLayer[1];
             Assert.True(pline.Closed);
@@ -69,6 +70,40 @@ namespace weldeMex.Tests
             Block readBlock = (Block)readLayer[4];
             Assert.Equal(2, readBlock.Specification.Count);
             Assert.Same(read.Blocks.Find("valve"), readBlock.Specification);
+        }
+
+        [Fact]
+        public void PlineKeepsSegmentDataInStepWithItsVertexes()
+        {
+            Pline closed = NewPline();
+            closed.SegmentBulges[2] = 0.5f; // замыкающий сегмент - дуга
+            closed.Add(new PointF(20, 140));
+            Assert.Equal(new float[] { 1f, 0, 0, 0.5f }, closed.SegmentBulges);
+            closed.Clear();
+            closed.Add(new PointF(80, 100));
+            Assert.Equal(closed.SegmentCount, closed.SegmentBulges.Count);
+
+            Pline open = new Pline();
+            open.AddSegment(new PointF(10, 0), 2, 3, 0);
+            open.Insert(open.Count, new PointF(20, 0));
+            Assert.Equal(new float[] { 2, 3 }, open.SegmentStartWidths);
+
+            using (Bitmap bitmap = new Bitmap(10, 10))
+            using (Graphics graphics = Graphics.FromImage(bitmap))
+                new Pline().Render(graphics, null); // только начальная точка
+        }
+
+        [Fact]
+        public void DraftViewKeepsTheOffsetItIsGiven()
+        {
+            Layer layer;
+            using (System.Windows.Forms.Panel panel = new System.Windows.Forms.Panel { Size = new Size(200, 150) })
+            using (DraftView view = new DraftView(panel))
+            {
+                view.Draft = NewDraft(out layer);
+                view.Offset = new PointF(100, 50);
+                Assert.Equal(new PointF(100, 50), view.Offset);
+            }
         }
 
         [Fact]

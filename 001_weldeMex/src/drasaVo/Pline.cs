@@ -263,8 +263,8 @@ namespace drasaVo
 		{
 			// add the point
 			base.Add( point );
-            // add width and bulge
-            AddLine( ( _width2.Count == 0 ) ? 0 : _width2[_width2.Count - 1] );
+            // add width and bulge, before the closing segment's entry of a closed polyline
+            InsertLine( this.Closed ? _width1.Count - 1 : _width1.Count, ( _width2.Count == 0 ) ? 0 : _width2[_width2.Count - 1] );
 		}
 
 		// Clear the collection
@@ -275,6 +275,9 @@ namespace drasaVo
 			_width1.Clear( );
 			_width2.Clear( );
 			_bulge.Clear( );
+			// a closed polyline keeps the entry of its closing segment
+			if ( this.Closed )
+				AddLine( 0 );
 		}
 
 		// Insert new vertex at specified position
@@ -284,7 +287,7 @@ namespace drasaVo
 			base.Insert( index, point );
 
 			// insert width and bulge
-            float width = ( ( _width2.Count == 0 ) || ( index == 0 ) ) ? 0 : _width2[index - 1];
+            float width = ( ( _width2.Count == 0 ) || ( index == 0 ) ) ? 0 : _width2[Math.Min( index, _width2.Count ) - 1];
 
 			if ( --index < 0 )
 				index = 0;
@@ -369,7 +372,7 @@ namespace drasaVo
 			{
 				for ( int i = 0; i < points.Length; i++ )
 				{
-					InsertLine( index - 1, _width2[index - 1] );
+					InsertLine( index - 1, ( _width2.Count == 0 ) ? 0 : _width2[Math.Min( index, _width2.Count ) - 1] );
 				}
 			}
 		}
@@ -690,8 +693,9 @@ namespace drasaVo
 			if ( path != null )
 			{
 				// check for special case of empty path
-				if ( ( path.PointCount == 2 ) &&
-					 ( path.PathPoints[0] == path.PathPoints[1] ) )
+				if ( ( path.PointCount == 0 ) ||
+					 ( ( path.PointCount == 2 ) &&
+					   ( path.PathPoints[0] == path.PathPoints[1] ) ) )
 				{
 					// do nothing
 				}

@@ -75,9 +75,9 @@ namespace weldeMex.drasaVoEditor
             // Undo reinserts in reverse order so that each stored index is valid again.
             for (int i = this._entities.Count - 1; i >= 0; i--)
             {
-                PointsEntity pointsEntity = this._entities[i] as PointsEntity;
-                if (pointsEntity != null)
-                    pointsEntity.InsertVertex(this._index[i], this._points[i]);
+                Line line = this._entities[i] as Line;
+                if (line != null)
+                    line.Insert(this._index[i], this._points[i]);
             }
             this.DraftEdit.NeedsRefresh = true;
         }
@@ -100,9 +100,9 @@ namespace weldeMex.drasaVoEditor
             {
                 int lastSelectedEntityIndex = this._entities.Count - 1;
                 Entity entity = _entities[lastSelectedEntityIndex];
-                PointsEntity pointsEntity = entity as PointsEntity;
-                if (pointsEntity != null)
-                    pointsEntity.InsertVertex(this._index[lastSelectedEntityIndex], 
+                Line line = entity as Line;
+                if (line != null)
+                    line.Insert(this._index[lastSelectedEntityIndex], 
                         this._points[lastSelectedEntityIndex]);
                 // Moves the last removal onto the undo stack so that RedoStep can replay it.
                 AddUndo(lastSelectedEntityIndex);

@@ -153,6 +153,27 @@ namespace weldeMex.Tests
                 Assert.Contains(shortLine, Entities(editor));
                 Assert.DoesNotContain(cut, Entities(editor));
                 Assert.Equal(4, ((Line)shortLine).Count);
+
+                // A point added to a polyline, redone after an undo, and removed and put back
+                // keeps a width and bulge for each segment.
+                Menu(editor, "Рисование", "Полилиния");
+                Type(editor, "0; 200", "100; 200", "100; 300");
+                Key(editor, Keys.Escape);
+                var pline = (Pline)editor.DraftEdit.Selection[0];
+                Application.DoEvents();
+                Menu(editor, "Правка", "Добавить точку");
+                Type(editor, "50; 200");
+                Key(editor, Keys.Escape);
+                Assert.Equal(3, pline.GetSegments().Length);
+                Menu(editor, "Правка", "Отменить");
+                Menu(editor, "Правка", "Повторить");
+                Assert.Equal(3, pline.GetSegments().Length);
+                Menu(editor, "Правка", "Удалить точку");
+                Type(editor, "50; 200");
+                Key(editor, Keys.Escape);
+                Menu(editor, "Правка", "Отменить");
+                Assert.Equal(new PointF(50, 200), pline[1]);
+                Assert.Equal(3, pline.GetSegments().Length);
             }
         }
 

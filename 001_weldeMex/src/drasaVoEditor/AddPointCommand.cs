@@ -80,7 +80,7 @@ namespace weldeMex.drasaVoEditor
                             _entities.Add(entity);
                             _index.Add(index + 1);
                             _points.Add(point);
-                            line.InsertVertex(index + 1, point);
+                            line.Insert(index + 1, point);
                             // A new insertion invalidates any steps undone before it, as in a
                             // usual redo stack.
                             RemoveUndo();
@@ -116,10 +116,10 @@ namespace weldeMex.drasaVoEditor
         {
             for (int i = 0; i < _entities.Count; i++)
             {
-                PointsEntity entity = _entities[i] as PointsEntity;
+                Line entity = _entities[i] as Line;
                 if (entity != null)
                 {
-                    entity.InsertVertex(_index[i], _points[i]);
+                    entity.Insert(_index[i], _points[i]);
                 }
             }
         }
@@ -151,10 +151,10 @@ namespace weldeMex.drasaVoEditor
             if (_undoEntities != null)
             {
                 int i = _undoEntities.Count - 1;
-                PointsEntity entity = _undoEntities[i] as PointsEntity;
+                Line entity = _undoEntities[i] as Line;
                 if (entity != null)
                 {
-                    entity.InsertVertex(_undoIndexes[i], _undoPoints[i]);
+                    entity.Insert(_undoIndexes[i], _undoPoints[i]);
                     _entities.Add(_undoEntities[i]);
                     _index.Add(_undoIndexes[i]);
                     _points.Add(_undoPoints[i]);

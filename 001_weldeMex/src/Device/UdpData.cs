@@ -718,7 +718,10 @@ namespace weldeMex.Device
                if (_udpData.PostDataRequest != null)
                  _udpData.PostDataRequest(this, new PostRequestEventArgs(new Item[] { item }));
 
-               if (item != null)
+               // An item is kept as the current value only once it was handed on: the thread starts
+               // before the receiver attaches its handler, and a value kept unseen would be dropped
+               // as a repeat later.
+               if (item != null && _udpData.PostDataRequest != null)
                {
                  lock (_udpData.Devices)
                  {
